@@ -1,0 +1,9 @@
+namespace Halfling
+{
+	public interface IReferenceCounted
+	{
+		void Retain();
+
+		void Release();
+	}
+}

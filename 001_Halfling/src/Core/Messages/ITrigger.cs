@@ -1,0 +1,9 @@
+using System;
+
+namespace Halfling
+{
+	public interface ITrigger
+	{
+		event EventHandler<EventArgs> Triggered;
+	}
+}

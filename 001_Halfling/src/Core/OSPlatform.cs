@@ -1,0 +1,9 @@
+namespace Halfling
+{
+	public enum OSPlatform
+	{
+		Windows,
+		Linux,
+		MacOS
+	}
+}

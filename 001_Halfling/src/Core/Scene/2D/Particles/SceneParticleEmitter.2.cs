@@ -1,0 +1,37 @@
+using Halfling.Particles;
+using Halfling.Scene;
+using Halfling.Timing;
+using System;
+
+namespace Halfling.Scene.Dim2.Particles
+{
+	public partial class SceneParticleEmitter : SceneComponent
+	{
+		public ParticleEmitterDef Def { get => _pe.Def; set => _pe.Def = value; }
+		public IParticleEmitterTarget EmitsTo { get => _pe.EmitsTo; set => _pe.EmitsTo = value; }
+		public float EmissionScale { get => _pe.EmissionScale; set => _pe.EmissionScale = value; }
+		public int UpdateBucket { get => base.UpdateBucket; set => base.UpdateBucket = value; }
+		public SceneParticleEmitter(ParticleEmitterDef def, IParticleEmitterTarget emitsTo)
+		{
+			if (def == null)
+				throw new ArgumentNullException(nameof(def));
+			_pe = new ParticleEmitter(def, emitsTo);
+		}
+		public void EmitOneShot(Time dt, bool useEmissionScale = true)
+		{
+			using var scope = DataStack.PushStackFrame(Node);
+			_pe.EmitOneShot(dt, useEmissionScale);
+		}
+		public void EmitOneShot(int count, Time dt, bool useEmissionScale = true)
+		{
+			using var scope = DataStack.PushStackFrame(Node);
+			_pe.EmitOneShot(count, dt, useEmissionScale);
+		}
+
+		protected override void Update(SceneRoot root)
+		{
+			using var scope = DataStack.PushStackFrame(Node);
+			_pe.Update(EmitInRealTime ? App.Clock.DeltaTime : root.Clock.DeltaTime);
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Globalization;
+using System.IO;
+using Halfling.ObjectText;
+using Halfling.Serialization.Binary;
+using Halfling.Serialization.ObjectText;
+
+namespace Halfling.Serialization.DefaultSerializers {
+	[DefaultSerializer]
+	public class UInt64Serializer : IBinarySerializer, IObjectTextSerializer, IBinaryDeserializer, IObjectTextDeserializer {
+		// Binary
+		public bool CanWrite(Type type) {
+			return type == typeof (ulong);
+		}
+
+		public void Write(BinarySerializer s, BinaryWriter writer, object obj, Type type, ProgressTracker progressTracker) {
+			writer.Write((ulong) obj);
+		}
+
+		public bool CanRead(Type type) {
+			return type == typeof (ulong);
+		}
+
+		public object Read(BinarySerializer s, BinaryReader reader, Type type, ProgressTracker progressTracker) {
+			return reader.ReadUInt64();
+		}
+
+		// ObjectText
+		public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker) {
+			Field.Replace(node, ((ulong) obj).ToString(CultureInfo.CurrentCulture));
+		}
+
+		public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker) {
+			if (node is Field field) {
+				return ulong.Parse(field.Value, CultureInfo.InvariantCulture.NumberFormat);
+			} else throw new DeserializeException($"Cannot read ulong from non-Field node at path \"{node.FullPath}\".");
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Halfling.Game.Maps
+{
+	public class MapDrawInfo
+	{
+		internal bool drawAll;
+		internal MapDrawInfo child1, child2;
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Halfling.Graphics
+{
+	public class ShaderConstantEventArgs : EventArgs
+	{
+		public string Name { get; private set; }
+		public ShaderConstantType Type { get; private set; }
+
+		public ShaderConstantEventArgs(string name, ShaderConstantType type)
+		{
+			Name = name;
+			Type = type;
+		}
+	}
+}

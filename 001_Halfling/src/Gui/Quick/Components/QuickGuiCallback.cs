@@ -1,0 +1,4 @@
+namespace Halfling.Gui.Quick.Components
+{
+	public delegate void QuickGuiCallback(QuickGui gui);
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using Halfling.Gui.Components.Children;
+using Halfling.Gui.Quick.WidgetModifiers;
+using JetBrains.Annotations;
+using Halfling.Gui.Quick.WidgetTypes;
+using IQuickWidgetModifier = Halfling.Gui.Quick.WidgetModifiers.IQuickWidgetModifier;
+
+namespace Halfling.Gui.Quick
+{
+    /// <summary>
+    /// Quick Gui.
+    /// </summary>
+    public abstract partial class QuickGui : IQuickGui
+    {
+        QuickGuiPhase IQuickGui.Phase => GetPhase();
+
+        protected QuickGui()
+        {
+            _modifierStack = new List<IQuickWidgetModifier>();
+            _layoutPopper = new LayoutPopper(this);
+        }
+        
+        TWidget IQuickGui.DeclareWidget<TWidget>(IQuickWidgetType<TWidget> widgetType, params IQuickWidgetModifier<TWidget>[] modifiers)
+        {
+            return DeclareWidget(widgetType, modifiers);
+        }
+
+        bool IQuickGui.TryRetrieveWidget<TWidget>(IQuickWidgetType<TWidget> widgetType, out TWidget widget, params IQuickWidgetModifier<TWidget>[] modifiers)
+        {
+            return TryRetrieveWidget(widgetType, out widget, modifiers);
+        }
+
+        void IQuickGui.InvalidateFutureRetrievals()
+        {
+            InvalidateFutureRetrievals();
+        }
+
+        LayoutPopper IQuickGui.PushLayout(WidgetLayoutChildren<Widget> children, WidgetDockedChildren<Widget> dockedChildren)
+        {
+            PushLayout(children, dockedChildren);
+            return _layoutPopper;
+        }
+
+        void IQuickGui.PopLayout()
+        {
+            PopLayout();
+        }
+        
+        public ModifiersPopper PushModifiers(params IQuickWidgetModifier[] modifiers)
+        {
+            if (modifiers != null)
+            {
+                for (int i = 0; i < modifiers.Length; ++i)
+                {
+                    _modifierStack.Add(modifiers[i]);
+                }
+                return new ModifiersPopper(this, modifiers.Length);
+            }
+            return new ModifiersPopper(null, 0);
+        }
+
+        void IQuickGui.PopModifiers(int count)
+        {
+            if (count > 0)
+            {
+                _modifierStack.RemoveRange(_modifierStack.Count - count, count);
+            }
+        }
+
+        public QuickVar<T> GetVariable<T>([NotNull] string variableName, [CanBeNull] Func<T> initializer)
+        {
+            return GetVariable(variableName, initializer, default(T));
+        }
+
+        public QuickVar<T> GetVariable<T>([NotNull] string variableName, [CanBeNull] T defaultValue)
+        {
+            return GetVariable(variableName, null, defaultValue);
+        }
+
+        public QuickVar<T> GetVariable<T>([NotNull] string variableName)
+        {
+            return GetVariable(variableName, null, default(T));
+        }
+        
+        protected void AddModifierStackToList(List<IQuickWidgetModifier> modifiers)
+        {
+            modifiers.AddRange(_modifierStack);
+        }
+        
+        protected int GetModifierStackCount() => _modifierStack.Count;
+    }
+}

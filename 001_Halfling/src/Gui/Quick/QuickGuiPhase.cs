@@ -1,0 +1,9 @@
+namespace Halfling.Gui.Quick
+{
+	public enum QuickGuiPhase
+	{
+		None = 0,
+		Declaration,
+		Output
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Halfling.Gui.Quick.WidgetModifiers
+{
+	public interface IQuickWidgetModifier
+	{
+		void Modify(Object widget);
+	}
+}

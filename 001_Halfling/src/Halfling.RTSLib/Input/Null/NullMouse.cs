@@ -1,0 +1,49 @@
+using Halfling.Geometry;
+
+namespace Halfling.Input.Null
+{
+	/// <summary>
+	/// Input device which represents no mouse, every call returns a null result/default values.
+	/// </summary>
+	public class NullMouse : Mouse
+	{
+		public override IntVector2D Velocity
+		{
+			get { return IntVector2D.Zero; }
+		}
+
+		public override int WheelVelocity
+		{
+			get { return 0; }
+		}
+
+		public override void Poll()
+		{ }
+
+		public override bool ButtonIsDown(MouseButton b)
+		{
+			return false;
+		}
+
+		public override bool ButtonWasDown(MouseButton b)
+		{
+			return false;
+		}
+
+		public override void Trap()
+		{ }
+
+		public override void Trap(IntRect area)
+		{ }
+
+		public override void Untrap()
+		{ }
+
+        public override string GetDebugText() =>
+            $"{GetType().Name}\n";
+
+        public override void EmulateButtonWithKey(MouseButton emulatedButton, MouseButton substituteButton,
+            Keyboard kb, bool exclusiveModifiers, params Key[] keys)
+        { }
+    }
+}

@@ -1,0 +1,15 @@
+using Halfling.Graphics;
+
+namespace Halfling.Gui.Quick.WidgetModifiers
+{	
+	public sealed class LabelBackgroundColorModifier : BaseQuickWidgetModifier<Label, Color, LabelBackgroundColorModifier>
+	{
+		public LabelBackgroundColorModifier(Color value) : base(value)
+		{}		
+		
+		protected override void Modify(Label widget, Color value)
+		{
+			widget.TextRenderer.BackgroundColor = value;
+		}
+	}
+}

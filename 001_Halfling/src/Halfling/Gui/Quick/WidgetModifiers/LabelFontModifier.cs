@@ -1,0 +1,15 @@
+using Halfling.Graphics.Text;
+
+namespace Halfling.Gui.Quick.WidgetModifiers
+{	
+	public sealed class LabelFontModifier : BaseQuickWidgetModifier<Label, DynamicFont, LabelFontModifier>
+	{
+		public LabelFontModifier(DynamicFont value) : base(value)
+		{}		
+		
+		protected override void Modify(Label widget, DynamicFont value)
+		{
+			widget.TextRenderer.Font = value;
+		}
+	}
+}

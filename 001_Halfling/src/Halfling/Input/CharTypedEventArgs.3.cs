@@ -1,0 +1,12 @@
+using System;
+
+namespace Halfling.Input
+{
+	public partial class CharTypedEventArgs : EventArgs
+	{
+		public CharTypedEventArgs(char c)
+		{
+			this.Char = c;
+		}
+	}
+}

@@ -1,0 +1,48 @@
+using System.IO;
+
+namespace Halfling.Network
+{
+	/// <summary>
+	/// Splits a channel into 256 sub-channels.
+	/// </summary>
+	public class ChannelSplitter8 : ChannelSplitter<byte>
+	{
+		/// <summary>
+		/// Creates a new <see cref="ChannelSplitter8"/>.
+		/// </summary>
+		/// <param name="baseChannel">The channel to split.</param>
+		/// <param name="initialChannels">The number of channels to try to create at once.</param>
+		public ChannelSplitter8(IChannel baseChannel, int initialChannels = 0) : base(baseChannel, initialChannels)
+		{
+		}
+
+		/// <summary>
+		/// Gets the next valid channel identifier.
+		/// </summary>
+		/// <returns>The next valid channel identifier.</returns>
+		protected override byte GetNextChannelID() => _nextChannelID++;
+
+		/// <summary>
+		/// Reads an ID using the specified reader.
+		/// </summary>
+		/// <param name="reader">The reader to use.</param>
+		/// <param name="msg">The message containing this ID.</param>
+		/// <returns>The next ID.</returns>
+		protected override byte ReadIdentifier(BinaryReader reader, Message msg) => reader.ReadByte();
+
+		/// <summary>
+		/// Writes an ID using the specified writer.
+		/// </summary>
+		/// <param name="writer">The writer to write to.</param>
+		/// <param name="id">The id to write.</param>
+		/// <param name="streamIndex">The stream index used.</param>
+		/// <remarks>Allows setting the stream index used for the serialization, needed because messages could exceed the stream index limit if sent with other data.</remarks>
+		protected override void WriteIdentifier(BinaryWriter writer, byte id, ref byte streamIndex) => writer.Write(id);
+
+		/// <summary>
+		/// Gets the number of bytes required to store an ID.
+		/// </summary>
+		/// <returns>The number of bytes required to store an ID.</returns>
+		protected override int GetIdentifierSize() => 1;
+	}
+}

@@ -1,0 +1,3 @@
+namespace Halfling.Network.Rpc
+{
+}

@@ -1,0 +1,6 @@
+namespace Halfling.Serialization.Binary
+{
+    public partial class BinarySerializer
+    {
+    }
+}

@@ -1,0 +1,51 @@
+using Halfling.ObjectBits;
+using Halfling.ObjectText;
+using Halfling.Serialization.Binary;
+using Halfling.Serialization.ObjectBits;
+using Halfling.Serialization.ObjectText;
+
+using System;
+using System.Globalization;
+using System.IO;
+
+namespace Halfling.Serialization.DefaultSerializers
+{
+    [DefaultSerializer]
+    public class UInt32Serializer : IBinarySerializer, IBinaryDeserializer, IOTNodeSerializer, IOTNodeDeserializer, IOBNodeSerializer, IOBNodeDeserializer
+    {
+        public bool CanWrite(Type type) => type == typeof(UInt32);
+        public void Write(BinarySerializer s, BinaryWriter writer, object obj, Type type, ProgressTracker progressTracker)
+        {
+            writer.Write((UInt32) obj);
+        }
+        public void Write(ObjectBitsSerializer s, OBNode node, object obj, Type type, ProgressTracker progressTracker)
+        {
+            using (var res = node.GetDataWriter())
+                res.Write((UInt32) obj);
+        }
+        public void Write(ObjectTextSerializer s, IOTNode node, object obj, Type type, ProgressTracker progressTracker)
+        {
+            OTFieldNode.Replace(node, ((UInt32) obj).ToString(CultureInfo.InvariantCulture));
+        }
+
+        public bool CanRead(Type type) => type == typeof(UInt32);
+        public object Read(BinarySerializer s, BinaryReader reader, Type type, ProgressTracker progressTracker)
+        {
+            return reader.ReadUInt32();
+        }
+        public object Read(ObjectBitsSerializer s, OBNode node, Type type, ProgressTracker progressTracker)
+        {
+            return node.GetDataReader().ReadUInt32();
+        }
+        public object Read(ObjectTextSerializer s, IOTNode node, Type type, ProgressTracker progressTracker)
+        {
+            if (node is OTFieldNode field)
+            {
+                if (UInt32.TryParse(field.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var res))
+                    return res;
+                return ExpressionEvaluator.Evaluate<UInt32>(field);
+            }
+            else throw new DeserializeException($"Cannot read uint from non-Field node at path \"{node.PathWithFile}\".");
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+
+namespace Halfling.Serialization.Generic;
+
+public abstract class GenericSerialReader
+{
+    public abstract bool HasValueAt(string path);
+
+    public T Read<T>(ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
+    {
+        return (T)Read(typeof(T), flags, progressTracker);
+    }
+
+    public abstract object Read(Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null);
+
+    public object ReadOptional(string path, Type type, object defaultValue, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
+    {
+        return HasValueAt(path) ? Read(path, type, flags, progressTracker) : defaultValue;
+    }
+
+    public T Read<T>(string path, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
+    {
+        return (T)Read(path, typeof(T), flags, progressTracker);
+    }
+
+    public T ReadOptional<T>(string path, T defaultValue, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
+    {
+        return HasValueAt(path) ? Read<T>(path, flags, progressTracker) : defaultValue;
+    }
+
+    public abstract object Read(string path, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null);
+    
+    public abstract T ReflectiveRead<T>(T target, bool forceNoOption = false, ProgressTracker progressTracker = null);
+    public abstract T ReflectiveRead<T>(string path, T target, bool forceNoOption = false, ProgressTracker progressTracker = null);
+    
+    public abstract GenericSerialReader GetReaderAtPath(string relativePath);
+    public abstract GenericSerialReader GetReaderWithCustomDeserializers(params IGenericDeserializer[] customDeserializers);
+}

@@ -1,0 +1,6 @@
+namespace Halfling.Serialization.Generic
+{
+    public partial class GenericSerializer
+    {
+    }
+}

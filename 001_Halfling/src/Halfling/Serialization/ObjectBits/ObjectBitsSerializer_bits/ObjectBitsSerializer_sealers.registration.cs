@@ -1,0 +1,9 @@
+using Halfling.ObjectBits;
+using Halfling.RawBits;
+
+namespace Halfling.Serialization.ObjectBits
+{
+    public partial class ObjectBitsSerializer
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Halfling.Application
+{
+	public enum DebugMode
+	{
+		None,
+		FpsInCorner,
+		FpsFollowsCursor,
+		Full
+	}
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Reflection;
+using Halfling.Developer.Editing;
+using Halfling.Gui.Quick;
+using Halfling.IO;
+using Halfling.Memory;
+using Halfling.Pooling;
+using Halfling.Serialization;
+using Halfling.Timing;
+
+namespace Halfling.Audio
+{
+	[TrackMultipleReferences]
+	public abstract partial class Sound : IDisposable, ISoundEffect, IEditable
+	{
+		/// <summary>Parameters that were passed to the Sound constructor.</summary>
+		public partial class CreationParameters
+		{
+			public CreationParameters(AbsolutePath filePath, StreamingMode streamingMode)
+			{
+				FilePath = filePath;
+				StreamingMode = streamingMode;
+			}
+
+			public bool Equals(CreationParameters other)
+			{
+				if(other == null)
+					return false;
+				if(ReferenceEquals(this, other))
+					return true;
+
+				return Equals(FilePath, other.FilePath) && StreamingMode == other.StreamingMode;
+			}
+
+			public override bool Equals(object obj)
+			{
+				if(obj == null)
+					return false;
+				if(ReferenceEquals(this, obj))
+					return true;
+				if(obj.GetType() != GetType())
+					return false;
+				return Equals((CreationParameters)obj);
+			}
+
+			public override int GetHashCode()
+			{
+				unchecked
+				{
+					return (FilePath?.GetHashCode() ?? 0) * 397 ^ (int)StreamingMode;
+				}
+			}
+
+			public static bool operator ==(CreationParameters cp1, CreationParameters cp2) => Equals(cp1, cp2);
+			public static bool operator !=(CreationParameters cp1, CreationParameters cp2) => !Equals(cp1, cp2);
+		}
+
+		Sound ISoundEffect.Sound => this;
+		Range<float> ISoundEffect.VolumeRange => 1.0f;
+		Range<float> ISoundEffect.SpeedRange => 1.0f;
+		FilterParams? ISoundEffect.Filter => null;
+
+		protected Sound(CreationParameters createParams)
+		{
+			if(createParams == null)
+				throw new ArgumentNullException(nameof(createParams));
+
+			CreateParams = createParams;
+		}
+
+		public void Dispose() => Dispose(true);
+		protected virtual void Dispose(bool disposing) { }
+
+		Developer.Editing.EditorFormFactor IEditable.GetEditorFormFactor(EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags) => EditorFormFactor.ExpandableBelowOrPopout;
+
+		object IEditable.OnEditorGui(Gui.Quick.QuickGui gui, EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags)
+		{
+			using(gui.InlineLabelLayout("Duration"))
+				gui.Label($"{Duration:.00} seconds", QuickWidgetModifiers.TextAlignLeft);
+			if(gui.Button("PREVIEW"))
+				App.Audio.Play(this);
+
+			return this;
+		}
+	}
+}

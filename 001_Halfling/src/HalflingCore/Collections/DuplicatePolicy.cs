@@ -1,0 +1,11 @@
+namespace Halfling.Collections
+{
+	internal enum DuplicatePolicy
+	{
+		InsertFirst,
+		InsertLast,
+		ReplaceFirst,
+		ReplaceLast,
+		DoNothing
+	}
+}

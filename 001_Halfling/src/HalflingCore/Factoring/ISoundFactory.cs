@@ -1,0 +1,12 @@
+using Halfling.Audio;
+using Halfling.Serialization.Generic;
+using Halfling.Serialization.ObjectText;
+using Halfling.Stream;
+
+namespace Halfling.Factories
+{
+	public interface ISoundFactory : IGenericSerializer, IGenericDeserializer
+	{
+		Sound Create(string filename);
+	}
+}

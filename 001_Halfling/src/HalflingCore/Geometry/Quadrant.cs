@@ -1,0 +1,10 @@
+namespace Halfling.Geometry
+{
+	public enum Quadrant
+	{
+		TopLeft,
+		TopRight,
+		BottomRight,
+		BottomLeft
+	}
+}

@@ -1,0 +1,9 @@
+using Halfling.Graphics;
+
+namespace Halfling.Graphics
+{
+	public interface IRenderable
+	{
+		void Draw(Renderer ren);
+	}
+}

@@ -1,0 +1,55 @@
+using System;
+using Halfling.Events;
+using Halfling.Geometry;
+using Halfling.Windows;
+
+namespace Halfling.Gui.Components.Rects {
+   public partial class FullWindowRectProvider {
+
+      public event EventHandler<RectEventArgs> ScreenRectChanged {
+         add { _srp.ScreenRectChanged += value; }
+         remove { _srp.ScreenRectChanged -= value; }
+      }
+      public event EventHandler<RectEventArgs> ScreenRectLocationChanged {
+         add { _srp.ScreenRectLocationChanged += value; }
+         remove { _srp.ScreenRectLocationChanged -= value; }
+      }
+      public event EventHandler<RectEventArgs> ScreenRectSizeChanged {
+         add { _srp.ScreenRectSizeChanged += value; }
+         remove { _srp.ScreenRectSizeChanged -= value; }
+      }
+
+      public Rect ScreenRect { get { return _srp.ScreenRect; } }
+
+      public Window Window {
+         get { return p_window; }
+         set {
+            if (value != p_window) {
+               if (p_window != null) {
+                  p_window.ResizedOrModeChanged -= _onWindowResized;
+                  _onWindowResized = null;
+               }
+               p_window = value;
+               if (p_window != null) {
+                  _onWindowResized = WeakEventHandler<EventArgs>.Create(OnWindowResized, (e) => p_window.ResizedOrModeChanged -= e);
+                  p_window.ResizedOrModeChanged += _onWindowResized;
+                  _srp.ScreenRect = new Rect(Vector2D.Zero, p_window.Size);
+               }
+            }
+         }
+      }
+
+      public FullWindowRectProvider(Window window) {
+         _srp = new SimpleRectProvider(Rect.Zero, this);
+         Window = window;
+      }
+      public FullWindowRectProvider(Vector2D defaultSize) {
+         _srp = new SimpleRectProvider(Rect.Zero, this);
+         _srp.ScreenRect = new Rect(Vector2D.Zero, defaultSize);
+      }
+
+      private void OnWindowResized(object sender, EventArgs e) {
+         _srp.ScreenRect = new Rect(Vector2D.Zero, Window.Size);
+      }
+   }
+}

@@ -1,0 +1,11 @@
+namespace Halfling.Gui.Components.Text
+{
+	public interface IModifiableTextProvider : ITextProvider
+	{
+		new string Text
+		{
+			get;
+			set;
+		}
+	}
+}

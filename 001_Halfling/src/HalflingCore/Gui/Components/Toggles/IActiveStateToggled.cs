@@ -1,0 +1,11 @@
+namespace Halfling.Gui.Components.Toggles
+{
+	public interface IActiveStateToggled
+	{
+		bool Active
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,17 @@
+namespace Halfling.Gui.Quick.WidgetModifiers
+{
+  using Geometry;
+  using Components.Graphics;
+
+  public sealed class ImageDesiredSizeModifier : BaseQuickWidgetModifier<IImageWidget, Vector2D, ImageDesiredSizeModifier>
+  {
+    public ImageDesiredSizeModifier(Vector2D value)
+      : base(value)
+    { }
+
+    protected override void Modify(IImageWidget widget, Vector2D value)
+    {
+      widget.ImageSprite.DesiredSize = value;
+    }
+  }
+}

@@ -1,0 +1,16 @@
+namespace Halfling.Gui.Quick.WidgetModifiers
+{
+  using Components.Graphics;
+
+  public sealed class ImageScaleModeModifier : BaseQuickWidgetModifier<IImageWidget, SpriteScaleMode, ImageScaleModeModifier>
+  {
+    public ImageScaleModeModifier(SpriteScaleMode value)
+      : base(value)
+    { }
+
+    protected override void Modify(IImageWidget widget, SpriteScaleMode value)
+    {
+      widget.ImageSprite.ScaleMode = value;
+    }
+  }
+}

@@ -1,0 +1,17 @@
+namespace Halfling.Gui.Quick.WidgetModifiers
+{
+  using System.Drawing;
+
+  public sealed class LabelBoldModifier : BaseQuickWidgetModifier<Label, bool, LabelBoldModifier>
+  {
+    public LabelBoldModifier(bool value)
+        : base(value)
+    { }
+
+    protected override void Modify(Label widget, bool value)
+    {
+      if (value) widget.TextRenderer.FontStyle |= FontStyle.Bold;
+      else widget.TextRenderer.FontStyle &= ~FontStyle.Bold;
+    }
+  }
+}

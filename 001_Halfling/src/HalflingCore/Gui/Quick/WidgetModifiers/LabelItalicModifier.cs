@@ -1,0 +1,17 @@
+namespace Halfling.Gui.Quick.WidgetModifiers
+{
+  using System.Drawing;
+
+  public sealed class LabelItalicModifier : BaseQuickWidgetModifier<Label, bool, LabelItalicModifier>
+  {
+    public LabelItalicModifier(bool value)
+        : base(value)
+    { }
+
+    protected override void Modify(Label widget, bool value)
+    {
+      if (value) widget.TextRenderer.FontStyle |= FontStyle.Italic;
+      else widget.TextRenderer.FontStyle &= ~FontStyle.Italic;
+    }
+  }
+}

@@ -1,0 +1,17 @@
+namespace Halfling.Gui.Quick.WidgetModifiers
+{
+  using System.Drawing;
+
+  public sealed class LabelUnderlineModifier : BaseQuickWidgetModifier<Label, bool, LabelUnderlineModifier>
+  {
+    public LabelUnderlineModifier(bool value)
+        : base(value)
+    { }
+
+    protected override void Modify(Label widget, bool value)
+    {
+      if (value) widget.TextRenderer.FontStyle |= FontStyle.Underline;
+      else widget.TextRenderer.FontStyle &= ~FontStyle.Underline;
+    }
+  }
+}

@@ -1,0 +1,81 @@
+using Halfling.Gui.Components.Focus;
+using Halfling.Gui.Components.Input;
+using Halfling.Gui.Components.Triggers;
+using System;
+
+namespace Halfling.Gui.Triggers
+{
+    public partial class WidgetFocusedTrigger : BaseWidgetTrigger
+    {
+        public event EventHandler<EventArgs> Triggered;
+
+        public WidgetFocusedTrigger(
+            Func<Widget, IFocusStateProvider> getFocusStateProvider,
+            Action<Widget> onFocused)
+        {
+            if (getFocusStateProvider == null)
+            {
+                throw new ArgumentNullException(nameof(getFocusStateProvider));
+            }
+
+            if (onFocused == null)
+            {
+                throw new ArgumentNullException(nameof(onFocused));
+            }
+
+            _getFocusStateProvider = getFocusStateProvider;
+            _onFocused = onFocused;
+        }
+
+
+
+        public static WidgetFocusedTrigger ForDropList(Action<DropList> onFocused)
+        {
+            if (onFocused == null)
+            {
+                throw new ArgumentNullException(nameof(onFocused));
+            }
+
+
+            return new WidgetFocusedTrigger((w) => ((DropList)w).FocusController, (w) => onFocused((DropList)w));
+        }
+
+
+        public static WidgetFocusedTrigger ForTextEditBox(Action<TextEditField> onFocused)
+        {
+            if (onFocused == null)
+            {
+                throw new ArgumentNullException(nameof(onFocused));
+            }
+
+
+            return new WidgetFocusedTrigger((w) => ((TextEditField)w).FocusController, (w) => onFocused((TextEditField)w));
+        }
+
+
+
+
+        public override IWidgetTrigger Clone()
+        {
+            return new WidgetFocusedTrigger(_getFocusStateProvider, _onFocused);
+        }
+
+        protected override void OnAttached(Widget widget)
+        {
+            _focusStateProvider = _getFocusStateProvider(widget);
+            _focusStateProvider.Focused += OnWidgetFocused;
+        }
+
+        protected override void OnDetached(Widget widget)
+        {
+            _focusStateProvider.Focused -= OnWidgetFocused;
+            _focusStateProvider = null;
+        }
+
+        private void OnWidgetFocused(object sender, EventArgs e)
+        {
+            _onFocused(this.Widget);
+            this.Triggered?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+
+namespace Halfling.Pooling
+{
+    public class TempStack<T> : Stack<T>, IDisposable
+	{
+		static TempStack()
+        {
+			ObjectPool<TempStack<T>>.Allocator = () => new TempStack<T>();
+			ObjectPool<TempStack<T>>.Deinitializer = obj => obj.Clear();
+		}
+
+		private TempStack()
+		{
+		}
+
+		public new static TempStack<T> Alloc()
+        {
+			return ObjectPool<TempStack<T>>.Alloc();
+        }
+
+		public void Dispose()
+        {
+			ObjectPool<TempStack<T>>.Recycle(this);
+        }
+	}
+}

@@ -1,0 +1,51 @@
+using Halfling.ObjectBits;
+using Halfling.ObjectText;
+using Halfling.Serialization.Base;
+using Halfling.Serialization.Binary;
+using Halfling.Serialization.ObjectBits;
+using Halfling.Serialization.ObjectText;
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+namespace Halfling.Serialization.DefaultSerializers {
+    [DefaultSerializer]
+    public class UInt64Serializer : IBinarySerializer {
+        public bool CanWrite(Type type) {
+            return type == typeof(UInt64);
+        }
+
+        public void Write(BinarySerializer s, BinaryWriter writer, object obj, Type type, ProgressTracker progressTracker)
+            => writer.Write((UInt64) obj);
+
+        public void Write(ObjectBitsSerializer s, OBNode node, object obj, Type type, ProgressTracker progressTracker) {
+            using (var writer = node.GetDataWriter()) {
+                writer.Write((UInt64) obj);
+            }
+        }
+
+        public void Write(ObjectTextSerializer s, IOTNode node, object obj, Type type, ProgressTracker progressTracker) {
+            OTFieldNode.Replace(node, ((UInt64) obj).ToString(CultureInfo.InvariantCulture));
+        }
+
+        public bool CanRead(Type type) {
+            return type == typeof(UInt64);
+        }
+
+        public object Read(BinarySerializer s, BinaryReader reader, Type type, ProgressTracker progressTracker)
+            => reader.ReadUInt64();
+
+        public object Read(ObjectBitsSerializer s, OBNode node, Type type, ProgressTracker progressTracker) {
+            return node.GetDataReader().ReadUInt64();
+        }
+
+        public object Read(ObjectTextSerializer s, IOTNode node, Type type, ProgressTracker progressTracker) {
+            if (node is OTFieldNode f) {
+                return UInt64.Parse(f.Value, CultureInfo.InvariantCulture);
+            }
+
+            throw new DeserializeException($"Cannot read ulong from non-Field node at path \"{node.PathWithFile}\".");
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using Halfling.Input;
+using Halfling.Application;
+using Halfling.Geometry;
+using Halfling.Graphics.RenderTrees;
+
+namespace Halfling.Gui.Dialogs
+{
+   public abstract class DialogBase : GuiRoot<Widget>
+   {
+      public Graphics.Color BackgroundColor { get; set; }
+      public bool UpdateParent { get; set; }
+
+      protected DialogBase() : base(null)
+      {
+         AutoClear = false;
+      }
+
+      public void CopySettingsFrom(DialogBase other)
+      {
+         if (other == null)
+         {
+            throw new ArgumentNullException(nameof(other));
+         }
+         BackgroundColor = other.BackgroundColor;
+         UpdateParent = other.UpdateParent;
+      }
+
+      protected override void Update(StateMethodInvoker updateParent)
+      {
+         base.Update(updateParent);
+         if (UpdateParent)
+         {
+            updateParent.Invoke();
+         }
+      }
+
+      protected override void Draw(StateMethodInvoker drawParent)
+      {
+         if (BackgroundColor.A < 1)
+         {
+            drawParent.Invoke();
+         }
+         if (BackgroundColor.A > 0)
+         {
+            DrawTranslucentOverlay();
+         }
+         base.Draw(drawParent);
+      }
+
+      void DrawTranslucentOverlay()
+      {
+         var projection = App.Renderer.ProjectionTransform;
+         var view = App.Renderer.ViewTransform;
+         var model = App.Renderer.WorldTransform;
+         App.Renderer.ProjectionTransform = Matrix.YFlip;
+         App.Renderer.ViewTransform = Matrix.Identity;
+         App.Renderer.WorldTransform = Matrix.Identity;
+         App.Renderer.SetToMaterial(null);
+         var gfx = new Graphics.Quad(Rect.FromEdges(-1, -1, 1, 1), BackgroundColor);
+         App.Renderer.Draw(ref gfx);
+         App.Renderer.ProjectionTransform = projection;
+         App.Renderer.ViewTransform = view;
+         App.Renderer.WorldTransform = model;
+      }
+   }
+}

@@ -1,0 +1,20 @@
+using Halfling.Graphics;
+
+namespace Halfling.Gui
+{
+    public class StateSpriteChangedEventArgs : PropertyChangedEventArgs
+    {
+        public InputState InputState
+        {
+            get;
+            private set;
+        }
+
+
+        public StateSpriteChangedEventArgs(PropertyChangedSource source, InputState inputState)
+            :base(source)
+        {
+            InputState = inputState;
+        }
+    }
+}

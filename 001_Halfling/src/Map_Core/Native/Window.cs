@@ -1,0 +1,14 @@
+using System;
+using Halfling.Events;
+using Halfling.Geometry;
+
+namespace Halfling.Windows
+{
+    public partial class DirtyRegionEventArgs : EventArgs
+    {
+        public DirtyRegionEventArgs(IntRect dirtyRegion)
+        {
+            DirtyRegion = dirtyRegion;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Halfling.Pathfinding
+{
+	public interface IPath<out TNode>
+	{
+		TNode CurrentNode { get; }
+		float CurrentLength { get; }
+		bool IsFinished { get; }
+
+		TNode GetNextNode();
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+using Halfling.ObjectText;
+using Halfling.Serialization.ObjectText;
+
+namespace Halfling.Serialization
+{
+	/// <summary>
+	/// Can save a single object to a formatter.
+	/// </summary>
+	public interface IObjectSaver
+	{
+		void Save(Object obj, Type type, Halfling.ObjectText.IFormatter formatter = null);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Halfling.Network
+{
+    public abstract partial class SplitChannel<TIdentifier> : ChannelBase
+    {
+        protected SplitChannel(TIdentifier id)
+        {
+            UniqueID = id;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Halfling
+{
+    public static class Extensions
+    {
+    }
+}

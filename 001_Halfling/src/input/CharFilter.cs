@@ -1,0 +1,4 @@
+namespace Halfling.Input
+{
+	public delegate char CharFilter(char typedChar);
+}

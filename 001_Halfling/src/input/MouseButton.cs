@@ -1,0 +1,9 @@
+namespace Halfling.Input
+{
+	public enum MouseButton
+	{
+		Left,
+		Right,
+		Middle
+	}
+}

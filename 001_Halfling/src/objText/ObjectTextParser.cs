@@ -1,0 +1,6 @@
+using Halfling.Parsing;
+
+namespace Halfling.ObjectText
+{
+	public delegate bool StopRule(Token token);
+}

@@ -1,0 +1,172 @@
+using System;
+
+using Halfling.Gui.Quick.WidgetModifiers;
+using Halfling.Gui.Quick.WidgetTypes;
+using Halfling.Input;
+
+namespace Halfling.Gui.Quick
+{
+    public static partial class NumberWidgetExtensions
+    {
+        public static void ByteEditField(this IQuickGui gui, ref byte value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), byte.TryParse, CharFilters.UnsignedInteger, modifiers);
+        }
+        
+        public static byte ByteEditField(this IQuickGui gui, byte value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), byte.TryParse, CharFilters.UnsignedInteger, modifiers);
+            return value;
+        }
+        
+        public static void SByteEditField(this IQuickGui gui, ref sbyte value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), sbyte.TryParse, CharFilters.SignedInteger, modifiers);
+        }
+        
+        public static sbyte SByteEditField(this IQuickGui gui, sbyte value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), sbyte.TryParse, CharFilters.SignedInteger, modifiers);
+            return value;
+        }
+        
+        public static void Int16EditField(this IQuickGui gui, ref short value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), short.TryParse, CharFilters.SignedInteger, modifiers);
+        }
+        
+        public static short Int16EditField(this IQuickGui gui, short value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), short.TryParse, CharFilters.SignedInteger, modifiers);
+            return value;
+        }
+        
+        public static void UInt16EditField(this IQuickGui gui, ref ushort value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), ushort.TryParse, CharFilters.UnsignedInteger, modifiers);
+        }
+        
+        public static ushort UInt16EditField(this IQuickGui gui, ushort value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), ushort.TryParse, CharFilters.UnsignedInteger, modifiers);
+            return value;
+        }
+        
+        public static void Int32EditField(this IQuickGui gui, ref int value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), int.TryParse, CharFilters.SignedInteger, modifiers);
+        }
+        
+        public static int Int32EditField(this IQuickGui gui, int value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), int.TryParse, CharFilters.SignedInteger, modifiers);
+            return value;
+        }
+        
+        public static void UInt32EditField(this IQuickGui gui, ref uint value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), uint.TryParse, CharFilters.UnsignedInteger, modifiers);
+        }
+        
+        public static uint UInt32EditField(this IQuickGui gui, uint value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), uint.TryParse, CharFilters.UnsignedInteger, modifiers);
+            return value;
+        }
+        
+        public static void Int64EditField(this IQuickGui gui, ref long value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), long.TryParse, CharFilters.SignedInteger, modifiers);
+        }
+        
+        public static long Int64EditField(this IQuickGui gui, long value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), long.TryParse, CharFilters.SignedInteger, modifiers);
+            return value;
+        }
+        
+        public static void UInt64EditField(this IQuickGui gui, ref ulong value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), ulong.TryParse, CharFilters.UnsignedInteger, modifiers);
+        }
+        
+        public static ulong UInt64EditField(this IQuickGui gui, ulong value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), ulong.TryParse, CharFilters.UnsignedInteger, modifiers);
+            return value;
+        }
+
+        public static void SingleEditField(this IQuickGui gui, ref float value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString("R"), float.TryParse, CharFilters.SignedDecimal, modifiers);
+        }
+
+        public static float SingleEditField(this IQuickGui gui, float value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString("R"), float.TryParse, CharFilters.SignedDecimal, modifiers);
+            return value;
+        }
+
+        public static void DoubleEditField(this IQuickGui gui, ref double value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString("R"), double.TryParse, CharFilters.SignedDecimal, modifiers);
+        }
+
+        public static double DoubleEditField(this IQuickGui gui, double value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString("R"), double.TryParse, CharFilters.SignedDecimal, modifiers);
+            return value;
+        }
+
+        public static void DecimalEditField(this IQuickGui gui, ref decimal value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), decimal.TryParse, CharFilters.SignedDecimal, modifiers);
+        }
+
+        public static decimal DecimalEditField(this IQuickGui gui, decimal value, params IQuickWidgetModifier<TextEditField>[] modifiers)
+        {
+            NumberEditField(gui, ref value, v => v.ToString(), decimal.TryParse, CharFilters.SignedDecimal, modifiers);
+            return value;
+        }
+
+        private static void NumberEditField<TNum>(IQuickGui gui, ref TNum value, Func<TNum, string> formatFunc, TryParseFunc<TNum> tryParse, CharFilter charFilter, IQuickWidgetModifier<TextEditField>[] modifiers) where TNum : IEquatable<TNum>
+        {
+            switch(gui.Phase)
+            {
+                case QuickGuiPhase.Declaration:
+                {
+                    var editWidget = gui.DeclareWidget(NumberEditFieldType.Instance, modifiers);
+                    editWidget.TextEditController.CharFilter = charFilter;
+                    if(!editWidget.FocusController.IsFocused)
+                        editWidget.Text = formatFunc(value);
+                    break;
+                }
+                
+                case QuickGuiPhase.Output:
+                {
+                    if(gui.TryRetrieveWidget(NumberEditFieldType.Instance, out var editWidget, modifiers))
+                    {
+                        if(editWidget.FocusController.IsFocused)
+                        {
+                            if(App.Keyboard.HotkeyPressed(Key.ViEnter, true))
+                                editWidget.FocusController.RelinquishFocus();
+                        }
+                        
+                        if(!editWidget.FocusController.IsFocused)
+                        {
+                            if(tryParse(editWidget.Text, out var newValue) && !newValue.Equals(value))
+                            {
+                                value = newValue;
+                                gui.InvalidateFutureRetrievals();
+                            }
+                        }
+                    }
+                    break;
+                }
+                
+                default:
+                    throw new NotSupportedException($"Unknown QuickGuiPhase '{gui.Phase}'.");
+            }
+        }
+    }
+}

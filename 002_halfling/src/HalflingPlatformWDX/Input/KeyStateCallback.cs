@@ -1,0 +1,4 @@
+namespace Halfling.Input
+{
+	internal delegate bool KeyStateCallback(Key key);
+}

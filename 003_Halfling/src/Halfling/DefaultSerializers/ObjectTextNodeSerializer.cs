@@ -1,0 +1,31 @@
+using System;
+using Halfling.Serialization;
+using Halfling.Serialization.ObjectText;
+using Halfling.ObjectText;
+
+namespace Halfling.Serialization.DefaultSerializers
+{
+    [DefaultSerializer]
+    public class ObjectTextNodeSerializer : IObjectTextSerializer, IObjectTextDeserializer
+    {
+        public bool CanWrite(Type type)
+        {
+            return typeof(INode).IsAssignableFrom(type);
+        }
+
+        public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
+        {
+            node.Parent.LocalChildren.Replace(node, ((INode)obj).GetDefiningText());
+        }
+
+        public bool CanRead(Type type)
+        {
+            return typeof(INode).IsAssignableFrom(type);
+        }
+
+        public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker)
+        {
+            return node;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace Halfling.Random {
+    public class SystemRand : BaseRand {
+        public SystemRand(System.Random random) {
+            if(random == null) throw new ArgumentNullException("random");
+
+            this._random = random;
+        }
+
+        public override Int32 Int32() {
+            lock(this._random) {
+                return this._random.Next();
+            }
+        }
+
+        public override Int64 Int64() {
+            return unchecked(((Int64)this.Int32() << 32) | (Int64)this.Int32());
+        }
+        
+        private readonly System.Random _random;
+    }
+}

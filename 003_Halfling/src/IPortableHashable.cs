@@ -1,0 +1,7 @@
+namespace Halfling.PortableHashing
+{
+	public interface IPortableHashable
+	{
+		int GetPortableHash(PortableHasher hasher);
+	}
+}

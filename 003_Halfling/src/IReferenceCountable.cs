@@ -1,0 +1,8 @@
+namespace Halfling
+{
+	public interface IReferenceCounted
+	{
+		void Retain();
+		void Release();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Halfling.ObjectText
+{
+	public interface IListedNode : INode
+	{
+		List Parent { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Halfling.ObjectText
+{
+	interface INodeEx : INode
+	{
+		void SetParent(Parent parent);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Halfling.Serialization
+{
+	public interface IAfterReflectiveDeserialize
+	{
+		void AfterReflectiveDeserialize();
+	}
+}

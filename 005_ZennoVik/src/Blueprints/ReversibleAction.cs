@@ -1,0 +1,4 @@
+namespace Zennovik.Ships.Blueprints
+{
+    public delegate ReversibleAction ReversibleAction();
+}

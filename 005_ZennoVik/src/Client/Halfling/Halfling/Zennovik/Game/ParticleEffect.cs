@@ -1,0 +1,84 @@
+using Halfling;
+using Halfling.Geometry;
+using Halfling.Particles.Dim2;
+using Halfling.Scene.Dim2;
+using System;
+
+namespace Zennovik.Game
+{
+    class ParticleEffect : Node
+    {
+        public ParticleSpawner Spawner { get; private set; }
+
+        public ParticleUpdater Updater { get; private set; }
+
+        public ParticleRenderer Renderer { get; private set; }
+
+        public bool AutoRemove { get; set; }
+
+        public ParticleEffect(ParticleEffectRules rules, bool autoRemove)
+            : this(rules.Effect.Spawner, rules.Effect.Updater, rules.Effect.Renderer, rules.Bucket, autoRemove)
+        {
+
+        }
+
+        public ParticleEffect(IParticleSpawner spawner, IParticleUpdater updater, IParticleRenderer renderer, ParticleBucket bucket, bool autoRemove)
+            : base("Particle Effect")
+        {
+            if (updater != null)
+            {
+                Updater = new ParticleUpdater(updater) { UpdateBucket = 20 };
+                Updater.AfterUpdate += OnAfterUpdateParticles;
+                Components.Add(Updater);
+            }
+
+            if (spawner != null)
+            {
+                Spawner = new ParticleSpawner(spawner, App.Rand, Updater) { UpdateBucket = 21 };
+                Components.Add(Spawner);
+            }
+            if (renderer != null)
+            {
+                Renderer = new ParticleRenderer(renderer, Updater) { UpdateBucket = 22, RenderBucket = RenderBuckets.Get(bucket) };
+                Components.Add(Renderer);
+            }
+            AutoRemove = autoRemove;
+        }
+
+        public static ParticleEffect SpawnOneShot(Vector2D loc, Direction rot, 
+            ParticleEffectRules rules, GameRoot gameRoot)
+        {
+            if (gameRoot == null)
+            {
+                throw new ArgumentNullException("gameRoot");
+            }
+            if (rules == null)
+            {
+                return null;
+            }
+
+            ParticleEffect part = new ParticleEffect(rules, true)
+            {
+                Location  = loc,
+                Rotation = rot,
+                AutoRemove = true
+            };
+            part.Spawner.ComponentActive = false;
+            part.Parent = gameRoot;
+
+            part.Spawner.SpawnOneShot();
+            return part;
+        }
+
+        void OnAfterUpdateParticles(object sender, UpdateEventArgs e)
+        {
+            if (AutoRemove && Updater.Particles.Count == 0)
+            {
+                lock (Root)
+                {
+                    Parent = null;
+                }
+            }
+        }
+    }
+}

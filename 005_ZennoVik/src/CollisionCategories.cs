@@ -1,0 +1,14 @@
+using FarseerPhysics.Dynamics;
+
+namespace Zennovik
+{
+    /// <summary>
+    /// Categories used by the Farseer physics library.
+    /// </summary>
+    static class CollisionCategories
+    {
+        public const Category Ships = (Category)(1 << 0);
+        public const Category Bullets = (Category)(1 << 1);
+        public const Category Debris = (Category)(1 << 2);
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using Zennovik.Ships.Parts;
+
+namespace Zennovik.Ships.Commands {
+	abstract class MicroCommandContext {
+		private MicroCommandContext () { }
+
+		public class PartContext : MicroCommandContext {
+			public readonly Part Target;
+			public PartContext ( Part target ) {
+				if ( target == null )
+					throw new ArgumentNullException( "target" );
+
+				Target = target;
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace Zennovik
+{
+    /// <summary>
+    /// Arbitrary file extensions for Zennovik.
+    /// </summary>
+    static class FileExtensions
+    {
+        public const string ShipSaveFile = ".ship.png";
+        public const string GameSaveFile = ".savedgame";
+        public const string ShipGeneratorFile = ".generator.txt";
+    }
+}

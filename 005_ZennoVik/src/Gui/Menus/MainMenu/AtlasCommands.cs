@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using Halfling;
+using System.Drawing;
+using Halfling.Asset;
+using Halfling.Developer;
+using Halfling.Gui;
+using Halfling.Geometry;
+using Halfling.Graphics;
+using Halfling.Graphics.Atlasing;
+using Halfling.ObjectText;
+using Halfling.Tools;
+using Halfling.Collections;
+using Halfling.Random;
+using Halfling.Application;
+
+using Zennovik.Ships.Crew;
+using Zennovik.Equipment;
+using Zennovik.Ships.Parts;
+using Zennovik.Ships;
+using Zennovik.Logistics.Inventory;
+using Zennovik.Diplomacy;
+using Zennovik.Ships.AI;
+using Zennovik.Diplomacy.AI;
+using Zennovik.Game.Campaign;
+using Zennovik.Game;
+
+namespace Zennovik.Ships.Rendering
+{
+    class AtlasCommands
+    {
+        static readonly IntVector2D MAX_ATLAS_SIZE = new IntVector2D(2048, 2048);
+        const float SOURCE_DEFLATE_PIXELS = 0.01f;
+
+        public void RegisterShellCommands(InteractiveShell shell)
+        {
+            if (shell == null) throw new ArgumentNullException("shell");
+            shell.SetVariable("build_parts_atlases", new Action(BuildPartsAtlases));
+            shell.SetVariable("build_parts_atlas", new Action<string>(BuildPartsAtlas));
+            shell.SetVariable("build_crew_atlas", new Action(BuildCrewAtlas));
+            shell.SetVariable("build_blueprints_atlas", new Action(BuildBlueprintsAtlas));
+            shell.SetVariable("build_asteroid_atlases", new Action(BuildAsteroidAtlases));
+            shell.SetVariable("build_asteroid_atlas", new Action<string>(BuildAsteroidAtlas));
+            shell.SetVariable("create_damage_textures", new Action<string, int, float>(CreateDamageTextures));
+        }
+
+        static void BuildPartsAtlases()
+        {
+            BuildPartsAtlases(ShipRules.Player);
+        }
+
+        static void BuildPartsAtlas(string layerName)
+        {
+            BuildPartsAtlas(ShipRules.Player, layerName);
+        }
+
+        static void BuildCrewAtlas()
+        {
+            BuildCrewAtlas(ShipRules.Player.Crew);
+        }
+
+        static void BuildBlueprintsAtlas()
+        {
+            BuildBlueprintsAtlas(ZennovikApp.Rules.PlayerShips);
+        }
+
+        static void BuildAsteroidAtlases()
+        {
+            BuildPartsAtlases(ShipRules.Asteroids);
+        }
+
+        static void BuildAsteroidAtlas(string layerName)
+        {
+            BuildPartsAtlas(ShipRules.Asteroids, layerName);
+        }
+
+
+        static void BuildPartsAtlases(ShipRules shipRules)
+        {
+            foreach (string layerName in shipRules.RenderLayers.Keys)
+            {
+                BuildPartsAtlas(shipRules, layerName);
+            }
+        }
+
+        static void BuildPartsAtlas(ShipRules shipRules, string layerName)
+        {
+            BuildAtlas(shipRules.GetAtlasSprites(layerName), shipRules.RenderLayers[layerName].Material);
+        }
+
+        static void BuildCrewAtlas(CrewRules crewRules)
+        {
+            BuildAtlas(crewRules.GetAtlasSprites(), crewRules.CrewAtlasMaterial);
+        }
+
+        static void BuildBlueprintsAtlas(ShipRules shipRules)
+        {
+            BuildAtlas(shipRules.GetBlueprintsAtlasSprites(), shipRules.Blueprints.Material);
+        }
+
+        static void BuildAtlas(IEnumerable<AtlasSprite> inputAtlasSprites, IMaterial outputMaterial)
+        {
+            MultiDictionary<Bitmap, AtlasSprite> spriteDictionary = new MultiDictionary<Bitmap, AtlasSprite>();
+            MultiDictionary<Bitmap, AtlasSprite> modulationDictionary = new MultiDictionary<Bitmap, AtlasSprite>();
+
+            List<Bitmap> inputBitmaps = new List<Bitmap>();
+            Dictionary<string, Bitmap> bitmapDictionary = new Dictionary<string, Bitmap>();
+
+            foreach (AtlasSprite entry in inputAtlasSprites)
+            {
+                string paths = entry.GetCombinedPaths();
+
+                Bitmap bitmap;
+                if (!bitmapDictionary.TryGetValue(paths, out bitmap))
+                {
+                    bitmapDictionary.Add(paths, bitmap = entry.CreateAnimationBitmap());
+                    inputBitmaps.Add(bitmap);
+                }
+
+                spriteDictionary.Add(bitmap, entry);
+
+                if (entry.OriginalModulationFile != null)
+                {
+                    string modPath = new AbsolutePath(entry.OriginalModulationFile);
+
+                    Bitmap modBitmap;
+                    if (!bitmapDictionary.TryGetValue(modPath, out modBitmap))
+                    {
+                        bitmapDictionary.Add(modPath, modBitmap = entry.CreateModulationBitmap());
+                        inputBitmaps.Add(modBitmap);
+                    }
+
+                    modulationDictionary.Add(modBitmap, entry);
+                }
+            }
+
+            List<KeyValuePair<Bitmap, IntRect>> bitmapPlacements = new List<KeyValuePair<Bitmap, IntRect>>();
+            Bitmap totalBitmap = AtlasGenerator.CreateAtlasBitmap(
+                                     inputBitmaps,
+                                     MAX_ATLAS_SIZE,
+                                     true,
+                                     0,
+                                     bitmapPlacements);
+            if (totalBitmap == null)
+                throw new Exception("Could not build atlas -- maximum size too small.");
+
+            totalBitmap.Save(outputMaterial.Texture.FilePath);
+
+            // worked so save out final bitmap and images
+            Texture oldTexture = outputMaterial.Texture;
+            Texture newTexture = App.Renderer.CreateTexture(
+                                     totalBitmap,
+                                     oldTexture.ColorKey,
+                                     oldTexture.SampleMode,
+                                     oldTexture.MipLevels);
+            ((Material)outputMaterial).Texture = newTexture;
+
+            // save dictionary entry rectangles as UV rect references
+            foreach (KeyValuePair<Bitmap, IntRect> placement in bitmapPlacements)
+            {
+                Bitmap bitmap = placement.Key;
+
+                foreach (AtlasSprite entry in spriteDictionary[bitmap])
+                {
+                    Rect uvRect = placement.Value;
+                    uvRect.Width = uvRect.Width / entry.FrameCount;
+                    entry.HorizontalUVOffsetPerFrame = newTexture.GetUVRect(uvRect).Width;
+
+                    uvRect = uvRect.Inflate(-SOURCE_DEFLATE_PIXELS, -SOURCE_DEFLATE_PIXELS);
+                    Rect uvFinalRect = newTexture.GetUVRect(uvRect);
+                    entry.UVRect = uvFinalRect;
+
+					entry.Saver.Save(entry, entry.GetType(), null);
+                }
+
+                foreach (AtlasSprite entry in modulationDictionary[bitmap])
+                {
+                    Rect uvRect = placement.Value;
+                    uvRect = uvRect.Inflate(-SOURCE_DEFLATE_PIXELS, -SOURCE_DEFLATE_PIXELS);
+                    Rect uvFinalRect = newTexture.GetUVRect(uvRect);
+                    entry.ModulationUVRect = uvFinalRect;
+
+					entry.Saver.Save(entry, entry.GetType(), null);
+                }
+            }
+
+            DeveloperTools devTools = ZennovikApp.Instance.DeveloperTools as DeveloperTools;
+            if (devTools != null)
+                devTools.ViewTexture(newTexture);
+        }
+
+
+        static void CreateDamageTextures(string baseImagePath, int totalDamageLevels, float maxDamageCoverage)
+        {
+            Path imagePath = new Path(baseImagePath);
+            if (!imagePath.IsRooted)
+            {
+                imagePath = (Path)"Data" / (string)imagePath;
+            }
+            Bitmap originalImage = new Bitmap(imagePath);
+            Texture[] textures = new Texture[totalDamageLevels];
+
+            textures[0] = App.Renderer.CreateTexture(originalImage, new IntColor(), TextureSampleMode.Linear, 0);
+
+            for (int i = 1; i < totalDamageLevels; i++)
+            {
+                Bitmap modImage = new Bitmap(originalImage);
+                IRand rand = new Rand(0);
+
+                float factor = (float)i / (float)totalDamageLevels;
+                float damageCoverage = factor * maxDamageCoverage;
+
+                for (int r = 0; r < modImage.Height; r++)
+                {
+                    for (int c = 0; c < modImage.Width; c++)
+                    {
+                        double value = rand.Double();
+                        if (value < damageCoverage)
+                        {
+                            byte colorValue = rand.UInt8();
+                            Color pixel = modImage.GetPixel(c, r);
+                            pixel = Color.FromArgb(255, colorValue, colorValue, colorValue);
+                            modImage.SetPixel(c, r, pixel);
+                        }
+                        else
+                        {
+                            rand.UInt8();
+                        }
+                    }
+                }
+
+                string text = imagePath.Directory
+                              / (imagePath.FilenameWithoutExtension + "_" + (int)(factor * 100) + imagePath.Extension);
+                modImage.Save(text);
+
+                textures[i] = App.Renderer.CreateTexture(modImage, new IntColor(), TextureSampleMode.Linear, 0);
+            }
+
+            DeveloperTools devTools = ZennovikApp.Instance.DeveloperTools as DeveloperTools;
+            if (devTools != null)
+                devTools.Edit(textures);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zennovik.Menus
+{
+    /// <summary>
+    /// Dialog mode for Loading and/or Saving games.
+    /// </summary>
+    enum LoadSaveGameDialogMode
+    {
+        Load = 0,
+        Save = 1,
+    }
+}

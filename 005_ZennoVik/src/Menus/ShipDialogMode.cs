@@ -1,0 +1,8 @@
+namespace Zennovik.Menus
+{
+    enum ShipDialogMode
+    {
+        Load,
+        Save
+    }
+}

@@ -1,0 +1,9 @@
+using Halfling.Serialization;
+
+namespace ZennoVik.Ships.Parts.Colliders
+{
+	abstract class BaseColliderRules : ChainablePartComponentRules
+	{
+		[Serial] public float Density;
+	}
+}

@@ -1,0 +1,41 @@
+using Halfling;
+using Halfling.Application;
+using Halfling.Audio;
+using Halfling.Geometry;
+using Halfling.Gui;
+ 
+using Halfling.Gui.Tweens;
+using Halfling.IO;
+using Halfling.Json;
+ 
+using Halfling.Scripting;
+using Halfling.Serialization;
+ 
+using ZennoVik.Audio;
+using ZennoVik.Game;
+using ZennoVik.Graphics;
+using ZennoVik.Multiplayer;
+using ZennoVik.Multiplayer.Client;
+using ZennoVik.Multiplayer.GameSetup;
+
+namespace ZennoVik.Menus
+{
+    [ReflectiveSerializable(Explicit = true)]
+    internal class MenuRules
+    {
+        [Serial]
+        public string                   MainMenuBackgroundID;
+
+        [Serial]
+        public string                   CreditsBackgroundID;
+
+        [Serial]
+        public AbsolutePath             LogoShip;
+
+        [Serial]
+        public Vector2D                 LogoShipOffset;
+
+        [Serial]
+        public Sound                    VolumeAdjustSound;
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using Halfling.Geometry;
+
+namespace Zennovik.Ships.Commands {
+	internal abstract class CommandContext {
+		private CommandContext() {}
+
+		public class ShipContext:CommandContext {
+			public readonly Ship Target;
+
+			public ShipContext(Ship target) {
+				if(target==null)
+					throw new ArgumentNullException("target");
+				Target=target;
+			}
+		}
+
+		public class PointContext:CommandContext {
+			public readonly Vector2D Location;
+
+			public PointContext(Vector2D location) {
+				Location=location;
+			}
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Zennovik.Ships.Commands
+{
+    enum CommandType
+    {
+        None,
+        Move,
+        Attack
+    }
+}

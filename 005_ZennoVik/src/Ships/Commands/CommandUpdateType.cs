@@ -1,0 +1,8 @@
+namespace Zennovik.Ships.Commands
+{
+    enum CommandUpdateType
+    {
+        Replace,
+        Remove
+    }
+}

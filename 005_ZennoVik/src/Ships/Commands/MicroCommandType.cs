@@ -1,0 +1,8 @@
+namespace Zennovik.Ships.Commands
+{
+    enum MicroCommandType
+    {
+        None,
+        PartTarget
+    }
+}

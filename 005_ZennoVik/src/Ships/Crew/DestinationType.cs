@@ -1,0 +1,8 @@
+namespace Zennovik.Ships.Crew
+{
+    enum DestinationType
+    {
+        Point,
+        Rect
+    }
+}

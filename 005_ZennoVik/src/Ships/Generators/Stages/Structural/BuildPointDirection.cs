@@ -1,0 +1,11 @@
+namespace Zennovik.Ships.Generators.Stages.Structural
+{
+    enum BuildPointDirection
+    {
+        Center,
+        Left,
+        Right,
+        Up,
+        Down
+    }
+}

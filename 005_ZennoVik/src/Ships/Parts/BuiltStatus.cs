@@ -1,0 +1,9 @@
+namespace Zennovik.Ships.Parts
+{
+    enum BuiltStatus
+    {
+        NotBuilt,
+        Building,
+        Built
+    }
+}

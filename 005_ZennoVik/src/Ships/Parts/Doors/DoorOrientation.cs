@@ -1,0 +1,8 @@
+namespace Zennovik.Ships.Parts.Doors
+{
+    enum DoorOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,19 @@
+namespace Zennovik.Ships.Parts
+{
+    enum PartComponentType
+    {
+        Thruster,
+        Sprite,
+        Graphics,
+        BlendSprite,
+        AmmoSprites,
+        ParticleEffect,
+        Turret,
+        AmmoStorage,
+        AmmoConsumer,
+        AmmoConverter,
+        CircleCollider,
+        PartCrew,
+        CrewLocation
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zennovik.Ships
+{
+    public delegate ReversibleAction ReversibleAction();
+}

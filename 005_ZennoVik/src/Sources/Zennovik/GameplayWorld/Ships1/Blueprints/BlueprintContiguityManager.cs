@@ -1,0 +1,25 @@
+using Zennovik.Ships.Blueprints;
+
+namespace Zennovik.Ships.Parts
+{
+    internal class BlueprintContiguityManager : CommonBaseContiguityManager<BlueprintPart, ContiguousPartsSet<BlueprintPart>>
+    {
+        #region Implementation
+
+        public BlueprintContiguityManager(Ship ship) : base(ship.BlueprintParts)
+        {
+            UpdateBucket = (int)UpdateBuckets.BeforeBodyUpdate;
+        }
+
+        #region Contiguous Part Sets
+
+        protected override ContiguousPartsSet<BlueprintPart> CreateSet(int contiguityNum, BlueprintPart firstPart)
+        {
+            return new ContiguousPartsSet<BlueprintPart>(contiguityNum, firstPart);
+        }
+
+        #endregion
+
+        #endregion
+    }
+}

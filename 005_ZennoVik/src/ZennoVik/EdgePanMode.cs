@@ -1,0 +1,9 @@
+namespace ZennoVik
+{
+	enum EdgePanMode
+	{
+		None,
+		Analog,
+		EightWay,
+	}
+}

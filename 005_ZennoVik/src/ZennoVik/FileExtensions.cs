@@ -1,0 +1,9 @@
+namespace ZennoVik
+{
+	static class FileExtensions
+	{
+		public const string ShipSaveFile = ".ship.png";
+		public const string GameSaveFile = ".savedgame";
+		public const string ShipGeneratorFile = ".generator.txt";
+	}
+}

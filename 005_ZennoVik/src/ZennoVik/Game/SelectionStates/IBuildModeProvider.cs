@@ -1,0 +1,7 @@
+namespace ZennoVik.Game.SelectionStates
+{
+	interface IBuildModeProvider
+	{
+		bool IsEditingBlueprints { get; }
+	}
+}

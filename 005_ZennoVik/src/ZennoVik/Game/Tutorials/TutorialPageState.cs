@@ -1,0 +1,10 @@
+namespace ZennoVik.Game.Tutorials
+{
+	enum TutorialPageState
+	{
+		NotShown,
+		NotSeen,
+		Seen,
+		Hidden,
+	}
+}

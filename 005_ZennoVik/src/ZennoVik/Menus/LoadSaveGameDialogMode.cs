@@ -1,0 +1,8 @@
+namespace ZennoVik.Menus
+{
+	enum LoadSaveGameDialogMode
+	{
+		Load,
+		Save
+	}
+}

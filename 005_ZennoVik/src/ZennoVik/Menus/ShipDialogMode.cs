@@ -1,0 +1,9 @@
+namespace ZennoVik.Menus
+{
+	enum ShipDialogMode
+	{
+		Load,
+		Save,
+		Buy
+	}
+}

@@ -1,0 +1,8 @@
+namespace ZennoVik.Ships.Crew
+{
+	enum DestinationType
+	{
+		Point,
+		Rect,
+	}
+}

@@ -1,0 +1,8 @@
+namespace ZennoVik.Ships.Parts.Doors
+{
+	enum DoorOrientation
+	{
+		Horizontal,
+		Vertical
+	}
+}

@@ -1,0 +1,8 @@
+namespace ZennoVik.Ships.Parts
+{
+	enum HealthType
+	{
+		Operational,
+		Structural
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZennoVik.Ships.Parts
+{
+	interface IPartComponentToggle
+	{
+		event System.EventHandler<EventArgs> ToggleChanged;
+
+		bool IsToggleOn { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ZennoVik.Ships.Parts
+{
+	interface IPartComponentTrigger
+	{
+		event System.EventHandler<EventArgs> Triggered;
+	}
+}

@@ -1,0 +1,9 @@
+namespace ZennoVik.Ships.Parts
+{
+	public enum PartRectType
+	{
+		Normal,
+		Physical,
+		Selection
+	}
+}

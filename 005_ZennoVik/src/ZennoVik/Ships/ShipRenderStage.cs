@@ -1,0 +1,8 @@
+namespace ZennoVik.Ships
+{
+	enum ShipRenderStage
+	{
+		Lower,
+		Upper,
+	}
+}

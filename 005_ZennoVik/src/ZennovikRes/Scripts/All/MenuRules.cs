@@ -1,0 +1,17 @@
+using Halfling.Graphics;
+using Halfling.PortableHashing;
+using Halfling.Serialization;
+
+namespace Zennovik.Menus
+{
+    [ReflectiveSerializable (Explicit =true)]
+    [ReflectivePortableHashable]
+    class MenuRules
+    {
+        [ObjectSaver]
+        public IObjectSaver Saver;
+
+        [Serial]
+        public ISprite Background;        
+    }
+}
