@@ -5,13 +5,13 @@ using Halfling;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Input;
-using Zennovik.Networking;
-using Zennovik.Ships;
-using Zennovik.Ships.Blueprints;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Blueprints;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Game.SelectionStates
+namespace ZennoVik.Game.SelectionStates
 {
     /// <summary>
     /// State of clicking on the game area to build a ship.

@@ -1,6 +1,6 @@
 using FarseerPhysics.Dynamics;
 
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// Categories used by the Farseer physics library.

@@ -1,4 +1,4 @@
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// Arbitrary file extensions for Zennovik.

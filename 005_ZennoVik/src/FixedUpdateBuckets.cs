@@ -1,4 +1,4 @@
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// Arbitrary buckets used for dim-2 object update order.

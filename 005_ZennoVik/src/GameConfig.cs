@@ -1,4 +1,4 @@
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// Constant configuration values.

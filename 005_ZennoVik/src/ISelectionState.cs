@@ -1,6 +1,6 @@
 using Halfling.Scene.Dim2;
 
-namespace Zennovik.Game.Gui
+namespace ZennoVik.Game.Gui
 {
     /// <summary>
     /// Interface used for when the player is interacting with the game area.

@@ -1,6 +1,6 @@
 using Halfling.Geometry;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     /// <summary>
     /// An object that can be targeted by projectiles.

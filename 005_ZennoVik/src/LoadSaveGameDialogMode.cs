@@ -1,4 +1,4 @@
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     /// <summary>
     /// Dialog mode for Loading and/or Saving games.

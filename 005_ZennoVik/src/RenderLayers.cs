@@ -1,4 +1,4 @@
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// Layers used for rendering different types of dim-2 objects.

@@ -1,4 +1,4 @@
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// Version strings for Zennovik.

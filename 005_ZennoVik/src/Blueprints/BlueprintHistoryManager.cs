@@ -7,7 +7,7 @@ using Halfling.Serialization.Binary;
 
 #endregion
 
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
     internal class BlueprintHistoryManager : ShipComponent
     {

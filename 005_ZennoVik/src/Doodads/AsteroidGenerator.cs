@@ -3,15 +3,15 @@ using Halfling.Application;
 using Halfling.Geometry;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
-using Zennovik.Ships;
-using Zennovik.Ships.Blueprints;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Blueprints;
+using ZennoVik.Ships.Parts;
 using System.Collections.Generic;
 using System.Linq;
-using Zennovik.Networking;
-using Zennovik.Game;
+using ZennoVik.Networking;
+using ZennoVik.Game;
 
-namespace Zennovik.Doodads
+namespace ZennoVik.Doodads
 {
     [ReflectiveSerializable(Explicit = true)]
     [ReflectivePortableHashable]

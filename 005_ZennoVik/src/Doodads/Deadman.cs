@@ -7,10 +7,10 @@ using Halfling.PortableHashing;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Timing;
-using Zennovik.Ships.Crew;
+using ZennoVik.Ships.Crew;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
-namespace Zennovik.Doodads
+namespace ZennoVik.Doodads
 {
 	/// <summary>
 	/// Represents a crewman who has died and broken off into a deadman.

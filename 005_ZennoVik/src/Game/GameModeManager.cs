@@ -6,7 +6,7 @@ using Halfling.Serialization;
 using Halfling.Serialization.Binary;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
 	/// <summary>
 	/// Manages game-mode-specific state, e.g., adding the player's starting ship for

@@ -2,9 +2,9 @@ using System;
 using Halfling.Serialization;
 using Halfling.Serialization.Binary;
 using Halfling.Serialization.Generic;
-using Zennovik.Game.Campaign;
+using ZennoVik.Game.Campaign;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
 	/// <summary>
 	/// Provides serialization for GameModeManagers.

@@ -7,10 +7,10 @@ using Halfling.Network.Rpc;
 using Halfling.Serialization;
 using Halfling.Serialization.Binary;
 using Halfling.Serialization.Generic;
-using Zennovik.Multiplayer;
-using Zennovik.Networking;
+using ZennoVik.Multiplayer;
+using ZennoVik.Networking;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
 	/// <summary>
 	/// Aids in the deserialization of GameStates.

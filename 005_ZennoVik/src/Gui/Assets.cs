@@ -32,20 +32,20 @@ using Microsoft.Xna.Framework;
 
 using Point = Halfling.Geometry.IntVector2D;
 
-using Zennovik;
-using Zennovik.Menus;
-using Zennovik.Ships.Crew;
-using Zennovik.Ships;
-using Zennovik.Equipment;
-using Zennovik.Logistics.Inventory;
-using Zennovik.Ships.Parts;
-using Zennovik.Diplomacy;
-using Zennovik.Ships.AI;
-using Zennovik.Diplomacy.AI;
-using Zennovik.Game;
-using Zennovik.Game.Campaign;
+using ZennoVik;
+using ZennoVik.Menus;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships;
+using ZennoVik.Equipment;
+using ZennoVik.Logistics.Inventory;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Diplomacy;
+using ZennoVik.Ships.AI;
+using ZennoVik.Diplomacy.AI;
+using ZennoVik.Game;
+using ZennoVik.Game.Campaign;
 
-namespace Zennovik
+namespace ZennoVik
 {
     class Assets : GuiMaster
     {

@@ -1,4 +1,4 @@
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     enum ShipDialogMode
     {

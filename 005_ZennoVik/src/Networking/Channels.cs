@@ -1,4 +1,4 @@
-namespace Zennovik.Networking
+namespace ZennoVik.Networking
 {
     static class Channels
     {

@@ -3,15 +3,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zennovik.Ships.Crew;
-using Zennovik.Ships.Crew.Jobs;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships.Crew.Jobs;
+using ZennoVik.Ships.Parts.Doors;
 using Halfling.Network;
 using Halfling.Network.Rpc;
 
 #endregion
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     /// <summary>
     /// Tracks the structural contiguity of a ship's parts and splits disconnected sections off into new ships.

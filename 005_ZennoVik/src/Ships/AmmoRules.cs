@@ -1,9 +1,9 @@
 using Halfling.Geometry;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
 	/// <summary>
 	/// Defines the rules for a type of ammo

@@ -6,7 +6,7 @@ using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
   /// <summary>
   /// Components that are attached to ship dims

@@ -3,10 +3,10 @@ using Halfling;
 using Halfling.Network;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Ships.Parts;
-using Zennovik.Game;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Game;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
     internal class ShipReferenceSerializer
         : IGenericSerializer, IGenericDeserializer

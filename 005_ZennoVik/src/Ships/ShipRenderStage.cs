@@ -1,4 +1,4 @@
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
     enum ShipRenderStage
     {

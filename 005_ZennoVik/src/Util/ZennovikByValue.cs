@@ -1,7 +1,7 @@
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 
-namespace Zennovik
+namespace ZennoVik
 {
 	/// <summary>
 	/// Allows by-value transfer of special objects. Also effectively makes the object

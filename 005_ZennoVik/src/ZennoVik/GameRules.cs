@@ -3,12 +3,12 @@ using Halfling.Geometry;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Timing;
-using Zennovik.Game.Overlays;
+using ZennoVik.Game.Overlays;
 using System.Drawing;
-using Zennovik.Game.Cameras;
+using ZennoVik.Game.Cameras;
 using Color = Halfling.Graphics.Color;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     [ReflectiveSerializable(Explicit = true)]
     [ReflectivePortableHashable]

@@ -1,6 +1,6 @@
 using Halfling.PortableHashing;
 
-namespace Zennovik
+namespace ZennoVik
 {
     static class NetworkConfig
     {

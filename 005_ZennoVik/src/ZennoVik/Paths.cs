@@ -1,6 +1,6 @@
 using Path = Halfling.Path;
 
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// Defines paths used by the game, relative to the working diretory of the program.

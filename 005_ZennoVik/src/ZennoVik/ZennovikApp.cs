@@ -7,17 +7,17 @@ using Halfling.Application.Bases;
 using Halfling.Developer;
 using Halfling.Serialization;
 using FarseerPhysics;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 using Halfling.Serialization.Generic;
 using Halfling.ObjectText;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Zennovik.Menus;
-using Zennovik.Ships;
+using ZennoVik.Menus;
+using ZennoVik.Ships;
 using System.IO;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik
+namespace ZennoVik
 {
     internal class ZennovikApp : GenericAppWithSettings
     {

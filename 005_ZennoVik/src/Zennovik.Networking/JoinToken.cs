@@ -1,7 +1,7 @@
 using System;
 using Halfling.Serialization;
-using Zennovik.Game;
-namespace Zennovik.Networking {
+using ZennoVik.Game;
+namespace ZennoVik.Networking {
 	[ReflectiveSerializable(Explicit = true)]
 	class JoinToken : IEquatable<JoinToken> {
 		[Serial]

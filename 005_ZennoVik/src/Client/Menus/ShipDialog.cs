@@ -22,11 +22,11 @@ using Halfling.Timing;
 using Halfling.Graphics;
 using Halfling.Graphics.Shading;
 using Halfling.Graphics.Text;
-using Zennovik.Cloud;
-using Zennovik.Game;
-using Zennovik.Ships;
+using ZennoVik.Cloud;
+using ZennoVik.Game;
+using ZennoVik.Ships;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
 	internal class ShipDialog : PopupDialog
 	{

@@ -3,10 +3,10 @@ using Halfling.Geometry;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Networking;
-using Zennovik.Ships;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
 
-namespace Zennovik.Game.Campaign
+namespace ZennoVik.Game.Campaign
 {
 	/// <summary>
 	/// Manages the state specific to campaign mode.

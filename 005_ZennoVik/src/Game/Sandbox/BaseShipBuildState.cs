@@ -5,12 +5,12 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
-using Zennovik.Game.Gui;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
+using ZennoVik.Game.Gui;
 
-namespace Zennovik.Game.Sandbox.SelectionStates
+namespace ZennoVik.Game.Sandbox.SelectionStates
 {
 	/// <summary>
 	/// A selection state that allows the player to add or remove parts from a ship.

@@ -21,13 +21,13 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics;
 
-using Zennovik;
-using Zennovik.Game;
-using Zennovik.Ships;
-using Zennovik.Bullets;
-using Zennovik.Scene;
+using ZennoVik;
+using ZennoVik.Game;
+using ZennoVik.Ships;
+using ZennoVik.Bullets;
+using ZennoVik.Scene;
 
-namespace Zennovik.Bullets
+namespace ZennoVik.Bullets
 {
     [ReflectiveSerializable(Explicit = true)]
     class BulletN : Node, IGenericSerializable

@@ -20,10 +20,10 @@ using FarseerPhysics;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Common;
-using Zennovik;
-using Zennovik.Game;
+using ZennoVik;
+using ZennoVik.Game;
 
-namespace Zennovik.Bullets
+namespace ZennoVik.Bullets
 {
     [ReflectiveSerializable(Explicit = true)]
     [ReflectivePortableHashable]

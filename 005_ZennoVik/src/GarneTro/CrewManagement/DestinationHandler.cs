@@ -4,10 +4,10 @@ using Halfling.App;
 using Halfling.Graphics;
 using Halfling.Geometry;
 using Halfling.Scene.Dim2;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Crew.Pathing;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Crew.Pathing;
 
-namespace Zennovik.Ships.Crew
+namespace ZennoVik.Ships.Crew
 {
 	internal class DestinationHandler
 	{

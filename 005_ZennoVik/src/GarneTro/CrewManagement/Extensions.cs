@@ -1,7 +1,7 @@
 using System;
 using Halfling.Geometry;
 
-namespace Zennovik.Ships.Crew
+namespace ZennoVik.Ships.Crew
 {
 	static class Extensions
 	{

@@ -5,7 +5,7 @@ using Halfling.Geometry;
 using Halfling.Network.Rpc;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Crew.Jobs
+namespace ZennoVik.Ships.Crew.Jobs
 {
 	abstract class Job
 	{

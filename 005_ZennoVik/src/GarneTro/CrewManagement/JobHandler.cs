@@ -1,8 +1,8 @@
 using System;
 using Halfling.Network.Rpc;
-using Zennovik.Ships.Crew.Jobs;
+using ZennoVik.Ships.Crew.Jobs;
 
-namespace Zennovik.Ships.Crew
+namespace ZennoVik.Ships.Crew
 {
 	internal class JobHandler
 	{

@@ -2,15 +2,15 @@
 
 using System;
 using Halfling;
-using Zennovik.Ships.Crew;
-using Zennovik.Ships.Crew.Jobs;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships.Crew.Jobs;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
 #endregion
 
-namespace Zennovik.Ships.Parts.Ammo
+namespace ZennoVik.Ships.Parts.Ammo
 {
     [ReflectiveSerializable(Explicit = true), ReflectivePortableHashable]
     internal class AmmoConsumerRules : AmmoStorageRules

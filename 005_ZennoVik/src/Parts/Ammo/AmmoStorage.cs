@@ -2,7 +2,7 @@
 
 using System;
 using Halfling;
-using Zennovik.Ships.Crew;
+using ZennoVik.Ships.Crew;
 using Halfling.Network.Rpc;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
@@ -11,7 +11,7 @@ using Halfling.Serialization.Generic;
 
 #endregion
 
-namespace Zennovik.Ships.Parts.Ammo
+namespace ZennoVik.Ships.Parts.Ammo
 {
     [ReflectiveSerializable(Explicit = true), ReflectivePortableHashable]
     internal class AmmoStorageRules : PartComponentRules

@@ -2,15 +2,15 @@ using System;
 using System.Linq;
 using Halfling.Geometry;
 using Halfling.Graphics;
-using Zennovik.Ships.Parts.Weapons;
+using ZennoVik.Ships.Parts.Weapons;
 using Halfling;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Zennovik.Game;
-using Zennovik.Game.Overlays;
+using ZennoVik.Game;
+using ZennoVik.Game.Overlays;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	internal class AttackCommand:Command {
 		
 		#region Nested types

@@ -1,7 +1,7 @@
 using System;
 using Halfling.Geometry;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	internal abstract class CommandContext {
 		private CommandContext() {}
 

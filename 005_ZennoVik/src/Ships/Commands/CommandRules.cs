@@ -4,9 +4,9 @@ using Halfling.Graphics;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Timing;
-using Zennovik.Game.Overlays;
+using ZennoVik.Game.Overlays;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	[ReflectiveSerializable(Explicit=true)]
 	[ReflectivePortableHashable]
 	internal class CommandRules {

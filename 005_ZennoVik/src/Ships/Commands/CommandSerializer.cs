@@ -2,7 +2,7 @@ using System;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	[DefaultSerializer]
 	internal class CommandSerializer:IGenericSerializer, IGenericDeserializer {
 		public bool CanWrite(Type type) {

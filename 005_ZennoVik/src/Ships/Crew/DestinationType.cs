@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Crew
+namespace ZennoVik.Ships.Crew
 {
     enum DestinationType
     {

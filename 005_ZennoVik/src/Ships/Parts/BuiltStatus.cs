@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     enum BuiltStatus
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     /// <summary>
     /// Interface for a part component's operational prerequisite. 

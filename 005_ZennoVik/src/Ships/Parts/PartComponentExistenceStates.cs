@@ -1,6 +1,6 @@
 using System;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     [Flags]
     enum PartComponentExistenceStates

@@ -6,14 +6,14 @@ using Halfling.Graphics;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Bullets;
-using Zennovik.Game;
-using Zennovik.Game.Campaign;
-using Zennovik.Game.Sandbox;
-using Zennovik.Ships;
-using Zennovik.Menus;
+using ZennoVik.Bullets;
+using ZennoVik.Game;
+using ZennoVik.Game.Campaign;
+using ZennoVik.Game.Sandbox;
+using ZennoVik.Ships;
+using ZennoVik.Menus;
 
-namespace Zennovik
+namespace ZennoVik
 {
 	[ReflectivePortableHashable]
 	[ReflectiveSerializable(Explicit = true)]

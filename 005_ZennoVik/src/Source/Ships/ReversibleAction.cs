@@ -1,4 +1,4 @@
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
     public delegate ReversibleAction ReversibleAction();
 }

@@ -19,16 +19,16 @@ using Halfling.Serialization.Generic;
 using Halfling.Serialization.ObjectText;
 using Halfling.Timing;
 using Halfling.Windows;
-using Zennovik.Game.Cameras;
-using Zennovik.Game.Gui;
-using Zennovik.Game.Sandbox;
-using Zennovik.Menus;
-using Zennovik.Networking;
-using Zennovik.Ships;
-using Zennovik.Ships.Commands;
-using Zennovik.Ships.Parts;
+using ZennoVik.Game.Cameras;
+using ZennoVik.Game.Gui;
+using ZennoVik.Game.Sandbox;
+using ZennoVik.Menus;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Commands;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     /// <summary>
     /// Manages the update, input, and draw logic of a single game room.

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Scene.Dim2;
-using Zennovik.Ships;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     /// <summary>
     /// A renderer that can draw ShipRenderers to the screen in a given Stage.

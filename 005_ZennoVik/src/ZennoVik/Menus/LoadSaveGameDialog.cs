@@ -7,9 +7,9 @@ using Halfling.Graphics;
 using Halfling.Graphics.Text;
 using Halfling.Gui;
 using Halfling.Input;
-using Zennovik.Game;
+using ZennoVik.Game;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     /// <summary>
     /// Dialog used to save or load a game.

@@ -6,7 +6,7 @@ using Halfling.Graphics;
 using Halfling.Gui;
 using Halfling.Graphics.Text;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     /// <summary>
     /// A popup menu used to display the status of something.

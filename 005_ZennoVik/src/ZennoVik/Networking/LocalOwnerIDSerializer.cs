@@ -2,7 +2,7 @@ using System;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Networking
+namespace ZennoVik.Networking
 {
     /// <summary>
     /// Generic serializer that converts all OwnerID types to the local owner ID.

@@ -2,13 +2,13 @@ using Halfling;
 using Halfling.Network;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
-using Zennovik.Game;
-using Zennovik.Menus;
+using ZennoVik.Game;
+using ZennoVik.Menus;
 using System;
 using System.IO;
 using System.Threading.Tasks;
 
-namespace Zennovik.Networking
+namespace ZennoVik.Networking
 {
     internal static class NetUtil
     {

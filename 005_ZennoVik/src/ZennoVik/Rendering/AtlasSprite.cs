@@ -8,7 +8,7 @@ using Timing = Halfling.Timing;
 using ObjectText = Halfling.ObjectText;
 using Path = Halfling.Path;
 
-namespace Zennovik.Ships.Rendering
+namespace ZennoVik.Ships.Rendering
 {
     [Serialization.ReflectiveSerializable( Explicit = true )]
     class AtlasSprite :

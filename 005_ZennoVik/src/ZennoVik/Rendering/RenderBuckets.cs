@@ -1,6 +1,6 @@
 using System;
 
-namespace Zennovik
+namespace ZennoVik
 {
     /// <summary>
     /// <para>Defines shortcuts for various rendering layer depth buckets where the most common things are rendered.</para>

@@ -1,10 +1,10 @@
 using System;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 using System.Collections.Generic;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
     /// <summary>
     /// Deserializes ships as part of a LoadGameSerializer.

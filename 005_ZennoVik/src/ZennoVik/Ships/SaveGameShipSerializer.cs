@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
     /// <summary>
     /// Serializes ships as part of a SaveGameSerializer.

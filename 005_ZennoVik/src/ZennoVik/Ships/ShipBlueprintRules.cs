@@ -1,9 +1,9 @@
 using Halfling.Graphics;
 using Halfling.Serialization;
 using Halfling.PortableHashing;
-using Zennovik.Ships.Blueprints;
+using ZennoVik.Ships.Blueprints;
 
-namespace Zennovik.Ships {
+namespace ZennoVik.Ships {
 	[ReflectiveSerializable(Explicit = true)]
 	[ReflectivePortableHashable]
 	class ShipBlueprintRules {

@@ -16,14 +16,14 @@ using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Tools.Tasking;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 using Halfling;
 using Halfling.Scene;
 using Halfling.Scene.Dim2.Gadgets;
 using Halfling.Threading.Synchronization;
 using Category = FarseerPhysics.Dynamics.Category;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
 	internal class ShipPhysics : ShipComponent
 	{

@@ -2,7 +2,7 @@ using Halfling.Graphics;
 using Halfling.Serialization;
 using Halfling.PortableHashing;
 
-namespace Zennovik.Ships {
+namespace ZennoVik.Ships {
 	[ReflectiveSerializable(Explicit = true)]
 	[ReflectivePortableHashable]
 	class ShipRenderLayerRules {

@@ -6,14 +6,14 @@ using Halfling.Geometry;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Timing;
-using Zennovik.Ships.Blueprints;
-using Zennovik.Ships.Crew;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
-using Zennovik.Ships.Rendering;
-using Zennovik.Ships.Commands;
+using ZennoVik.Ships.Blueprints;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
+using ZennoVik.Ships.Rendering;
+using ZennoVik.Ships.Commands;
 
-namespace Zennovik.Ships {
+namespace ZennoVik.Ships {
 	[ReflectiveSerializable(Explicit = true)]
 	[ReflectivePortableHashable]
 	class ShipRules : IAfterReflectiveDeserialize {

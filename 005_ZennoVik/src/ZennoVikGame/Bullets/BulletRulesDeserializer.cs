@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Bullets
+namespace ZennoVik.Bullets
 {
     internal class BulletRulesDeserializer : IGenericDeserializer
     {

@@ -9,9 +9,9 @@ using Halfling.Gui;
 using Halfling.PortableMath;
 using Halfling.Geometry;
 using Halfling.HID;
-using Zennovik.Game;
+using ZennoVik.Game;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     internal class GameRootDeserializer : IGenericDeserializer
     {

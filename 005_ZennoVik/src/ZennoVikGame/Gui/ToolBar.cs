@@ -1,7 +1,7 @@
 using Halfling.Gui;
 using Halfling.Geometry;
 
-namespace Zennovik.Game.Gui
+namespace ZennoVik.Game.Gui
 {
     class ToolBar : ListBox
     {

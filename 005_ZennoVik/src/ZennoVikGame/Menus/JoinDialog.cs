@@ -9,7 +9,7 @@ using Halfling.Application;
 using Halfling.Input;
 
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     internal class JoinDialog : PopupDialog
     {

@@ -3,9 +3,9 @@ using Halfling;
 using Halfling.Network;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Game;
+using ZennoVik.Game;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     internal class PartReferenceSerializer
         : IGenericSerializer, IGenericDeserializer

@@ -2,7 +2,7 @@ using System;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     internal class PartRulesReferenceSerializer
         : IGenericSerializer, IGenericDeserializer

@@ -6,7 +6,7 @@ using Halfling.Game;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     internal class SaveGamePartSerializer : IGenericSerializer
     {

@@ -7,7 +7,7 @@ using Halfling.Network.Rpc;
 using Halfling.PortableMath;
 using Halfling.Serialization;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
     internal class ShipMetadata : ShipComponent
     {

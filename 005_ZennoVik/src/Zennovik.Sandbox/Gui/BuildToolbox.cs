@@ -5,13 +5,13 @@ using Halfling.App;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Gui;
-using Zennovik.Game.Gui;
-using Zennovik.Game.SelectionStates;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Game.Gui;
+using ZennoVik.Game.SelectionStates;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Game.Sandbox.Gui {
+namespace ZennoVik.Game.Sandbox.Gui {
     /// <summary>
     /// GUI that allows the user to edit existing ships.
     /// </summary>

@@ -2,9 +2,9 @@ using System;
 using Halfling.App;
 using Halfling.Geometry;
 using Halfling.Gui;
-using Zennovik.Game.Sandbox.SelectionStates;
+using ZennoVik.Game.Sandbox.SelectionStates;
 
-namespace Zennovik.Game.Sandbox.Gui {
+namespace ZennoVik.Game.Sandbox.Gui {
     /// <summary>
     /// GUI that allows the user to place doodads such as asteroids.
     /// </summary>

@@ -2,7 +2,7 @@ using System;
 using Halfling.App;
 using Halfling.Gui;
 
-namespace Zennovik.Game.Sandbox.Gui {
+namespace ZennoVik.Game.Sandbox.Gui {
     class PlayerMenu : Box {
         private readonly SandboxEditor _editor;
         private readonly Box _parentMenu;

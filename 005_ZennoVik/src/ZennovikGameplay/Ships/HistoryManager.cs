@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using Halfling.Geometry;
 using Halfling.Network.Rpc;
 using Halfling.Serialization.Binary;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
 	/// <summary>
 	/// Manages undo/redo activity.

@@ -12,20 +12,20 @@ using Halfling.ObjectText;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Game;
-using Zennovik.Networking;
-using Zennovik.Ships.Blueprints;
-using Zennovik.Ships.Commands;
-using Zennovik.Ships.Crew;
-using Zennovik.Ships.Crew.Jobs;
-using Zennovik.Ships.Crew.Pathing;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
-using Zennovik.Ships.Parts.Propulsion;
-using Zennovik.Ships.Parts.Weapons;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Game;
+using ZennoVik.Networking;
+using ZennoVik.Ships.Blueprints;
+using ZennoVik.Ships.Commands;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships.Crew.Jobs;
+using ZennoVik.Ships.Crew.Pathing;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
+using ZennoVik.Ships.Parts.Propulsion;
+using ZennoVik.Ships.Parts.Weapons;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships
+namespace ZennoVik.Ships
 {
     /// <summary>
     /// Represents a ship that exists in the game world.

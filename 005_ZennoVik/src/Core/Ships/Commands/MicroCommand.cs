@@ -8,9 +8,9 @@ using Halfling.Serialization;
 using Halfling.Serialization.Binary;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	[ReflectiveSerializable( Explicit = true )]
 	abstract class MicroCommand : IGenericSerializable, ICloneable<MicroCommand>, System.ICloneable {
 

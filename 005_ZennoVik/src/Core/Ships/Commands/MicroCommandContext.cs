@@ -1,7 +1,7 @@
 using System;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	abstract class MicroCommandContext {
 		private MicroCommandContext () { }
 

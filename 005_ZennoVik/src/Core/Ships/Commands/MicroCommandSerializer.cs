@@ -3,7 +3,7 @@ using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Serialization.Binary;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	[DefaultSerializer]
 	class MicroCommandSerializer : IGenericSerializer, IGenericDeserializer {
 		public Boolean CanWrite ( Type type ) {

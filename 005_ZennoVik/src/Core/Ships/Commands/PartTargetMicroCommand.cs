@@ -10,10 +10,10 @@ using Halfling.Resources;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Weapons;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Weapons;
 
-namespace Zennovik.Ships.Commands {
+namespace ZennoVik.Ships.Commands {
 	class PartTargetMicroCommand : MicroCommand {
 		[Serial]
 		public Part Target { get; private set; }

@@ -4,10 +4,10 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Input;
 using Halfling.Timing;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Game.Sandbox.SelectionStates
+namespace ZennoVik.Game.Sandbox.SelectionStates
 {
 	internal class AddDoorState : BaseShipBuildState
 	{

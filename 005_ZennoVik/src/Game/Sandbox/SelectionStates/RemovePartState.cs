@@ -1,10 +1,10 @@
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Input;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Game.Sandbox.SelectionStates
+namespace ZennoVik.Game.Sandbox.SelectionStates
 {
 	/// <summary>
 	/// The selection state that removes parts from a ship.

@@ -14,18 +14,18 @@ using Halfling.Collections;
 using Halfling.Random;
 using Halfling.Application;
 
-using Zennovik.Ships.Crew;
-using Zennovik.Equipment;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships;
-using Zennovik.Logistics.Inventory;
-using Zennovik.Diplomacy;
-using Zennovik.Ships.AI;
-using Zennovik.Diplomacy.AI;
-using Zennovik.Game.Campaign;
-using Zennovik.Game;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Equipment;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships;
+using ZennoVik.Logistics.Inventory;
+using ZennoVik.Diplomacy;
+using ZennoVik.Ships.AI;
+using ZennoVik.Diplomacy.AI;
+using ZennoVik.Game.Campaign;
+using ZennoVik.Game;
 
-namespace Zennovik.Ships.Rendering
+namespace ZennoVik.Ships.Rendering
 {
     class AtlasCommands
     {

@@ -7,7 +7,7 @@ using Halfling.Client.Messages;
 using Halfling.Geometry;
 using Halfling.Gui;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
   /// <summary>
   /// A dialog for setting game settings

@@ -7,7 +7,7 @@ using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Inputs;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
   /// <summary>
   /// Dialog that lets the user decide between three options

@@ -3,7 +3,7 @@ using Halfling.App;
 using Halfling.Assets;
 using Halfling.Particles.Dim2;
 using Halfling.Serialization;
-namespace Zennovik.Game {
+namespace ZennoVik.Game {
     [ReflectiveSerializable(Explicit = true)]
     internal class ParticleEffectRules {
         [Serial(Alias = "")]

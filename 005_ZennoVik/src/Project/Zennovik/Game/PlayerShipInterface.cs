@@ -2,13 +2,13 @@ using Halfling.Geometry;
 using Halfling.Network;
 using Halfling.Network.Rpc;
 using Halfling.Timing;
-using Zennovik.Ships;
-using Zennovik.Ships.Commands;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Commands;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 using System;
 
-namespace Zennovik.Game {
+namespace ZennoVik.Game {
     internal class PlayerShipInterface {
         public IChannel RpcChannel { get; private set; }
 

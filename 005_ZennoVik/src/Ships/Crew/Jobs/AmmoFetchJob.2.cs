@@ -2,10 +2,10 @@ using System;
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Timing;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Ammo;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Ammo;
 
-namespace Zennovik.Ships.Crew.Jobs
+namespace ZennoVik.Ships.Crew.Jobs
 {
     internal class AmmoFetchJob : Job
     {

@@ -5,7 +5,7 @@ using Halfling.Geometry;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Crew.Jobs
+namespace ZennoVik.Ships.Crew.Jobs
 {
     internal class JobManager : ShipComponent, IEnumerable<Job>
     {

@@ -4,9 +4,9 @@ using System.Collections.ObjectModel;
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Serialization.Generic;
-using Zennovik.Ships.Parts.Crew;
+using ZennoVik.Ships.Parts.Crew;
 
-namespace Zennovik.Ships.Crew.Jobs
+namespace ZennoVik.Ships.Crew.Jobs
 {
     internal class PartCrewJob : Job
     {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using Halfling;
 using Halfling.Geometry;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Crew.Jobs
+namespace ZennoVik.Ships.Crew.Jobs
 {
     internal class RandomDestinationJob : Job
     {

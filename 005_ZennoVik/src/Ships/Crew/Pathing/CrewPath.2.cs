@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using Halfling.Geometry;
 using Halfling.Pathfinding;
 
-namespace Zennovik.Ships.Crew.Pathing
+namespace ZennoVik.Ships.Crew.Pathing
 {
     internal class CrewPath : IPath<IntVector2D>
     {

@@ -8,10 +8,10 @@ using Halfling.Graphics;
 using Halfling.Pathfinding;
 using Halfling.Scene.Dim2;
 
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Ships.Crew.Pathing
+namespace ZennoVik.Ships.Crew.Pathing
 {
     class PathManager : ShipComponent
     {

@@ -4,7 +4,7 @@ using Halfling.Geometry;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 
-namespace Zennovik.Ships.Parts.Crew
+namespace ZennoVik.Ships.Parts.Crew
 {
   /// <summary>
   /// The rules for a Part which may have crew working at it.

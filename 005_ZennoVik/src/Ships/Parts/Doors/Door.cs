@@ -1,9 +1,9 @@
 using System;
 using Halfling.Geometry;
 using Halfling.Timing;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships.Parts.Doors
+namespace ZennoVik.Ships.Parts.Doors
 {
   /// <summary>
   /// A door on a ship.

@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Parts.Doors
+namespace ZennoVik.Ships.Parts.Doors
 {
     enum DoorOrientation
     {

@@ -7,7 +7,7 @@ using Halfling.Network.Rpc;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Parts.Doors
+namespace ZennoVik.Ships.Parts.Doors
 {
   class DoorsManager : CommonBaseDoorsManager<Door, Part>
   {

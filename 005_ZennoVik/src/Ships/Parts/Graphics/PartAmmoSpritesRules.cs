@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using Halfling;
 using Halfling.Serialization;
-using Zennovik.Ships.Rendering;
-using Zennovik.Ships.Parts.Ammo;
+using ZennoVik.Ships.Rendering;
+using ZennoVik.Ships.Parts.Ammo;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.PortableHashing;
 
-namespace Zennovik.Ships.Parts.Graphics
+namespace ZennoVik.Ships.Parts.Graphics
 {
     /// <summary>
     /// Represents the part data for a component that intelligently alters the rendering of a part

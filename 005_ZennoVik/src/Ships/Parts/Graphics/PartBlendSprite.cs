@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 using Halfling.Scene;
 using Halfling.Geometry;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
-using Zennovik.Ships.Parts.Ammo;
+using ZennoVik.Ships.Parts.Ammo;
 
-namespace Zennovik.Ships.Parts.Graphics
+namespace ZennoVik.Ships.Parts.Graphics
 {
     /// <summary>
     /// Represents a component that blends a <see cref="Part" />'s sprite with those of adjacent parts.

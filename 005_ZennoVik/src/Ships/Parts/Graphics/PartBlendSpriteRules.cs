@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Halfling.Serialization;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.PortableHashing;
 
-namespace Zennovik.Ships.Parts.Graphics
+namespace ZennoVik.Ships.Parts.Graphics
 {
     /// <summary>
     /// Represents the part data for a blend sprite component.

@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Parts.Graphics
+namespace ZennoVik.Ships.Parts.Graphics
 {
 	using System;
 	using Halfling;
@@ -10,7 +10,7 @@ namespace Zennovik.Ships.Parts.Graphics
 	using System.Collections.Generic;
 	using System.Linq;
 	using Halfling.Timing;
-	using Zennovik.Ships.Rendering;
+	using ZennoVik.Ships.Rendering;
 
 	class PartGraphics :
 		ChainablePartComponent

@@ -3,7 +3,7 @@ using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Timing;
 
-namespace Zennovik.Ships.Parts.Weapons
+namespace ZennoVik.Ships.Parts.Weapons
 {
 	/// <summary>
 	/// Rules for weapons used by <see cref="Part"/>s.

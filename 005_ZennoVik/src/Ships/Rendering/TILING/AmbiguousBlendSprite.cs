@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Halfling;
 using Halfling.Serialization;
 
-namespace Zennovik.Ships.Rendering
+namespace ZennoVik.Ships.Rendering
 {
 	[ReflectiveSerializable(Explicit = true)]
 	class AmbiguousBlendSprite

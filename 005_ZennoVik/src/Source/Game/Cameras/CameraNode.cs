@@ -1,4 +1,4 @@
-namespace Zennovik.Game.Cameras
+namespace ZennoVik.Game.Cameras
 {
 	using Halfling.Scene.Dim2;
 

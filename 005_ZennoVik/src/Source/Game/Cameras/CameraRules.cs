@@ -1,4 +1,4 @@
-namespace Zennovik.Game.Cameras
+namespace ZennoVik.Game.Cameras
 {
 	using Halfling.PortableHashing;
 	using Halfling.Serialization;

@@ -1,4 +1,4 @@
-namespace Zennovik.Game.Cameras
+namespace ZennoVik.Game.Cameras
 {
 	using System;
 	using System.Collections.Generic;

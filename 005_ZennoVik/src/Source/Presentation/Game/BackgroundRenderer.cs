@@ -1,4 +1,4 @@
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
 	using Halfling;
 	using Halfling.Graphics;

@@ -1,4 +1,4 @@
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
 	using System;
 	using Halfling;

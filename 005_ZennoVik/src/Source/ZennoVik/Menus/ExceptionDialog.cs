@@ -4,7 +4,7 @@ using Halfling;
 using Halfling.Geometry;
 using Halfling.Gui;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     internal class ExceptionDialog : PopupDialog
     {

@@ -5,7 +5,7 @@ using Halfling.Gui;
 using Halfling.Graphics;
 using Halfling.Input;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     /// <summary>
     /// Gui state which is a popup gui.

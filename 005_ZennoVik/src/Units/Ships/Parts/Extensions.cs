@@ -1,6 +1,6 @@
 using Halfling.Geometry;
 
-namespace Zennovik.Ships.Parts {
+namespace ZennoVik.Ships.Parts {
 	static class Extensions {
 		public static AdjacencyFlags Rotate(this AdjacencyFlags flags, int rot)
 		{

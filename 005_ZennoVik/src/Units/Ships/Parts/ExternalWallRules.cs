@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 using System.Diagnostics.Contracts;
 
-namespace Zennovik.Ships.Parts {
+namespace ZennoVik.Ships.Parts {
 	[ReflectiveSerializable(Explicit = true)]
 	[ReflectivePortableHashable]
 	class ExternalWallRules : IAfterReflectiveDeserialize {

@@ -7,9 +7,9 @@ using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships.Parts {
+namespace ZennoVik.Ships.Parts {
 	class ExternalWallsManager : ShipComponent {
 		public ExternalWallRules Rules { get { return Ship.Rules.ExternalWalls; } }
 		private readonly Dictionary<IntVector2D, WallCell> _walls = new Dictionary<IntVector2D, WallCell>();

@@ -7,7 +7,7 @@ using Halfling.Gui;
 using Halfling.Geometry;
 using Halfling.Input;
 
-namespace Zennovik.Game.Gui;
+namespace ZennoVik.Game.Gui;
 
 /// <summary>
 /// A horizontal list of buttons to select the game speed.

@@ -14,14 +14,14 @@ using Halfling.Network.Rpc;
 using Halfling.Scene.Dim2;
 using Halfling.Utilities;
 using Halfling.Windows;
-using Zennovik.Game.Sandbox.Gui;
-using Zennovik.Game.Gui;
-using Zennovik.Game.Sandbox.SelectionStates;
-using Zennovik.Menus;
-using Zennovik.Networking;
-using Zennovik.Ships;
+using ZennoVik.Game.Sandbox.Gui;
+using ZennoVik.Game.Gui;
+using ZennoVik.Game.Sandbox.SelectionStates;
+using ZennoVik.Menus;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
 
-namespace Zennovik.Game.Sandbox
+namespace ZennoVik.Game.Sandbox
 {
 	class SandboxEditor
 	{

@@ -5,11 +5,11 @@ using Halfling.Geometry;
 using Halfling.Network;
 using Halfling.Network.Rpc;
 using Halfling.Scene.Nodes;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Game.Sandbox {
+namespace ZennoVik.Game.Sandbox {
 	/// <summary>
 	/// A client-side wrapper for a ship that permits modification of blueprint parts and doors.
 	/// </summary>

@@ -3,10 +3,10 @@ using System;
 using Halfling;
 using Halfling.Input;
 using Halfling.Scene.Dim2;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Game.SelectionStates {
+namespace ZennoVik.Game.SelectionStates {
 	/// <summary>
 	/// Selection state for adding blueprint doors.
 	/// </summary>

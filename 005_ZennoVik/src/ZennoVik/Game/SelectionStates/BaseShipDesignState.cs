@@ -8,12 +8,12 @@ using Halfling.Graphics.Renderers;
 using Halfling.Input;
 using Halfling.Scene.Dim2;
 using Halfling.Scene.Nodes;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
-using Zennovik.Ships.Pathing;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
+using ZennoVik.Ships.Pathing;
 
-namespace Zennovik.Game.SelectionStates {
+namespace ZennoVik.Game.SelectionStates {
 	/// <summary>
 	/// A state for ship design analogous to selection states.
 	/// </summary>

@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
     using System;
     using Halfling;
@@ -8,7 +8,7 @@ namespace Zennovik.Ships.Blueprints
     using Halfling.Scene.Dim2;
     using Halfling.Serialization;
     using Halfling.Serialization.Generic;
-    using Zennovik.Ships.Rendering;
+    using ZennoVik.Ships.Rendering;
 
     /// <summary>
     /// The renderer for blueprint parts.

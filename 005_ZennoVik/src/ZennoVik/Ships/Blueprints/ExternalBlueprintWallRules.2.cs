@@ -1,9 +1,9 @@
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
     using System.Collections.Generic;
     using Halfling.PortableHashing;
     using Halfling.Serialization;
-    using Zennovik.Ships.Rendering;
+    using ZennoVik.Ships.Rendering;
 
     [ReflectiveSerializable(Explicit = true)]
     [ReflectivePortableHashable]

@@ -1,12 +1,12 @@
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using Halfling.Geometry;
     using Halfling.Timing;
-    using Zennovik.Ships.Parts;
-    using Zennovik.Ships.Rendering;
+    using ZennoVik.Ships.Parts;
+    using ZennoVik.Ships.Rendering;
 
     internal class ExternalBlueprintWallsManager : ShipComponent
     {

@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
     using System;
     using System.Collections.Generic;

@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Commands
+namespace ZennoVik.Ships.Commands
 {
     using Halfling.Geometry;
     using Halfling.Graphics;

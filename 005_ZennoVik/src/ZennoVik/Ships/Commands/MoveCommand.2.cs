@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Zennovik.Ships.Commands
+namespace ZennoVik.Ships.Commands
 {
     [ReflectiveSerializable(Explicit = true)]
     class MoveCommand : Command

@@ -1,7 +1,7 @@
 using Halfling.Geometry;
 using Halfling.Messaging;
 
-namespace Zennovik.Ships.Commands
+namespace ZennoVik.Ships.Commands
 {
     class NullCommand : Command
     {

@@ -8,7 +8,7 @@ using Halfling.Geometry.Containers;
 using Halfling.Geometry.Containers.Dim2;
 using Halfling.Scene.Dim2;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     /// <summary>
     /// Provides a base class for components that manage parts for a ship.

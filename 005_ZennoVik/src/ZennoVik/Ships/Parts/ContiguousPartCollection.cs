@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Halfling.Geometry;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     /// <summary>
     /// A set of parts that are connected to each other in such a way

@@ -4,14 +4,14 @@ using Halfling.ObjectText;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Serialization.ObjectText;
-using Zennovik.Ships.Parts.Ammo;
-using Zennovik.Ships.Parts.Colliders;
-using Zennovik.Ships.Parts.Crew;
-using Zennovik.Ships.Parts.Graphics;
-using Zennovik.Ships.Parts.Propulsion;
-using Zennovik.Ships.Parts.Weapons;
+using ZennoVik.Ships.Parts.Ammo;
+using ZennoVik.Ships.Parts.Colliders;
+using ZennoVik.Ships.Parts.Crew;
+using ZennoVik.Ships.Parts.Graphics;
+using ZennoVik.Ships.Parts.Propulsion;
+using ZennoVik.Ships.Parts.Weapons;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     [DefaultSerializer]
     internal class PartComponentRulesSerializer

@@ -10,20 +10,20 @@ using Halfling.Serialization;
 using Halfling.Serialization.Binary;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Zennovik.Bullets;
-using Zennovik.Networking;
-using Zennovik.Ships;
-using Zennovik.Ships.Blueprints;
-using Zennovik.Ships.Commands;
-using Zennovik.Ships.Crew;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Bullets;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Blueprints;
+using ZennoVik.Ships.Commands;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Rendering;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     /// <summary>
     /// The root scene node of a game.

@@ -10,9 +10,9 @@ using Halfling.Network.Rpc;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Crew
+namespace ZennoVik.Ships.Crew
 {
 	/// <summary>
 	/// A scene component that manages crew on a ship.

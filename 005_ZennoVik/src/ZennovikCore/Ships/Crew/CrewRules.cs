@@ -4,10 +4,10 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
-using Zennovik.Doodads;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Doodads;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships.Crew
+namespace ZennoVik.Ships.Crew
 {
 	[ReflectivePortableHashable, ReflectiveSerializable(Explicit = true)]
 	class CrewRules

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Halfling.Geometry;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
 	/// <summary>
 	/// The abstract base class for a part collection used by ship structural and compartment information.

@@ -2,7 +2,7 @@ using System;
 using Halfling.Geometry;
 using Halfling.Serialization;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
 	[ReflectiveSerializable(Explicit = true)]
 	struct PartSaveData

@@ -6,11 +6,11 @@ using Halfling.Graphics;
 using Halfling.Graphics.Text;
 using Halfling.Gui;
 using Halfling.Gui.Label;
-using Zennovik.Game;
-using Zennovik.Game.Campaign;
-using Zennovik.Networking;
+using ZennoVik.Game;
+using ZennoVik.Game.Campaign;
+using ZennoVik.Networking;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     internal class MainMenu : GuiMaster
     {

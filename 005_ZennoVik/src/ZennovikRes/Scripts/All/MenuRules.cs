@@ -2,7 +2,7 @@ using Halfling.Graphics;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     [ReflectiveSerializable (Explicit =true)]
     [ReflectivePortableHashable]

@@ -11,7 +11,7 @@ using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
 
-namespace Zennovik.Ships.Commands
+namespace ZennoVik.Ships.Commands
 {
     // Manages and updates the commands assigned to a ship.
     //

@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Crew.Pathing {
+namespace ZennoVik.Ships.Crew.Pathing {
   using System;
   using System.Collections;
   using System.Collections.Generic;
@@ -7,9 +7,9 @@ namespace Zennovik.Ships.Crew.Pathing {
   using Halfling.Collections;
   using Halfling.Geometry;
   using Halfling.Graphics;
-  using Zennovik.Ships.Parts;
-  using Zennovik.Ships.Parts.Ammo;
-  using Zennovik.Ships.Parts.Doors;
+  using ZennoVik.Ships.Parts;
+  using ZennoVik.Ships.Parts.Ammo;
+  using ZennoVik.Ships.Parts.Doors;
 
   internal class PathContiguityManager : ShipComponent,
     IEnumerable<ContiguousPathSet> {

@@ -4,13 +4,13 @@ using Halfling.Graphics;
 using Halfling.Network;
 using Halfling.Scene.Dim2;
 using Halfling.Timing;
-using Zennovik.Game.Sandbox;
-using Zennovik.Ships.Parts;
+using ZennoVik.Game.Sandbox;
+using ZennoVik.Ships.Parts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Zennovik.Ships.Rendering {
+namespace ZennoVik.Ships.Rendering {
     class ShipRenderer : ShipComponent, IDisposable {
         public ShipRules Rules { get { return Ship.Rules; } }
         private readonly Dictionary<string, PrimitiveManager<AtlasQuad>> _layersByName =

@@ -6,7 +6,7 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Serialization;
 using System;
-namespace Zennovik.Game.Overlays {
+namespace ZennoVik.Game.Overlays {
     [ReflectiveSerializable(Explicit = true)]
     internal class NineSlice {
         [Serial]

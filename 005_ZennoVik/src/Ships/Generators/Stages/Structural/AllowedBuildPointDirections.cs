@@ -1,6 +1,6 @@
 using System;
 
-namespace Zennovik.Ships.Generators.Stages.Structural
+namespace ZennoVik.Ships.Generators.Stages.Structural
 {
     [Flags]
     enum AllowedBuildPointDirections

@@ -1,4 +1,4 @@
-namespace Zennovik.Ships.Generators.Stages.Structural
+namespace ZennoVik.Ships.Generators.Stages.Structural
 {
     enum BuildPointDirection
     {

@@ -5,14 +5,14 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Input;
 using Halfling.Utilities;
-using Zennovik.Networking;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
-using Zennovik.Ships.Parts.Systems;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
+using ZennoVik.Ships.Parts.Systems;
 using Halfling;
 
-namespace Zennovik.Game.Sandbox.SelectionStates
+namespace ZennoVik.Game.Sandbox.SelectionStates
 {
     class AddPartState : BaseShipBuildState
     {

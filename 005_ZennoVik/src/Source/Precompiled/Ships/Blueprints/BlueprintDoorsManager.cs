@@ -6,7 +6,7 @@ using Halfling.Network.Rpc;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
 	using Parts.Doors;
 

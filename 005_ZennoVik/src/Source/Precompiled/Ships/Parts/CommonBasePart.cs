@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Halfling.Geometry;
-using Zennovik.Ships.Crew;
+using ZennoVik.Ships.Crew;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
 	internal abstract class CommonBasePart : ShipComponent
 	{

@@ -16,10 +16,10 @@ using Halfling.Serialization.BinaryStream;
 using Halfling.Serialization;
 using Halfling.Timing;
 using Microsoft.Xna.Framework;
-using Zennovik.Game;
+using ZennoVik.Game;
 using Halfling.Serialization.BinaryStream.Surrogates;
 
-namespace Zennovik.Ships.Parts.Graphics
+namespace ZennoVik.Ships.Parts.Graphics
 {
     internal class PartParticleEffect : ChainablePartComponent, IParticleSpawner
     {

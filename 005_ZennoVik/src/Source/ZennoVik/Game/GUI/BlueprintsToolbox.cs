@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 
 using Halfling.Gui;
-using Zennovik.Ships;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 using Halfling.Graphics;
 using Halfling.Geometry;
 using Halfling.Input;
 using Halfling.App;
 
-namespace Zennovik.Game.Gui;
+namespace ZennoVik.Game.Gui;
 
 /// <summary>
 /// GUI for selecting and performing actions that alter blueprints.

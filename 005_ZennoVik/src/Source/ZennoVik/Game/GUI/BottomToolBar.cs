@@ -3,7 +3,7 @@ using System;
 using Halfling.Gui;
 using Halfling.Geometry;
 
-namespace Zennovik.Game.Gui;
+namespace ZennoVik.Game.Gui;
 
 /// <summary>
 /// The box at the bottom of the game window, which has controls for

@@ -7,11 +7,11 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 using System.Diagnostics.Contracts;
 using Halfling.Input;
 
-namespace Zennovik.Ships.Parts.Doors {
+namespace ZennoVik.Ships.Parts.Doors {
 	[ReflectiveSerializable(Explicit = true)]
 	[ReflectivePortableHashable]
 	class DoorRules {

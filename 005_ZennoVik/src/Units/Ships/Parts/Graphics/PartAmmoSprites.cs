@@ -3,10 +3,10 @@ using Halfling.Geometry;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Timing;
-using Zennovik.Ships.Parts.Ammo;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Parts.Ammo;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships.Parts.Graphics {
+namespace ZennoVik.Ships.Parts.Graphics {
 	class PartAmmoSprites : ChainablePartComponent {
 		public PartAmmoSpritesRules Rules { get; private set; }
 		private ManagedShipQuad _quad;

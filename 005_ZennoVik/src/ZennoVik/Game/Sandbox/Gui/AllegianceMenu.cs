@@ -1,10 +1,10 @@
 using Halfling;
 using Halfling.Gui;
 using Halfling.Input;
-using Zennovik.Ships;
+using ZennoVik.Ships;
 using System;
 
-namespace Zennovik.Game.Sandbox.Gui
+namespace ZennoVik.Game.Sandbox.Gui
 {
     internal class AllegianceMenu : Box
     {

@@ -6,9 +6,9 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Serialization;
 using Halfling.Random;
-using Zennovik.Ships.Generators.Stages.Structural;
+using ZennoVik.Ships.Generators.Stages.Structural;
 
-namespace Zennovik.Ships.Generators.Stages
+namespace ZennoVik.Ships.Generators.Stages
 {
 	internal class ModularStructureStage : GeneratorStage
 	{

@@ -4,10 +4,10 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Serialization;
 using Halfling.Random;
-using Zennovik.Ships.Crew.Pathing;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships.Crew.Pathing;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Ships.Generators.Stages
+namespace ZennoVik.Ships.Generators.Stages
 {
 	internal class PlaceDoorsStage : GeneratorStage
 	{

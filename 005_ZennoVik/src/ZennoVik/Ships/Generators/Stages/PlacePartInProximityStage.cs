@@ -7,9 +7,9 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Serialization;
 using Halfling.Random;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Generators.Stages
+namespace ZennoVik.Ships.Generators.Stages
 {
 	internal class PlacePartInProximityStage : PlacePartStage
 	{

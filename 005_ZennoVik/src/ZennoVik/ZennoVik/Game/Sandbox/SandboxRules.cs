@@ -3,9 +3,9 @@ using Halfling.Geometry;
 using Halfling.Serialization;
 using Halfling.PortableHashing;
 using Halfling.Timing;
-using Zennovik.Doodads;
+using ZennoVik.Doodads;
 
-namespace Zennovik.Game.Sandbox
+namespace ZennoVik.Game.Sandbox
 {
     [ReflectiveSerializable( Explicit = true )]
     [ReflectivePortableHashable]

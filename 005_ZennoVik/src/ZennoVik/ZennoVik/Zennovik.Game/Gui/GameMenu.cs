@@ -6,9 +6,9 @@ using Halfling.Gui;
 using Halfling.Gui.Label;
 using Halfling.Input;
 using Halfling.Graphics;
-using Zennovik.Menus;
+using ZennoVik.Menus;
 
-namespace Zennovik.Game.Gui
+namespace ZennoVik.Game.Gui
 {
     internal class GameMenu : PopupDialog
     {

@@ -1,9 +1,9 @@
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Input;
-using Zennovik.Ships;
+using ZennoVik.Ships;
 
-namespace Zennovik.Game.SelectionStates
+namespace ZennoVik.Game.SelectionStates
 {
     class RemovePartState : BaseShipDesignState
     {

@@ -10,9 +10,9 @@ using Halfling.Serialization.Generic;
 using Halfling.Serialization.Generic.Reflection;
 using Halfling.Serialization.Binary;
 using Halfling.Timing;
-using Zennovik.Ships.Parts.Propulsion;
+using ZennoVik.Ships.Parts.Propulsion;
 
-namespace Zennovik.Ships.Commands
+namespace ZennoVik.Ships.Commands
 {
     [ReflectiveSerializable(Explicit = true)]
     abstract class Command : IGenericSerializable, ICloneable<Command>, ICloneable

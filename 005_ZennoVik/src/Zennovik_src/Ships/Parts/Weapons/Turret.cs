@@ -10,11 +10,11 @@ using Halfling.Network.Rpc;
 using Halfling.Random;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Bullets;
-using Zennovik.Game;
-using Zennovik.Ships.Commands;
+using ZennoVik.Bullets;
+using ZennoVik.Game;
+using ZennoVik.Ships.Commands;
 
-namespace Zennovik.Ships.Parts.Weapons
+namespace ZennoVik.Ships.Parts.Weapons
 {
 	/// <summary>
 	/// Logic for a turret weapon on a <see cref="Part"/>.

@@ -4,9 +4,9 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
-using Zennovik.Bullets;
+using ZennoVik.Bullets;
 
-namespace Zennovik.Ships.Parts.Weapons
+namespace ZennoVik.Ships.Parts.Weapons
 {
 	/// <summary>
 	/// Rules for a <see cref="Turret"/> for a part.

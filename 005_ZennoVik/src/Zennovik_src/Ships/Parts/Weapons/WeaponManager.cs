@@ -11,7 +11,7 @@ using Halfling.Scene.Dim2;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
 
-namespace Zennovik.Ships.Parts.Weapons
+namespace ZennoVik.Ships.Parts.Weapons
 {
 	/// <summary>
 	/// Encapsulates weapons for a <see cref="Ship"/>, overseeing target acquisition, aiming and firing of the

@@ -6,10 +6,10 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Random;
 using Halfling.Serialization;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Ships.Generators
+namespace ZennoVik.Ships.Generators
 {
     /// <summary>
     /// Represents part of a Ship generation process.

@@ -6,13 +6,13 @@ using Halfling.Rendering.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Zennovik.Ships.Crew;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
+using ZennoVik.Ships.Rendering;
 
 
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
 	internal class BlueprintPart : CommonBasePart, IGenericSerializable
 	{

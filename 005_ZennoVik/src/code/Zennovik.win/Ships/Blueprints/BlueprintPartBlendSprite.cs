@@ -4,9 +4,9 @@ using System.Linq;
 using Halfling.Geometry;
 using Halfling.Scene.Dim2;
 using Halfling.Timing;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
 	/// <summary>
 	/// Handles visual representation of a part on a blueprint ship.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
 	/// <summary>
 	/// Manages information for blueprint part blend sprites.

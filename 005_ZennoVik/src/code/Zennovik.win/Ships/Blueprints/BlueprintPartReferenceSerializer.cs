@@ -3,10 +3,10 @@ using Halfling.Game;
 using Halfling.Network;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Zennovik.Game;
-using Zennovik.Ships.Parts;
+using ZennoVik.Game;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
 	/// <summary>
 	/// Handles serialization of references to BlueprintPart objects.

@@ -1,4 +1,4 @@
-namespace Zennovik.Game.Gui
+namespace ZennoVik.Game.Gui
 {
     using System;
     using Halfling;
@@ -35,7 +35,7 @@ namespace Zennovik.Game.Gui
                 Size = new IntVector2D(50, 0),
                 Text = "Menu",
                 Hotkey = Key.Escape,
-                DrawFlags = Zennovik.GuiRenderer.AbstractButtonRenderer.DrawBackground | Zennovik.GuiRenderer.AbstractButtonRenderer.DrawBorder | Zennovik.GuiRenderer.AbstractButtonRenderer.DrawForeground | Zennovik.GuiRenderer.AbstractButtonRenderer.DrawLabel | Zennovik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
+                DrawFlags = ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawBackground | ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawBorder | ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawForeground | ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawLabel | ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
                 ToolTip = gameState.ToolTipLabel,
                 ToolTipText = "Hotkey: Escape",
             };

@@ -1,4 +1,4 @@
-namespace Zennovik.Game.Gui
+namespace ZennoVik.Game.Gui
 {
     using Halfling;
     using Halfling.Geometry;

@@ -9,11 +9,11 @@ using Halfling.Gui;
 using Halfling.Input;
 using Halfling.Network.Rpc;
 using Halfling.Timing;
-using Zennovik.Menus;
-using Zennovik.Ships;
+using ZennoVik.Menus;
+using ZennoVik.Ships;
 using FontStyle = System.Drawing.FontStyle;
 
-namespace Zennovik.Game.Gui
+namespace ZennoVik.Game.Gui
 {
     /// <summary>
     /// A context menu for editing ships.
@@ -41,7 +41,7 @@ namespace Zennovik.Game.Gui
         public Ship Ship { get; private set; }
 
         /// <summary>
-        /// Constructs static members of the <see cref="Zennovik.Game.Gui.ShipContextMenu"/> class.
+        /// Constructs static members of the <see cref="ZennoVik.Game.Gui.ShipContextMenu"/> class.
         /// </summary>
         static ShipContextMenu()
         {
@@ -88,7 +88,7 @@ namespace Zennovik.Game.Gui
         }
 
         /// <summary>
-        /// Constructs a new <see cref="Zennovik.Game.Gui.ShipContextMenu"/> instance.
+        /// Constructs a new <see cref="ZennoVik.Game.Gui.ShipContextMenu"/> instance.
         /// </summary>
         /// <param name="ship">The ship this context menu references.</param>
         /// <param name="gameState">The game state owning this menu.</param>
@@ -103,11 +103,11 @@ namespace Zennovik.Game.Gui
             this.Ship = ship;
             this._gameState = gameState;
             this.DrawFlags =
-                Zennovik.GuiRenderer.GuiRectangleRenderer.DrawBackground |
-                Zennovik.GuiRenderer.GuiRectangleRenderer.DrawBorder |
-                Zennovik.GuiRenderer.GuiRectangleRenderer.DrawForeground |
-                Zennovik.GuiRenderer.GuiRectangleRenderer.DrawLabel |
-                Zennovik.GuiRenderer.GuiRectangleRenderer.DrawShadow;
+                ZennoVik.GuiRenderer.GuiRectangleRenderer.DrawBackground |
+                ZennoVik.GuiRenderer.GuiRectangleRenderer.DrawBorder |
+                ZennoVik.GuiRenderer.GuiRectangleRenderer.DrawForeground |
+                ZennoVik.GuiRenderer.GuiRectangleRenderer.DrawLabel |
+                ZennoVik.GuiRenderer.GuiRectangleRenderer.DrawShadow;
             this.AutoHeight = true;
             this.Size = new IntVector2D(200, 0);
             this.LayoutMode = LayoutMode.TopToBottom;
@@ -119,7 +119,7 @@ namespace Zennovik.Game.Gui
                 Text = this.Ship.Metadata.ShipName,
                 AutoHeight = true,
                 MinSize = new IntVector2D(0, 32),
-                DrawFlags = Zennovik.GuiRenderer.InputButtonRenderer.DrawCaret,
+                DrawFlags = ZennoVik.GuiRenderer.InputButtonRenderer.DrawCaret,
                 Static = true,
                 ToolTipText = "Click to rename the ship.",
                 ToolTip = gameState.ToolTipLabel,
@@ -163,7 +163,7 @@ namespace Zennovik.Game.Gui
             var top = new Control
             {
                 Size = new IntVector2D(0, 2),
-                DrawFlags = Zennovik.GuiRenderer.GuiRectangleRenderer.DrawBorder | Zennovik.GuiRenderer.GuiRectangleRenderer.DrawLabel,
+                DrawFlags = ZennoVik.GuiRenderer.GuiRectangleRenderer.DrawBorder | ZennoVik.GuiRenderer.GuiRectangleRenderer.DrawLabel,
                 Static = true,
             };
 
@@ -176,7 +176,7 @@ namespace Zennovik.Game.Gui
                 ToolTipText = "Saves the design blueprint of the ship to a file.",
                 DisabledToolTipText = "The ship's blueprints are currently invalid and cannot be saved.",
                 ToolTip = gameState.ToolTipLabel,
-                DrawFlags = Zennovik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
+                DrawFlags = ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
             };
 
             this.Add(saveButton);
@@ -188,7 +188,7 @@ namespace Zennovik.Game.Gui
                 Size = new IntVector2D(0, 24),
                 ToolTipText = "Initiates the auto-destruct sequence.",
                 ToolTip = gameState.ToolTipLabel,
-                DrawFlags = Zennovik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
+                DrawFlags = ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
             };
 
             this.Add(destructButton);
@@ -200,7 +200,7 @@ namespace Zennovik.Game.Gui
                 Size = new IntVector2D(0, 24),
                 ToolTipText = "Take a screenshot of a ship and save it to a file.",
                 ToolTip = gameState.ToolTipLabel,
-                DrawFlags = Zennovik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
+                DrawFlags = ZennoVik.GuiRenderer.AbstractButtonRenderer.DrawShadow,
                 Visible = false,
             };
 

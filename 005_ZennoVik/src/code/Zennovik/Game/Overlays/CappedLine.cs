@@ -1,4 +1,4 @@
-namespace Zennovik.Game.Overlays
+namespace ZennoVik.Game.Overlays
 {
     using System;
     using Halfling;

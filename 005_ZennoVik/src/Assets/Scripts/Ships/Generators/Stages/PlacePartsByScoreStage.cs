@@ -5,9 +5,9 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Random;
 using Halfling.Serialization;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Generators.Stages
+namespace ZennoVik.Ships.Generators.Stages
 {
 	internal class PlacePartsByScoreStage : BasePlacePartsStage
 	{

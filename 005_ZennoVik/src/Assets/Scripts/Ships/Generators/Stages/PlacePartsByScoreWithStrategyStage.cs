@@ -3,7 +3,7 @@ using Halfling.Random;
 using Halfling.Serialization;
 using Halfling.Geometry;
 
-namespace Zennovik.Ships.Generators.Stages
+namespace ZennoVik.Ships.Generators.Stages
 {
 	internal class PlacePartsByScoreWithStrategyStage : PlacePartsByScoreStage
 	{

@@ -4,9 +4,9 @@ using Halfling.Serialization;
 using Halfling.Geometry;
 using Halfling.Developer;
 using System.Linq;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Generators.Stages
+namespace ZennoVik.Ships.Generators.Stages
 {
 	internal class PlaceWeaponsByScoreStage : PlacePartsByScoreStage
 	{

@@ -4,7 +4,7 @@ using Halfling.Particles.Dim2;
 using Halfling.Scene.Dim2;
 using System;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     class ParticleEffect : Node
     {

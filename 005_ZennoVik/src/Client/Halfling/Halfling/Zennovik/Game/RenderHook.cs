@@ -2,7 +2,7 @@ using Halfling;
 using Halfling.Geometry;
 using Halfling.Scene.Dim2;
 
-namespace Zennovik.Game
+namespace ZennoVik.Game
 {
     class RenderHook : Component
     {

@@ -3,11 +3,11 @@ using Halfling.Application;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Network;
-using Zennovik.Networking;
+using ZennoVik.Networking;
 using System;
 using System.Threading.Tasks;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     class ConnectingDialog : PopupDialog
     {

@@ -6,9 +6,9 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Random;
 using Halfling.Serialization;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Ships.Generators.Stages.Structural
+namespace ZennoVik.Ships.Generators.Stages.Structural
 {
 	[EditorInstantiateSubclasses]
 	[ExplicitEditable, ReflectiveSerializable(Explicit = true)]

@@ -2,7 +2,7 @@ using Halfling.Geometry;
 using Halfling.Gui;
 using System;
 
-namespace Zennovik.Game.Sandbox.Gui {
+namespace ZennoVik.Game.Sandbox.Gui {
     internal class EditorMenu : Box {
         public EditorMenu(SandboxEditor editor) {
             if (editor == null) {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.Timing;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Ships.Parts.Ammo
+namespace ZennoVik.Ships.Parts.Ammo
 {
     [ReflectivePortableHashable]
     [ReflectiveSerializable(Explicit = true)]

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Zennovik.Ships.Parts.Doors
+namespace ZennoVik.Ships.Parts.Doors
 {
 	internal abstract class CommonBaseDoorsManager<TDoor, TPart> : ShipComponent, IEnumerable<DoorLocation>
 		where TDoor : CommonBaseDoor

@@ -9,14 +9,14 @@ using Halfling.ObjectText;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization.Generic;
 using Halfling.Serialization.ObjectText;
-using Zennovik.Game.Gui;
-using Zennovik.Game.Sandbox.SelectionStates;
-using Zennovik.Ships;
-using Zennovik.Ships.Generators;
-using Zennovik.Ships.Generators.Stages.Structural;
-using Zennovik.Ships.Parts;
+using ZennoVik.Game.Gui;
+using ZennoVik.Game.Sandbox.SelectionStates;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Generators;
+using ZennoVik.Ships.Generators.Stages.Structural;
+using ZennoVik.Ships.Parts;
 
-namespace Zennovik.Game.Sandbox.Gui
+namespace ZennoVik.Game.Sandbox.Gui
 {
     /// <summary>
     /// Toolbox with ship generator selection buttons.

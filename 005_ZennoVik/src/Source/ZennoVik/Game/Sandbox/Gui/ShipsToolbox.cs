@@ -1,14 +1,14 @@
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Gui;
-using Zennovik.Ships.SavedShipLibrary;
-using Zennovik.Game.Gui;
-using Zennovik.Game.Sandbox.SelectionStates;
+using ZennoVik.Ships.SavedShipLibrary;
+using ZennoVik.Game.Gui;
+using ZennoVik.Game.Sandbox.SelectionStates;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Zennovik.Game.Sandbox.Gui
+namespace ZennoVik.Game.Sandbox.Gui
 {
     /// <summary>
     /// Toolbox with saved ship selection buttons.

@@ -3,13 +3,13 @@ using Halfling;
 using Halfling.Graphics;
 using Halfling.Input;
 using Halfling.Scene.Dim2;
-using Zennovik.Game.Gui;
-using Zennovik.Networking;
-using Zennovik.Ships.Generators;
+using ZennoVik.Game.Gui;
+using ZennoVik.Networking;
+using ZennoVik.Ships.Generators;
 using Halfling.Geometry;
-using Zennovik.Ships;
+using ZennoVik.Ships;
 
-namespace Zennovik.Game.Sandbox.SelectionStates
+namespace ZennoVik.Game.Sandbox.SelectionStates
 {
     /// <summary>
     /// A state to place randomly generated ships.

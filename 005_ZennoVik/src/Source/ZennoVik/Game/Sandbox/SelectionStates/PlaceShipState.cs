@@ -4,12 +4,12 @@ using Halfling;
 using Halfling.Geometry;
 using Halfling.Input;
 using Halfling.Scene.Dim2;
-using Zennovik.Game.Gui;
-using Zennovik.Networking;
-using Zennovik.Ships;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Game.Gui;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Rendering;
 
-namespace Zennovik.Game.Sandbox.SelectionStates
+namespace ZennoVik.Game.Sandbox.SelectionStates
 {
     /// <summary>
     /// A state that allows the user to place a ship in the sandbox editor.

@@ -1,6 +1,6 @@
-using Zennovik.Ships.Blueprints;
+using ZennoVik.Ships.Blueprints;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     internal class BlueprintContiguityManager : CommonBaseContiguityManager<BlueprintPart, ContiguousPartsSet<BlueprintPart>>
     {

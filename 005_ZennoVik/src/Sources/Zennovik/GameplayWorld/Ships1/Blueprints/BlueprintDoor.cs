@@ -1,10 +1,10 @@
-using Zennovik.Ships.Parts.Doors;
-using Zennovik.Ships.Rendering;
+using ZennoVik.Ships.Parts.Doors;
+using ZennoVik.Ships.Rendering;
 using Halfling.Atlases;
 using Halfling.Geometry;
 using Halfling.Timing;
 
-namespace Zennovik.Ships.Blueprints
+namespace ZennoVik.Ships.Blueprints
 {
     internal class BlueprintDoor : CommonBaseDoor
     {

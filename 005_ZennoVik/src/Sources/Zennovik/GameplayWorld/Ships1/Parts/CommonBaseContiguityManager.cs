@@ -6,7 +6,7 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Random;
 
-namespace Zennovik.Ships.Parts
+namespace ZennoVik.Ships.Parts
 {
     internal abstract class CommonBaseContiguityManager<TPart, TSet> : ShipComponent, IEnumerable<ContiguousPartsSet<TPart>> where TPart : CommonBasePart where TSet : ContiguousPartsSet<TPart>
     {

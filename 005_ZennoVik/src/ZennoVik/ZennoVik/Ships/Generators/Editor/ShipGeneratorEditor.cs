@@ -8,14 +8,14 @@ using Halfling.Network;
 using Halfling.Random;
 using Halfling.Timing;
 using Halfling.Utilities;
-using Zennovik.Game;
-using Zennovik.Game.Sandbox;
-using Zennovik.Networking;
+using ZennoVik.Game;
+using ZennoVik.Game.Sandbox;
+using ZennoVik.Networking;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Zennovik.Ships.Generators.Editor
+namespace ZennoVik.Ships.Generators.Editor
 {
     class ShipGeneratorEditor : WindowBox
     {

@@ -4,7 +4,7 @@ using Halfling.App;
 using Halfling.Geometry;
 using Halfling.Gui;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     class OkayCancelDialog : PopupDialog
     {

@@ -6,10 +6,10 @@ using Halfling.Graphics.Text;
 using Halfling.Gui;
 using Halfling.Gui.Label;
 using Halfling.Network;
-using Zennovik.Game;
-using Zennovik.Networking;
+using ZennoVik.Game;
+using ZennoVik.Networking;
 
-namespace Zennovik.Menus
+namespace ZennoVik.Menus
 {
     class MultiplayerMenu : GuiMaster
     {

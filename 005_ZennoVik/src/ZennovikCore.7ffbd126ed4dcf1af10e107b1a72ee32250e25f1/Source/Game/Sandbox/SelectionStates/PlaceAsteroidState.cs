@@ -1,9 +1,9 @@
 using System;
-using Zennovik.Doodads;
-using Zennovik.Networking;
-using Zennovik.Ships;
+using ZennoVik.Doodads;
+using ZennoVik.Networking;
+using ZennoVik.Ships;
 
-namespace Zennovik.Game.Sandbox.SelectionStates
+namespace ZennoVik.Game.Sandbox.SelectionStates
 {
     class PlaceAsteroidState : PlaceShipState
     {

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Halfling.Geometry;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Ammo;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Ammo;
 
-namespace Zennovik.Ships.Crew.Pathing
+namespace ZennoVik.Ships.Crew.Pathing
 {
     internal class ContiguousPathSet : IEnumerable<Part>, PathContiguityManager.IHiddenContiguousPathSetMethods
     {

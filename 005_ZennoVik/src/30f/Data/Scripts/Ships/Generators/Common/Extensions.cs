@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Halfling.Random;
-using Zennovik.Ships.Generators.Stages;
+using ZennoVik.Ships.Generators.Stages;
 
-namespace Zennovik.Ships.Generators
+namespace ZennoVik.Ships.Generators
 {
 	internal static class Extensions
 	{

@@ -6,7 +6,7 @@ using Halfling.Random;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Generators.Stages.Structural
+namespace ZennoVik.Ships.Generators.Stages.Structural
 {
     internal class RectangleModule : StructureModule
     {

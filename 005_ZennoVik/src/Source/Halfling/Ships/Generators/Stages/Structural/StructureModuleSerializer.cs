@@ -3,7 +3,7 @@ using System.Linq;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 
-namespace Zennovik.Ships.Generators.Stages.Structural
+namespace ZennoVik.Ships.Generators.Stages.Structural
 {
     internal class StructureModuleSerializer : IGenericSerializer, IGenericDeserializer
     {

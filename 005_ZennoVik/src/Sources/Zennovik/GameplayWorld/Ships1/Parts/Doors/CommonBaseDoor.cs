@@ -1,6 +1,6 @@
 using System;
 
-namespace Zennovik.Ships.Parts.Doors
+namespace ZennoVik.Ships.Parts.Doors
 {
     internal abstract class CommonBaseDoor
     {

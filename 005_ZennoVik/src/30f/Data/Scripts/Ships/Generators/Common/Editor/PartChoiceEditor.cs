@@ -5,11 +5,11 @@ using System.Linq;
 using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Gui;
-using Zennovik.Ships.Parts;
+using ZennoVik.Ships.Parts;
 
 #endregion
 
-namespace Zennovik.Ships.Generators.Editor
+namespace ZennoVik.Ships.Generators.Editor
 {
 	internal class PartChoiceEditor
 		: EditorBase

@@ -6,11 +6,11 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Random;
 using Halfling.Serialization;
-using Zennovik.Game.SelectionStates;
-using Zennovik.Ships.Parts;
-using Zennovik.Ships.Parts.Doors;
+using ZennoVik.Game.SelectionStates;
+using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Doors;
 
-namespace Zennovik.Ships.Generators.Stages
+namespace ZennoVik.Ships.Generators.Stages
 {
 	[Serializable]
 	internal abstract class BasePlacePartsStage

@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace Halfling.Tests.Foundation
+{
+	public class SmokeTests
+	{
+		[Fact]
+		public void CoreAssemblyLoads()
+		{
+			Assert.NotNull(typeof(Halfling.Performance.LockObject).Assembly);
+		}
+	}
+}
