@@ -27,6 +27,8 @@ namespace Halfling.Audio
 		[Serial(Optional = true, AlternateAliases = new string[] { "Speed" })]
 		public Range<float> SpeedRange { get; set; }
 
+		public FilterParams? Filter { get; set; }
+
 		#region Equals and GetHashCode
 		public override bool Equals(object obj)
 		{

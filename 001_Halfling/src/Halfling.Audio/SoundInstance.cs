@@ -8,7 +8,7 @@ namespace Halfling.Audio
 	/// SoundInstances are what is returned when you call the Play method on an AudioManager.
 	/// <p/>SoundInstances are how you interact with playing sounds.
 	/// </summary>
-	public abstract class SoundInstance
+	public abstract partial class SoundInstance
 	{
 		/// <summary>
 		/// Invoked when this SoundInstance is stopped.

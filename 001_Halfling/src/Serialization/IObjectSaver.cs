@@ -10,6 +10,8 @@ namespace Halfling.Serialization
 	/// </summary>
 	public interface IObjectSaver
 	{
-		void Save(Object obj, Type type, Halfling.ObjectText.IFormatter formatter = null);
+		void Write(Object obj, Type type, IOTFormatter formatter = null);
+
+		void SaveFiles();
 	}
 }

@@ -37,6 +37,16 @@ namespace Halfling.Serialization
 		/// Current Object Saver with whatever it's currently
 		/// reading.
 		/// </summary>
-		DontSetObjectSaver = 16
+		DontSetObjectSaver = 16,
+
+		DontTrackMultipleReferences = 32,
+
+		SkipConstructorDeserializer = 64,
+
+		SkipCustomContentDeserializer = 128,
+
+		SkipReflectionDeserializer = 256,
+
+		SkipSelfContentDeserializer = 512
 	}
 }

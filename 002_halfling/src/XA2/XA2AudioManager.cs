@@ -1,6 +1,7 @@
 using Halfling.Logging;
 using Halfling.Pooling;
 using Halfling.Timing;
+using SharpDX;
 using SharpDX.Multimedia;
 using SharpDX.XAudio2;
 using System;

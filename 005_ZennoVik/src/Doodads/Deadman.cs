@@ -86,7 +86,7 @@ namespace ZennoVik.Doodads
 		/// <exception cref="ArgumentNullException">crewman is null.</exception>
 		public Deadman(Crewman crewman)
 			: this(crewman.Rules.Dead, (Vector2D)crewman.Ship.Physics.Body.GetLinearVelocityFromLocalPoint((Vector2)crewman.Location),
-				ZennovikApp.Rules.GetAllegianceColor(crewman.Ship.Metadata.PlayerIndex)) {
+				ZennoVikApp.Rules.GetAllegianceColor(crewman.Ship.Metadata.PlayerIndex)) {
 			#region Contracts
 
 			if (crewman == null)

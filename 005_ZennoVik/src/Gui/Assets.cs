@@ -87,18 +87,18 @@ namespace ZennoVik
                 App.Controller.SetState(MainMenu);
 
                 // do developer stuff
-                switch (ZennovikApp.Instance.InitState)
+                switch (ZennoVikApp.Instance.InitState)
                 {
-                    case ZennovikApp.InitialState.NewGame:
+                    case ZennoVikApp.InitialState.NewGame:
                         GameState campaignState = new GameState(new CampaignModeManager());
                         App.Controller.PushState(campaignState);
                         break;
-                    case ZennovikApp.InitialState.NewSandbox:
+                    case ZennoVikApp.InitialState.NewSandbox:
                         GameState sandboxState = new GameState(null);
                         App.Controller.PushState(sandboxState);
                         sandboxState.EnableSandbox();
                         break;
-                    case ZennovikApp.InitialState.LoadTestGame:
+                    case ZennoVikApp.InitialState.LoadTestGame:
                         {
                             string testFile = Paths.SavedGamesFolder / "Test.savedgame";
                             GameState state;
@@ -109,7 +109,7 @@ namespace ZennoVik
                             App.Controller.PushState(state);
                         }
                         break;
-                    case ZennovikApp.InitialState.LoadTestSandbox:
+                    case ZennoVikApp.InitialState.LoadTestSandbox:
                         {
                             string testFile = Paths.SavedGamesFolder / "Test.savedgame";
                             GameState state;
@@ -121,7 +121,7 @@ namespace ZennoVik
                             state.EnableSandbox();
                         }
                         break;
-                    case ZennovikApp.InitialState.MainMenu:
+                    case ZennoVikApp.InitialState.MainMenu:
                     default:
                         break;
                 }
@@ -182,7 +182,7 @@ namespace ZennoVik
             }
             catch (Exception e)
             {
-                ZennovikApp.Instance.ThrowExceptionOnMainThread(e);
+                ZennoVikApp.Instance.ThrowExceptionOnMainThread(e);
             }
         }
     }

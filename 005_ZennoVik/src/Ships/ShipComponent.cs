@@ -5,9 +5,7 @@ using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Halfling.Xna;
 using Halfling;
-using Microsoft.Xna.Framework.Input;
 
 namespace ZennoVik.Ships
 {

@@ -5,6 +5,8 @@ using Halfling.Application;
 using Halfling.Graphics;
 using Halfling.Application.Bases;
 using Halfling.Developer;
+using Halfling.Gui.Dialogs;
+using Halfling.Logging;
 using Halfling.Serialization;
 using FarseerPhysics;
 using ZennoVik.Ships.Parts;
@@ -12,6 +14,8 @@ using Halfling.Serialization.Generic;
 using Halfling.ObjectText;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Net;
+using System.Threading.Tasks;
 using ZennoVik.Menus;
 using ZennoVik.Ships;
 using System.IO;
@@ -19,18 +23,17 @@ using ZennoVik.Ships.Rendering;
 
 namespace ZennoVik
 {
-    internal class ZennovikApp : GenericAppWithSettings
+    internal class ZennoVikApp : GenericAppWithSettings
     {
         public enum InitialState
         {
             MainMenu,
-            NewGame,
-            NewSandbox,
+            NewGameBountyMode,
+            NewGameCreativeMode,
             LoadTestGame,
-            LoadTestSandbox,
         }
 
-        public static ZennovikApp Instance { get; private set; }
+        public static ZennoVikApp Instance { get; private set; }
 
         public static Assets Assets { get; private set; }
 
@@ -38,16 +41,26 @@ namespace ZennoVik
 
         public static SavedShipLibrary SavedShipLibrary
         {
-            get { return Assets.SavedShipLibrary; }
+            get { return Assets.SavedShipsLibraries.Count > 0 ? Assets.SavedShipsLibraries[0] : null; }
         }
 
         public InitialState InitState { get; set; }
+
+        /// <summary>
+        /// The developer tools, or null when they were not created.
+        /// </summary>
+        public DeveloperTools DeveloperTools { get { return App.Dev; } }
+
+        public ZennoVikApp()
+        {
+            Instance = this;
+        }
 
         [STAThread]
         static void Main(string[] args)
         {
             InitializePhysicsSettings();
-            new ZennovikApp().ApplicationMain(args);
+            new ZennoVikApp().ApplicationMain(args);
         }
 
         private static void InitializePhysicsSettings()
@@ -55,9 +68,19 @@ namespace ZennoVik
             FarseerPhysics.Settings.AllowSleep = false;
         }
 
+        protected override string GetLogFilePath()
+        {
+            return (string)Paths.LogFile;
+        }
+
+        protected override string GetSettingsFilePath()
+        {
+            return (string)Paths.SettingsFile;
+        }
+
         protected override string GetWindowIconFilePath()
         {
-            return Paths.DataFolder / "icon.ico";
+            return (string)(Paths.DataFolder / "icon.ico");
         }
 
         protected override void Initialize()
@@ -72,19 +95,23 @@ namespace ZennoVik
             {
                 InitState = InitialState.MainMenu;
             }
+            Logger.Log("Initial state: " + InitState);
 
-            _controller.InputStarting += OnHandleGlobalHotkeys;
+            Settings.ApplySettings();
+            Settings.WriteSettingsToLog("Setting ");
+
+            App.Director.InputStarting += OnHandleGlobalHotkeys;
 
             Instance = this;
         }
 
         private void OnHandleGlobalHotkeys(object sender, EventArgs e)
         {
-            if (_keyboard.KeysWerePressed(Key.F2, Key.F3))
+            if (Inputs.ToggleFullscreen.WasPressed && App.Window != null)
             {
-                _window.Fullscreen = !_window.Fullscreen;
+                App.Window.Fullscreen = !App.Window.Fullscreen;
             }
-            if (App.Keyboard.KeysWerePressed(Key.F1, Key.Slash, Key.Return))
+            if (Inputs.TakeScreenshot.WasPressed)
             {
                 TakeScreenshot();
             }
@@ -92,13 +119,42 @@ namespace ZennoVik
 
         private static async void TakeScreenshot()
         {
-            using (Bitmap screenshot = await App.Renderer.GetScreenShot())
+            using (Bitmap screenshot = await App.Graphics.GetScreenShot())
             {
-                Directory.CreateDirectory(Paths.ScreenshotsFolder);
+                Directory.CreateDirectory((string)Paths.ScreenshotsFolder);
                 string name = DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + ".png";
-                AbsolutePath filePath = new AbsolutePath(Paths.ScreenshotsFolder, name);
-                screenshot.Save(filePath);
-                MessageDialog.Show("Screenshot saved to " + (string)filePath, "Okay");
+                string filePath = Path.Combine((string)Paths.ScreenshotsFolder, name);
+                screenshot.Save(filePath, ImageFormat.Png);
+                Logger.Log("Screenshot saved to " + filePath);
+                App.Director.PushState(new OneButtonDialog("Screenshot saved to " + filePath));
+            }
+        }
+
+        /// <summary>
+        /// Asks the version check URL for the newest game version, and tells the player when it differs from
+        /// <see cref="Versions.GameVersion"/>.
+        /// </summary>
+        public async void CheckForNewVersion()
+        {
+            string newest;
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    newest = (await client.DownloadStringTaskAsync(Paths.VersionCheckUrl)).Trim();
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("Version check failed: " + ex.Message);
+                return;
+            }
+
+            Logger.Log("Version check: this is " + Versions.GameVersion + ", newest is " + newest);
+            if (newest.Length > 0 && newest != Versions.GameVersion)
+            {
+                App.Director.ExecuteOnMainThread(() => App.Director.PushState(new OneButtonDialog(
+                    "A new version of ZennoVik is available: " + newest + " (you have " + Versions.GameVersion + ").")));
             }
         }
 
@@ -113,63 +169,43 @@ namespace ZennoVik
             return "Zennovik";
         }
 
-        protected override bool GetWindowResizable()
-        {
-            return true;
-        }
-
-        protected override IState GetInitState()
+        protected override IAppState GetInitState()
         {
             Assets = new Assets();
             return Assets;
         }
 
-        protected override IState CreateDeveloperTools()
+        protected override bool ShouldCreateDeveloperTools()
         {
-            var tools = base.CreateDeveloperTools() as DeveloperTools;
+            return true;
+        }
+
+        protected override DeveloperTools CreateDeveloperTools()
+        {
+            var tools = base.CreateDeveloperTools();
             if (tools != null)
             {
-                tools.OnRegisterShellVariables += (InteractiveShell shell) =>
+                tools.OnRegisterShellVariables += (DeveloperTools dev) =>
                     {
-                        shell.SetVariable("swa", this);
-                        shell.SetVariable("rules", Rules);
-                        shell.SetVariable("assets", Assets);
+                        dev.SetScriptVariable("swa", this);
+                        dev.SetScriptVariable("rules", Assets != null ? Assets.Rules : null);
+                        dev.SetScriptVariable("assets", Assets);
                         var atlasCommands = new AtlasCommands();
-                        atlasCommands.RegisterShellCommands(shell);
+                        atlasCommands.RegisterShellCommands(dev);
                     }
                 ;
             }
             return tools;
         }
 
-        protected override Mouse CreateMouse()
+        protected override void OptimizeCustomPrimitives()
         {
-            Mouse mouse = base.CreateMouse();
-
-            mouse.EmulateButtonWithKey(
-                MouseButton.Right, MouseButton.Left,
-                _keyboard,
-                false,
-                Key.F1
-            );
-            mouse.EmulateButtonWithKey(
-                MouseButton.Middle, MouseButton.Right,
-                _keyboard,
-                false,
-                Key.F1
-            );
-
-            _keyboard.ExclusiveModifiers &= ~ModifierMask.Alt;
-
-            return mouse;
-        }
-
-        protected override Renderer CreateRenderer()
-        {
-            Renderer renderer = base.CreateRenderer();
-            renderer.OptimizeCustomPrimitive<AtlasVert>();
-            renderer.OptimizeCustomPrimitive<AtlasQuad>();
-            return renderer;
+            base.OptimizeCustomPrimitives();
+            if (App.Graphics != null)
+            {
+                App.Graphics.OptimizeCustomPrimitive<AtlasVert>();
+                App.Graphics.OptimizeCustomPrimitive<AtlasQuad>();
+            }
         }
     }
 }

@@ -37,8 +37,12 @@ namespace Halfling.Application
 
 		void IAppState.Pushed() => Pushed();
 		void IAppState.Popped() => Popped();
-		void IAppState.Activated() => Activated();
-		void IAppState.Deactivated() => Deactivated();
+		void IAppState.PushedDelayed() { }
+		void IAppState.PoppedDelayed() { }
+		void IAppState.ActivatedDelayed() => Activated();
+		void IAppState.DeactivatedDelayed() => Deactivated();
+		bool IAppState.KeepInLimbo => false;
+		bool IAppState.AlwaysUpdate => false;
 
 		void IAppState.Input(StateMethodInvoker inputParent)
 		{

@@ -5,7 +5,7 @@ namespace Halfling.ObjectText
     /// <summary>
     /// Represents a symbolic link to an object within an OTFile.
     /// </summary>
-    public partial struct OTSymLink
+    public partial class OTSymLink
     {
         /// <summary>
         /// Creates a new OTSymLink to the specified object in the specified root node.
@@ -104,6 +104,8 @@ namespace Halfling.ObjectText
         /// <param name="other">The other OTSymLink to compare against.</param>
         public bool Equals(OTSymLink other)
         {
+            if ((object)other == null)
+                return false;
             return Object.Equals(_root, other._root) && String.Equals(_path, other._path);
         }
         
@@ -147,6 +149,8 @@ namespace Halfling.ObjectText
         /// <returns>True if the two symbolic links are equal, false otherwise.</returns>
         public static bool operator ==(OTSymLink left, OTSymLink right)
         {
+            if ((object)left == null)
+                return (object)right == null;
             return left.Equals(right);
         }
 
@@ -158,7 +162,7 @@ namespace Halfling.ObjectText
         /// <returns>False if the two symbolic links are equal, true otherwise.</returns>
         public static bool operator !=(OTSymLink left, OTSymLink right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Halfling.Platforms
 			ScreenMode fullScreenMode = default(ScreenMode), bool maximized = false,
 			VSyncMode vSync = VSyncMode.Off, AntialiasMode antialiasMode = default(AntialiasMode),
 			int adapterIndex = 0, int monitorIndex = 0, string caption = "Halfling Application", string iconFile = null,
-			bool ignoreDisplayDpi = false, bool gfxDebug = false)
+			bool ignoreDisplayDpi = false)
 		{
 			return new NullWindow(windowMode, windowedLocation, windowedSize, fullScreenMode, maximized, vSync, antialiasMode, adapterIndex, monitorIndex, caption);
 		}

@@ -13,14 +13,34 @@ namespace Halfling.Application
 		void Popped();
 
 		/// <summary>
+		/// Called at the end of the frame in which the state was pushed.
+		/// </summary>
+		void PushedDelayed();
+
+		/// <summary>
+		/// Called at the end of the frame in which the state was popped.
+		/// </summary>
+		void PoppedDelayed();
+
+		/// <summary>
 		/// Called when the state has been selected as the current state to receive input and draw.
 		/// </summary>
-		void Activated();
+		void ActivatedDelayed();
 
 		/// <summary>
 		/// Called when the state is no longer the current state to receive input or draw.
 		/// </summary>
-		void Deactivated();
+		void DeactivatedDelayed();
+
+		/// <summary>
+		/// Whether a popped state stays in limbo (still receiving input, updates and draws) until this turns false.
+		/// </summary>
+		bool KeepInLimbo { get; }
+
+		/// <summary>
+		/// Whether the state is updated even when a state above it does not call its parent's update.
+		/// </summary>
+		bool AlwaysUpdate { get; }
 
 		void Input(StateMethodInvoker inputParent);
 

@@ -2,10 +2,8 @@ using System;
 using Halfling.Collections;
 using Halfling.Developer;
 using Halfling.IO;
-using Halfling.Memory;
 using Halfling.Pooling;
 using Halfling.Random;
-using Halfling.Threading;
 using Halfling.Timing;
 
 namespace Halfling.Audio

@@ -3,7 +3,6 @@ using System.Reflection;
 using Halfling.Developer.Editing;
 using Halfling.Gui.Quick;
 using Halfling.IO;
-using Halfling.Memory;
 using Halfling.Pooling;
 using Halfling.Serialization;
 using Halfling.Timing;

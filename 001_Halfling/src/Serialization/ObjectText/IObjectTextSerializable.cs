@@ -1,9 +1,9 @@
 using Halfling.ObjectText;
+using Halfling.Serialization.Base;
 
 namespace Halfling.Serialization.ObjectText
 {
-	public interface IObjectTextSerializable
+	public interface IObjectTextSerializable : IBaseSerializable<ObjectTextSerializer, IOTNode>
 	{
-		void WriteTo(ObjectTextSerializer s, INode node, ProgressTracker progressTracker);
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using Halfling.Application;
 using Halfling.Developer.Profiling;
 using Halfling.Gui.Components.Rects;
-using Halfling.Gui.Native;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.IO;

@@ -53,6 +53,14 @@ namespace Halfling.Errors {
             Show(new Exception(message));
         }
 
+        public static void Show(String message, String details, Halfling.IO.AbsolutePath logFile) {
+            ErrorBox box = new ErrorBox(new Exception(message));
+            box.reportText = logFile != null ? String.Format("{0}\n\nLog file: {1}", details, logFile) : details;
+            box.detailsText.Text = box.reportText.Replace("\n", "\r\n");
+            Cursor.Show();
+            box.ShowDialog();
+        }
+
         void onOkClicked(object sender, EventArgs e) {
             this.Close();
         }

@@ -1,11 +1,10 @@
 using System;
 using Halfling.ObjectText;
+using Halfling.Serialization.Base;
 
 namespace Halfling.Serialization.ObjectText
 {
-	public interface IObjectTextDeserializer
+	public interface IObjectTextDeserializer : IBaseDeserializer<ObjectTextSerializer, IOTNode>
 	{
-		bool CanRead(Type type);
-		object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker);
 	}
 }

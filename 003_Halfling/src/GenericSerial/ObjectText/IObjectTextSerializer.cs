@@ -1,11 +1,10 @@
 using System;
 using Halfling.ObjectText;
+using Halfling.Serialization.Base;
 
 namespace Halfling.Serialization.ObjectText
 {
-	public interface IObjectTextSerializer
+	public interface IObjectTextSerializer : IBaseSerializer<ObjectTextSerializer, IOTNode>
 	{
-		bool CanWrite(Type type);
-		void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker);
 	}
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Halfling.Serialization
 {
-	public class ProgressTracker
+	public partial class ProgressTracker
 	{
 		private class Slice
 		{

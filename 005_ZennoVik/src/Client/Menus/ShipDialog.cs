@@ -269,21 +269,21 @@ namespace ZennoVik.Menus
 		{
 			base.Pushed();
 
-			foreach (var savedShip in ZennovikApp.SavedShipLibrary)
+			foreach (var savedShip in ZennoVikApp.SavedShipLibrary)
 			{
 				OnSavedShipAdded(savedShip);
 			}
 
-			ZennovikApp.SavedShipLibrary.ShipAdded += OnSavedShipAdded;
-			ZennovikApp.SavedShipLibrary.ShipRemoved += OnSavedShipRemoved;
+			ZennoVikApp.SavedShipLibrary.ShipAdded += OnSavedShipAdded;
+			ZennoVikApp.SavedShipLibrary.ShipRemoved += OnSavedShipRemoved;
 		}
 
 		protected override void Popped()
 		{
 			base.Popped();
 
-			ZennovikApp.SavedShipLibrary.ShipAdded -= OnSavedShipAdded;
-			ZennovikApp.SavedShipLibrary.ShipRemoved -= OnSavedShipRemoved;
+			ZennoVikApp.SavedShipLibrary.ShipAdded -= OnSavedShipAdded;
+			ZennoVikApp.SavedShipLibrary.ShipRemoved -= OnSavedShipRemoved;
 
 			_shipsList.Clear();
 			_shipButtons.Clear();

@@ -16,7 +16,7 @@ namespace ZennoVik.Game.Campaign
 		/// <summary>
 		/// Gets the campaign rules.
 		/// </summary>
-		public CampaignRules Rules { get { return ZennovikApp.Rules.Campaign; } }
+		public CampaignRules Rules { get { return ZennoVikApp.Rules.Campaign; } }
 
 
 

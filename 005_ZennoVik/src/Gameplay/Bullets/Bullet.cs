@@ -93,7 +93,7 @@ namespace ZennoVik.Bullets
         }
 
         public BulletN(GenericSerialReader reader, ProgressTracker pt)
-            : this(ZennovikApp.Rules.GetBulletRules(reader.Read<string>("RulesID")),
+            : this(ZennoVikApp.Rules.GetBulletRules(reader.Read<string>("RulesID")),
             reader.Read<int>("PlayerIndex"),
             reader.Read<Vector2D>("Location"),
             reader.Read<Vector2D>("Velocity"))

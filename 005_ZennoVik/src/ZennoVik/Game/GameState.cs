@@ -111,7 +111,7 @@ namespace ZennoVik.Game
 
         public GameRules Rules
         {
-            get { return ZennovikApp.Rules.Game; }
+            get { return ZennoVikApp.Rules.Game; }
         }
         
         public ToolTipLabel ToolTipLabel { get; private set; }
@@ -333,7 +333,7 @@ namespace ZennoVik.Game
                 await Disconnect();
             }
 
-            ZennovikApp.Controller.PopState(this);
+            ZennoVikApp.Controller.PopState(this);
         }
 
         public void SaveAs(string filepath)
@@ -341,7 +341,7 @@ namespace ZennoVik.Game
             if (filepath == null) { throw new ArgumentNullException("filepath"); }
 
             Halfling.ObjectText.ObjectTextFile otf = new Halfling.ObjectText.ObjectTextFile();
-            var serializer = ZennovikApp.ObjectTextSerializer.GetSerializerWithCustomSerializers(
+            var serializer = ZennoVikApp.ObjectTextSerializer.GetSerializerWithCustomSerializers(
                 new LocalOwnerIDSerializer(Messenger.UniqueID));
             serializer.Write(otf, this);
             using (var file = new FileStream(filepath, FileMode.Create, FileAccess.Write))
@@ -377,12 +377,12 @@ namespace ZennoVik.Game
             if (rt == null) { throw new ArgumentNullException("rt"); }
 
             // set up the capturing context
-            RenderTarget oldRt = ZennovikApp.Renderer.RenderTarget;
-            IntRect? oldVp = ZennovikApp.Renderer.Viewport;
-            IntRect? oldClip = ZennovikApp.Renderer.Clipper;
-            ZennovikApp.Renderer.RenderTarget = rt;
-            ZennovikApp.Renderer.Viewport = null;
-            ZennovikApp.Renderer.Clipper = null;
+            RenderTarget oldRt = ZennoVikApp.Renderer.RenderTarget;
+            IntRect? oldVp = ZennoVikApp.Renderer.Viewport;
+            IntRect? oldClip = ZennoVikApp.Renderer.Clipper;
+            ZennoVikApp.Renderer.RenderTarget = rt;
+            ZennoVikApp.Renderer.Viewport = null;
+            ZennoVikApp.Renderer.Clipper = null;
 
             // find the bounds of all renderable
             Rect? bounds = null;
@@ -429,9 +429,9 @@ namespace ZennoVik.Game
             // teardown
             cameraNode.Components.Remove(camera);
             cameraNode.Parent = null;
-            ZennovikApp.Renderer.RenderTarget = oldRt;
-            ZennovikApp.Renderer.Viewport = oldVp;
-            ZennovikApp.Renderer.Clipper = oldClip;
+            ZennoVikApp.Renderer.RenderTarget = oldRt;
+            ZennoVikApp.Renderer.Viewport = oldVp;
+            ZennoVikApp.Renderer.Clipper = oldClip;
         }
 
         /// <exception cref="ArgumentNullException"><paramref name="ship"/> is null.</exception>
@@ -612,7 +612,7 @@ namespace ZennoVik.Game
                 decompressed.Position = 0;
                 NetworkMessenger messenger = new NetworkMessenger();
                 var otf = new Halfling.ObjectText.ObjectTextFile(decompressed);
-                var serializer = ZennovikApp.ObjectTextSerializer.GetSerializerWithCustomDeserializers(
+                var serializer = ZennoVikApp.ObjectTextSerializer.GetSerializerWithCustomDeserializers(
                     new GameStateDeserializer(messenger, true),
                     new GameRootDeserializer(messenger, true, GameMode.Campaign),
                     new LocalOwnerIDSerializer(messenger.UniqueID));
@@ -627,7 +627,7 @@ namespace ZennoVik.Game
             using (var compressed = new System.IO.Compression.GZipStream(stream, System.IO.Compression.CompressionMode.Decompress, true))
             using (var reader = new BinaryReader(compressed))
             {
-                var serializer = ZennovikApp.BinarySerializer.GetSerializerWithCustomDeserializers(
+                var serializer = ZennoVikApp.BinarySerializer.GetSerializerWithCustomDeserializers(
                     new GameStateDeserializer(messenger, isServer),
                     new GameRootDeserializer(messenger, true, GameMode.Campaign));
                 serializer.RegisterCustomDeserializer(new GameStateDeserializer(messenger, isServer));
@@ -786,7 +786,7 @@ namespace ZennoVik.Game
                 return;
             }
 
-            JoinToken token = ZennovikApp.BinarySerializer.Read<JoinToken>(e.Message.Data.GetReader(true));
+            JoinToken token = ZennoVikApp.BinarySerializer.Read<JoinToken>(e.Message.Data.GetReader(true));
             JoinDenyCause denyCause;
             if (!token.TestToken(NetUtil.GetJoinToken(GameRoot.Mode), out denyCause))
             {
@@ -808,7 +808,7 @@ namespace ZennoVik.Game
             using (var compressed = new System.IO.Compression.GZipStream(stream, System.IO.Compression.CompressionMode.Compress, true))
             using (var writer = new BinaryWriter(compressed))
             {
-                ZennovikApp.BinarySerializer.Write(writer, this);
+                ZennoVikApp.BinarySerializer.Write(writer, this);
             }
         }
 
@@ -835,7 +835,7 @@ namespace ZennoVik.Game
             await MessageDialog.Show(message, "Okay");
 
             await Disconnect();
-            ZennovikApp.Controller.PopState(this);
+            ZennoVikApp.Controller.PopState(this);
         }
 
         protected override void Pushed()
@@ -857,20 +857,20 @@ namespace ZennoVik.Game
         {
             base.Activated();
 
-            ZennovikApp.Window.DragEnter += OnDragEnter;
+            ZennoVikApp.Window.DragEnter += OnDragEnter;
 
             // trap the mouse in the window so you don't accidentally panic and click on other windows
-            ZennovikApp.Mouse.Trap();
+            ZennoVikApp.Mouse.Trap();
         }
 
         protected override void Deactivated()
         {
             base.Deactivated();
 
-            ZennovikApp.Window.DragEnter -= OnDragEnter;
+            ZennoVikApp.Window.DragEnter -= OnDragEnter;
 
             // untrap the mouse
-            ZennovikApp.Mouse.Untrap();
+            ZennoVikApp.Mouse.Untrap();
         }
 
         private void OnDragEnter(object sender, DragEventArgs e)
@@ -895,12 +895,12 @@ namespace ZennoVik.Game
 
             CullInsignificantSelectedShips();
 
-            ZennovikApp.Renderer.Clear();
+            ZennoVikApp.Renderer.Clear();
 
             // remove the mouse from the world if any ui elements reacted to the mouse
             if (_uiReacted)
             {
-                ZennovikApp.Mouse.Disable();
+                ZennoVikApp.Mouse.Disable();
             }
 
             // draw the world
@@ -909,7 +909,7 @@ namespace ZennoVik.Game
             // draw the mouse again
             if (_uiReacted)
             {
-                ZennovikApp.Mouse.Enable();
+                ZennoVikApp.Mouse.Enable();
             }
 
             // raise the center in case it is hidden
@@ -948,18 +948,18 @@ namespace ZennoVik.Game
             // see if the mouse was reacted to by a menu
             bool menuReacted = CheckChildReacted();
 
-            _uiReacted = menuReacted || ZennovikApp.Mouse.IsDisabled;
+            _uiReacted = menuReacted || ZennoVikApp.Mouse.IsDisabled;
 
             if (menuReacted)
             {
-                ZennovikApp.Mouse.Disable();
+                ZennoVikApp.Mouse.Disable();
             }
 
             Viewport.Input();
 
             if (menuReacted)
             {
-                ZennovikApp.Mouse.Enable();
+                ZennoVikApp.Mouse.Enable();
             }
 
             HandleHotkeys();
@@ -968,15 +968,15 @@ namespace ZennoVik.Game
         private void HandleHotkeys()
         {
             InvokeHandlingHotkeys();
-            if (ZennovikApp.Keyboard.KeysWerePressed(Key.LeftControl, Key.S))
+            if (ZennoVikApp.Keyboard.KeysWerePressed(Key.LeftControl, Key.S))
             {
                 _menuBar.ShowMenu().PromptToSave();
             }
-            if (ZennovikApp.Keyboard.KeysWerePressed(Key.H, Key.LeftShift, Key.LeftAlt))
+            if (ZennoVikApp.Keyboard.KeysWerePressed(Key.H, Key.LeftShift, Key.LeftAlt))
             {
                 _root.Visible = !_root.Visible;
             }
-            if (ZennovikApp.Keyboard.KeyWasPressed(Key.Z))
+            if (ZennoVikApp.Keyboard.KeyWasPressed(Key.Z))
             {
                 AutomaticDoorIndex++;
             }
@@ -1004,10 +1004,10 @@ namespace ZennoVik.Game
         /// </summary>
         private void GetCommandInputState(out bool showSelected, out bool appendMode, out bool widgetMode, out bool microMode)
         {
-            appendMode = ZennovikApp.Keyboard.KeyIsDown(false, Key.LeftAlt);
-            showSelected = !(ZennovikApp.Mouse.ButtonIsDown(MouseButton.Left) &&
-                        !ZennovikApp.Keyboard.KeyIsDown(false, Key.LeftAlt)) || !IsPlayerControlEnabled;
-            microMode = ZennovikApp.Keyboard.KeyIsDown(false, Key.LeftShift);
+            appendMode = ZennoVikApp.Keyboard.KeyIsDown(false, Key.LeftAlt);
+            showSelected = !(ZennoVikApp.Mouse.ButtonIsDown(MouseButton.Left) &&
+                        !ZennoVikApp.Keyboard.KeyIsDown(false, Key.LeftAlt)) || !IsPlayerControlEnabled;
+            microMode = ZennoVikApp.Keyboard.KeyIsDown(false, Key.LeftShift);
             widgetMode = appendMode && !microMode;
         }
 
@@ -1253,30 +1253,30 @@ namespace ZennoVik.Game
 
             // draw the fill
             spr = Rules.Overlays.SelectionFillSprite;
-            ZennovikApp.Renderer.SetToMaterial(spr);
+            ZennoVikApp.Renderer.SetToMaterial(spr);
             {
                 Quad quad = new Quad(rect, spr);
-                ZennovikApp.Renderer.Draw(ref quad);
+                ZennoVikApp.Renderer.Draw(ref quad);
             }
 
             // draw the outline
             spr = Rules.Overlays.SelectionOutlineSprite;
-            ZennovikApp.Renderer.SetToMaterial(spr);
+            ZennoVikApp.Renderer.SetToMaterial(spr);
             {
                 Seg seg = new Seg(rect.LeftSegment, spr.VertexColor, spr.UVRect.LeftSegment);
-                ZennovikApp.Renderer.Draw(ref seg);
+                ZennoVikApp.Renderer.Draw(ref seg);
             }
             {
                 Seg seg = new Seg(rect.TopSegment, spr.VertexColor, spr.UVRect.TopSegment);
-                ZennovikApp.Renderer.Draw(ref seg);
+                ZennoVikApp.Renderer.Draw(ref seg);
             }
             {
                 Seg seg = new Seg(rect.RightSegment, spr.VertexColor, spr.UVRect.RightSegment);
-                ZennovikApp.Renderer.Draw(ref seg);
+                ZennoVikApp.Renderer.Draw(ref seg);
             }
             {
                 Seg seg = new Seg(rect.BottomSegment, spr.VertexColor, spr.UVRect.BottomSegment);
-                ZennovikApp.Renderer.Draw(ref seg);
+                ZennoVikApp.Renderer.Draw(ref seg);
             }
         }
 
@@ -1307,7 +1307,7 @@ namespace ZennoVik.Game
                 }
 
                 // get right-click menu
-                if (ZennovikApp.Mouse.ButtonWasPressed(MouseButton.Right))
+                if (ZennoVikApp.Mouse.ButtonWasPressed(MouseButton.Right))
                 {
                     var shipUnderMouse = GetShipUnderCursor(s => s.IsSelectableBy(GameRoot.LocalPlayerIndex));
                     if (shipUnderMouse != null && GetCommandContext() == null)
@@ -1317,28 +1317,28 @@ namespace ZennoVik.Game
                         InvokeShowingShipContextMenu(popup);
                         popup.DoAutoSize(popup.AutoWidth, popup.AutoHeight);
                         popup.Location = new IntVector2D(
-                            Math.Min(ZennovikApp.Mouse.Location.X, ZennovikApp.Window.Size.X - popup.Size.X),
-                            Math.Min(ZennovikApp.Mouse.Location.Y, ZennovikApp.Window.Size.Y - popup.Size.Y));
+                            Math.Min(ZennoVikApp.Mouse.Location.X, ZennoVikApp.Window.Size.X - popup.Size.X),
+                            Math.Min(ZennoVikApp.Mouse.Location.Y, ZennoVikApp.Window.Size.Y - popup.Size.Y));
                         _root.Add(popup);
                     }
                 }
             }
 
             // do the global hotkeys
-            if (ZennovikApp.Keyboard.KeyWasPressed(Key.F))
+            if (ZennoVikApp.Keyboard.KeyWasPressed(Key.F))
             {
                 Camera.ViewController.FocusOn(_selectedShips);
             }
 
             // do menu things
-            if (ZennovikApp.Mouse.ButtonWasPressed(MouseButton.Right))
+            if (ZennoVikApp.Mouse.ButtonWasPressed(MouseButton.Right))
             {
                 ClearSelectionState();
             }
 
             // update part rotation animation
             Direction partDirection = (Direction)(PartRotation * (float)(Math.PI / 2));
-            PartDirection = PartDirection.RotateToward(partDirection, (float)((float)Angle.FromDegrees(1080) * ZennovikApp.Clock.DeltaTime));
+            PartDirection = PartDirection.RotateToward(partDirection, (float)((float)Angle.FromDegrees(1080) * ZennoVikApp.Clock.DeltaTime));
 
             // propagate to state
             ISelectionState selectionState = GetSelectionState();
@@ -1368,7 +1368,7 @@ namespace ZennoVik.Game
                     switch (updateType)
                     {
                         case CommandUpdateType.Replace:
-                            command.PlayerTimeGiven = ZennovikApp.Clock.Time;
+                            command.PlayerTimeGiven = ZennoVikApp.Clock.Time;
                             command.GivenBy = GameRoot.Messenger.UniqueID;
                             command.GameTimeGiven = GameRoot.Clock.Time;
                             GetShipInterfaceFor(command.Ship).RequestUpdateCommand(command);
@@ -1397,8 +1397,8 @@ namespace ZennoVik.Game
         {
             // make a selection rect
             if (_worldSelectionRect.HasValue &&
-                ZennovikApp.Mouse.ButtonIsDown(MouseButton.Left) &&
-                !ZennovikApp.Mouse.ButtonWasPressed(MouseButton.Left))
+                ZennoVikApp.Mouse.ButtonIsDown(MouseButton.Left) &&
+                !ZennoVikApp.Mouse.ButtonWasPressed(MouseButton.Left))
             {
                 // dragging
                 Rect temp = _worldSelectionRect.Value;
@@ -1408,10 +1408,10 @@ namespace ZennoVik.Game
             }
             else
             {
-                ZennovikApp.Mouse.Enable();
+                ZennoVikApp.Mouse.Enable();
 
                 // select the ships in the rect
-                if (ZennovikApp.Mouse.ButtonWasReleased(MouseButton.Left) && _worldSelectionRect.HasValue)
+                if (ZennoVikApp.Mouse.ButtonWasReleased(MouseButton.Left) && _worldSelectionRect.HasValue)
                 {
 
                     // clear out the old ships
@@ -1424,7 +1424,7 @@ namespace ZennoVik.Game
                     }
                 }
 
-                ZennovikApp.Mouse.Disable();
+                ZennoVikApp.Mouse.Disable();
 
                 if (!_uiReacted)
                 {
@@ -1441,7 +1441,7 @@ namespace ZennoVik.Game
         {
             if (_selectedShips.Count > 0)
             {
-                if (ZennovikApp.Mouse.ButtonWasPressed(MouseButton.Right))
+                if (ZennoVikApp.Mouse.ButtonWasPressed(MouseButton.Right))
                 {
                     // create commands based on what was right clicked on
                     CommandContext commandContext = GetCommandContext();
@@ -1457,13 +1457,13 @@ namespace ZennoVik.Game
                     // adjust the commands based on the selection
                     Command.SeparateCommands(_pendingCommands.Values, _worldMouseLoc);
                 }
-                else if (ZennovikApp.Mouse.ButtonWasReleased(MouseButton.Right))
+                else if (ZennoVikApp.Mouse.ButtonWasReleased(MouseButton.Right))
                 {
                     // commit pending commands here
                     foreach (Command command in _pendingCommands.Values)
                     {
                         // set player specific data
-                        command.PlayerTimeGiven = ZennovikApp.Clock.Time;
+                        command.PlayerTimeGiven = ZennoVikApp.Clock.Time;
                         command.GivenBy = GameRoot.Messenger.UniqueID;
                         command.GameTimeGiven = GameRoot.Clock.Time;
 
@@ -1478,7 +1478,7 @@ namespace ZennoVik.Game
                     // clear out the release click targets
                     _pendingCommands.Clear();
                 }
-                else if (ZennovikApp.Mouse.ButtonIsDown(MouseButton.Right))
+                else if (ZennoVikApp.Mouse.ButtonIsDown(MouseButton.Right))
                 {
                     // pending commands are being updated
                     foreach (Command command in _pendingCommands.Values)
@@ -1502,7 +1502,7 @@ namespace ZennoVik.Game
         {
             if (_selectedShips.Count > 0)
             {
-                if (ZennovikApp.Mouse.ButtonWasPressed(MouseButton.Right))
+                if (ZennoVikApp.Mouse.ButtonWasPressed(MouseButton.Right))
                 {
                     // create commands based on what was right clicked on
                     MicroCommandContext commandContext = GetMicroCommandContext();
@@ -1512,7 +1512,7 @@ namespace ZennoVik.Game
                         if (command != null)
                         {
                             // set player specific data
-                            command.PlayerTimeGiven = ZennovikApp.Clock.Time;
+                            command.PlayerTimeGiven = ZennoVikApp.Clock.Time;
                             command.GivenBy = GameRoot.Messenger.UniqueID;
                             command.GameTimeGiven = GameRoot.Clock.Time;
 

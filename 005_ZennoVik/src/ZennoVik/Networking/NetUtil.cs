@@ -24,7 +24,7 @@ namespace ZennoVik.Networking
         static NetUtil()
         {
             PortableHasher hasher = new PortableHasher();
-            int rulesHash = hasher.AutoHash(ZennovikApp.Rules);
+            int rulesHash = hasher.AutoHash(ZennoVikApp.Rules);
 
             CampaignJoinToken = new JoinToken(GameMode.Campaign, "dev", rulesHash);
             AnyJoinToken = new JoinToken(GameMode.Any, "dev", rulesHash);

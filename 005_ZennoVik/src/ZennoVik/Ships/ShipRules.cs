@@ -17,8 +17,8 @@ namespace ZennoVik.Ships {
 	[ReflectiveSerializable(Explicit = true)]
 	[ReflectivePortableHashable]
 	class ShipRules : IAfterReflectiveDeserialize {
-		public static ShipRules Player { get { return ZennovikApp.Rules.PlayerShips; } }
-		public static ShipRules Asteroids { get { return ZennovikApp.Rules.Asteroids; } }
+		public static ShipRules Player { get { return ZennoVikApp.Rules.PlayerShips; } }
+		public static ShipRules Asteroids { get { return ZennoVikApp.Rules.Asteroids; } }
 
 		[ObjectSaver] public IObjectSaver Saver;
 

@@ -44,7 +44,7 @@ namespace ZennoVik.Ships.Parts
             {
                 string datName = reader.Read<string>("ShipRules");
                 string partID = reader.Read<string>("PartRules");
-                ShipRules shipRules = ZennovikApp.Rules.GetShipRules(datName);
+                ShipRules shipRules = ZennoVikApp.Rules.GetShipRules(datName);
 
                 return shipRules.GetPartByID(partID);
 

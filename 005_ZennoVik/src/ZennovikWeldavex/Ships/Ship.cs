@@ -353,7 +353,7 @@ namespace ZennoVik.Ships
         /// references to the ship when they're still being built.
         /// </param>
         public Ship(GenericSerialReader reader, int? defaultOwnerID, int id, IDictionary<int, Ship> shipsById)
-            :this(ZennovikApp.Rules.GetShipRules(reader.Read<String>("RulesID")), "",
+            :this(ZennoVikApp.Rules.GetShipRules(reader.Read<String>("RulesID")), "",
                    defaultOwnerID == null ? reader.Read<OwnerID>("OwnerID") : reader.ReadOptional<OwnerID>("OwnerID", (OwnerID)defaultOwnerID.Value), 0)
         {
             if (reader == null) { throw new ArgumentNullException("reader"); }

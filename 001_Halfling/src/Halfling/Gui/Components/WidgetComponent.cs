@@ -18,7 +18,7 @@ namespace Halfling.Gui.Components
         // this is used for updating render tree nodes
         // whenever the render tree node is controlled by a composite component
         // or maybe if special handling on updating is needed.
-        private readonly InternalNode _renderNode;
+        protected readonly InternalNode _renderNode;
 
         private bool _widgetIsActive = false;
         private bool p_selfActive = true;

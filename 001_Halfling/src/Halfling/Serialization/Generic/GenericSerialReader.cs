@@ -2,7 +2,7 @@ using System;
 
 namespace Halfling.Serialization.Generic;
 
-public abstract class GenericSerialReader
+public abstract partial class GenericSerialReader
 {
     public abstract bool HasValueAt(string path);
 
@@ -28,10 +28,23 @@ public abstract class GenericSerialReader
         return HasValueAt(path) ? Read<T>(path, flags, progressTracker) : defaultValue;
     }
 
-    public abstract object Read(string path, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null);
+    public object Read(string path, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
+    {
+        return ReadFromPath(path, type, flags, progressTracker);
+    }
     
-    public abstract T ReflectiveRead<T>(T target, bool forceNoOption = false, ProgressTracker progressTracker = null);
-    public abstract T ReflectiveRead<T>(string path, T target, bool forceNoOption = false, ProgressTracker progressTracker = null);
+    public T ReflectiveRead<T>(T target, bool forceNoOption = false, ProgressTracker progressTracker = null)
+    {
+        object boxed = target;
+        ReflectiveRead(boxed, typeof(T), forceNoOption, progressTracker);
+        return (T)boxed;
+    }
+    public T ReflectiveRead<T>(string path, T target, bool forceNoOption = false, ProgressTracker progressTracker = null)
+    {
+        object boxed = target;
+        ReflectiveReadFromPath(path, boxed, typeof(T), forceNoOption, progressTracker);
+        return (T)boxed;
+    }
     
     public abstract GenericSerialReader GetReaderAtPath(string relativePath);
     public abstract GenericSerialReader GetReaderWithCustomDeserializers(params IGenericDeserializer[] customDeserializers);

@@ -228,6 +228,10 @@ namespace Halfling.Audio.Null
 		private readonly List<NullSoundInstance> _instancesThreaded;
 		private readonly ConcurrentQueue<NullSoundInstance> _unusedSoundInstances;
 
+		public override AudioGroup DefaultAudioGroup { get; }
+
+		public override SoundFactory Sounds { get; }
+
 		public override void HandleEvents()
 		{
 			_clock.Poll();

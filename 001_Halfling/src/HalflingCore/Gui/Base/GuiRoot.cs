@@ -4,7 +4,7 @@ using Halfling.Gui.Components;
 #endregion
 
 namespace Halfling.Gui {
-	public class GuiRoot : GuiRoot<SimpleBox> {
+	public partial class GuiRoot : GuiRoot<SimpleBox> {
 
 		#region --- STATIC ---
 

@@ -3,17 +3,11 @@ using System.Globalization;
 using System.IO;
 using Halfling.Parsing;
 using Halfling.Random;
-using Halfling.ScriptInterop;
-using Halfling.ScriptInterop.MarkupScript;
 using Halfling.Serialization;
 using Halfling.Serialization.Base;
 using Halfling.Serialization.Binary;
 using Halfling.Serialization.Generic;
 using Halfling.Serialization.ObjectBits;
-using Halfling.Serialization.Xml;
-using Halfling.Serialization.XON;
-using Halfling.Streams;
-using Halfling.Utility;
 
 namespace Halfling.Platforms
 {

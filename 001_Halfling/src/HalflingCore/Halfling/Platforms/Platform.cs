@@ -8,7 +8,6 @@ using Halfling.Graphics;
 using Halfling.Input;
 using Halfling.IO;
 using Halfling.Windows;
-using Halfling.Windows.Win32;
 
 namespace Halfling.Platforms
 {
@@ -31,7 +30,7 @@ namespace Halfling.Platforms
 		{
 			if (os == OSPlatform.Windows)
 				return CreatePlatform("HalflingPlatformWDX.dll", "Halfling.Platforms.Win32.Win32Platform");
-			throw new NotSupportedException($"OSPlatform {os} is not supported.");
+			return new HeadlessPlatform(new PortablePlatform());
 		}
 
 		/// <summary>
@@ -57,13 +56,12 @@ namespace Halfling.Platforms
 		/// <param name="caption">The string to use for the title bar.</param>
 		/// <param name="iconFile">If not null or empty, the name of the .ico file to use as the window icon, otherwise the EXE file's icon will be used.</param>
 		/// <param name="ignoreDisplayDpi">If true, the window is not forced to be DPI-aware, which may cause UI to appear blurry (used for things like emulators that should run at the native resolution).</param>
-		/// <param name="gfxDebug">Pass true to enable graphics debugging mode, which may not be supported by all platforms.</param>
 		/// <returns>A new Window object.</returns>
 		public abstract Window CreateWindow(WindowMode windowMode = WindowMode.ResizableWindow,
 			IntVector2D windowedLocation = new IntVector2D(), IntVector2D windowedSize = new IntVector2D(),
 			ScreenMode fullScreenMode = new ScreenMode(), bool maximized = false, VSyncMode vSync = VSyncMode.Off,
 			AntialiasMode antialiasMode = AntialiasMode.None, int adapterIndex = 0, int monitorIndex = 0,
-			string caption = "Halfling Application", string iconFile = null, bool ignoreDisplayDpi = false, bool gfxDebug = false);
+			string caption = "Halfling Application", string iconFile = null, bool ignoreDisplayDpi = false);
 
 		/// <summary>
 		/// Creates a new graphics manager using the Platform.
@@ -101,13 +99,23 @@ namespace Halfling.Platforms
 		}
 
 		/// <summary>
+		/// Shows an error message box for the given exception.
+		/// </summary>
+		/// <param name="ex">The exception to show.</param>
+		/// <param name="logFile">An optional path to a written log file.</param>
+		public void ShowError(Exception ex, AbsolutePath logFile = null)
+		{
+			ShowError(ex.Message, ex.ToString(), logFile);
+		}
+
+		/// <summary>
 		/// Gets the path of the given special folder.
 		/// </summary>
 		/// <param name="specialFolder">The special folder to get.</param>
 		/// <returns>Returns the path of the special folder.</returns>
 		/// <exception cref="NotSupportedException">Thrown if the operating system does not support the given special folder.</exception>
 		/// <exception cref="ErrorCodeException">Thrown if the native API reports an error.</exception>
-		public AbsolutePath GetSpecialFolder(SpecialFolder specialFolder)
+		public virtual AbsolutePath GetSpecialFolder(SpecialFolder specialFolder)
 		{
 			if (TryGetSpecialFolder(specialFolder, out AbsolutePath path))
 				return path;
@@ -139,7 +147,20 @@ namespace Halfling.Platforms
 		/// <param name="path">Recevies the path.</param>
 		/// <returns>Returns true on success, false on failure.</returns>
 		/// <exception cref="ErrorCodeException">Thrown if the native API reports an error.</exception>
-		public abstract bool TryGetSpecialFolder(SpecialFolder specialFolder, out AbsolutePath path);
+		public virtual bool TryGetSpecialFolder(SpecialFolder specialFolder, out AbsolutePath path)
+		{
+			// Platforms override this or GetSpecialFolder.
+			try
+			{
+				path = GetSpecialFolder(specialFolder);
+				return path != null;
+			}
+			catch (NotSupportedException)
+			{
+				path = null;
+				return false;
+			}
+		}
 
 		/// <summary>
 		/// Allows the platform to log additional information if an exception is thrown.

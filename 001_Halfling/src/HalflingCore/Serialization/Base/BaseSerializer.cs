@@ -30,7 +30,7 @@ namespace Halfling.Serialization.Base
 
 		#region SerializationInfo
 
-		class SerializationInfo
+		partial class SerializationInfo
 		{
 		}
 
@@ -369,7 +369,7 @@ namespace Halfling.Serialization.Base
 
 		#region DeserializationInfo
 
-		class DeserializationInfo
+		partial class DeserializationInfo
 		{
 		}
 

@@ -564,6 +564,71 @@ namespace Halfling.Graphics.D3D11
             }
         }
 
+        /// <summary>
+        /// Gets the Halfling constant type that a constant-buffer variable maps to, or null if the variable has a type
+        /// that cannot be set through the graphics manager (arrays, structs, integer vectors, non-4x4 matrices).
+        /// A float4 whose name ends in "color" is a <see cref="ShaderConstantType.Color"/>, any other float4 a
+        /// <see cref="ShaderConstantType.Vector4D"/>.
+        /// </summary>
+        internal static ShaderConstantType? GetConstantType(ShaderReflectionVariable shaderVariable)
+        {
+            var typeDesc = shaderVariable.GetVariableType().Description;
+            if (typeDesc.ElementCount > 0 || typeDesc.MemberCount > 0)
+            {
+                return null;
+            }
+
+            switch (typeDesc.Class)
+            {
+                case ShaderVariableClass.Scalar:
+                    switch (typeDesc.Type)
+                    {
+                        case ShaderVariableType.Bool:
+                            return ShaderConstantType.Bool;
+                        case ShaderVariableType.Int:
+                        case ShaderVariableType.UInt:
+                            return ShaderConstantType.Int;
+                        case ShaderVariableType.Float:
+                            return ShaderConstantType.Float;
+                        default:
+                            return null;
+                    }
+
+                case ShaderVariableClass.Vector:
+                    if (typeDesc.Type != ShaderVariableType.Float || typeDesc.RowCount != 1)
+                    {
+                        return null;
+                    }
+                    switch (typeDesc.ColumnCount)
+                    {
+                        case 1:
+                            return ShaderConstantType.Float;
+                        case 2:
+                            return ShaderConstantType.Vector2D;
+                        case 3:
+                            return ShaderConstantType.Vector3D;
+                        case 4:
+                            var name = shaderVariable.Description.Name;
+                            return name != null && name.EndsWith("color", StringComparison.OrdinalIgnoreCase)
+                                ? ShaderConstantType.Color
+                                : ShaderConstantType.Vector4D;
+                        default:
+                            return null;
+                    }
+
+                case ShaderVariableClass.MatrixRows:
+                case ShaderVariableClass.MatrixColumns:
+                    if (typeDesc.Type == ShaderVariableType.Float && typeDesc.RowCount == 4 && typeDesc.ColumnCount == 4)
+                    {
+                        return ShaderConstantType.Matrix;
+                    }
+                    return null;
+
+                default:
+                    return null;
+            }
+        }
+
         private CBufferState GetExistingCBufferState(string name)
         {
             for (var i = 0; i < _bufferStates.Count; ++i)

@@ -634,6 +634,12 @@ namespace Halfling.Windows.D3D11
             return monitorInfos;
         }
 
+        public override IntRect GetMonitorDesktopBounds(int monitorIndex)
+        {
+            using (var output = _adapter.GetOutput(monitorIndex))
+                return output.Description.DesktopBounds.ToIntRect();
+        }
+
         public override ScreenMode[] GetMonitorScreenModes(int monitorIndex)
         {
             using (var output = _adapter.GetOutput(monitorIndex))

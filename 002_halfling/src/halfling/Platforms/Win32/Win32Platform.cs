@@ -37,6 +37,18 @@ namespace Halfling.Platforms.Win32
 
 		public event Action<Exception> LoggingPlatformSpecificExceptionInfo;
 
+		private MachineID? _machineID;
+
+		public override MachineID MachineID
+		{
+			get
+			{
+				if (_machineID == null)
+					_machineID = ReadMachineID();
+				return _machineID.Value;
+			}
+		}
+
 		public override Window CreateWindow(WindowMode windowMode = WindowMode.Windowed,
 			IntVector2D windowedLocation = default,
 			IntVector2D windowedSize = default, 
@@ -187,6 +199,30 @@ namespace Halfling.Platforms.Win32
 				Logger.Log($"Failed to query info for '{key}.{property}': " + ex);
 				return null;
 			}
+		}
+
+		// Windows keeps one GUID per installation (HKLM\SOFTWARE\Microsoft\Cryptography\MachineGuid); its two halves are the MachineID.
+		private static MachineID ReadMachineID()
+		{
+			try
+			{
+				using (var hklm = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+				using (var key = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
+				{
+					if (key?.GetValue("MachineGuid") is string str && Guid.TryParse(str, out Guid guid))
+					{
+						byte[] bytes = guid.ToByteArray();
+						return new MachineID(BitConverter.ToUInt64(bytes, 0), BitConverter.ToUInt64(bytes, 8));
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Log("Failed to read the machine GUID: " + ex);
+			}
+
+			Logger.Log("No machine GUID found; using a random machine ID.");
+			return MachineID.NewRandom();
 		}
 
 		// From http://msdn.microsoft.com/en-gb/library/windows/desktop/bb762188%28v=vs.85%29.aspx

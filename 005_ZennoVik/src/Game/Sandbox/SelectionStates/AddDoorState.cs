@@ -38,7 +38,7 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 				{
 					Matrix temp = App.Renderer.WorldTransform; // record world settings
 					App.Renderer.WorldTransform = close.WorldTransform;
-					_rules.DrawOverlay(doorLoc.Value.Center, 0, doorLoc.Value.Orientation, _editor.Rules.CursorDoorColor, ZennovikApp.Rules.PlayerShips.RenderLayers, null);
+					_rules.DrawOverlay(doorLoc.Value.Center, 0, doorLoc.Value.Orientation, _editor.Rules.CursorDoorColor, ZennoVikApp.Rules.PlayerShips.RenderLayers, null);
 					SandboxShipInterface iface = _editor.GetSandboxInterfaceFor(close);
 					if (!iface.CanAddDoor(doorLoc.Value)) DrawInvalidOverlay(doorLoc.Value.Center, 0, doorLoc.Value.Orientation);
 					App.Renderer.WorldTransform = temp; // reset world settings
@@ -47,7 +47,7 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 			}
 
 			// We want to show that a door CAN'T go here, so draw it anyway.
-			_rules.DrawOverlay(_worldMouseLoc, 0, DoorOrientation.Vertical, _editor.Rules.CursorDoorColor, ZennovikApp.Rules.PlayerShips.RenderLayers, null);
+			_rules.DrawOverlay(_worldMouseLoc, 0, DoorOrientation.Vertical, _editor.Rules.CursorDoorColor, ZennoVikApp.Rules.PlayerShips.RenderLayers, null);
 			DrawInvalidOverlay(_worldMouseLoc, 0, DoorOrientation.Vertical);
 		}
 
@@ -83,8 +83,8 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 			TargetBlendMode oldBlend = App.Renderer.TargetBlendMode;
 			float t = Mathx.Wave((float)((Clock)App.Clock).Time, (float)_editor.Rules.InvalidCursorDoorInterval);
 			Color invalid = Color.Lerp(_editor.Rules.InvalidCursorDoorColor1, _editor.Rules.InvalidCursorDoorColor2, t);
-			Shader sh = ZennovikApp.Rules.PlayerShips.PartsOverlayShader;
-			_rules.DrawOverlay(worldPoint, radians, orientation, invalid, ZennovikApp.Rules.PlayerShips.RenderLayers, sh);
+			Shader sh = ZennoVikApp.Rules.PlayerShips.PartsOverlayShader;
+			_rules.DrawOverlay(worldPoint, radians, orientation, invalid, ZennoVikApp.Rules.PlayerShips.RenderLayers, sh);
 			App.Renderer.TargetBlendMode = oldBlend;
 		}
 	}

@@ -35,7 +35,7 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 			}
 			
 			// We want to show that a door CAN'T be removed.
-			Halfling.Geometry.Rect rect = Halfling.Geometry.Rect.CenteredOn(_worldMouseLoc, ZennovikApp.Rules.PlayerShips.Doors.GetDoorSize(DoorOrientation.Vertical));
+			Halfling.Geometry.Rect rect = Halfling.Geometry.Rect.CenteredOn(_worldMouseLoc, ZennoVikApp.Rules.PlayerShips.Doors.GetDoorSize(DoorOrientation.Vertical));
 			DrawEraseRect(rect);
 		}
 

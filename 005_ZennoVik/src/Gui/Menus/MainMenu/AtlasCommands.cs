@@ -15,13 +15,9 @@ using Halfling.Random;
 using Halfling.Application;
 
 using ZennoVik.Ships.Crew;
-using ZennoVik.Equipment;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships;
-using ZennoVik.Logistics.Inventory;
-using ZennoVik.Diplomacy;
 using ZennoVik.Ships.AI;
-using ZennoVik.Diplomacy.AI;
 using ZennoVik.Game.Campaign;
 using ZennoVik.Game;
 
@@ -32,16 +28,16 @@ namespace ZennoVik.Ships.Rendering
         static readonly IntVector2D MAX_ATLAS_SIZE = new IntVector2D(2048, 2048);
         const float SOURCE_DEFLATE_PIXELS = 0.01f;
 
-        public void RegisterShellCommands(InteractiveShell shell)
+        public void RegisterShellCommands(DeveloperTools shell)
         {
             if (shell == null) throw new ArgumentNullException("shell");
-            shell.SetVariable("build_parts_atlases", new Action(BuildPartsAtlases));
-            shell.SetVariable("build_parts_atlas", new Action<string>(BuildPartsAtlas));
-            shell.SetVariable("build_crew_atlas", new Action(BuildCrewAtlas));
-            shell.SetVariable("build_blueprints_atlas", new Action(BuildBlueprintsAtlas));
-            shell.SetVariable("build_asteroid_atlases", new Action(BuildAsteroidAtlases));
-            shell.SetVariable("build_asteroid_atlas", new Action<string>(BuildAsteroidAtlas));
-            shell.SetVariable("create_damage_textures", new Action<string, int, float>(CreateDamageTextures));
+            shell.SetScriptVariable("build_parts_atlases", new Action(BuildPartsAtlases));
+            shell.SetScriptVariable("build_parts_atlas", new Action<string>(BuildPartsAtlas));
+            shell.SetScriptVariable("build_crew_atlas", new Action(BuildCrewAtlas));
+            shell.SetScriptVariable("build_blueprints_atlas", new Action(BuildBlueprintsAtlas));
+            shell.SetScriptVariable("build_asteroid_atlases", new Action(BuildAsteroidAtlases));
+            shell.SetScriptVariable("build_asteroid_atlas", new Action<string>(BuildAsteroidAtlas));
+            shell.SetScriptVariable("create_damage_textures", new Action<string, int, float>(CreateDamageTextures));
         }
 
         static void BuildPartsAtlases()
@@ -61,7 +57,7 @@ namespace ZennoVik.Ships.Rendering
 
         static void BuildBlueprintsAtlas()
         {
-            BuildBlueprintsAtlas(ZennovikApp.Rules.PlayerShips);
+            BuildBlueprintsAtlas(ZennoVikApp.Rules.PlayerShips);
         }
 
         static void BuildAsteroidAtlases()
@@ -184,7 +180,7 @@ namespace ZennoVik.Ships.Rendering
                 }
             }
 
-            DeveloperTools devTools = ZennovikApp.Instance.DeveloperTools as DeveloperTools;
+            DeveloperTools devTools = ZennoVikApp.Instance.DeveloperTools as DeveloperTools;
             if (devTools != null)
                 devTools.ViewTexture(newTexture);
         }
@@ -236,7 +232,7 @@ namespace ZennoVik.Ships.Rendering
                 textures[i] = App.Renderer.CreateTexture(modImage, new IntColor(), TextureSampleMode.Linear, 0);
             }
 
-            DeveloperTools devTools = ZennovikApp.Instance.DeveloperTools as DeveloperTools;
+            DeveloperTools devTools = ZennoVikApp.Instance.DeveloperTools as DeveloperTools;
             if (devTools != null)
                 devTools.Edit(textures);
         }

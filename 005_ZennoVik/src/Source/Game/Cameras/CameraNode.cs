@@ -19,7 +19,7 @@ namespace ZennoVik.Game.Cameras
 			ViewController = new ViewController(viewport);
 			Components.Add(ViewController);
 
-			UniformScale = ZennovikApp.Rules.Game.Camera.DefaultScale;
+			UniformScale = ZennoVikApp.Rules.Game.Camera.DefaultScale;
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace ZennoVik.Game.Cameras
 		readonly Viewport _viewport;
 		readonly List<Ship> _focusedShips = new List<Ship>();
 
-		public CameraRules Rules { get { return ZennovikApp.Rules.Game.Camera; } }
+		public CameraRules Rules { get { return ZennoVikApp.Rules.Game.Camera; } }
 
 		Vector2D? _lastWorldMouseLoc;
 		float _targetScale;

@@ -27,7 +27,7 @@ namespace ZennoVik.Game.Sandbox
 	{
 		public GameState GameState { get; private set; }
 
-		public SandboxRules Rules => ZennovikApp.Rules.Sandbox;
+		public SandboxRules Rules => ZennoVikApp.Rules.Sandbox;
 
 		ListButton _buildTool, _shipsTool, _generatedShipsTool, _doodadsTool;
 		BuildToolbox _buildToolbox;

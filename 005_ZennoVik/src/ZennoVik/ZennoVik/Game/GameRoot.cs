@@ -70,7 +70,7 @@ namespace ZennoVik.Game
         {
             get
             {
-                return ZennovikApp.Rules.Game;
+                return ZennoVikApp.Rules.Game;
             }
         }
 
@@ -84,7 +84,7 @@ namespace ZennoVik.Game
         public float BlueprintShowFactor { get; private set; }
 
         public GameRoot(Messenger messenger, bool isServer, int localPlayerIndex, GameMode mode)
-            : base("Game", 1f / ZennovikApp.Rules.Game.PhysicsUpdatesPerSecond)
+            : base("Game", 1f / ZennoVikApp.Rules.Game.PhysicsUpdatesPerSecond)
         {
             if (messenger == null)
             {

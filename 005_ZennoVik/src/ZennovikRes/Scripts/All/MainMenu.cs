@@ -1,144 +1,135 @@
 using System;
-using Halfling.App;
+using Halfling;
 using Halfling.Application;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;
 using Halfling.Gui;
-using Halfling.Gui.Label;
+using Halfling.Logging;
 using ZennoVik.Game;
-using ZennoVik.Game.Campaign;
-using ZennoVik.Networking;
+using ZennoVik.Game.Tutorials;
 
 namespace ZennoVik.Menus
 {
-    internal class MainMenu : GuiMaster
+    /// <summary>
+    /// The game's main menu: the first state the player sees once <see cref="Assets"/> has loaded.
+    /// </summary>
+    internal class MainMenu : GuiRoot
     {
         public MainMenu ()
+            : base(null, true)
         {
-            AutoClear = true;
+            var rules = ZennoVikApp.Rules;
 
-            var stack = new Box {
-                PositionMode = PositionMode.Percentile,
-                DrawFlags = DrawFlags.None,
-                LayoutMode = LayoutMode.None,
-                InputTransparent = true
-            };
-            stack.SetAllStateSprites(ZennovikApp.Rules.Menus.Background);
-            Root = stack;
-            
-            var stackBox = new Box {
-                PositionMode = PositionMode.Fixed,
-                Size = new IntVector2D(200, 0),
-                LayoutMode = LayoutMode.VerticalStack,
-                LayoutStretchedMode = LayoutStretchedMode.Fill,
-                AutoHeight = true,
-                BorderPadding = new BorderPadding(10, 10, 10, 10),
-                ControlPadding = new ControlPadding(10, 10),
-                UseStencil = true
-            };
-            stack.Add(stackBox);
-            
-            var tipLabelSettings = new LabelSettings(LabelSettings.Default) {
-                ControlSettings = {
-                    StateNoneAppearance = { Center = new Sprite(null, new Color(0f, 0f, 0f, 0.75f), Vector2D.Zero, Rect.Zero) }
-                },
-                DefaultTextAppearance = { XmlFormatting = true }
-            };
-            var toolTipLabel = new ToolTipLabel(tipLabelSettings) {
-                MaxSize = new IntVector2D(200, 10000),
-                AutoWidth = true,
-                AutoHeight = true,
-                DrawFlags = DrawFlags.Cursor,
-                GuiRenderer = PlainGuiRenderer.Instance,
-                TextRenderer = { HAlignment = HAlignment.Left }
-            };
-            stack.Add(toolTipLabel);
-            
-            //clear old tip targets if one doesn't get set this update
-            stack.BeforeInput += delegate {
-                toolTipLabel.SetTipTarget(null);
-            };
-            
-            var newButton = new Button {
-                Size = new IntVector2D(0, 50),
-                Text = "New Game",
-                Enabled = false,
-                ToolTip = toolTipLabel,
-                DisabledToolTipText = "This game feature is not yet available. Try the " +
-                    "'Sandbox Editor' instead."
-            };
-            stackBox.Add(newButton);
-            newButton.Clicked += OnNewGameClicked;
+            // Background
+            if (rules != null && rules.Menus != null && rules.Menus.MainMenuBackgroundID != null)
+            {
+                var style = rules.Game.Backgrounds.GetStyleByID(rules.Menus.MainMenuBackgroundID);
+                if (style != null)
+                {
+                    AddChild(new MenuBackground(style));
+                }
+            }
 
-            var loadButton = new Button {
-                Size = new IntVector2D(0, 50),
-                Text = "Load Game"
-            };
-            stackBox.Add(loadButton);
-            loadButton.Clicked += OnLoadGameClicked;
+            var toolTipLabel = new ToolTipLabel();
+            AddDropTarget(toolTipLabel);
+            ToolTipDisplay = toolTipLabel;
 
-            var editButton = new Button {
-                Size = new IntVector2D (0, 50),
-                Text = "Sandbox Editor"
-            };
-            stackBox.Add(editButton);
-            editButton.Clicked += OnSandboxClicked;
+            var stackBox = new LayoutBox();
+            stackBox.AnchorRect = AnchorPresets.Center;
+            stackBox.Rect = new Rect(-100, 0, 200, 0);
+            stackBox.AutoSize.AutoHeightMode = AutoSizeMode.Content;
+            stackBox.AutoSize.Anchor = new Vector2D(0.5f, 0.5f);
+            stackBox.Children.LayoutAlgorithm = LayoutAlgorithms.StretchTopToBottom;
+            stackBox.Children.BorderPadding = new Borders(10);
+            stackBox.Children.WidgetPadding = new Vector2D(10, 10);
+            AddChild(stackBox);
 
-            var multiButton = new Button {
-                Size = new IntVector2D(0, 50),
-                Text = "Multiplayer"
-            };
-            stackBox.Add(multiButton);
-            multiButton.Clicked += OnMultiplayerClicked;
-            
-            var settingsButton = new Button {
-                Size = new IntVector2D(0, 50),
-                Text = "Settings"
-            };
-            stackBox.Add(settingsButton);
-            settingsButton.Clicked += OnSettingsClicked;
+            AddButton(stackBox, "New Game", "Start a new game in standard or creative mode.", OnNewGameClicked);
+            AddButton(stackBox, "Load Game", "Load an in-progress game from a file.", OnLoadGameClicked);
+            AddButton(stackBox, "How to Play", "Displays all of the tutorials about playing " + Config.GameName + ".", OnHowToPlayClicked);
+            AddButton(stackBox, "Settings", "Adjust graphics, audio, and gameplay settings.", OnSettingsClicked);
+            AddButton(stackBox, "Credits", "The people who made " + Config.GameName + ".", OnCreditsClicked);
+            AddButton(stackBox, "Exit", "Quit to the desktop.", OnExitClicked);
 
-            var exitButton = new Button {
-                Size = new IntVector2D(0, 50),
-                Text = "Exit"
-            };
-            stackBox.Add(exitButton);
-            exitButton.Clicked += OnExitClicked;
+            var reportBtn = new Button();
+            reportBtn.Text = "Report a Bug";
+            reportBtn.AnchorRect = AnchorPresets.TopRight;
+            reportBtn.Rect = new Rect(-5, 5, 0, 0);
+            reportBtn.AutoSize.AutoHeightMode = AutoSizeMode.Content;
+            reportBtn.AutoSize.AutoWidthMode = AutoSizeMode.Content;
+            reportBtn.AutoSize.Anchor = new Vector2D(1, 0);
+            reportBtn.AutoSize.WidthPadding = 4;
+            reportBtn.AutoSize.HeightPadding = 4;
+            AddChild(reportBtn);
+            reportBtn.Clicked += OnBugReportClicked;
+
+            var versionLabel = new Label();
+            versionLabel.Text = "Version " + Versions.GameVersion;
+            versionLabel.AnchorRect = AnchorPresets.BottomLeft;
+            versionLabel.Rect = new Rect(5, -25, 200, 20);
+            AddChild(versionLabel);
         }
-        
+
+        private static Button AddButton(LayoutBox parent, string text, string toolTip, EventHandler<EventArgs> onClicked)
+        {
+            var button = new Button();
+            button.Height = 50;
+            button.Text = text;
+            button.ToolTips.Text = toolTip;
+            parent.AddChild(button);
+            button.Clicked += onClicked;
+            return button;
+        }
+
+        protected override void Pushed()
+        {
+            base.Pushed();
+            Logger.Log("Main menu shown.");
+        }
+
         private static void OnNewGameClicked(object sender, EventArgs e)
         {
-            App.Controller.PushState(new GameState(new CampaignModeManager()));
+            App.Director.PushState(new NewGameDialog());
         }
 
         private static async void OnLoadGameClicked(object sender, EventArgs e)
         {
-            var saveFile = await LoadSaveGameDialog.Show(LoadSaveGameDialogMode.Load, null);
+            var saveFile = await LoadSaveGameDialog.Show(LoadSaveGameDialogMode.Load);
             if (saveFile != null)
-                App.Controller.PushState(GameState.Load(saveFile));
+            {
+                GameRoot game = GameRoot.TryLoad(saveFile, true);
+                if (game != null)
+                {
+                    App.Director.PushState(game);
+                    Metrics.OnGameLoaded(game, "main_menu");
+                }
+            }
         }
 
-        private static void OnSandboxClicked(object sender, EventArgs e)
+        private static void OnHowToPlayClicked(object sender, EventArgs e)
         {
-            var state = new GameState(null);
-            state.EnableSandbox();
-            App.Controller.PushState(state);
-        }
-        
-        private static void OnMultiplayerClicked(object sender, EventArgs e)
-        {
-            App.Controller.PushState(ZennovikApp.Assets.MultiplayerMenu);
+            App.Director.PushState(new TutorialsDialog());
         }
 
-        void OnSettingsClicked(object sender, EventArgs e)
+        private static void OnSettingsClicked(object sender, EventArgs e)
         {
-            App.Controller.PushState(new SettingsDialog());
+            App.Director.PushState(new SettingsDialog());
         }
 
-        void OnExitClicked(object sender, EventArgs e)
+        private static void OnCreditsClicked(object sender, EventArgs e)
         {
-            App.Controller.PopState(this);
+            App.Director.PushState(new CreditsMenu());
+        }
+
+        private static void OnBugReportClicked(object sender, EventArgs e)
+        {
+            App.Director.PushState(new BugReportDialog());
+        }
+
+        private void OnExitClicked(object sender, EventArgs e)
+        {
+            App.Director.Exit();
         }
     }
 }

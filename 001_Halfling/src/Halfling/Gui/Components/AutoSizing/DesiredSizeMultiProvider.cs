@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Halfling.Gui.Components.AutoSizing
 {
-    public class DesiredSizeMultiProvider
+    public class DesiredSizeMultiProvider : IDesiredSizeProvider
     {
         private readonly IDesiredSizeProvider[] _providers;
         private readonly DesiredSizeMultiOperation _widthOperation;

@@ -2,7 +2,7 @@ using System;
 
 namespace Halfling.Gui.Components.AutoSizing
 {
-    public class SimpleDesiredSizeProvider
+    public class SimpleDesiredSizeProvider : IDesiredSizeProvider
     {
         private float _desiredScreenWidth;
         private float _desiredScreenHeight;

@@ -17,8 +17,13 @@ namespace Halfling.Random
     /// <summary>
     /// Pseudo-random number generator.
     /// </summary>
-    public abstract partial class Rand
+    public abstract partial class Rand : IRand
     {
+        /// <summary>
+        /// Generates an unsigned 64-bit integer; all other values are derived from it.
+        /// </summary>
+        public abstract ulong UInt64();
+
         /// <summary>
         /// Generates a signed byte.
         /// </summary>

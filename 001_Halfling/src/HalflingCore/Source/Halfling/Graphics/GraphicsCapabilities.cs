@@ -1,5 +1,4 @@
 using Halfling.Geometry;
-using Halfling.Mathematics;
 using Halfling.Serialization;
 using Halfling.Serialization.ObjectText;
 

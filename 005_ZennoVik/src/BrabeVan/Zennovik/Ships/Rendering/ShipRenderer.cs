@@ -66,7 +66,7 @@ namespace ZennoVik.Ships.Rendering {
             App.Renderer.WorldTransform = Node.WorldTransform;
             // ship allegiance color
             App.Renderer.SetFloat4("_allegianceColor", 
-                ZennovikApp.Rules.GetAllegianceColor(Ship.Metadata.PlayerIndex));
+                ZennoVikApp.Rules.GetAllegianceColor(Ship.Metadata.PlayerIndex));
 
             // draw each layer
             switch (stage) {

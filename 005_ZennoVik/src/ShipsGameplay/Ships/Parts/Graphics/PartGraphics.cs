@@ -7,7 +7,6 @@ using Halfling.Geometry;
 using ZennoVik.Ships.Graphics;
 using ZennoVik.Ships.Rendering;
 using Halfling.Serialization;
-using Halfling.Xna;
 using Microsoft.Xna.Framework;
 using SerializableAttribute = Halfling.Serialization.SerializableAttribute;
 

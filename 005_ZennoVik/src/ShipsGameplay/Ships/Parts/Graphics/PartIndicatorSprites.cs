@@ -5,7 +5,6 @@ using Halfling.Collections;
 using Halfling.Geometry;
 using Halfling.Serialization;
 using ZennoVik.Ships.Rendering;
-using Halfling.Xna;
 using Microsoft.Xna.Framework;
 using SerializableAttribute = Halfling.Serialization.SerializableAttribute;
 

@@ -7,11 +7,9 @@ using Halfling.Graphics;
 using Halfling.Timing;
 using ZennoVik.Ships.Rendering;
 using Halfling.Serialization;
-using Halfling.Xna;
 using Microsoft.Xna.Framework;
 using SerializableAttribute = Halfling.Serialization.SerializableAttribute;
 using Vector2D = Halfling.Geometry.Vector2D;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace ZennoVik.Ships.Parts.Graphics
 {

@@ -81,7 +81,7 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
                 var rect = Rect.CenteredOn(_worldMouseLoc, partSize);
                 
                 DrawProhibitedZones(rect.Location, IntVector2D.Zero, partRotation);
-                _part.DrawOverlay(rect.Location, (float)_editor.PartDirection, partRotation, _editor.Rules.CursorPartColor, ZennovikApp.Rules.PlayerShips.RenderLayers);
+                _part.DrawOverlay(rect.Location, (float)_editor.PartDirection, partRotation, _editor.Rules.CursorPartColor, ZennoVikApp.Rules.PlayerShips.RenderLayers);
                 DrawDoorLocations(rect.Location, Direction.Zero, null, IntVector2D.Zero, partRotation);
             }
             else if (ship.IsPlayerShip)
@@ -93,7 +93,7 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
                 var partLoc = GetPartLoc(shipLoc, partSize);
 
                 DrawProhibitedZones(Vector2D.Zero, partLoc, partRotation);
-                _part.DrawOverlay(partLoc, (float)_editor.PartDirection, partRotation, _editor.Rules.CursorPartColor, ZennovikApp.Rules.PlayerShips.RenderLayers);
+                _part.DrawOverlay(partLoc, (float)_editor.PartDirection, partRotation, _editor.Rules.CursorPartColor, ZennoVikApp.Rules.PlayerShips.RenderLayers);
 
                 var sandboxInterface = _editor.GetSandboxInterfaceFor(ship);
                 if (!sandboxInterface.CanAddPart(_part, partLoc, partRotation))
@@ -102,9 +102,9 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 
                     var duration = App.Clock.Time.Wave(_editor.Rules.InvalidCursorPartInterval);
                     var color = Color.Lerp(_editor.Rules.InvalidCursorPartColor1, _editor.Rules.InvalidCursorPartColor2, duration);
-                    var shader = ZennovikApp.Rules.PlayerShips.PartsOverlayShader;
+                    var shader = ZennoVikApp.Rules.PlayerShips.PartsOverlayShader;
 
-                    _part.DrawOverlay(partLoc, (float)_editor.PartDirection, partRotation, color, ZennovikApp.Rules.PlayerShips.RenderLayers, shader);
+                    _part.DrawOverlay(partLoc, (float)_editor.PartDirection, partRotation, color, ZennoVikApp.Rules.PlayerShips.RenderLayers, shader);
                     DrawDoorLocations(Vector2D.Zero, Direction.Zero, ship, partLoc, partRotation, color);
 
                     App.Renderer.TargetBlendMode = originalBlendMode;
@@ -120,12 +120,12 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 
         void DrawDoorLocations(Vector2D shipLoc, Direction shipRot, Ship ship, IntVector2D partLoc, int partRot, Color? overrideColor = null)
         {
-            var doorRules = ZennovikApp.Rules.PlayerShips.Doors;
+            var doorRules = ZennoVikApp.Rules.PlayerShips.Doors;
 
             var autoDoors = GetAutomaticDoorLocations(ship, _part, partLoc, partRot, _editor.AutomaticDoorIndex);
             foreach (var doorLocation in autoDoors)
             {
-                doorRules.DrawOverlay(shipLoc + doorLocation.Center, (float)shipRot, doorLocation.Orientation, overrideColor ?? _editor.Rules.CursorDoorColor, ZennovikApp.Rules.PlayerShips.RenderLayers);
+                doorRules.DrawOverlay(shipLoc + doorLocation.Center, (float)shipRot, doorLocation.Orientation, overrideColor ?? _editor.Rules.CursorDoorColor, ZennoVikApp.Rules.PlayerShips.RenderLayers);
             }
 
             if (_part.IsWalled)
@@ -135,12 +135,12 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 
                 foreach (var d in validDoors)
                 {
-                    doorRules.DrawOverlay(shipLoc + d.Center, (float)shipRot, d.Orientation, overrideColor ?? _editor.Rules.DoorLocationValidColor, ZennovikApp.Rules.PlayerShips.RenderLayers);
+                    doorRules.DrawOverlay(shipLoc + d.Center, (float)shipRot, d.Orientation, overrideColor ?? _editor.Rules.DoorLocationValidColor, ZennoVikApp.Rules.PlayerShips.RenderLayers);
                 }
 
                 foreach (var d in invalidDoors)
                 {
-                    doorRules.DrawOverlay(shipLoc + d.Center, (float)shipRot, d.Orientation, overrideColor ?? _editor.Rules.DoorLocationInvalidColor, ZennovikApp.Rules.PlayerShips.RenderLayers);
+                    doorRules.DrawOverlay(shipLoc + d.Center, (float)shipRot, d.Orientation, overrideColor ?? _editor.Rules.DoorLocationInvalidColor, ZennoVikApp.Rules.PlayerShips.RenderLayers);
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace ZennoVik.Game.Sandbox.SelectionStates
 
                 var playerIndex = Math.Max(0, _editor.GameState.GameRoot.LocalPlayerIndex);
                 var offset = ((Vector2D)(partSize / 2)) - ((Vector2D)partSize / 2f); // Offset an even-sized rectangle to the lower left
-                ship = new Ship(ZennovikApp.Rules.PlayerShips, "Unnamed Ship", (OwnerID)_editor.GameState.Messenger.UniqueID, playerIndex)
+                ship = new Ship(ZennoVikApp.Rules.PlayerShips, "Unnamed Ship", (OwnerID)_editor.GameState.Messenger.UniqueID, playerIndex)
                 {
                     Location = _worldMouseLoc + offset
                 };

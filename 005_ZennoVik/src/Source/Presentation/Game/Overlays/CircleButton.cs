@@ -18,7 +18,7 @@ namespace ZennoVik.Game.Overlays
 		float _screenPixelDiameter = 64;
 		float _maxWorldDiameter = float.PositiveInfinity;
 
-		public CircleButtonRules Rules { get { return ZennovikApp.Rules.Game.CircleButtons; } }
+		public CircleButtonRules Rules { get { return ZennoVikApp.Rules.Game.CircleButtons; } }
 		public float ScreenPixelDiameter {
 			get { return _screenPixelDiameter; }
 			set {

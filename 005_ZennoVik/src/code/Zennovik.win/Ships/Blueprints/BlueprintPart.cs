@@ -60,7 +60,7 @@ namespace ZennoVik.Ships.Blueprints
 		}
 
 		public BlueprintPart(GenericSerialReader reader, int id, IDictionary<int, BlueprintPart> partsById) :
-			this(ZennovikApp.Rules.GetShipRules(
+			this(ZennoVikApp.Rules.GetShipRules(
 				reader.Read<string>("ShipRulesID")).GetPartByID(
 				reader.Read<string>("RulesID")),
 				reader.Read<IntVector2D>("Location"),

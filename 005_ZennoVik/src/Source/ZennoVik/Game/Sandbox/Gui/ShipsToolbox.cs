@@ -117,19 +117,19 @@ namespace ZennoVik.Game.Sandbox.Gui
         private void OnPushing(object sender, EventArgs e)
         {
             // Add existing saved ships.
-            foreach (var savedShip in ZennovikApp.SavedShipLibrary)
+            foreach (var savedShip in ZennoVikApp.SavedShipLibrary)
                 OnSavedShipAdded(savedShip);
 
             // And subscribe for events.
-            ZennovikApp.SavedShipLibrary.ShipAdded += OnSavedShipAdded;
-            ZennovikApp.SavedShipLibrary.ShipRemoved += OnSavedShipRemoved;
+            ZennoVikApp.SavedShipLibrary.ShipAdded += OnSavedShipAdded;
+            ZennoVikApp.SavedShipLibrary.ShipRemoved += OnSavedShipRemoved;
         }
 
         private void OnPopping(object sender, EventArgs e)
         {
             // Unsubscribe from saved ship events.
-            ZennovikApp.SavedShipLibrary.ShipAdded -= OnSavedShipAdded;
-            ZennovikApp.SavedShipLibrary.ShipRemoved -= OnSavedShipRemoved;
+            ZennoVikApp.SavedShipLibrary.ShipAdded -= OnSavedShipAdded;
+            ZennoVikApp.SavedShipLibrary.ShipRemoved -= OnSavedShipRemoved;
 
             // Remove all buttons.
             Clear();

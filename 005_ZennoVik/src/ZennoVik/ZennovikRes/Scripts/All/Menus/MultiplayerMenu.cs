@@ -23,7 +23,7 @@ namespace ZennoVik.Menus
                 LayoutMode = LayoutMode.None,
                 InputTransparent = true
             };
-            stack.SetAllStateSprites(ZennovikApp.Rules.Menus.Background);
+            stack.SetAllStateSprites(ZennoVikApp.Rules.Menus.Background);
             Root = stack;
             
             var stackBox = new Box {

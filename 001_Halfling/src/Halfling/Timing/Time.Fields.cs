@@ -1,0 +1,7 @@
+namespace Halfling.Timing
+{
+	public partial struct Time
+	{
+		private readonly double _seconds;
+	}
+}
