@@ -89,7 +89,7 @@ namespace Halfling.IO
 		{
 			if (string.IsNullOrEmpty(path))
 				path = ".";
-			return System.IO.Path.GetFullPath(path);
+			return global::System.IO.Path.GetFullPath(path);
 		}
 
 		#endregion

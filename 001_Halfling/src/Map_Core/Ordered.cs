@@ -13,7 +13,7 @@ namespace Halfling
     /// The type of the order.
     /// </typeparam>
     [Serialization.SerializeContent(Explicit = true)]
-    public struct Ordered<TValue, TOrder>
+    public struct Ordered<TValue, TOrder> : IEquatable<Ordered<TValue, TOrder>>, IComparable<Ordered<TValue, TOrder>>
     {
         #region Properties
 

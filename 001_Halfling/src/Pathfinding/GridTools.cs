@@ -1,6 +1,7 @@
 namespace Halfling.Pathfinding;
 
 using Halfling.Geometry;
+using Halfling.Performance;
 using System;
 using System.Collections.Generic;
 

@@ -218,6 +218,22 @@ namespace Halfling.Audio.XA2
             return inst;
         }
 
+        public override void GetAllSoundInstances(IList<SoundInstance> instances)
+        {
+            if (instances == null)
+            {
+                throw new ArgumentNullException(nameof(instances));
+            }
+
+            lock (_instancesThreaded)
+            {
+                foreach (var inst in _instancesThreaded)
+                {
+                    instances.Add(inst);
+                }
+            }
+        }
+
         public override string GetDebugText()
         {
             var sb = new StringBuilder("");

@@ -350,7 +350,7 @@ namespace Halfling.Gui
 		/// <summary>Moves this widget in front of its siblings.</summary>
 		public void RaiseToFront()
 		{
-			p_parent?.RaiseToFront(this);
+			(p_parent as IChildRaiseable)?.RaiseToFront(this);
 		}
 
 		/// <summary>Where this widget shows tool tips: a tool tip display among its components, else its parent's.</summary>

@@ -54,5 +54,18 @@ namespace Halfling.ObjectText
 		{
 			return (OTListNode)OTFieldNode.ReplaceWithText(node, "[]");
 		}
+
+		/// <summary>
+		/// Replaces the node with a list of the same name that holds count void items, to be written over.
+		/// </summary>
+		public static OTListNode Replace(IOTNode node, int count)
+		{
+			if (count < 0)
+				throw new ArgumentOutOfRangeException(nameof(count));
+			var items = new string[count];
+			for (int i = 0; i < count; i++)
+				items[i] = OTVoidNode.Keyword;
+			return (OTListNode)OTFieldNode.ReplaceWithText(node, "[" + string.Join(", ", items) + "]");
+		}
 	}
 }

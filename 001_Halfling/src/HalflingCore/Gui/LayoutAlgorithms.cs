@@ -3,7 +3,7 @@ namespace Halfling.Gui
     using Halfling.Gui.Components.Children;
     using Halfling.Gui.Layout;
 
-    public static class LayoutAlgorithms
+    public static partial class LayoutAlgorithms
     {
         // Stretch Algorithms
         public static readonly ILayoutAlgorithm StretchTopToBottom

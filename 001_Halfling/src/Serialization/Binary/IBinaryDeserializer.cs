@@ -1,10 +1,12 @@
 using System;
 
+using Halfling.Serialization.Base;
+using Halfling.Serialization.ObjectBits;
+using Halfling.Serialization.ObjectText;
+
 namespace Halfling.Serialization.Binary
 {
-	public interface IBinaryDeserializer
+	public interface IBinaryDeserializer : IBaseDeserializer<BinarySerializer, System.IO.BinaryReader>, IObjectBitsDeserializer, IObjectTextDeserializer
 	{
-		Boolean CanRead(Type type);
-		Object Read(BinarySerializer s, System.IO.BinaryReader reader, Type type, ProgressTracker progressTracker);
 	}
 }

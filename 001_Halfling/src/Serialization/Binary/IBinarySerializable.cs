@@ -1,9 +1,12 @@
 using System.IO;
 
+using Halfling.Serialization.Base;
+using Halfling.Serialization.ObjectBits;
+using Halfling.Serialization.ObjectText;
+
 namespace Halfling.Serialization.Binary
 {
-	public interface IBinarySerializable
+	public interface IBinarySerializable : IBaseSerializable<BinarySerializer, System.IO.BinaryWriter>, IObjectBitsSerializable, IObjectTextSerializable
 	{
-		void WriteTo(BinarySerializer s, System.IO.BinaryWriter writer, ProgressTracker progressTracker);
 	}
 }

@@ -1,10 +1,12 @@
 using System;
 
+using Halfling.Serialization.Base;
+using Halfling.Serialization.ObjectBits;
+using Halfling.Serialization.ObjectText;
+
 namespace Halfling.Serialization.Binary
 {
-	public interface IBinarySerializer
+	public interface IBinarySerializer : IBaseSerializer<BinarySerializer, System.IO.BinaryWriter>, IObjectBitsSerializer, IObjectTextSerializer
 	{
-		Boolean CanWrite(Type type);
-		void Write(BinarySerializer s, System.IO.BinaryWriter writer, object obj, Type type, ProgressTracker progressTracker);
 	}
 }

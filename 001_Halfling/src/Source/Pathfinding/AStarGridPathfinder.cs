@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Halfling.Geometry;
+using Halfling.Performance;
 
 namespace Halfling.Pathfinding
 {

@@ -26,7 +26,7 @@ namespace Halfling.Serialization.DefaultSerializers
                 list, 
                 0
             });
-            writer.Write(list, list.GetType(), false, false, progressTracker);
+            writer.Write(list, list.GetType(), WriteFlags.None, progressTracker);
         }
 
         public bool CanRead(Type type)
@@ -42,7 +42,7 @@ namespace Halfling.Serialization.DefaultSerializers
             }
             Type typeT = type.GetGenericArguments()[0];
             Type typeIEnumerableOfT = typeof(IEnumerable<>).MakeGenericType(new Type[] { typeT });
-            Array list = (Array)reader.Read(typeT.MakeArrayType(), false, false, false, progressTracker);
+            Array list = (Array)reader.Read(typeT.MakeArrayType(), ReadFlags.None, progressTracker);
             ConstructorInfo c = type.GetConstructor(new Type[] { typeIEnumerableOfT });
             if (c == null)
             {

@@ -31,7 +31,7 @@ namespace Halfling.Gui.Components.Children
 				p_rectProvider = value;
 				WeakEventHandler.Subscribe<IRectProvider, RectEventArgs>(p_rectProvider, "ScreenRectChanged", OnScreenRectChanged, false);
 				Rect newScreenRect = p_rectProvider.ScreenRect;
-				if(!Extensions.Equals<Rect>(oldScreenRect, newScreenRect)) OnScreenRectChanged(p_rectProvider, new RectEventArgs(newScreenRect, oldScreenRect));
+				if(!object.Equals(oldScreenRect, newScreenRect)) OnScreenRectChanged(p_rectProvider, new RectEventArgs(newScreenRect, oldScreenRect));
 			}
 		}
 		[Serialize(Optional = true)]
@@ -332,7 +332,7 @@ namespace Halfling.Gui.Components.Children
 		}
 		protected virtual Vector2D CalculateDesiredSizes()
 		{
-			if(Child != null) return GetChildDesiredRect().BottomRightCorner;
+			if(Child != null) return GetChildDesiredRect().BottomRight;
 			return Vector2D.Zero;
 		}
 		protected Rect GetChildDesiredRect()
@@ -340,14 +340,14 @@ namespace Halfling.Gui.Components.Children
 			Rect rect = Child.LocalRect;
 			if(Child is Widget childWidget)
 			{
-				if(childWidget.AutoSize.AutoWidthMode != AutoWidthHeightMode.NoAuto)
+				if(childWidget.AutoSize.AutoWidthMode != AutoSizeMode.Disable)
 				{
 					float width = childWidget.AutoSize.DesiredScreenWidth;
 					float x = rect.X + rect.Width*childWidget.AutoSize.Anchor.X;
 					rect.X = x - (width*childWidget.AutoSize.Anchor.X);
 					rect.Width = width;
 				}
-				if(childWidget.AutoSize.AutoHeightMode != AutoWidthHeightMode.NoAuto)
+				if(childWidget.AutoSize.AutoHeightMode != AutoSizeMode.Disable)
 				{
 					float height = childWidget.AutoSize.DesiredScreenHeight;
 					float y = rect.Y + rect.Height*childWidget.AutoSize.Anchor.Y;

@@ -28,6 +28,10 @@ namespace Halfling.ObjectBits
         /// <summary>
         /// This node represents a null object. This is not to be confused with the C# <c>null</c> keyword.
         /// </summary>
-        Null
+        Null,
+        /// <summary>
+        /// Only in a stream: marks a node written before, given by its index.
+        /// </summary>
+        Reference
     }
 }

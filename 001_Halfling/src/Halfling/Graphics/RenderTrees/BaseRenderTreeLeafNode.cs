@@ -6,7 +6,7 @@ namespace Halfling.Graphics.RenderTrees
 	/// <summary>
 	/// Base of the leaf nodes of a render tree: enabled state, parent link and the batching events.
 	/// </summary>
-	public abstract class BaseRenderTreeLeafNode<TSelf> : IRenderTreeLeafNode, ICloneable<TSelf>
+	public abstract class BaseRenderTreeLeafNode<TSelf> : IRenderTreeLeafNode
 		where TSelf : BaseRenderTreeLeafNode<TSelf>
 	{
 		#region Fields

@@ -5,6 +5,9 @@ namespace Halfling.Gui.Components
 	// What Widget needs of a component: its render node and the owning-widget link.
 	public abstract partial class WidgetComponent
 	{
+		/// <summary>Changes of sizes and locations (in UI units) smaller than this are not passed on.</summary>
+		protected const float SIGNIFICANT_CHANGE_DELTA = 0.001f;
+
 		/// <summary>The node this component draws into (the widget puts it in its own render node).</summary>
 		internal InternalNode RenderNode
 		{

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.IO;
 using Halfling.IO;
+using Halfling.ObjectBits;
 using Halfling.ObjectText;
 using Halfling.Serialization.Binary;
+using Halfling.Serialization.ObjectBits;
 using Halfling.Serialization.ObjectText;
 
 namespace Halfling.Serialization.DefaultSerializers;
@@ -27,7 +29,13 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
         DumpArray(writer, arr, type.GetElementType(), s, [], arr.Rank, progressTracker);
     }
 
-    public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
+    public void Write(ObjectTextSerializer s, IOTNode node, object obj, Type type, ProgressTracker progressTracker)
+    {
+        Array arr = (Array)obj;
+        DumpArray(node, arr, type.GetElementType(), s, [], arr.Rank, progressTracker);
+    }
+
+    public void Write(ObjectBitsSerializer s, OBNode node, object obj, Type type, ProgressTracker progressTracker)
     {
         Array arr = (Array)obj;
         DumpArray(node, arr, type.GetElementType(), s, [], arr.Rank, progressTracker);
@@ -36,6 +44,31 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
     public bool CanRead(Type type)
     {
         return type.IsSubclassOf(typeof(Array));
+    }
+
+    public object Read(ObjectBitsSerializer s, OBNode node, Type type, ProgressTracker progressTracker)
+    {
+        int rank = type.GetArrayRank();
+        int[] dimensions = new int[rank];
+        OBNode cur = node.FinalLinkTarget;
+        for (int i = 0; i < rank; ++i)
+        {
+            if (cur == null || cur.NodeType != OBNodeType.ChildList)
+            {
+                throw new DeserializeException($"Cannot read rank {i} of an array from a non-list OBNode.");
+            }
+            dimensions[i] = cur.ChildCount;
+            cur = cur.ChildCount > 0 ? cur[0].FinalLinkTarget : null;
+            if (cur == null && i < rank - 1)
+            {
+                for (int j = i + 1; j < rank; ++j)
+                    dimensions[j] = 0;
+                break;
+            }
+        }
+        Array arr = Array.CreateInstance(type.GetElementType(), dimensions);
+        FillArrayRanks(arr, type.GetElementType(), s, node, [], rank, progressTracker);
+        return arr;
     }
 
     public object Read(BinarySerializer s, BinaryReader reader, Type type, ProgressTracker progressTracker)
@@ -56,11 +89,11 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
         return arr;
     }
 
-    public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker)
+    public object Read(ObjectTextSerializer s, IOTNode node, Type type, ProgressTracker progressTracker)
     {
-        if (node is not List listNode)
+        if (node is not OTListNode listNode)
         {
-            throw new DeserializeException($"Cannot read array from non-List node at path \"{node.FullPath}\".");
+            throw new DeserializeException($"Cannot read array from non-List node at path \"{node.PathWithFile}\".");
         }
         
         int rank = type.GetArrayRank();
@@ -77,15 +110,15 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
         return arr;
     }
 
-    private static void DumpArray(INode curNode, Array a, Type elementType, ObjectTextSerializer serializer, List<int> curIndices, int numRanks, ProgressTracker pt)
+    private static void DumpArray(IOTNode curNode, Array a, Type elementType, ObjectTextSerializer serializer, List<int> curIndices, int numRanks, ProgressTracker pt)
     {
         if (curIndices.Count == numRanks)
         {
-            serializer.Write(curNode, a.GetValue([.. curIndices]), elementType, pt: pt);
+            serializer.Write(curNode, a.GetValue([.. curIndices]), elementType, progressTracker: pt);
             return;
         }
 
-        List l = Halfling.ObjectText.List.Replace(curNode, a.GetLength(curIndices.Count));
+        OTListNode l = OTListNode.Replace(curNode, a.GetLength(curIndices.Count));
 
         pt?.PushSlice(1, curIndices.Count);
         
@@ -104,7 +137,7 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
     {
         if (curIndices.Count == numRanks)
         {
-            serializer.Write(writer, arr.GetValue([.. curIndices]), elementType, pt: pt);
+            serializer.Write(writer, arr.GetValue([.. curIndices]), elementType, progressTracker: pt);
             return;
         }
 
@@ -123,7 +156,45 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
         pt?.PopSlice();
     }
 
-    private static void GetArrayRankSizes(List curNode, int curRank, int numRanks, int[] curSizes)
+    private static void DumpArray(OBNode curNode, Array a, Type elementType, ObjectBitsSerializer serializer, List<int> curIndices, int numRanks, ProgressTracker pt)
+    {
+        if (curIndices.Count == numRanks)
+        {
+            serializer.Write(curNode, a.GetValue([.. curIndices]), elementType, progressTracker: pt);
+            return;
+        }
+
+        curNode.ChangeToChildList();
+        curIndices.Add(0);
+        for (int i = 0; i < a.GetLength(curIndices.Count - 1); ++i)
+        {
+            var n = new OBNode();
+            curNode.AddChild(n);
+            curIndices[curIndices.Count - 1] = i;
+            DumpArray(n, a, elementType, serializer, curIndices, numRanks, pt);
+        }
+        curIndices.RemoveAt(curIndices.Count - 1);
+    }
+
+    private static void FillArrayRanks(Array a, Type elementType, ObjectBitsSerializer serializer, OBNode curNode, List<int> curIndices, int numRanks, ProgressTracker pt)
+    {
+        if (curIndices.Count == numRanks)
+        {
+            a.SetValue(serializer.Read(curNode, elementType, progressTracker: pt), [.. curIndices]);
+            return;
+        }
+
+        OBNode lNode = curNode.FinalLinkTarget;
+        curIndices.Add(0);
+        for (int i = 0; i < lNode.ChildCount; ++i)
+        {
+            curIndices[curIndices.Count - 1] = i;
+            FillArrayRanks(a, elementType, serializer, lNode[i], curIndices, numRanks, pt);
+        }
+        curIndices.RemoveAt(curIndices.Count - 1);
+    }
+
+    private static void GetArrayRankSizes(OTListNode curNode, int curRank, int numRanks, int[] curSizes)
     {
         // Check if this rank has already been measured
         if (curSizes[curRank] != -1)
@@ -132,7 +203,7 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
             if (curNode.Count != curSizes[curRank])
             {
                 throw new DeserializeException(
-                    $"Array size mismatch at node at path \"{curNode.FullPath}\" for rank {curRank}.");
+                    $"Array size mismatch at node at path \"{curNode.PathWithFile}\" for rank {curRank}.");
             }
         }
 
@@ -146,10 +217,10 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
         {
             foreach (var node in curNode)
             {
-                if (node is not List listNode)
+                if (node is not OTListNode listNode)
                 {
                     throw new DeserializeException(
-                        $"Cannot read array from non-List node at path \"{curNode.FullPath}\".");
+                        $"Cannot read array from non-List node at path \"{curNode.PathWithFile}\".");
                 }
 
                 GetArrayRankSizes(listNode, curRank + 1, numRanks, curSizes);
@@ -157,20 +228,20 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
         }
     }
 
-    private static void FillArrayRanks(Array a, Type elementType, ObjectTextSerializer serializer, INode curNode, List<int> curIndices, int numRanks, ProgressTracker pt)
+    private static void FillArrayRanks(Array a, Type elementType, ObjectTextSerializer serializer, IOTNode curNode, List<int> curIndices, int numRanks, ProgressTracker pt)
     {
         if (curIndices.Count == numRanks)
         {
             // we're at the lowest depth of the array so far
             // resume parsing as this type and repeat in reverse order
-            a.SetValue(serializer.Read(curNode, elementType, pt: pt), [.. curIndices]);
+            a.SetValue(serializer.Read(curNode, elementType, progressTracker: pt), [.. curIndices]);
             return;
         }
 
-        if (curNode is not List lNode)
+        if (curNode is not OTListNode lNode)
         {
             throw new DeserializeException(
-                $"Cannot read array from non-List node at path \"{curNode.FullPath}\".");
+                $"Cannot read array from non-List node at path \"{curNode.PathWithFile}\".");
         }
 
         pt?.PushSlice(1, lNode.Count);
@@ -193,7 +264,7 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
     {
         if (curIndices.Count == dimensions.Length)
         {
-            a.SetValue(serializer.Read(reader, elementType, pt: pt), [.. curIndices]);
+            a.SetValue(serializer.Read(reader, elementType, progressTracker: pt), [.. curIndices]);
             return;
         }
         

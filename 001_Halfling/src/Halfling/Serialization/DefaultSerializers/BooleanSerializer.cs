@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using Halfling.ObjectBits;
 using Halfling.ObjectText;
 using Halfling.Serialization.Binary;
+using Halfling.Serialization.ObjectBits;
 using Halfling.Serialization.ObjectText;
 
 namespace Halfling.Serialization.DefaultSerializers;
@@ -19,9 +21,15 @@ public class BooleanSerializer : IBinarySerializer, IObjectTextSerializer, IBina
         writer.Write((bool)obj);
     }
 
-    public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
+    public void Write(ObjectTextSerializer s, IOTNode node, object obj, Type type, ProgressTracker progressTracker)
     {
-        Field.Replace(node, (bool)obj ? "true" : "false");
+        OTFieldNode.Replace(node, (bool)obj ? "true" : "false");
+    }
+
+    public void Write(ObjectBitsSerializer s, OBNode node, object obj, Type type, ProgressTracker progressTracker)
+    {
+        using (BinaryWriter writer = node.GetDataWriter())
+            writer.Write((bool)obj);
     }
 
     public bool CanRead(Type type)
@@ -34,14 +42,19 @@ public class BooleanSerializer : IBinarySerializer, IObjectTextSerializer, IBina
         return reader.ReadBoolean();
     }
 
-    public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker)
+    public object Read(ObjectBitsSerializer s, OBNode node, Type type, ProgressTracker progressTracker)
     {
-        if (node is Field field)
+        return node.GetDataReader().ReadBoolean();
+    }
+
+    public object Read(ObjectTextSerializer s, IOTNode node, Type type, ProgressTracker progressTracker)
+    {
+        if (node is OTFieldNode field)
         {
             return Parse(field.Value);
         }
 
-        throw new DeserializeException($"Cannot read bool from non-Field node at path \"{node.FullPath}\".");
+        throw new DeserializeException($"Cannot read bool from non-Field node at path \"{node.PathWithFile}\".");
     }
 
     private static bool Parse(string str)

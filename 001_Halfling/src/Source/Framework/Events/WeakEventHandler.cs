@@ -248,7 +248,7 @@ namespace Halfling.Events
     /// <summary>Used to speed up event firing by avoiding MethodInfo.Invoke.</summary>
     /// <typeparam name="TTarget">Target type.</typeparam>
     /// <typeparam name="TEventArgs">Type of arguments of the associated event.</typeparam>
-    private class OpenDelegate<TTarget, TEventArgs>
+    private class OpenDelegate<TTarget, TEventArgs> : IOpenDelegate<TEventArgs>
         where TTarget : class //makes sure we are dealing with reference types only
     {
       /// <summary>Delegate that includes target as the first parameter.</summary>

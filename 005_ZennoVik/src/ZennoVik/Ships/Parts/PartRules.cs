@@ -407,7 +407,7 @@ namespace ZennoVik.Ships.Parts
 			{
 				var rect = Rect.CenteredOn(center + BlueprintSprite.Offset, BlueprintSprite.Size);
 				var quad = new AtlasQuad(rect, radians + rot * QuarterTurn,
-					(float)BlueprintSprite.GetAnimationStartTime(), BlueprintSprite);
+					(float)BlueprintSprite.GetAnimationStartTime(null), BlueprintSprite);
 				App.Graphics.SetToMaterial(ShipRules.Blueprints.Material);
 				App.Graphics.Draw(ref quad);
 			}

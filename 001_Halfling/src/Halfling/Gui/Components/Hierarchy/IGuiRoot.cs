@@ -9,7 +9,7 @@ namespace Halfling.Gui.Components.Hierarchy
 	/// <summary>
 	/// The root of a GUI: owns the root widget, the UI scale and the per-frame callbacks.
 	/// </summary>
-	public interface IGuiRoot : IWidgetParent, IFrameEvents
+	public interface IGuiRoot : IWidgetParent, IFrameEvents, IChildRaiseable
 	{
 		/// <summary>Raised at the end of Input(), when the GUI's reaction to the frame's input is known.</summary>
 		event EventHandler<EventArgs> OutputRetrievable;

@@ -7,7 +7,7 @@ namespace Halfling.Gui.Components.Hierarchy
 	/// <summary>
 	/// What a widget sees of its parent: the rect it is laid out in, the parent's status and frame events.
 	/// </summary>
-	public interface IWidgetParent : IChildRaiseable
+	public interface IWidgetParent
 	{
 		/// <summary>The rect children are positioned in.</summary>
 		IRectProvider RectProvider { get; }

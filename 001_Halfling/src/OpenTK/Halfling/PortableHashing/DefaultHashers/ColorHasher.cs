@@ -6,7 +6,7 @@ namespace Halfling.PortableHashing.DefaultHashers
     /// <summary>
     /// Represents an IPortableHasher used for hashing Colors.
     /// </summary>
-    public class ColorHasher
+    public class ColorHasher : IPortableHasher
     {
         /// <summary>
         /// Returns <c>true</c> if Type == typeof(Color);

@@ -6,7 +6,7 @@ namespace Halfling.PortableHashing.DefaultHashers
     /// <summary>
     /// Represents an IPortableHasher used for hashing PointFs.
     /// </summary>
-    public class PointFHasher
+    public class PointFHasher : IPortableHasher
     {
         /// <summary>
         /// Returns <c>true</c> if Type == typeof(PointF);

@@ -6,7 +6,7 @@ namespace Halfling.PortableHashing.DefaultHashers
     /// <summary>
     /// Represents an IPortableHasher used for hashing Points.
     /// </summary>
-    public class PointHasher
+    public class PointHasher : IPortableHasher
     {
         /// <summary>
         /// Returns <c>true</c> if Type == typeof(Point);

@@ -6,7 +6,7 @@ namespace Halfling.PortableHashing.DefaultHashers
     /// <summary>
     /// Represents an IPortableHasher used for hashing SizeFs.
     /// </summary>
-    public class SizeFHasher
+    public class SizeFHasher : IPortableHasher
     {
         /// <summary>
         /// Returns <c>true</c> if Type == typeof(SizeF);

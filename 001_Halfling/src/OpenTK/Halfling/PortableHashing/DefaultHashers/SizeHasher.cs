@@ -6,7 +6,7 @@ namespace Halfling.PortableHashing.DefaultHashers
     /// <summary>
     /// Represents an IPortableHasher used for hashing Sizes.
     /// </summary>
-    public class SizeHasher
+    public class SizeHasher : IPortableHasher
     {
         /// <summary>
         /// Returns <c>true</c> if Type == typeof(Size);

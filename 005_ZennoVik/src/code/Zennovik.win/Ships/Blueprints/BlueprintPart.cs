@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Halfling.Geometry;
 using Halfling.PortableHashing;
-using Halfling.Rendering.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
@@ -50,7 +49,7 @@ namespace ZennoVik.Ships.Blueprints
 
 
 		public BlueprintPart(PartRules rules, IntVector2D loc, int rot) :
-			base(rules, loc, rot, true)
+			base(rules, loc, rot)
 		{
 			if (Rules.BlueprintSprite != null)
 				new BlueprintPartSprite(this, Rules.BlueprintSprite);

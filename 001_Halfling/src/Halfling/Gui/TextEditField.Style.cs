@@ -1,0 +1,31 @@
+namespace Halfling.Gui
+{
+	// The styles a text edit field can be created with (its defaults: DefaultSingleLine and the others).
+	public partial class TextEditField
+	{
+		/// <summary>Which default settings a new text edit field takes.</summary>
+		public enum Style
+		{
+			/// <summary>One line, scrolling horizontally.</summary>
+			SingleLine,
+			/// <summary>One line whose characters are shown masked.</summary>
+			SingleLinePassword,
+			/// <summary>Several lines, scrolling in both directions.</summary>
+			MultiLine,
+			/// <summary>Several lines wrapped to the field's width.</summary>
+			MultiLineWrapped,
+
+			Normal = SingleLine,
+			Single = SingleLine,
+		}
+
+		/// <summary>Same values as <see cref="Style"/>, the name other versions use.</summary>
+		public enum Mode
+		{
+			SingleLine = Style.SingleLine,
+			SingleLinePassword = Style.SingleLinePassword,
+			MultiLine = Style.MultiLine,
+			MultiLineWrapped = Style.MultiLineWrapped,
+		}
+	}
+}

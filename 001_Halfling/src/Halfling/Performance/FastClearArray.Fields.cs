@@ -1,0 +1,29 @@
+using Halfling.PortableHashing;
+
+namespace Halfling.Performance
+{
+	public partial class FastClearArray<T>
+	{
+		/// <summary>
+		/// One slot of the array: its value counts only while its clear-count matches the array's.
+		/// </summary>
+		public struct Element
+		{
+			/// <summary>
+			/// The array's clear-count when this value was set; an older count means the slot reads as default(T).
+			/// </summary>
+			public uint ClearCount;
+
+			/// <summary>
+			/// The stored value.
+			/// </summary>
+			public T Value;
+		}
+
+		[Portable]
+		private Element[] _array;
+
+		[Portable]
+		private uint _curClearCount;
+	}
+}
