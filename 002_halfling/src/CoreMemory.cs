@@ -2,7 +2,7 @@ using System;
 
 namespace Halfling
 {
-    static class MemoryTools
+    static partial class MemoryTools
     {
         unsafe delegate void MemCpyFunction( void* dest, void* source, UInt32 bytes );
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Halfling;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Content;
 using Halfling.Geometry;
 using Halfling.Graphics;

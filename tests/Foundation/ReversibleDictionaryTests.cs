@@ -35,7 +35,7 @@ namespace Halfling.Tests.Foundation
 			Assert.False(dict.ContainsKey("a"));
 			Assert.False(dict.ContainsKey("b"));
 			Assert.True(dict.ContainsKey("c"));
-			Assert.Equal(1, dict.Count);
+			Assert.Single(dict);
 			Assert.False(dict.RemoveValue(1));
 		}
 

@@ -39,6 +39,11 @@ namespace Halfling
 		public static uint Min(uint a, uint b) { return a < b ? a : b; }
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static ulong Min(ulong a, ulong b) { return a < b ? a : b; }
+		public static byte Min(byte a, byte b) { return a < b ? a : b; }
+		public static sbyte Min(sbyte a, sbyte b) { return a < b ? a : b; }
+		public static short Min(short a, short b) { return a < b ? a : b; }
+		public static ushort Min(ushort a, ushort b) { return a < b ? a : b; }
+		public static decimal Min(decimal a, decimal b) { return a < b ? a : b; }
 		public static float Min(float a, float b, float c) { return Min(Min(a, b), c); }
 		public static int Min(int a, int b, int c) { return Min(Min(a, b), c); }
 		public static float Min(float a, float b, float c, float d) { return Min(Min(a, b), Min(c, d)); }
@@ -55,6 +60,11 @@ namespace Halfling
 		public static uint Max(uint a, uint b) { return a > b ? a : b; }
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static ulong Max(ulong a, ulong b) { return a > b ? a : b; }
+		public static byte Max(byte a, byte b) { return a > b ? a : b; }
+		public static sbyte Max(sbyte a, sbyte b) { return a > b ? a : b; }
+		public static short Max(short a, short b) { return a > b ? a : b; }
+		public static ushort Max(ushort a, ushort b) { return a > b ? a : b; }
+		public static decimal Max(decimal a, decimal b) { return a > b ? a : b; }
 		public static float Max(float a, float b, float c) { return Max(Max(a, b), c); }
 		public static int Max(int a, int b, int c) { return Max(Max(a, b), c); }
 		public static float Max(float a, float b, float c, float d) { return Max(Max(a, b), Max(c, d)); }
@@ -68,11 +78,15 @@ namespace Halfling
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static long Abs(this long v) { return v < 0 ? -v : v; }
 
+		public static sbyte Abs(this sbyte v) { return v < 0 ? (sbyte)-v : v; }
+		public static short Abs(this short v) { return v < 0 ? (short)-v : v; }
+		public static decimal Abs(this decimal v) { return v < 0 ? -v : v; }
+
 		/// <summary>
-		/// -1, 0 or 1 by the sign of <paramref name="v"/>.
+		/// -1, 0 or 1 by the sign of <paramref name="v"/> (0 for NaN).
 		/// </summary>
-		public static float Sign(this float v) { return v > 0 ? 1f : (v < 0 ? -1f : 0f); }
-		public static double Sign(this double v) { return v > 0 ? 1.0 : (v < 0 ? -1.0 : 0.0); }
+		public static int Sign(this float v) { return v > 0 ? 1 : (v < 0 ? -1 : 0); }
+		public static int Sign(this double v) { return v > 0 ? 1 : (v < 0 ? -1 : 0); }
 		public static int Sign(this int v) { return v > 0 ? 1 : (v < 0 ? -1 : 0); }
 
 		#endregion

@@ -19,7 +19,7 @@ namespace ZennoVik {
         /// </summary>
         public static Category GetCollisionCategoriesFor(PartRules part) {
             Category cat = Ships;
-            if (part.HealthType == PartHealthType.Operational) {
+            if (part.HealthType == HealthType.Operational) {
                 cat |= OperationalParts;
             }
             else {

@@ -15,8 +15,8 @@ namespace ZennoVik {
         public static readonly Path CreditsFile = DataFolder / "credits.txt";
 
         // Web
-        public static readonly string VersionCheckUrl = "http://zennovik.example/version.txt";
-        public static readonly string ErrorReportUrl = "http://zennovik.example/error_report.php";
+        public static string VersionCheckUrl = "http://zennovik.example/version.txt";
+        public static string ErrorReportUrl = "http://zennovik.example/error_report.php";
 
         public static readonly Path LogFile = Path.ApplicationData / "ZennoVik/log.txt";
         public static readonly Path SettingsFile = Path.ApplicationData / "ZennoVik/settings.txt";

@@ -13,7 +13,6 @@ using ZennoVik.Game;
 using ZennoVik.Game.BountyMode;
 using ZennoVik.Game.CreativeMode;
 using ZennoVik.Menus;
-using ZennoVik.Mods;
 using ZennoVik.Ships;
 using ZennoVik.Ships.AI;
 

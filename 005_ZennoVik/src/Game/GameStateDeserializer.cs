@@ -7,7 +7,6 @@ using Halfling.Network.Rpc;
 using Halfling.Serialization;
 using Halfling.Serialization.Binary;
 using Halfling.Serialization.Generic;
-using ZennoVik.Multiplayer;
 using ZennoVik.Networking;
 
 namespace ZennoVik.Game

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using Farseer.Xna.Framework;
 using Halfling;
 using Halfling.Application;
 using Halfling.Audio;

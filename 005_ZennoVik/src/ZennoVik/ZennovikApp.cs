@@ -97,6 +97,17 @@ namespace ZennoVik
             }
             Logger.Log("Initial state: " + InitState);
 
+            // The web addresses for the version check and bug reports can be pointed elsewhere in the settings file.
+            if (SettingsFile.Contains("VersionCheckUrl"))
+            {
+                Paths.VersionCheckUrl = App.ObjectTextSerializer.Read<string>(SettingsFile["VersionCheckUrl"]);
+            }
+            if (SettingsFile.Contains("ErrorReportUrl"))
+            {
+                Paths.ErrorReportUrl = App.ObjectTextSerializer.Read<string>(SettingsFile["ErrorReportUrl"]);
+            }
+            Logger.Log("Version check URL: " + Paths.VersionCheckUrl + "; bug report URL: " + Paths.ErrorReportUrl);
+
             Settings.ApplySettings();
             Settings.WriteSettingsToLog("Setting ");
 

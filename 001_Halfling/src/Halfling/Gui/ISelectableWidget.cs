@@ -8,6 +8,6 @@ namespace Halfling.Gui
 	public interface ISelectableWidget
 	{
 		/// <summary>The selection manager this widget is selected through (set by the list that holds it).</summary>
-		SelectionManager SelectionManager { get; set; }
+		ISelectionManager SelectionManager { set; }
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Halfling.Gui.Components.Input;
 using Halfling.Input;
 
 namespace Halfling.Gui
@@ -12,8 +13,8 @@ namespace Halfling.Gui
 
 		private sealed class MouseButtonRegistration
 		{
-			public EventHandler<EventArgs> Pressed;
-			public EventHandler<EventArgs> Released;
+			public EventHandler<InputButtonEventArgs> Pressed;
+			public EventHandler<InputButtonEventArgs> Released;
 			public bool Initialized;
 			public bool WasDown;
 			public bool PressedOnWidget;
@@ -25,6 +26,13 @@ namespace Halfling.Gui
 
 		private Dictionary<IInputButton, MouseButtonRegistration> _mouseButtons;
 		private readonly List<KeyValuePair<IInputButton, MouseButtonRegistration>> _mouseButtonsCopy = new List<KeyValuePair<IInputButton, MouseButtonRegistration>>();
+
+		#endregion
+
+		#region Static
+
+		/// <summary>The button that interacts with widgets by default (dragging, raising windows...); set by the application.</summary>
+		public static IInputButton GlobalDefaultInteractionButton { get; set; }
 
 		#endregion
 
@@ -41,14 +49,14 @@ namespace Halfling.Gui
 		#region Methods
 
 		/// <summary>Calls <paramref name="callback"/> (sender: the widget) when <paramref name="button"/> is pressed on this widget.</summary>
-		public void RegisterMouseButtonPressed(IInputButton button, EventHandler<EventArgs> callback)
+		public void RegisterMouseButtonPressed(IInputButton button, EventHandler<InputButtonEventArgs> callback)
 		{
 			if (button == null) throw new ArgumentNullException("button");
 			if (callback == null) throw new ArgumentNullException("callback");
 			GetRegistration(button).Pressed += callback;
 		}
 
-		public void UnregisterMouseButtonPressed(IInputButton button, EventHandler<EventArgs> callback)
+		public void UnregisterMouseButtonPressed(IInputButton button, EventHandler<InputButtonEventArgs> callback)
 		{
 			if (button == null) throw new ArgumentNullException("button");
 			MouseButtonRegistration reg;
@@ -60,14 +68,14 @@ namespace Halfling.Gui
 		}
 
 		/// <summary>Calls <paramref name="callback"/> (sender: the widget) when <paramref name="button"/> is released on this widget after being pressed on it.</summary>
-		public void RegisterMouseButtonReleased(IInputButton button, EventHandler<EventArgs> callback)
+		public void RegisterMouseButtonReleased(IInputButton button, EventHandler<InputButtonEventArgs> callback)
 		{
 			if (button == null) throw new ArgumentNullException("button");
 			if (callback == null) throw new ArgumentNullException("callback");
 			GetRegistration(button).Released += callback;
 		}
 
-		public void UnregisterMouseButtonReleased(IInputButton button, EventHandler<EventArgs> callback)
+		public void UnregisterMouseButtonReleased(IInputButton button, EventHandler<InputButtonEventArgs> callback)
 		{
 			if (button == null) throw new ArgumentNullException("button");
 			MouseButtonRegistration reg;
@@ -120,7 +128,7 @@ namespace Halfling.Gui
 						reg.PressedOnWidget = !takenByContent;
 						if (reg.PressedOnWidget)
 						{
-							reg.Pressed?.Invoke(this, EventArgs.Empty);
+							reg.Pressed?.Invoke(this, new InputButtonEventArgs(pair.Key));
 							MousePressed?.Invoke(this, EventArgs.Empty);
 						}
 					}
@@ -128,7 +136,7 @@ namespace Halfling.Gui
 					{
 						if (reg.PressedOnWidget && !takenByContent)
 						{
-							reg.Released?.Invoke(this, EventArgs.Empty);
+							reg.Released?.Invoke(this, new InputButtonEventArgs(pair.Key));
 							MouseReleased?.Invoke(this, EventArgs.Empty);
 						}
 						reg.PressedOnWidget = false;

@@ -25,6 +25,9 @@ namespace Halfling.ObjectText
 			Parent = parent;
 		}
 
+		/// <summary>The node that took this one's place when it was replaced, if any.</summary>
+		internal OTBaseNode ReplacedBy { get; set; }
+
 		/// <summary>True if the node's parent is a list.</summary>
 		public bool IsListed => Parent is OTListNode;
 

@@ -8,7 +8,7 @@ namespace Halfling.ObjectText
 	/// <summary>
 	/// The children written in a group or list (inherited ones not included). Children are added as ObjectText text.
 	/// </summary>
-	public abstract class OTChildren : IEnumerable<IOTNode>
+	public abstract class OTChildren : IEnumerable
 	{
 		internal readonly OTParentNode Owner;
 
@@ -21,9 +21,18 @@ namespace Halfling.ObjectText
 
 		public IOTNode this[int index] => Owner.Local[index];
 
+		/// <summary>
+		/// Gets the index of the node; a node that was replaced stands for the first node that replaced it.
+		/// </summary>
 		public int IndexOf(IOTNode node)
 		{
-			return Owner.Local.IndexOf(node as OTBaseNode);
+			for (var n = node as OTBaseNode; n != null; n = n.ReplacedBy)
+			{
+				int index = Owner.Local.IndexOf(n);
+				if (index >= 0)
+					return index;
+			}
+			return -1;
 		}
 
 		public bool Contains(IOTNode node)
@@ -85,14 +94,9 @@ namespace Halfling.ObjectText
 			return n;
 		}
 
-		public IEnumerator<IOTNode> GetEnumerator()
+		public IEnumerator GetEnumerator()
 		{
-			return Owner.Local.Cast<IOTNode>().GetEnumerator();
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
+			return Owner.Local.GetEnumerator();
 		}
 	}
 
@@ -167,6 +171,11 @@ namespace Halfling.ObjectText
 		{
 			return Owner.Local.Cast<IOTGroupedNode>().GetEnumerator();
 		}
+
+		IEnumerator<IOTGroupedNode> IEnumerable<IOTGroupedNode>.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
 	}
 
 	/// <summary>
@@ -205,6 +214,11 @@ namespace Halfling.ObjectText
 		public new IEnumerator<IOTListedNode> GetEnumerator()
 		{
 			return Owner.Local.Cast<IOTListedNode>().GetEnumerator();
+		}
+
+		IEnumerator<IOTListedNode> IEnumerable<IOTListedNode>.GetEnumerator()
+		{
+			return GetEnumerator();
 		}
 	}
 }

@@ -129,7 +129,10 @@ namespace Halfling.ObjectText
 			string leading = node.Leading;
 			Local.RemoveAt(index);
 			node.SetParent(null);
-			return InsertText(index, text, leading);
+			IReadOnlyList<OTBaseNode> nodes = InsertText(index, text, leading);
+			if (nodes.Count > 0)
+				node.ReplacedBy = nodes[0];
+			return nodes;
 		}
 
 		internal void RemoveLocal(OTBaseNode node)

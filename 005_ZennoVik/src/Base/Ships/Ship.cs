@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Halfling;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Core;
 using Halfling.Geometry;
 using Halfling.Graphics;
@@ -23,7 +23,6 @@ using ZennoVik.Ships.Rendering;
 using ZennoVik.Ships.Blueprints;
 using ZennoVik.Ships.Repairs;
 using Halfling.Logging;
-using ZennoVik.Projectiles;
 
 namespace ZennoVik.Ships
 {

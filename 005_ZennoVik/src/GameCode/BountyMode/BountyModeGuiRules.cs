@@ -1,6 +1,5 @@
 using Halfling.Graphics;
 using Halfling.Serialization;
-using ZennoVik.Options;
 
 namespace ZennoVik.Game.BountyMode
 {

@@ -25,7 +25,6 @@ using ZennoVik;
 using ZennoVik.Game;
 using ZennoVik.Ships;
 using ZennoVik.Bullets;
-using ZennoVik.Scene;
 
 namespace ZennoVik.Bullets
 {

@@ -2,7 +2,6 @@ using System;
 using Halfling.Geometry;
 using Halfling.Serialization;
 using ZennoVik.Ships.Parts;
-using ZennoVik.UI.Ingame.Ships;
 
 namespace ZennoVik.Ships.Blueprints
 {

@@ -14,11 +14,8 @@ using Halfling.Platform;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using ZennoVik.Assets.Maps;
 using ZennoVik.Ships;
-using ZennoVik.Ships.Inspection;
 using ZennoVik.Ships.Parts;
-using ZennoVik.UI.Hold;
 
 namespace ZennoVik.Game {
 	[ReflectiveSerializable(Explicit = true)]

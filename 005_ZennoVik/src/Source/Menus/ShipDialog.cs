@@ -38,15 +38,9 @@ using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timers;
-using ZennoVik.Assets;
 using ZennoVik.Bullets;
-using ZennoVik.Science;
 using ZennoVik.Ships;
-using ZennoVik.Ships.Attributes;
-using ZennoVik.Ships.Inspection;
 using ZennoVik.Ships.Parts;
-using ZennoVik.Stars;
-using ZennoVik.UI.Hold;
 
 namespace ZennoVik.Menus {
 	class ShipDialog : DialogBase {

@@ -8,8 +8,6 @@ using ZennoVik.Ships.Blueprints;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships.Parts.Doors;
 using ZennoVik.Ships.Parts.Weapons;
-using ZennoVik.Ships.Spaces;
-using ZennoVik.Ships.Toolbox;
 
 namespace ZennoVik.Game.SelectionStates {
 	internal class GrabPartState : BaseBuildState {

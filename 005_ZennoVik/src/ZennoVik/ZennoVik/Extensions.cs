@@ -1,6 +1,5 @@
 using Halfling.Geometry;
 using ZennoVik.Ships.Parts;
-using ZennoVik.Ships.Systems;
 using System;
 using System.Collections.Generic;
 

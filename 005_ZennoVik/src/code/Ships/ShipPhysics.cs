@@ -15,7 +15,6 @@ using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
 using Microsoft.Xna.Framework;
-using ZennoVik.Collisions;
 using ZennoVik.Ships.Parts;
 
 namespace ZennoVik.Ships

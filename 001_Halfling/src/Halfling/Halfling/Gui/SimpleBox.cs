@@ -48,7 +48,7 @@ namespace Halfling.Gui
     /// <summary>
     /// Basic widget with a 9-slice background and a container for children. 
     /// </summary>
-    public class SimpleBox<TChild> : StaticWidget where TChild : class, IChildWidget
+    public partial class SimpleBox<TChild> : StaticWidget where TChild : class, IChildWidget
     {
         #region Static methods and properties
 

@@ -7,7 +7,7 @@ namespace Halfling.Gui
     /// <summary>
     /// A simple widget with background. This kind of widget doesn't support scrolling.
     /// </summary>
-    public class StaticWidget : Widget
+    public partial class StaticWidget : Widget
     {
         #region Static methods and properties
 

@@ -82,6 +82,14 @@ namespace Halfling.Random
 			}
 		}
 
+		/// <summary>
+		/// Generates an unsigned 64-bit integer (the bits of <see cref="Int64()"/>).
+		/// </summary>
+		public override ulong UInt64()
+		{
+			return unchecked((ulong)Int64());
+		}
+
 		public override long Int64()
 		{
 			lock(_lockObj)

@@ -7,9 +7,9 @@ using Halfling.Serialization.ObjectText;
 namespace Halfling.Serialization.Binary
 {
 	/// <summary>
-	/// An object that reads its content itself, from binary, ObjectBits and ObjectText sources.
+	/// An object that reads its content itself from a binary stream.
 	/// </summary>
-	public interface IBinaryContentDeserializable : IBaseContentDeserializable<BinarySerializer, BinaryReader>, IObjectBitsContentDeserializable, IObjectTextContentDeserializable
+	public interface IBinaryContentDeserializable : IBaseContentDeserializable<BinarySerializer, BinaryReader>
 	{ }
 
 	/// <summary>

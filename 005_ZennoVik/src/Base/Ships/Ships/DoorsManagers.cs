@@ -2,7 +2,7 @@ using System;
 using Halfling;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Input;
 using Halfling.Graphics;
 using Halfling.Geometry;

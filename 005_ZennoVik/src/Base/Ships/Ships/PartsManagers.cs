@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Halfling;
 using Halfling.Input;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Graphics;
 using Halfling.Geometry;
 using Halfling.Geometry.PerfectPixel;
@@ -51,6 +51,11 @@ namespace ZennoVik.Ships.Repairs
 
                 yield return door;
             }
+        }
+
+        protected override bool ShipHasDoorAt(IntVector2D cell, TravelDirection dir)
+        {
+            return Ship.DestroyedDoors.HasDoorAt(cell, dir);
         }
 
         public bool HasAdjacentExistingPart()

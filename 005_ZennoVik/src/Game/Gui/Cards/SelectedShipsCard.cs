@@ -7,7 +7,6 @@ using Halfling.Gui.Components.Rects;
 using Halfling.Gui.Components.Children;
 using Halfling.Input;
 using ZennoVik.Game.Cameras;
-using ZennoVik.Game.Util;
 using ZennoVik.Ships;
 
 namespace ZennoVik.Game.Gui {

@@ -7,9 +7,7 @@ using Halfling.ObjectText;
 using JetBrains.Annotations;
 using ZennoVik.Game.CreativeMode;
 using ZennoVik.Game.CreativeMode.SelectionStates;
-using ZennoVik.Game.CreativeMode.Serialization;
 using ZennoVik.Game.Gui;
-using ZennoVik.Options;
 using Color = ZennoVik.Options.Color;
 using Extensions = Halfling.Gui.Extensions;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Halfling;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Inputs;

@@ -11,12 +11,7 @@ using Halfling.Json;
 using Halfling.Scripting;
 using Halfling.Serialization;
  
-using ZennoVik.Audio;
 using ZennoVik.Game;
-using ZennoVik.Graphics;
-using ZennoVik.Multiplayer;
-using ZennoVik.Multiplayer.Client;
-using ZennoVik.Multiplayer.GameSetup;
 
 namespace ZennoVik.Menus
 {

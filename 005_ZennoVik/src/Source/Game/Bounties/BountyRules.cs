@@ -4,7 +4,6 @@ using Halfling.Timing;
 using ZennoVik.Ships;
 using ZennoVik.Ships.Generators;
 using ZennoVik.Ships.Parts;
-using ZennoVik.Ships.Scripting;
 using Microsoft.Scripting.Hosting;
 
 namespace ZennoVik.Game.Bounties

@@ -1,4 +1,3 @@
-using Farseer.Xna.Framework;
 using Halfling;
 using Halfling.Collections;
 using Halfling.Geometry;

@@ -5,7 +5,6 @@ using Halfling.Gui;
 using ZennoVik.Game.Cameras;
 using ZennoVik.Game.SelectionStates;
 using ZennoVik.Ships;
-using ZennoVik.Game.Scripting;
 using Anchors = Halfling.Gui.AnchorPresets;
 using Halfling.Graphics;
 using Color = Halfling.Graphics.Color;

@@ -1,5 +1,5 @@
 using Halfling;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Input;
@@ -8,8 +8,6 @@ using ZennoVik.Ships;
 using ZennoVik.Ships.Blueprints;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships.Parts.Doors;
-using ZennoVik.Ships.Parts.Reactors;
-using ZennoVik.Ships.Parts.Shields;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using Halfling.Serialization;
 using ZennoVik.Ships.Parts.Doors;
 namespace ZennoVik.Ships.Blueprints

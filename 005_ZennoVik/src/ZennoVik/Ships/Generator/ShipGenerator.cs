@@ -11,7 +11,6 @@ using Halfling.Serialization.Generic;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Random;
-using ZennoVik.Ships.Parts.Behaviors;
 
 namespace ZennoVik.Ships.Generators
 {

@@ -10,7 +10,6 @@ using Halfling.Geometry;
 using ZennoVik.Ships;
 using Halfling.Graphics.Text;
 using ZennoVik.Ships.Parts.Doors;
-using ZennoVik.Ships.Spaces;
 using ZennoVik.Ships.Parts.Weapons;
 using ZennoVik.Ships.Blueprints; 
 

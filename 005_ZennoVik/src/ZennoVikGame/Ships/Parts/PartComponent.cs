@@ -3,7 +3,7 @@ namespace ZennoVik.Ships.Parts
 	using Halfling.Geometry;
 	using Halfling.Serialization;
 	using Halfling.Serialization.Generic;
-	using Crew.Jobs;
+	using ZennoVik.Ships.Crew.Jobs;
 	using Game;
 	using Game.Effects;
 	using System;

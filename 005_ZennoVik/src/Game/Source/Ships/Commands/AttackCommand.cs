@@ -10,12 +10,8 @@ using Halfling.Physics;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using ZennoVik.Players;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships.Parts.Defenses;
-using ZennoVik.Ships.Parts.Mounts.Directed;
-using ZennoVik.Ships.Parts.Mounts.Rotating;
-using ZennoVik.Ships.Parts.Thrusters;
 using ZennoVik.Ships.Parts.Weapons;
 
 namespace ZennoVik.Ships.Commands {

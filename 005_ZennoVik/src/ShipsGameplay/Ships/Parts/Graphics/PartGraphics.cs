@@ -4,7 +4,6 @@ using System.Linq;
 using Halfling;
 using Halfling.Collections;
 using Halfling.Geometry;
-using ZennoVik.Ships.Graphics;
 using ZennoVik.Ships.Rendering;
 using Halfling.Serialization;
 using Microsoft.Xna.Framework;

@@ -7,9 +7,6 @@ using Halfling.Serialization;
 using Halfling.Timing;
 using Microsoft.Xna.Framework;
 using ZennoVik.Game;
-using ZennoVik.Ships.Physical;
-using ZennoVik.Ships.Physical.Gadgets;
-using ZennoVik.Ships.Rules;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -24,9 +21,8 @@ namespace ZennoVik.Ships.Parts.Graphics
         public PartParticleEffectRules Rules { get; }
         public ReadOnlyCollection<PartComponent> AdditionalEffectsFrom { get; }
 
-        public override Direction Rotation
+        protected override Direction GetRotation()
         {
-            get
             {
                 if (ChainedComponent == null && AdditionalEffectsFrom.Count == 0)
                     return Part.TransformRotationFromRules(Rules.Rotation);
@@ -42,9 +38,8 @@ namespace ZennoVik.Ships.Parts.Graphics
             }
         }
 
-        public override float EffectFactor
+        protected override float GetEffectFactor()
         {
-            get
             {
                 if (ChainedComponent == null && AdditionalEffectsFrom.Count == 0)
                     return 1.0f;

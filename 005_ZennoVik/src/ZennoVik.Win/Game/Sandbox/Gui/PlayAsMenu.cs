@@ -1,5 +1,5 @@
 using System;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Input;
 using Halfling.Game;
 using Halfling.Gui;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Game;
 using Halfling.Game.Components;
 using Halfling.Graphics;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZennoVik.Game;
-using ZennoVik.GUI;
 using ZennoVik.Ships.Generators;
 using Halfling;
 using Halfling.Developer.Editing;

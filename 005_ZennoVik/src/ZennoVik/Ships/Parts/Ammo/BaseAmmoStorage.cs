@@ -7,7 +7,6 @@ using Halfling.Serialization;
 using ZennoVik.Game;
 using ZennoVik.Ships.Crew;
 using ZennoVik.Ships.Parts.Graphics;
-using ZennoVik.Ships.Parts.Graphics.Overlays;
 
 namespace ZennoVik.Ships.Parts.Ammo
 {

@@ -1,7 +1,6 @@
 using Halfling.Geometry;
 using Halfling.Pooling;
 using ZennoVik.Game.CreativeMode.SelectionStates;
-using ZennoVik.Graphics.Ships;
 using ZennoVik.Ships;
 
 namespace ZennoVik.Game.BountyMode

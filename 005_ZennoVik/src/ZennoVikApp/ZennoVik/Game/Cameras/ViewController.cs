@@ -1,8 +1,8 @@
 using Halfling;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Audio;
 using Halfling.Collections;
-using Halfling.Extensions;
+using static Halfling.Extensions;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Gui.Components.DataBinding;

@@ -9,7 +9,7 @@ using Halfling.Serialization;
 using Halfling.Serialization.Base;
 using Halfling.Serialization.ObjectText;
 using Halfling.ObjectText;
-using Halfling.GlobalExtensions;
+using static Halfling.GlobalExtensions;
 using Halfling.Serialization.XMLText;
 
 namespace Halfling.Gui.Components.Graphics

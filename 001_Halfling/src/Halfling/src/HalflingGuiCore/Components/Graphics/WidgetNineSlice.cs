@@ -9,7 +9,7 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Graphics.RenderTrees;
 using Halfling.Serialization;
-using Halfling.GlobalExtensions;
+using static Halfling.GlobalExtensions;
 
 namespace Halfling.Gui.Components.Graphics
 {

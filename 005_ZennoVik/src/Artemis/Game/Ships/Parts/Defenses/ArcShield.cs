@@ -5,8 +5,6 @@ using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
 using ZennoVik.Game.Effects;
-using ZennoVik.Ships.Combat;
-using ZennoVik.Ships.Parts.Operational;
 using System.Collections.Generic;
 
 #pragma warning disable SA1600 // Elements should be documented

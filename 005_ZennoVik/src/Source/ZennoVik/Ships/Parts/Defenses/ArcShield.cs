@@ -5,9 +5,7 @@ using Halfling.Geometry;
 using Halfling.Serialization;
 using Microsoft.Xna.Framework;
 using ZennoVik.Ships.Parts.Ammo;
-using ZennoVik.Ships.Physics;
 using ZennoVik.Ships.Rendering;
-using ZennoVik.Ships.Rendering.Blueprints;
 using Angle = Halfling.Geometry.Angle;
 using Color = Halfling.Graphics.Color;
 

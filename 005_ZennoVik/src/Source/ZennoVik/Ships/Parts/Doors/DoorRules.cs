@@ -8,7 +8,6 @@ using Halfling.Graphics;
 using Halfling.Input;
 using Halfling.Serialization;
 using ZennoVik.Game.Effects;
-using ZennoVik.Ships.Parts.Resources;
 using ZennoVik.Ships.Rendering;
 
 namespace ZennoVik.Ships.Parts.Doors

@@ -6,7 +6,6 @@ using Halfling.Geometry;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using ZennoVik.Ships.Blueprints;
-using ZennoVik.Ships.Parts.Blueprints;
 using ZennoVik.Ships.Repairs;
 
 namespace ZennoVik.Ships.Parts.Doors

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Geometry;
 using Halfling.Gui;
 

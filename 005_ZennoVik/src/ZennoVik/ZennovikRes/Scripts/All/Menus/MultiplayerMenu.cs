@@ -1,5 +1,5 @@
 using System;
-using Halfling.App;
+using static Halfling.App;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Halfling.Collections;
+using Halfling.Performance;
+using Xunit;
+
+namespace Halfling.Tests.Foundation
+{
+	public class CollectionRuleTests
+	{
+		[Fact]
+		public void MinQueueHandsOutTheSmallestFirstAndRefusesWhenEmpty()
+		{
+			var queue = new MinQueue<int>(new[] { 5, 1, 4, 2, 3 });
+			queue.Enqueue(0);
+
+			var order = new List<int>();
+			while (queue.Count > 0)
+				order.Add(queue.Dequeue());
+
+			Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, order);
+			Assert.Throws<InvalidOperationException>(() => queue.Dequeue());
+		}
+
+		[Fact]
+		public void BucketListKeepsItsBucketsInKeyOrder()
+		{
+			var buckets = new BucketList<string>();
+			buckets.Add(5, "e");
+			buckets.Add(1, "a");
+			buckets.Add(3, "c1");
+			buckets.Add(3, "c2");
+
+			Assert.Equal(new[] { 1, 3, 5 }, buckets.Keys.ToArray());
+			Assert.Equal(4, buckets.Count);
+
+			Assert.True(buckets.Remove(3, "c1"));
+			Assert.Equal(new[] { 1, 3, 5 }, buckets.Keys.ToArray());
+
+			Assert.True(buckets.Remove(3, "c2"));
+			Assert.Equal(new[] { 1, 5 }, buckets.Keys.ToArray());
+			Assert.Equal(2, buckets.Count);
+			Assert.False(buckets.Remove(3));
+		}
+
+		[Fact]
+		public void ClearingAFastClearArrayMakesEveryValueReadAsDefault()
+		{
+			var array = new FastClearArray<int>(new[] { 7, 8, 9 });
+
+			array.Clear();
+			array[1] = 42;
+
+			Assert.Equal(new[] { 0, 42, 0 }, array.ToArray());
+		}
+
+		[Fact]
+		public void FindIndexInASubrangeReportsTheIndexInTheWholeList()
+		{
+			IList<int> list = new List<int> { 4, 9, 4, 9, 4 };
+
+			Assert.Equal(3, list.FindIndex(2, 3, x => x == 9));
+			Assert.Equal(-1, list.FindIndex(2, 1, x => x == 9));
+			Assert.Throws<ArgumentOutOfRangeException>(() => list.FindIndex(3, 5, x => x == 9));
+		}
+	}
+}
