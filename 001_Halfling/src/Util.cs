@@ -8,7 +8,7 @@ namespace Halfling
     /// <summary>
     /// Static utility class.
     /// </summary>
-    public static class Util
+    public static partial class Util
     {
         /// <summary>
         /// Returns all types of a given base type that have the specified attribute.

@@ -100,6 +100,10 @@ namespace Halfling.Tests.ObjectText
 			// Inheritance chains: Other inherits Part, which inherits the base.
 			Assert.Equal("derived", ValueAt(file, "Other/Name"));
 			Assert.Equal("1", ValueAt(file, "Other/Size/0"));
+
+			// A loop of bases is an error, not a hang.
+			var loop = new OTFile(Write("loop.txt", "A : B { X = 1 }\nB : A { Y = 2 }\n"));
+			Assert.Throws<OTException>(() => loop.FindAtPath("A/Missing"));
 		}
 
 		[Fact]

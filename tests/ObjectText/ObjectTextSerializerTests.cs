@@ -8,6 +8,24 @@ using Xunit;
 
 namespace Halfling.Tests.ObjectText
 {
+	[ReflectiveSerialization(Explicit = true)]
+	public class TestRules
+	{
+		[Serialize]
+		public string Name;
+
+		[Serialize(Optional = true)]
+		public int Health = 10;
+
+		[Serialize(Optional = true, Alias = "Speed")]
+		public float MaxSpeed { get; set; } = 1.5f;
+
+		[Serialize(Optional = true)]
+		public List<TestRules> Children;
+
+		public int NotSerialized = 3;
+	}
+
 	/// <summary>
 	/// ObjectTextSerializer reading and writing by path, as the mod upgrader and the engine call it.
 	/// </summary>
@@ -43,6 +61,18 @@ namespace Halfling.Tests.ObjectText
 		}
 
 		[Fact]
+		public void ReadsAStringKeyedDictionaryFromAGroup()
+		{
+			var file = OTFile.FromText("Costs\n{\n\tIron = 3\n\tGold = (1 + 1)\n}\n", _path);
+
+			var costs = s_ots.ReadFromPath<Dictionary<string, int>>(file, "Costs");
+
+			Assert.Equal(2, costs.Count);
+			Assert.Equal(3, costs["Iron"]);
+			Assert.Equal(2, costs["Gold"]);
+		}
+
+		[Fact]
 		public void OptionalReadsGiveTheDefaultOnlyWhenThePathIsMissing()
 		{
 			var part = (OTGroupNode)new OTFile(_path)["Part"];
@@ -51,6 +81,25 @@ namespace Halfling.Tests.ObjectText
 			Assert.True(s_ots.ReadOptionalFromPath<bool>(part, "Enabled", false));
 			Assert.Throws<DeserializeException>(() => s_ots.ReadFromPath<int>(part, "Missing"));
 			Assert.ThrowsAny<Exception>(() => s_ots.ReadFromPath<int>(part, "ID"));
+		}
+
+		[Fact]
+		public void ReflectiveReadFillsMarkedMembersThroughInheritanceAndDefaults()
+		{
+			File.WriteAllText(_path,
+				"Base { Health = 50 }\nRules : Base\n{\n\tName = main\n\tSpeed = (&Health / 10)\n\tNotSerialized = 99\n\tChildren = [{ Name = a }, { Name = b; Health = 1 }]\n}\nBad { Health = 5 }\n");
+			var file = new OTFile(_path);
+
+			var rules = s_ots.Read<TestRules>(file["Rules"]);
+
+			Assert.Equal("main", rules.Name);
+			Assert.Equal(50, rules.Health);
+			Assert.Equal(5f, rules.MaxSpeed);
+			Assert.Equal(3, rules.NotSerialized);
+			Assert.Equal(new[] { "a", "b" }, rules.Children.ConvertAll(c => c.Name).ToArray());
+			Assert.Equal(new[] { 10, 1 }, rules.Children.ConvertAll(c => c.Health).ToArray());
+			Assert.Equal(1.5f, rules.Children[0].MaxSpeed);
+			Assert.ThrowsAny<Exception>(() => s_ots.Read<TestRules>(file["Bad"]));
 		}
 
 		[Fact]

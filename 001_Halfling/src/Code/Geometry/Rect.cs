@@ -6,6 +6,7 @@ using Halfling.Developer.Editing;
 using Halfling.Gui;
 using Halfling.Gui.Quick;
 using Halfling.Serialization;
+using Halfling.Serialization.Base;
 using Halfling.Serialization.ObjectText;
 using Halfling.ObjectText;
 using Halfling.PortableHashing;
@@ -20,7 +21,7 @@ namespace Halfling.Geometry
 	/// </remarks>
 	[ReflectiveSerializable(Explicit = true)]
 	[ReflectivePortableHashable]
-	public partial struct Rect : IBounded2DShape, IEquatable<Rect>, IComparable, IComparable<Rect>, IEditable, IObjectTextSerializable
+	public partial struct Rect : IBounded2DShape, IEquatable<Rect>, IComparable, IComparable<Rect>, IObjectTextSerializable
 	{
 		/// <summary>
 		/// A zero'd rectangle.
@@ -375,9 +376,10 @@ namespace Halfling.Geometry
 		/// </summary>
 		/// <param name="s">The serializer to read from.</param>
 		/// <param name="node">The node to deserialized from.</param>
-		public Rect(ObjectTextSerializer s, INode node)
+		[ObjectTextConstructor]
+		public Rect(ObjectTextSerializer s, IOTNode node)
 		{
-			if (node is Group single)
+			if (node is OTGroupNode single)
 			{
 				if (single.Contains("X") && single.Contains("Y") && single.Contains("Width") && single.Contains("Height"))
 				{
@@ -412,13 +414,13 @@ namespace Halfling.Geometry
 				else
 				{
 					throw new DeserializeException(String.Format("Unable to deserialize Rect from node at path \"{0}\".",
-						node.FullPath));
+						node.PathWithFile));
 				}
 
 				return;
 			}
 
-			if (node is List list)
+			if (node is OTListNode list)
 			{
 				X = s.Read<float>(list[0]);
 				Y = s.Read<float>(list[1]);
@@ -427,7 +429,7 @@ namespace Halfling.Geometry
 				return;
 			}
 
-			throw new DeserializeException(String.Format("Unable to read a Rect from node at path \"{0}\".", node.FullPath));
+			throw new DeserializeException(String.Format("Unable to read a Rect from node at path \"{0}\".", node.PathWithFile));
 		}
 
 		/// <summary>
@@ -1628,16 +1630,16 @@ namespace Halfling.Geometry
 		/// <param name="s">The serializer to write from.</param>
 		/// <param name="node">The node to write to.</param>
 		/// <param name="progressTracker">The progress tracker for writing, if any.</param>
-		void IObjectTextSerializable.WriteTo(ObjectTextSerializer s, INode node, ProgressTracker progressTracker)
+		void IBaseSerializable<ObjectTextSerializer, IOTNode>.WriteTo(ObjectTextSerializer s, IOTNode node, ProgressTracker progressTracker)
 		{
-			if (node is List list)
+			if (node is OTListNode list)
 			{
 				s.Write(list, "0", X);
 				s.Write(list, "1", Y);
 				s.Write(list, "2", Width);
 				s.Write(list, "3", Height);
 			}
-			else if (node is Group group)
+			else if (node is OTGroupNode group)
 			{
 				if (group.Contains("X") && group.Contains("Y") && group.Contains("Width") && group.Contains("Height"))
 				{

@@ -20,7 +20,7 @@ using Halfling.Gui;
 /// </summary>
 //==========================================================================================
 [ReflectivePortableHashable]
-public struct Angle: IGenericSerializable, IObjectTextSerializable, IEquatable<Angle>, IComparable, IComparable<Angle>, IEditable {
+public partial struct Angle: IGenericSerializable, IObjectTextSerializable, IEquatable<Angle>, IComparable, IComparable<Angle> {
 
     //==========================================================================================
     //  Fields
@@ -46,7 +46,8 @@ public struct Angle: IGenericSerializable, IObjectTextSerializable, IEquatable<A
 
     }//Angle
 
-    public Angle(ObjectTextSerializer s, INode node) {
+    [ObjectTextConstructor]
+    public Angle(ObjectTextSerializer s, IOTNode node) {
 
         var value = (string)s.Read(node, typeof(string));
         if (value.EndsWith("d")) {
@@ -132,7 +133,7 @@ public struct Angle: IGenericSerializable, IObjectTextSerializable, IEquatable<A
 
     #region IObjectTextSerializable
 
-    public void WriteTo(ObjectTextSerializer s, INode node, ProgressTracker pt) {
+    public void WriteTo(ObjectTextSerializer s, IOTNode node, ProgressTracker pt) {
         if(s == null)
             throw new ArgumentNullException(nameof(s));//if
         var deg = this.ToDegrees();
@@ -194,32 +195,6 @@ public struct Angle: IGenericSerializable, IObjectTextSerializable, IEquatable<A
 
     #endregion
 
-    #region IEditable
-
-    EditorFormFactor IEditable.GetEditorFormFactor(EditorFactory ef, System.Reflection.MemberInfo member, string curPath, EditorFlags flags) => EditorFormFactor.Inline;
-
-    object IEditable.OnEditorGui(QuickGui gui, EditorFactory ef, System.Reflection.MemberInfo member, string curPath, EditorFlags flags) {
-        var isRadians = gui.GetVariable<bool>($"{curPath}.isRadians");
-
-        ContextMenuRef ctx;
-        using (gui.ContextMenu(out ctx)) {
-
-            bool iR = isRadians;
-            if (gui.MenuToggleItem("Degrees", !iR) && iR)
-                isRadians.Value = false;
-            if (gui.MenuToggleItem("Radians", iR) && !iR)
-                isRadians.Value = true;
-        }//using
-
-        if (isRadians) {
-            return (Angle)gui.SingleEditField(this, ctx, EditorHelpers.ContextMenuTooltip, EditorHelpers.ReadOnly(flags));
-        } else {
-            var degs = gui.SingleEditField(ToDegrees(), ctx, EditorHelpers.ContextMenuTooltip, EditorHelpers.ReadOnly(flags));
-            return FromDegrees(degs);
-        }//if
-    }//IEditable.OnEditorGui
-
-    #endregion
 
     #endregion
 }//Angle

@@ -8,6 +8,7 @@ using Halfling.Gui;
 using Halfling.ObjectText;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
+using Halfling.Serialization.Base;
 using Halfling.Serialization.ObjectText;
 //******************************************************************************************
 //  Arc
@@ -46,15 +47,16 @@ public struct Arc: IEquatable<Arc>, IComparable, IComparable<Arc>, IObjectTextSe
 
     }//Arc
 
-    public Arc(ObjectTextSerializer s, INode node) {
-        if(node is Group group) {
+    [ObjectTextConstructor]
+    public Arc(ObjectTextSerializer s, IOTNode node) {
+        if(node is OTGroupNode group) {
             this.NearEdge = s.Read<Direction>(group["NearEdge"]);
             this.Width = s.Read<Angle>(group["Width"]);
-        } else if(node is List list) {
+        } else if(node is OTListNode list) {
             this.NearEdge = s.Read<Direction>(list[0]);
             this.Width = s.Read<Angle>(list[1]);
         } else {
-            throw new DeserializeException($"Unable deserialize an Arc from the node at path \"{node.FullPath}\".");
+            throw new DeserializeException($"Unable deserialize an Arc from the node at path \"{node.PathWithFile}\".");
         }//if
     }//Arc
 
@@ -147,8 +149,8 @@ public struct Arc: IEquatable<Arc>, IComparable, IComparable<Arc>, IObjectTextSe
 
     #region IObjectTextSerializable
 
-    void IObjectTextSerializable.WriteTo(ObjectTextSerializer s, INode node, ProgressTracker progressTracker) {
-        if(node is List) {
+    void IBaseSerializable<ObjectTextSerializer, IOTNode>.WriteTo(ObjectTextSerializer s, IOTNode node, ProgressTracker progressTracker) {
+        if(node is OTListNode) {
             s.Write(node, "0", this.NearEdge);
             s.Write(node, "1", this.Width);
         } else {

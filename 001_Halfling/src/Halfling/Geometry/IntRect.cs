@@ -7,6 +7,7 @@ using Halfling.Gui.Quick;
 using Halfling.ObjectText;
 using Halfling.PortableHashing;
 using Halfling.Serialization;
+using Halfling.Serialization.Base;
 using Halfling.Serialization.ObjectText;
 
 namespace Halfling.Geometry
@@ -15,8 +16,8 @@ namespace Halfling.Geometry
     /// Represents a rectangle, defined in integer units.
     /// </summary>
     [ReflectiveSerializable(Explicit = true), ReflectivePortableHashable]
-    public struct IntRect : IEquatable<IntRect>, IComparable,
-        IComparable<IntRect>, IEnumerable<IntVector2D>, IEditable, IObjectTextSerializable
+    public partial struct IntRect : IEquatable<IntRect>, IComparable,
+        IComparable<IntRect>, IEnumerable<IntVector2D>, IObjectTextSerializable
     {
         /// <summary>
         /// Gets a rectangle where all properties are zero.
@@ -242,11 +243,12 @@ namespace Halfling.Geometry
         /// </summary>
         /// <param name="s">The configuration serializer.</param>
         /// <param name="node">The serialized config data.</param>
-        public IntRect(ObjectTextSerializer s, INode node)
+        [ObjectTextConstructor]
+        public IntRect(ObjectTextSerializer s, IOTNode node)
         {
-            if (node is Group)
+            if (node is OTGroupNode)
             {
-                Group cfg = (Group)node;
+                OTGroupNode cfg = (OTGroupNode)node;
                 if (cfg.Contains("X") && cfg.Contains("Y") && cfg.Contains("Width") &&
                     cfg.Contains("Height"))
                 {
@@ -274,9 +276,9 @@ namespace Halfling.Geometry
                     return;
                 }
             }
-            else if (node is List)
+            else if (node is OTListNode)
             {
-                List cfg = (List)node;
+                OTListNode cfg = (OTListNode)node;
                 X = s.Read<int>(cfg[0]);
                 Y = s.Read<int>(cfg[1]);
                 Width = s.Read<int>(cfg[2]);
@@ -284,7 +286,7 @@ namespace Halfling.Geometry
                 return;
             }
             throw new DeserializeException(string.Format(
-                "Unable to deserialize an IntRect from ObjectText node at path \"{0}\".", node.FullPath));
+                "Unable to deserialize an IntRect from ObjectText node at path \"{0}\".", node.PathWithFile));
         }
 
         /// <summary>
@@ -589,18 +591,18 @@ namespace Halfling.Geometry
         /// </summary>
         /// <param name="s">The serializer.</param>
         /// <param name="node">The node where data is written.</param>
-        void IObjectTextSerializable.WriteTo(ObjectTextSerializer s, INode node, ProgressTracker progressTracker)
+        void IBaseSerializable<ObjectTextSerializer, IOTNode>.WriteTo(ObjectTextSerializer s, IOTNode node, ProgressTracker progressTracker)
         {
-            if (node is List)
+            if (node is OTListNode)
             {
                 s.Write(node, "0", X);
                 s.Write(node, "1", Y);
                 s.Write(node, "2", Width);
                 s.Write(node, "3", Height);
             }
-            else if (node is Group)
+            else if (node is OTGroupNode)
             {
-                Group cfg = (Group)node;
+                OTGroupNode cfg = (OTGroupNode)node;
                 if (cfg.Contains("X") && cfg.Contains("Y") && cfg.Contains("Width") &&
                     cfg.Contains("Height"))
                 {
@@ -781,93 +783,5 @@ namespace Halfling.Geometry
             return System.Drawing.Rectangle.Truncate(r);
         }
 
-        EditorFormFactor IEditable.GetEditorFormFactor(EditorFactory ef, System.Reflection.MemberInfo member, string curPath, EditorFlags flags)
-        {
-            return EditorFormFactor.Inline;
-        }
-
-        object IEditable.OnEditorGui(QuickGui gui, EditorFactory ef, System.Reflection.MemberInfo member, string curPath, EditorFlags flags)
-        {
-            var useLTRB = gui.GetVariable<bool>(curPath + ".useLtrb");
-            ContextMenuRef panelMenu;
-            using (gui.ContextMenu(out panelMenu))
-            {
-                bool use = useLTRB;
-                if (gui.MenuToggleItem("XYWH", !use) && use)
-                    useLTRB.Value = false;
-                if (gui.MenuToggleItem("LTRB", use) && !use)
-                    useLTRB.Value = true;
-            }
-            using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, flags.ReadOnly(), panelMenu, EditorHelpers.ContextMenuTooltip))
-            {
-                if (useLTRB)
-                {
-                    using (gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("L:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Left = gui.Int32EditField(Left);
-                        }
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("T:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Top = gui.Int32EditField(Top);
-                        }
-                    }
-                    using (gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("R:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Right = gui.Int32EditField(Right);
-                        }
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("B:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Bottom = gui.Int32EditField(Bottom);
-                        }
-                    }
-                }
-                else
-                {
-                    using (gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("X:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.Int32EditField(ref X);
-                        }
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("Y:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.Int32EditField(ref Y);
-                        }
-                    }
-                    using (gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("W:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.Int32EditField(ref Width);
-                        }
-                        using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                            QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
-                        {
-                            gui.Label("H:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.Int32EditField(ref Height);
-                        }
-                    }
-                }
-            }
-            return this;
-        }
     }
 }

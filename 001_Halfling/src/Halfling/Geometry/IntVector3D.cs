@@ -7,7 +7,7 @@ namespace Halfling.Geometry
 	/// <summary>
 	/// A 3D vector using integer math.
 	/// </summary>
-	public struct IntVector3D : IEquatable<IntVector3D>
+	public partial struct IntVector3D : IEquatable<IntVector3D>
 	{
 		#region Static Values
 

@@ -7,7 +7,7 @@ namespace Halfling.Geometry
 	/// <summary>
 	/// A 4D vector using integer math.
 	/// </summary>
-	public struct IntVector4D : IEquatable<IntVector4D>
+	public partial struct IntVector4D : IEquatable<IntVector4D>
 	{
 		#region Static Values
 

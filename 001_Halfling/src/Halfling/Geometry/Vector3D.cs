@@ -7,7 +7,7 @@ namespace Halfling.Geometry
 	/// <summary>
 	/// A 3D vector using floating point math.
 	/// </summary>
-	public struct Vector3D : IEquatable<Vector3D>
+	public partial struct Vector3D : IEquatable<Vector3D>
 	{
 		#region Static Values
 

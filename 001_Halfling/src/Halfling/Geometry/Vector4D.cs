@@ -8,7 +8,7 @@ namespace Halfling.Geometry
 	/// <summary>
 	/// A 4D vector using floating point math.
 	/// </summary>
-	public struct Vector4D : IEquatable<Vector4D>
+	public partial struct Vector4D : IEquatable<Vector4D>
 	{
 		#region Static Values
 

@@ -6,7 +6,7 @@ namespace Halfling.Graphics
 	/// <summary>
 	/// A color with a float per channel, nominally in [0, 1].
 	/// </summary>
-	public struct Color : IEquatable<Color>
+	public partial struct Color : IEquatable<Color>
 	{
 		#region Static Values
 

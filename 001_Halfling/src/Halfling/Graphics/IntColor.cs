@@ -9,7 +9,7 @@ namespace Halfling.Graphics
 	/// layout of a 32bpp ARGB bitmap pixel (and of a BGRA texture texel) on a little-endian machine.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	public struct IntColor : IEquatable<IntColor>
+	public partial struct IntColor : IEquatable<IntColor>
 	{
 		#region Static Values
 

@@ -7,9 +7,10 @@ namespace Halfling.Graphics
 {
 	/// <summary>
 	/// A four-vertex rectangle primitive. V1 is the top-left corner, V2 the top-right, V3 the bottom-left and
-	/// V4 the bottom-right.
+	/// V4 the bottom-right (so its two triangles are V1 V2 V3 and V3 V2 V4).
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 4)]
+	[CustomPrimitive(UnderlyingPrimitiveType.Triangle, 2, typeof(Vert))]
 	public partial struct Quad : ICustomPrimitive, IEquatable<Quad>
 	{
 		#region Static Values

@@ -4,6 +4,12 @@ namespace Halfling.Graphics
 {
 	public abstract partial class Shader
 	{
+		/// <summary>Gets what the shader was created from.</summary>
+		public CreationParameters CreateParams { get; private set; }
+
+		/// <summary>Gets the graphics manager that owns the shader.</summary>
+		protected abstract GraphicsManager GetGraphicsManager();
+
 		/// <summary>Gets the constants the shader declares.</summary>
 		public abstract IReadOnlyList<ShaderConstant> Constants { get; }
 

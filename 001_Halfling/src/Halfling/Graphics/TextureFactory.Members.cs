@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using Halfling.Geometry;
 using Halfling.IO;
@@ -7,6 +9,9 @@ namespace Halfling.Graphics
 {
 	public abstract partial class TextureFactory
 	{
+		/// <summary>The textures this factory made, for finding one that was already loaded.</summary>
+		private readonly List<WeakReference<Texture>> _textures;
+
 		protected abstract Texture CreateTexture(Bitmap bmp, AbsolutePath filepath, TextureSampleMode sampleMode, TextureUVMode uvMode,
 			int mipLevels, IntColor colorKey, bool fixTransparentColors, bool preMultiplyByAlpha, PerformanceMode perfMode);
 

@@ -13,14 +13,17 @@ namespace Halfling.Graphics
 		/// <summary>
 		/// The position (Z orders drawing).
 		/// </summary>
+		[VertexField(SemanticClass.Position)]
 		public Vector3D Location;
 		/// <summary>
 		/// The vertex color.
 		/// </summary>
+		[VertexField(SemanticClass.Color)]
 		public Color Color;
 		/// <summary>
 		/// The texture coordinate.
 		/// </summary>
+		[VertexField(SemanticClass.TexCoord)]
 		public Vector2D TextureUV;
 
 		public Vert(Vector3D location, Color color, Vector2D textureUV)

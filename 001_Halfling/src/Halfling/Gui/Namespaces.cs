@@ -68,3 +68,9 @@ namespace Halfling.Fonts { }
 namespace Halfling.Rendering2D { }
 namespace Halfling.Scene.Nodes { }
 namespace Halfling.Scene.Dim2.Gadgets { }
+namespace Halfling.MathX { }
+namespace Halfling.Shell { }
+namespace Halfling.Utilities { }
+namespace Halfling.Utilities.Disposal { }
+namespace Halfling.Utilities.Iteration { }
+namespace Halfling.Gui.DataBinding { }

@@ -1019,8 +1019,11 @@ namespace Halfling.Gui
 				AnchorRect = other.AnchorRect;
 				AutoSize.CopySettingsFrom(other.AutoSize);
 				RenderSettings.CopySettingsFrom(other.RenderSettings);
+				CopyTriggersFromPartial(other);
 			});
 		}
+
+		partial void CopyTriggersFromPartial(Widget other);
 
 		/// <summary>
 		/// Runs a settings copy: first the base class's copy, then this class's own. <see cref="SettingsCopied"/> and

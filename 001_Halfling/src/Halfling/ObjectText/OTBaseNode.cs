@@ -88,7 +88,7 @@ namespace Halfling.ObjectText
 			get
 			{
 				OTFile file = FileRoot;
-				string filePart = file != null ? "<" + file.FilePath + ">" : "";
+				string filePart = file != null ? "<" + file.FilePathText + ">" : "";
 				string inFile = PathInFile;
 				return inFile.Length == 0 ? filePart : filePart + "/" + inFile;
 			}

@@ -76,13 +76,11 @@ namespace Halfling.ObjectText
 			if (!IsMath)
 				return double.Parse(Value, NumberStyles.Float, CultureInfo.InvariantCulture);
 
-			if (++t_evalDepth > 64)
-			{
-				t_evalDepth = 0;
-				throw new OTException($"The math of \"{PathWithFile}\" refers to itself.");
-			}
+			t_evalDepth++;
 			try
 			{
+				if (t_evalDepth > 64)
+					throw new OTException($"The math of \"{PathWithFile}\" refers to itself.");
 				var vars = new Dictionary<string, double>();
 				string expression = s_mathReference.Replace(_rawValue, match =>
 				{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Halfling.IO;
 
 namespace Halfling.ObjectText
 {
@@ -31,20 +32,20 @@ namespace Halfling.ObjectText
 		{
 			if (filePath == null)
 				throw new ArgumentNullException(nameof(filePath));
-			FilePath = System.IO.Path.GetFullPath(filePath);
+			_filePath = System.IO.Path.GetFullPath(filePath);
 			Loader = loader?.OriginalRoot;
 			_loadedFiles = Loader == null ? new Dictionary<string, OTFile>(StringComparer.Ordinal) : null;
 			if (Loader == null)
-				_loadedFiles[FilePath] = this;
+				_loadedFiles[_filePath] = this;
 
 			string text;
 			try
 			{
-				text = File.ReadAllText(FilePath);
+				text = File.ReadAllText(_filePath);
 			}
 			catch (IOException e)
 			{
-				throw new OTException($"Could not read ObjectText file \"{FilePath}\".", e);
+				throw new OTException($"Could not read ObjectText file \"{_filePath}\".", e);
 			}
 			OTParser.ParseFile(this, text);
 		}
@@ -54,15 +55,24 @@ namespace Halfling.ObjectText
 		{
 			var file = new OTFile();
 			if (filePath != null)
-				file.FilePath = System.IO.Path.GetFullPath(filePath);
+				file._filePath = System.IO.Path.GetFullPath(filePath);
 			OTParser.ParseFile(file, text);
 			return file;
 		}
 
 		public override OTNodeType NodeType => OTNodeType.File;
 
+		private string _filePath;
+
 		/// <summary>The full path of the file on disk (null for a file not on disk).</summary>
-		public string FilePath { get; set; }
+		public AbsolutePath FilePath
+		{
+			get { return _filePath == null ? null : (AbsolutePath)_filePath; }
+			set { _filePath = value == null ? null : System.IO.Path.GetFullPath(value); }
+		}
+
+		/// <summary>The full path of the file as text (null for a file not on disk).</summary>
+		internal string FilePathText => _filePath;
 
 		/// <summary>The file that loaded this one, directly or through others (null if this one was opened itself).</summary>
 		internal OTFile Loader { get; }
@@ -99,9 +109,9 @@ namespace Halfling.ObjectText
 			if (System.IO.Path.IsPathRooted(path))
 				return System.IO.Path.GetFullPath(path);
 			string fromCwd = System.IO.Path.GetFullPath(path);
-			if (path.StartsWith("./") || FilePath == null)
+			if (path.StartsWith("./") || _filePath == null)
 				return fromCwd;
-			string fromFile = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(FilePath), path));
+			string fromFile = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(_filePath), path));
 			return File.Exists(fromFile) || !File.Exists(fromCwd) ? fromFile : fromCwd;
 		}
 
@@ -131,16 +141,16 @@ namespace Halfling.ObjectText
 		/// <summary>Writes the file to its path.</summary>
 		public void Save()
 		{
-			if (FilePath == null)
+			if (_filePath == null)
 				throw new InvalidOperationException("The file has no path to save to.");
-			Save(FilePath);
+			Save(_filePath);
 		}
 
 		/// <summary>Writes the file to the path.</summary>
 		public void Save(string filePath)
 		{
 			File.WriteAllText(filePath, GetText(), new UTF8Encoding(false));
-			if (System.IO.Path.GetFullPath(filePath) == FilePath)
+			if (System.IO.Path.GetFullPath(filePath) == _filePath)
 				_dirty = false;
 		}
 
@@ -149,10 +159,10 @@ namespace Halfling.ObjectText
 		{
 			foreach (OTFile file in new List<OTFile>(LoadedFiles))
 			{
-				if (file.IsDirty && file.FilePath != null)
+				if (file.IsDirty && file._filePath != null)
 					file.Save();
 			}
-			if (IsDirty && FilePath != null)
+			if (IsDirty && _filePath != null)
 				Save();
 		}
 

@@ -60,13 +60,11 @@ namespace Halfling.ObjectText
 				return local;
 			if (Bases.Count == 0)
 				return null;
-			if (++t_depth > 64)
-			{
-				t_depth = 0;
-				throw new OTException($"Inheritance of \"{PathWithFile}\" loops.");
-			}
+			t_depth++;
 			try
 			{
+				if (t_depth > 64)
+					throw new OTException($"Inheritance of \"{PathWithFile}\" loops.");
 				foreach (OTGroupNode b in GetBaseGroups().Reverse())
 				{
 					IOTNode inherited = b.GetChild(name);
@@ -93,13 +91,25 @@ namespace Halfling.ObjectText
 					if (seen.Add(c.RawName))
 						result.Add(c);
 				}
-				foreach (OTGroupNode b in GetBaseGroups().Reverse())
+				if (Bases.Count == 0)
+					return result;
+				t_depth++;
+				try
 				{
-					foreach (IOTNode c in b.Children)
+					if (t_depth > 64)
+						throw new OTException($"Inheritance of \"{PathWithFile}\" loops.");
+					foreach (OTGroupNode b in GetBaseGroups().Reverse())
 					{
-						if (seen.Add(c.Name))
-							result.Add(c);
+						foreach (IOTNode c in b.Children)
+						{
+							if (seen.Add(c.Name))
+								result.Add(c);
+						}
 					}
+				}
+				finally
+				{
+					t_depth--;
 				}
 				return result;
 			}
@@ -154,6 +164,27 @@ namespace Halfling.ObjectText
 		public static OTGroupNode Replace(IOTNode node)
 		{
 			return (OTGroupNode)OTFieldNode.ReplaceWithText(node, "{}");
+		}
+
+		/// <summary>
+		/// Makes the node a group for writing into: a group stays (with its layout), keeping only its own children named
+		/// in keepChildren and the bases named in keepBases (null keeps none); any other node is replaced by an empty group.
+		/// </summary>
+		public static OTGroupNode Replace(IOTNode node, string[] keepChildren, string[] keepBases)
+		{
+			var group = node as OTGroupNode;
+			if (group == null || group is OTFile)
+				return group ?? Replace(node);
+
+			foreach (OTBaseNode child in group.Local.ToList())
+			{
+				if (keepChildren == null || Array.IndexOf(keepChildren, child.RawName) < 0)
+					group.RemoveLocal(child);
+			}
+			if (group.Bases.RemoveAll(b => keepBases == null || Array.IndexOf(keepBases, b) < 0) > 0 && group.Bases.Count == 0)
+				group.InheritText = "";
+			group.FileRoot?.MarkDirty();
+			return group;
 		}
 	}
 

@@ -78,7 +78,7 @@ namespace Halfling.ObjectText
 		{
 			if (index < 0 || index > Local.Count)
 				throw new ArgumentOutOfRangeException(nameof(index));
-			List<OTBaseNode> nodes = OTParser.ParseFragment(text, this is OTListNode, FileRoot?.FilePath);
+			List<OTBaseNode> nodes = OTParser.ParseFragment(text, this is OTListNode, FileRoot?.FilePathText);
 			if (nodes.Count == 0)
 				return nodes;
 

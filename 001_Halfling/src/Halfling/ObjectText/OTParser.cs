@@ -44,7 +44,7 @@ namespace Halfling.ObjectText
 
 		public static void ParseFile(OTFile file, string text)
 		{
-			var p = new OTParser(text, file.FilePath);
+			var p = new OTParser(text, file.FilePathText);
 			p.ParseMembers(file, '\0');
 			if (!p.AtEnd)
 				throw p.Error("unexpected '" + p.Current.Text + "'");

@@ -109,10 +109,10 @@ namespace Halfling.ObjectText
 			string inFile = target.PathInFile;
 			if (targetFile == from || targetFile == null)
 				return "/" + inFile;
-			string file = targetFile.FilePath;
-			if (from?.FilePath != null && file != null)
+			string file = targetFile.FilePathText;
+			if (from?.FilePathText != null && file != null)
 			{
-				string dir = Path.GetDirectoryName(from.FilePath) + Path.DirectorySeparatorChar;
+				string dir = Path.GetDirectoryName(from.FilePathText) + Path.DirectorySeparatorChar;
 				if (file.StartsWith(dir, StringComparison.Ordinal))
 					file = file.Substring(dir.Length).Replace(Path.DirectorySeparatorChar, '/');
 			}

@@ -63,6 +63,20 @@ namespace Halfling.Windows
 		/// <summary>Gets whether the window has been closed.</summary>
 		public abstract bool IsClosed { get; }
 
+		/// <summary>Gets or sets the resolution of <see cref="FullScreenMode"/>.</summary>
+		public IntVector2D FullscreenResolution
+		{
+			get { return FullScreenMode.Resolution; }
+			set { FullScreenMode = new ScreenMode(value, FullScreenMode.RefreshRate); }
+		}
+
+		/// <summary>Gets or sets the cursor shown over the window (the current cursor of <see cref="Cursors"/>).</summary>
+		public Cursor Cursor
+		{
+			get { return Cursors.CurrentCursor; }
+			set { Cursors.CurrentCursor = value; }
+		}
+
 		/// <summary>Gets or sets the most frames per second the game loop runs; 0 for no limit.</summary>
 		public float FpsLimit { get; set; }
 
@@ -87,8 +101,14 @@ namespace Halfling.Windows
 		/// <summary>Gets the resolutions the window's monitor supports, each once.</summary>
 		public IntVector2D[] GetMonitorResolutions()
 		{
+			return GetMonitorResolutions(MonitorIndex);
+		}
+
+		/// <summary>Gets the resolutions the given monitor supports, each once.</summary>
+		public IntVector2D[] GetMonitorResolutions(int monitorIndex)
+		{
 			var resolutions = new List<IntVector2D>();
-			foreach (var mode in GetMonitorScreenModes())
+			foreach (var mode in GetMonitorScreenModes(monitorIndex))
 			{
 				if (!resolutions.Contains(mode.Resolution))
 					resolutions.Add(mode.Resolution);

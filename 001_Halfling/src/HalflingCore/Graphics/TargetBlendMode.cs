@@ -20,7 +20,7 @@ namespace Halfling.Graphics;
 /// </summary>
 [ReflectiveSerialization(Explicit = true)]
 [StructLayout(LayoutKind.Explicit, Size = sizeof(uint))]
-public struct TargetBlendMode :
+public partial struct TargetBlendMode :
 	IBinarySerializable,
 	IBinaryContentDeserializable
 {

@@ -1,4 +1,5 @@
 using System;
+using Halfling.Performance;
 
 namespace Halfling
 {

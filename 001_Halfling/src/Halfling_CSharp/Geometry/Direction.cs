@@ -15,7 +15,7 @@ using Halfling.PortableHashing;
 namespace Halfling.Geometry
 {
     [ReflectivePortableHashable]
-    public struct Direction : IGenericSerializable, IObjectTextSerializable, IEquatable<Direction>, IComparable, IComparable<Direction>, IEditable
+    public partial struct Direction : IGenericSerializable, IObjectTextSerializable, IEquatable<Direction>, IComparable, IComparable<Direction>
     {
         public static readonly float LowerBound = -MathHelper.Pi;
         public static readonly float UpperBound = MathHelper.Pi;
@@ -64,7 +64,8 @@ namespace Halfling.Geometry
         {
             this._radians = Mathx.Wrap(radians, LowerBound, UpperBound); ;
         }
-        public Direction(ObjectTextSerializer s, INode node)
+        [ObjectTextConstructor]
+        public Direction(ObjectTextSerializer s, IOTNode node)
         {
             string text = (string)s.Read(node, typeof(string));
             if (text.EndsWith("d"))
@@ -214,7 +215,7 @@ namespace Halfling.Geometry
         {
             writer.Write(_radians);
         }
-        public void WriteTo(ObjectTextSerializer s, INode node, ProgressTracker pt)
+        public void WriteTo(ObjectTextSerializer s, IOTNode node, ProgressTracker pt)
         {
             if (s == null) { throw new ArgumentNullException("s"); }
 
@@ -430,34 +431,5 @@ namespace Halfling.Geometry
             return new Direction((float)a);
         }
 
-        EditorFormFactor IEditable.GetEditorFormFactor(EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags)
-        {
-            return EditorFormFactor.Inline;
-        }
-        object IEditable.OnEditorGui(QuickGui gui, EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags)
-        {
-            var isRadians = gui.GetVariable<bool>(curPath + ".isRadians");
-            ContextMenuRef cmr;
-            using (gui.ContextMenu(out cmr))
-            {
-                bool isRadiansValue = (bool)isRadians;
-                if (gui.MenuToggleItem("Degrees", !isRadiansValue) && isRadiansValue)
-                {
-                    isRadians.Value = false;
-                }
-                if (gui.MenuToggleItem("Radians", isRadiansValue) && !isRadiansValue)
-                {
-                    isRadians.Value = true;
-                }
-            }
-            if ((bool)isRadians)
-            {
-                return (Direction)gui.SingleEditField((float)this, cmr, EditorHelpers.ContextMenuTooltip, EditorHelpers.ReadOnly(flags));
-            }
-            else
-            {
-                return Direction.FromDegrees(gui.SingleEditField(this.ToDegrees(), cmr, EditorHelpers.ContextMenuTooltip, EditorHelpers.ReadOnly(flags)));
-            }
-        }
     }
 }

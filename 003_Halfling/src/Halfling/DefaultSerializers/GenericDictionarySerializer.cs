@@ -11,7 +11,7 @@ namespace Halfling.Serialization.DefaultSerializers
     /// Serializer for Dictionaries of any type.
     /// </summary>
     [DefaultSerializer]
-    public class GenericDictionarySerializer : IGenericSerializer, IGenericDeserializer
+    public partial class GenericDictionarySerializer : IGenericSerializer, IGenericDeserializer
     {
         public bool CanWrite(Type type)
         {
@@ -31,7 +31,7 @@ namespace Halfling.Serialization.DefaultSerializers
                 items.SetValue(current, i);
                 i++;
             }
-            writer.Write(items, false, false, progressTracker);
+            writer.Write(items, WriteFlags.None, progressTracker);
         }
 
         public bool CanRead(Type type)
@@ -52,7 +52,7 @@ namespace Halfling.Serialization.DefaultSerializers
             PropertyInfo keyProperty = keyValuePairType.GetProperty("Key");
             PropertyInfo valueProperty = keyValuePairType.GetProperty("Value");
             Type itemsType = keyValuePairType.MakeArrayType();
-            Array items = (Array)reader.Read(itemsType, false, false, false, progressTracker);
+            Array items = (Array)reader.Read(itemsType, ReadFlags.None, progressTracker);
             ConstructorInfo c = type.GetConstructor(new Type[0]);
             object dictionary = c.Invoke(new object[0]);
             MethodInfo addMethod = type.GetMethod("Add", new Type[]

@@ -25,7 +25,7 @@ namespace Halfling.Serialization.DefaultSerializers
                 list, 
                 0
             });
-            writer.Write(list, list.GetType(), false, false, progressTracker);
+            writer.Write(list, list.GetType(), WriteFlags.None, progressTracker);
         }
 
         public bool CanRead(Type type)
@@ -40,7 +40,7 @@ namespace Halfling.Serialization.DefaultSerializers
             {
                 typeT
             });
-            Array items = (Array)reader.Read(typeT.MakeArrayType(), false, false, false, progressTracker);
+            Array items = (Array)reader.Read(typeT.MakeArrayType(), ReadFlags.None, progressTracker);
             object list = asReadOnlyMethod.Invoke(null, new object[]
             {
                 items

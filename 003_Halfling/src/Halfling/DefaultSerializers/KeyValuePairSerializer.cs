@@ -24,8 +24,8 @@ namespace Halfling.Serialization.DefaultSerializers
             Type valueType = type.GetGenericArguments()[1];
             object key = type.GetProperty("Key").GetValue(obj, null);
             object value = type.GetProperty("Value").GetValue(obj, null);
-            writer.Write("Key", key, keyType, false, false, progressTracker);
-            writer.Write("Value", value, valueType, false, false, progressTracker);
+            writer.Write("Key", key, keyType, WriteFlags.None, progressTracker);
+            writer.Write("Value", value, valueType, WriteFlags.None, progressTracker);
         }
 
         public bool CanRead(Type type)
@@ -37,8 +37,8 @@ namespace Halfling.Serialization.DefaultSerializers
         {
             Type keyType = type.GetGenericArguments()[0];
             Type valueType = type.GetGenericArguments()[1];
-            object key = reader.Read("Key", keyType, false, false, false, progressTracker);
-            object value = reader.Read("Value", valueType, false, false, false, progressTracker);
+            object key = reader.Read("Key", keyType, ReadFlags.None, progressTracker);
+            object value = reader.Read("Value", valueType, ReadFlags.None, progressTracker);
             ConstructorInfo c = type.GetConstructor(new Type[]
             {
                 keyType, 

@@ -16,7 +16,7 @@ namespace Halfling.Graphics.Null
 		public override IReadOnlyList<ShaderConstant> Constants => NoConstants;
 
 		internal NullShader(NullGraphicsManager gfx, AbsolutePath filepath, string vertexEntryPoint, string pixelEntryPoint)
-			: base(filepath, vertexEntryPoint, pixelEntryPoint)
+			: base(new CreationParameters(filepath, vertexEntryPoint, pixelEntryPoint))
 		{
 			_gfx = gfx ?? throw new ArgumentNullException(nameof(gfx));
 		}
@@ -35,6 +35,11 @@ namespace Halfling.Graphics.Null
 		public override bool DefinesConstant(ShaderConstantID id, ShaderConstantType type)
 		{
 			return false;
+		}
+
+		protected override GraphicsManager GetGraphicsManager()
+		{
+			return _gfx;
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using Halfling.Performance;
 using Halfling.Serialization;
 
 namespace Halfling.Random

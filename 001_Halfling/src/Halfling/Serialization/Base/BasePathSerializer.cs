@@ -83,6 +83,18 @@ namespace Halfling.Serialization.Base
 			ReadContent(GetSourceAtPath(source, path), target, flags, progressTracker);
 		}
 
+		/// <summary>Same as <see cref="ReadFromPath(TSource, string, Type, ReadFlags, ProgressTracker)"/>.</summary>
+		public object Read(TSource source, string path, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
+		{
+			return ReadFromPath(source, path, type, flags, progressTracker);
+		}
+
+		/// <summary>Same as <see cref="ReadFromPath{T}(TSource, string, ReadFlags, ProgressTracker)"/>.</summary>
+		public T Read<T>(TSource source, string path, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
+		{
+			return ReadFromPath<T>(source, path, flags, progressTracker);
+		}
+
 		public void ReflectiveReadFromPath(TSource source, string path, object target, bool forceNoOption = false, ProgressTracker progressTracker = null)
 		{
 			if (source == null)
@@ -113,6 +125,18 @@ namespace Halfling.Serialization.Base
 				return;
 			}
 			WriteToPath(dest, path, obj, obj.GetType(), flags, progressTracker);
+		}
+
+		/// <summary>Same as <see cref="WriteToPath(TDest, string, object, Type, WriteFlags, ProgressTracker)"/>.</summary>
+		public void Write(TDest dest, string path, object obj, Type type, WriteFlags flags = WriteFlags.None, ProgressTracker progressTracker = null)
+		{
+			WriteToPath(dest, path, obj, type, flags, progressTracker);
+		}
+
+		/// <summary>Same as <see cref="WriteToPath(TDest, string, object, WriteFlags, ProgressTracker)"/>.</summary>
+		public void Write(TDest dest, string path, object obj, WriteFlags flags = WriteFlags.None, ProgressTracker progressTracker = null)
+		{
+			WriteToPath(dest, path, obj, flags, progressTracker);
 		}
 
 		public void ReflectiveWriteToPath(TDest dest, string path, object obj, ProgressTracker progressTracker = null)

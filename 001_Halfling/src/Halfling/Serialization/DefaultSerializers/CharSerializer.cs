@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
 using System.IO;
+using Halfling.ObjectBits;
 using Halfling.ObjectText;
 using Halfling.Serialization.Binary;
+using Halfling.Serialization.ObjectBits;
 using Halfling.Serialization.ObjectText;
 
 namespace Halfling.Serialization.DefaultSerializers;
@@ -20,9 +22,15 @@ public class CharSerializer : IBinarySerializer, IObjectTextSerializer, IBinaryD
         writer.Write((char)obj);
     }
 
-    public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
+    public void Write(ObjectTextSerializer s, IOTNode node, object obj, Type type, ProgressTracker progressTracker)
     {
-        Field.Replace(node, ((ushort)(char)obj).ToString(CultureInfo.CurrentCulture));
+        OTFieldNode.Replace(node, ((ushort)(char)obj).ToString(CultureInfo.CurrentCulture));
+    }
+
+    public void Write(ObjectBitsSerializer s, OBNode node, object obj, Type type, ProgressTracker progressTracker)
+    {
+        using (BinaryWriter writer = node.GetDataWriter())
+            writer.Write((char)obj);
     }
 
     public bool CanRead(Type type)
@@ -35,13 +43,18 @@ public class CharSerializer : IBinarySerializer, IObjectTextSerializer, IBinaryD
         return reader.ReadChar();
     }
 
-    public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker)
+    public object Read(ObjectBitsSerializer s, OBNode node, Type type, ProgressTracker progressTracker)
     {
-        if (node is Field field)
+        return node.GetDataReader().ReadChar();
+    }
+
+    public object Read(ObjectTextSerializer s, IOTNode node, Type type, ProgressTracker progressTracker)
+    {
+        if (node is OTFieldNode field)
         {
             return (char)ushort.Parse(field.Value);
         }
 
-        throw new DeserializeException($"Cannot read char from non-Field node at path \"{node.FullPath}\".");
+        throw new DeserializeException($"Cannot read char from non-Field node at path \"{node.PathWithFile}\".");
     }
 }

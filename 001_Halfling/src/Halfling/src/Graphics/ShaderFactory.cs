@@ -7,8 +7,6 @@ using System.Text;
 using Halfling.Collections;
 using Halfling.IO;
 using Halfling.ObjectText;
-using Halfling.Resources;
-using Halfling.Resources.Content;
 using Halfling.Serialization;
 using Halfling.Serialization.Base;
 using Halfling.Serialization.ObjectText;

@@ -87,17 +87,17 @@ namespace Halfling.Application.Bases
 
         protected virtual BinarySerializer CreateBinarySerializer()
         {
-            return new BinarySerializer(enableEncryption: true);
+            return new BinarySerializer();
         }
 
         protected virtual ObjectTextSerializer CreateObjectTextSerializer()
         {
-            return new ObjectTextSerializer(enableEncryption: true);
+            return new ObjectTextSerializer();
         }
 
         protected virtual ObjectBitsSerializer CreateObjectBitsSerializer()
         {
-            return new ObjectBitsSerializer(enableEncryption: true);
+            return new ObjectBitsSerializer();
         }
 
         protected virtual AppPreferences LoadAppPreferences()
@@ -573,7 +573,7 @@ namespace Halfling.Application.Bases
         protected virtual DynamicFont CreateDefaultFont()
         {
             var fontFamily = FontFamily.GenericSansSerif;
-            var font = new DynamicFont(fontFamily, bold: false, _graphics);
+            var font = new DynamicFont(fontFamily, leaveFamilyUndisposed: false, _graphics);
             Logger.Log("Created default font.");
             return font;
         }

@@ -116,7 +116,7 @@ namespace Halfling.Gui.Components.Rects
 		{
 			RefreshScreenRect();
 		}
-		private void OnValueChanged(object sender, Values.ValueChangedEventArgs<float> e)
+		private void OnValueChanged(object sender, ValueChangedEventArgs<float> e)
 		{
 			RefreshScreenRect();
 		}

@@ -220,13 +220,14 @@ namespace Halfling.Gui.Components.Children
                 }
 
                 var desiredRect = GetChildDesiredRect(child);
+                if (desiredRect == null) continue;
                 if (desiredUnion == null)
                 {
                     desiredUnion = desiredRect;
                 }
                 else
                 {
-                    desiredUnion = desiredUnion.Value.Union(desiredRect);
+                    desiredUnion = desiredUnion.Value.Union(desiredRect.Value);
                 }
             }
 

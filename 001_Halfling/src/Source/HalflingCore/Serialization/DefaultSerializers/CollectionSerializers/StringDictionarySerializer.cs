@@ -12,7 +12,7 @@ using Halfling.Serialization.ObjectText;
 namespace Halfling.Serialization.DefaultSerializers
 {
     [DefaultSerializer(Order = -1)]
-    public class StringDictionarySerializer
+    public class StringDictionarySerializer : IObjectTextSerializer, IObjectTextDeserializer, IObjectTextContentDeserializer
     {
         private static readonly GenericDictionarySerializer s_genericSerializer;
 

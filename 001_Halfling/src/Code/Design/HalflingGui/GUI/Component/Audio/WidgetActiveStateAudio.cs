@@ -2,7 +2,6 @@ using System;
 using Halfling.Audio;
 using Halfling.Events;
 using Halfling.Serialization;
-using Halfling.Sound;
 
 namespace Halfling.Gui.Components.Audio;
 

@@ -1,0 +1,32 @@
+#!/usr/bin/env python3
+"""mkcand.py core|wdx|game|upgrader > list : candidate files for a project (all files of its parts, minus copies marked 'out'
+in shared/copies.txt and never CHOSEN, minus lines in /work/tools/<proj>_exclude.txt, plus /work/tools/<proj>_include.txt)."""
+import re, os, sys
+ROOT=os.path.abspath(os.path.join(os.path.dirname(__file__),'..','..')); os.chdir(ROOT)
+proj=sys.argv[1]
+dirs={'core':['001_Halfling','003_Halfling'],'wdx':['002_halfling'],'game':['005_ZennoVik'],'upgrader':['004_CosmoteerModUpgrader']}[proj]
+chosen=set(); out=set()
+for line in open('../shared/copies.txt'):
+    if line.startswith('#') or not line.strip(): continue
+    if line[0] in '\t ':
+        m=re.search(r'out (\S+)',line)
+        if m: out.add(m.group(1))
+    else:
+        for m in re.finditer(r'(?:CHOSEN|MERGE) (\S+)',line): chosen.add(m.group(1))
+def rd(n):
+    p='build/tools/%s_%s.txt'%(proj,n)
+    return [l.strip() for l in open(p) if l.strip() and not l.startswith('#')] if os.path.exists(p) else []
+excl=set(rd('exclude')); incl=rd('include')
+fs=[]
+for d in dirs:
+    for r,ds,f in os.walk(d):
+        for x in f:
+            if x.endswith('.cs'):
+                p=os.path.join(r,x)
+                if (p in out and p not in chosen) or p in excl: continue
+                fs.append(p)
+if proj=='core': fs.append('002_halfling/src/CoreMemory.cs')
+if proj=='wdx': fs=[f for f in fs if f!='002_halfling/src/CoreMemory.cs']
+for p in incl:
+    if p not in fs: fs.append(p)
+print('\n'.join(sorted(set(fs))))
