@@ -58,9 +58,30 @@ namespace Halfling.Tests.ObjectText
 			File.WriteAllText(path, text);
 		}
 
+		/// <summary>
+		/// The upgrader is referenced by the test project; failing that, it is taken from its build output.
+		/// </summary>
+		private static Assembly LoadUpgrader()
+		{
+			try
+			{
+				return Assembly.Load("CosmoteerModUpgrader");
+			}
+			catch (FileNotFoundException)
+			{
+				for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+				{
+					string exe = Path.Combine(dir.FullName, "build", "CosmoteerModUpgrader", "bin", "Debug", "CosmoteerModUpgrader.exe");
+					if (File.Exists(exe))
+						return Assembly.LoadFrom(exe);
+				}
+				throw;
+			}
+		}
+
 		private static string RunUpgrader(params string[] args)
 		{
-			Assembly upgrader = Assembly.Load("CosmoteerModUpgrader");
+			Assembly upgrader = LoadUpgrader();
 			MethodInfo main = upgrader.GetType("CosmoteerModUpgrader.Program", true)
 				.GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
 

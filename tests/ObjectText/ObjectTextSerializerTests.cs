@@ -73,6 +73,19 @@ namespace Halfling.Tests.ObjectText
 		}
 
 		[Fact]
+		public void AGenericReaderOnAFileReadsAsTheGameReadsItsRules()
+		{
+			var file = new OTFile(_path);
+			var reader = new ObjectTextSerialReader(file, "", s_ots);
+
+			Assert.True(reader.HasValueAt("Part/Count"));
+			Assert.Equal(6, reader.Read<int>("Part/Count"));
+			Assert.Equal(7, reader.ReadOptional("Part/Missing", 7));
+			Assert.Equal(0.25f, reader.GetReaderAtPath("Part").Read<float>("Ratio"));
+			Assert.Equal(new List<string> { "a", "b c" }, reader.GetReaderAtPath("Part/IDs").Read<List<string>>());
+		}
+
+		[Fact]
 		public void OptionalReadsGiveTheDefaultOnlyWhenThePathIsMissing()
 		{
 			var part = (OTGroupNode)new OTFile(_path)["Part"];
@@ -100,6 +113,21 @@ namespace Halfling.Tests.ObjectText
 			Assert.Equal(new[] { 10, 1 }, rules.Children.ConvertAll(c => c.Health).ToArray());
 			Assert.Equal(1.5f, rules.Children[0].MaxSpeed);
 			Assert.ThrowsAny<Exception>(() => s_ots.Read<TestRules>(file["Bad"]));
+		}
+
+		[Fact]
+		public void SettingsWrittenIntoANewFileAreLaidOutForPeople()
+		{
+			var settings = new OTFile();
+			s_ots.WriteToPath(settings, "Window/Width", 800);
+			s_ots.WriteToPath(settings, "Window/Maximized", true);
+			s_ots.WriteToPath(settings, "Language", "en");
+
+			settings.Format(OTFormatters.HumanReadable);
+			settings.SaveAs(_path);
+
+			Assert.Equal("Window\n{\n\tWidth = 800\n\tMaximized = true\n}\nLanguage = en\n", File.ReadAllText(_path));
+			Assert.Equal(800, s_ots.ReadFromPath<int>(new OTFile(_path), "Window/Width"));
 		}
 
 		[Fact]

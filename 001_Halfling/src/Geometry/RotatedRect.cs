@@ -14,8 +14,6 @@ using Halfling.Serialization.Binary;
 using Halfling.Serialization.ObjectBits;
 using Halfling.Serialization.ObjectText;
 using System.IO;
-using static Halfling.Gui.LayoutAlgorithms;
-using static Halfling.Gui.Quick.QuickWidgetModifiers;
 
 namespace Halfling.Geometry
 {
@@ -24,7 +22,7 @@ namespace Halfling.Geometry
     /// </summary>
     [SerializeContent(Explicit = true)]
     public partial struct RotRect : IComparable, IBinarySerializable, IBaseContentDeserializable<BinarySerializer, BinaryReader>,
-        IShape, IEditable
+        IShape
     {
         /// <summary>
         /// Gets or sets this as a <c>Rect</c>.
@@ -382,7 +380,7 @@ namespace Halfling.Geometry
         {
             return new RotRect(Location.RotateAround(point, radians), Size, Rotation + radians);
         }
-        IShape I2DShape.RotateAround(Vector2D point, float radians) { return RotateAround(point, radians);}
+        // (I2DShape has no RotateAround in this version:) IShape I2DShape.RotateAround(Vector2D point, float radians) { return RotateAround(point, radians);}
 
         /// <summary>
         /// Rotates this RotatedRect around its top left point by radians.
@@ -393,7 +391,7 @@ namespace Halfling.Geometry
         {
             return new RotRect(Location.RotateAroundOrigin(radians), Size, Rotation + radians);
         }
-        IShape I2DShape.RotateAroundOrigin(float radians) { return RotateAroundOrigin(radians); }
+        // (I2DShape has no RotateAroundOrigin in this version:) IShape I2DShape.RotateAroundOrigin(float radians) { return RotateAroundOrigin(radians); }
 
         /// <summary>
         /// Rotates this RotatedRect around its center by radians.
@@ -1078,90 +1076,5 @@ namespace Halfling.Geometry
             return new RotRect(r.X, r.Y, r.Width, r.Height, Direction.Zero);
         }
 
-        EditorFormFactor IEditable.GetEditorFormFactor(EditorFactory ef, System.Reflection.MemberInfo member, string curPath, EditorFlags flags)
-        {
-            return EditorFormFactor.Inline;
-        }
-
-        object IEditable.OnEditorGui(QuickGui gui, EditorFactory ef, System.Reflection.MemberInfo member, string curPath, EditorFlags flags)
-        {
-            QuickVar<bool> useLTRB = gui.GetVariable<bool>(curPath + ".useLtrb");
-            ContextMenuRef menu;
-            using (gui.ContextMenu(out menu))
-            {
-                bool useL = useLTRB;
-                if (gui.MenuToggleItem(ToggleButton.Style.Radio, "XYWHR", useL == false) && useL)
-                    useLTRB.Value = false;
-                if (gui.MenuToggleItem(ToggleButton.Style.Radio, "LTRBR", useL) && useL == false)
-                    useLTRB.Value = true;
-            }
-            using (gui.LayoutRegion(StretchTopToBottom, EditorHelpers.ReadOnly(flags), menu, EditorHelpers.ContextMenuTooltip))
-            {
-                if (useLTRB)
-                {
-                    using (gui.LayoutRegion(StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("L:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Left = gui.SingleEditField(Left);
-                        }
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("T:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Top = gui.SingleEditField(Top);
-                        }
-                    }
-                    using (gui.LayoutRegion(StretchLeftToRight, WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("R:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Right = gui.SingleEditField(Right);
-                        }
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("B:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            Bottom = gui.SingleEditField(Bottom);
-                        }
-                    }
-                }
-                else
-                {
-                    using (gui.LayoutRegion(StretchLeftToRight, WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("X:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.SingleEditField(ref X);
-                        }
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("Y:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.SingleEditField(ref Y);
-                        }
-                    }
-                    using (gui.LayoutRegion(StretchLeftToRight, WidgetPadding(0, 0)))
-                    {
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("W:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.SingleEditField(ref Width);
-                        }
-                        using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                        {
-                            gui.Label("H:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                            gui.SingleEditField(ref Height);
-                        }
-                    }
-                }
-                using (gui.LayoutRegion(StretchTopToBottom, DisableAutoWidth, PercentileWidth(50), WidgetPadding(0, 0)))
-                {
-                    gui.Label("R:", Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
-                    Rotation = (Direction)ef.OnEditorGui(gui, typeof(Direction), null, Rotation, curPath, EditorFlags.None, false, false);
-                }
-            }
-            return this;
-        }
     }
 }

@@ -154,6 +154,17 @@ namespace Halfling.IO
 			return new Path(result);
 		}
 
+		public bool IsSubPathOf(Path path)
+		{
+			if ( path == null )
+				throw new ArgumentNullException(nameof(path));
+
+			var localUri = new Uri(global::System.IO.Path.GetFullPath(_path) + DirectorySeparatorChar);
+			var externalUri = new Uri(global::System.IO.Path.GetFullPath(path._path) + DirectorySeparatorChar);
+
+			return externalUri.IsBaseOf(localUri);
+		}
+
 		public static char[] GetInvalidFileNameChars()
 		{
 			return global::System.IO.Path.GetInvalidFileNameChars();

@@ -11,7 +11,7 @@ namespace Halfling.Collections
         /// <summary>
         /// Gets the only instance of this class.
         /// </summary>
-        public static readonly EmptyEnumerable<T> Instance = new EmptyEnumerable<T>();
+        public static readonly IEnumerable<T> Instance = new EmptyEnumerable<T>();
 
         private EmptyEnumerable() {}
 

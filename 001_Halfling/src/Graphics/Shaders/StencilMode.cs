@@ -182,18 +182,18 @@ namespace Halfling.Graphics
 
 		#region Serialization
 
-		void IBinarySerializable.WriteTo(BinarySerializer s, BinaryWriter writer, ProgressTracker progressTracker)
+		void Halfling.Serialization.Base.IBaseSerializable<BinarySerializer, BinaryWriter>.WriteTo(BinarySerializer s, BinaryWriter writer, ProgressTracker progressTracker)
 		{
 			writer.Write(_mode);
 		}
 
-		void IObjectBitsSerializable.WriteTo(ObjectBitsSerializer s, Halfling.ObjectBits.OBNode node, ProgressTracker progressTracker)
+		void Halfling.Serialization.Base.IBaseSerializable<ObjectBitsSerializer, Halfling.ObjectBits.OBNode>.WriteTo(ObjectBitsSerializer s, Halfling.ObjectBits.OBNode node, ProgressTracker progressTracker)
 		{
 			using (BinaryWriter writer = node.GetDataWriter())
 				writer.Write(_mode);
 		}
 
-		void IObjectTextSerializable.WriteTo(ObjectTextSerializer s, Halfling.ObjectText.IOTNode node, ProgressTracker progressTracker)
+		void Halfling.Serialization.Base.IBaseSerializable<ObjectTextSerializer, Halfling.ObjectText.IOTNode>.WriteTo(ObjectTextSerializer s, Halfling.ObjectText.IOTNode node, ProgressTracker progressTracker)
 		{
 			if (node is Halfling.ObjectText.OTFieldNode || node is Halfling.ObjectText.OTVoidNode)
 			{

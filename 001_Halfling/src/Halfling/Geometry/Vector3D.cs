@@ -50,6 +50,11 @@ namespace Halfling.Geometry
 			get { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); }
 		}
 
+		public float Magnitude
+		{
+			get { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); }
+		}
+
 		public float LengthSquared
 		{
 			get { return X * X + Y * Y + Z * Z; }

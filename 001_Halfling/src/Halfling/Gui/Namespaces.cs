@@ -74,3 +74,6 @@ namespace Halfling.Utilities { }
 namespace Halfling.Utilities.Disposal { }
 namespace Halfling.Utilities.Iteration { }
 namespace Halfling.Gui.DataBinding { }
+namespace Halfling.Gui.Components.Scene { }
+namespace Halfling.Serialization.Audio { }
+namespace Halfling.Serialization.Graphics { }

@@ -47,6 +47,9 @@ namespace Halfling.ObjectText
 		bool TryFindAtPath(string path, out IOTNode node, bool followReferences = true);
 		bool ExistsAtPath(string path, bool followReferences = true);
 
+		/// <summary>Gets the node at the path, making groups and placeholder nodes where it does not exist yet.</summary>
+		IOTNode MakeAtPath(string path);
+
 		/// <summary>The text that defines the node, its name included.</summary>
 		string GetDefiningText();
 

@@ -116,6 +116,12 @@ namespace Halfling.ObjectText
 			return Resolve(this, path, followReferences) != null;
 		}
 
+		public IOTNode MakeAtPath(string path)
+		{
+			IOTNode node = this;
+			return Halfling.Developer.NonGame.OTNode.MakeAtPath(ref node, path);
+		}
+
 		/// <summary>
 		/// Splits a path into segments; a "&lt;file&gt;" segment stays whole.
 		/// </summary>

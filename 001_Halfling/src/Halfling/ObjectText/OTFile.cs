@@ -154,6 +154,15 @@ namespace Halfling.ObjectText
 				_dirty = false;
 		}
 
+		/// <summary>Writes the file to the path, which becomes its path.</summary>
+		public void SaveAs(string filePath)
+		{
+			if (filePath == null)
+				throw new ArgumentNullException(nameof(filePath));
+			_filePath = System.IO.Path.GetFullPath(filePath);
+			Save(_filePath);
+		}
+
 		/// <summary>Saves every changed file loaded through this one.</summary>
 		public void SaveAll()
 		{

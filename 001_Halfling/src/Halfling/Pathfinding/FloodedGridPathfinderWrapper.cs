@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Halfling.Geometry;
+using Halfling.Performance;
 
 namespace Halfling.Pathfinding
 {

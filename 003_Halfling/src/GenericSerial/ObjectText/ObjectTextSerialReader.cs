@@ -4,13 +4,13 @@ using Halfling.Serialization.Generic;
 
 namespace Halfling.Serialization.ObjectText
 {
-	public class ObjectTextSerialReader : GenericSerialReader
+	public partial class ObjectTextSerialReader : GenericSerialReader
 	{
-		private readonly INode _root;
+		private readonly IOTNode _root;
 		private readonly string _path;
 		private readonly ObjectTextSerializer _serializer;
 
-		public ObjectTextSerialReader(INode root, string path, ObjectTextSerializer serializer)
+		public ObjectTextSerialReader(IOTNode root, string path, ObjectTextSerializer serializer)
 		{
 			if(root == null)
 			{
@@ -31,32 +31,32 @@ namespace Halfling.Serialization.ObjectText
 
 		public override bool HasValueAt(string path)
 		{
-			return _root.ExistsAtPath(_path + "/" + path);
+			return _root.ExistsAtPath(Combine(_path, path));
 		}
 
-		public override object Read(Type type, bool skipCustomDeserializer = false, bool skipSelfDeserializer = false, bool forceNoOption = false, ProgressTracker progressTracker = null)
+		public override object Read(Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
 		{
-			return _serializer.Read(_root.FindAtPath(_path), type, skipCustomDeserializer, skipSelfDeserializer, forceNoOption, progressTracker);
+			return _serializer.Read(_root.FindAtPath(_path), type, flags, progressTracker);
 		}
 
-		public override object Read(string path, Type type, bool skipCustomDeserializer = false, bool skipSelfDeserializer = false, bool forceNoOption = false, ProgressTracker progressTracker = null)
+		public override object ReadFromPath(string path, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
 		{
-			return _serializer.Read(_root.FindAtPath(_path), path, type, skipCustomDeserializer, skipSelfDeserializer, forceNoOption, progressTracker);
+			return _serializer.ReadFromPath(_root.FindAtPath(_path), path, type, flags, progressTracker);
 		}
 
-		public override T ReflectiveRead<T>(T target, bool forceNoOption = false, ProgressTracker progressTracker = null)
+		public override void ReflectiveRead(object target, Type type, bool forceNoOption = false, ProgressTracker progressTracker = null)
 		{
-			return _serializer.ReflectiveRead(_root.FindAtPath(_path), target, forceNoOption, progressTracker);
+			_serializer.ReflectiveRead(_root.FindAtPath(_path), target, type, forceNoOption, progressTracker);
 		}
 
-		public override T ReflectiveRead<T>(string path, T target, bool forceNoOption = false, ProgressTracker progressTracker = null)
+		public override void ReflectiveReadFromPath(string path, object target, Type type, bool forceNoOption = false, ProgressTracker progressTracker = null)
 		{
-			return _serializer.ReflectiveRead(_root.FindAtPath(_path), path, target, forceNoOption, progressTracker);
+			_serializer.ReflectiveRead(_root.FindAtPath(Combine(_path, path)), target, type, forceNoOption, progressTracker);
 		}
 
 		public override GenericSerialReader GetReaderAtPath(string relativePath)
 		{
-			return new ObjectTextSerialReader(_root, _path + "/" + relativePath, _serializer);
+			return new ObjectTextSerialReader(_root, Combine(_path, relativePath), _serializer);
 		}
 
 		public override GenericSerialReader GetReaderWithCustomDeserializers(params IGenericDeserializer[] customDeserializers)

@@ -4,13 +4,13 @@ using Halfling.Serialization.Generic;
 
 namespace Halfling.Serialization.ObjectText
 {
-	public class ObjectTextSerialWriter : GenericSerialWriter
+	public partial class ObjectTextSerialWriter : GenericSerialWriter
 	{
-		private readonly INode _root;
+		private readonly IOTNode _root;
 		private readonly string _path;
 		private readonly ObjectTextSerializer _serializer;
 
-		public ObjectTextSerialWriter(INode root, string path, ObjectTextSerializer serializer)
+		public ObjectTextSerialWriter(IOTNode root, string path, ObjectTextSerializer serializer)
 		{
 			if(root == null)
 			{
@@ -29,29 +29,29 @@ namespace Halfling.Serialization.ObjectText
 			_serializer = serializer;
 		}
 
-		public override void Write(object obj, Type type, bool skipCustomSerializer = false, bool skipSelfSerializer = false, ProgressTracker progressTracker = null)
+		public override void Write(object obj, Type type, WriteFlags flags = WriteFlags.None, ProgressTracker progressTracker = null)
 		{
-			_serializer.Write(_root.MakeAtPath(_path), obj, type, skipCustomSerializer, skipSelfSerializer, progressTracker);
+			_serializer.Write(_root.MakeAtPath(_path), obj, type, flags, progressTracker);
 		}
 
-		public override void Write(string path, object obj, Type type, bool skipCustomSerializer = false, bool skipSelfSerializer = false, ProgressTracker progressTracker = null)
+		public override void WriteToPath(string path, object obj, Type type, WriteFlags flags = WriteFlags.None, ProgressTracker progressTracker = null)
 		{
-			_serializer.Write(_root.MakeAtPath(_path), path, obj, type, skipCustomSerializer, skipSelfSerializer, progressTracker);
+			_serializer.WriteToPath(_root.MakeAtPath(_path), path, obj, type, flags, progressTracker);
 		}
 
-		public override void ReflectiveWrite(object obj, ProgressTracker progressTracker = null)
+		public override void ReflectiveWrite(object obj, Type type, ProgressTracker progressTracker = null)
 		{
-			_serializer.ReflectiveWrite(_root.MakeAtPath(_path), obj, progressTracker);
+			_serializer.ReflectiveWrite(_root.MakeAtPath(_path), obj, type, progressTracker);
 		}
 
-		public override void ReflectiveWrite(string path, object obj, ProgressTracker progressTracker = null)
+		public override void ReflectiveWriteToPath(string path, object obj, Type type, ProgressTracker progressTracker = null)
 		{
-			_serializer.ReflectiveWrite(_root.MakeAtPath(_path), path, obj, progressTracker);
+			_serializer.ReflectiveWrite(_root.MakeAtPath(ObjectTextSerialReader.Combine(_path, path)), obj, type, progressTracker);
 		}
 
 		public override GenericSerialWriter GetWriterAtPath(string relativePath)
 		{
-			return new ObjectTextSerialWriter(_root, _path + "/" + relativePath, _serializer);
+			return new ObjectTextSerialWriter(_root, ObjectTextSerialReader.Combine(_path, relativePath), _serializer);
 		}
 
 		public override GenericSerialWriter GetWriterWithCustomSerializers(params IGenericSerializer[] customSerializers)

@@ -13,7 +13,7 @@ namespace Halfling.Geometry
   [ReflectiveEditable(Explicit = true)]
   [ReflectivePortableHashable]
   [ReflectiveSerializable(Explicit = true)]
-  public struct Segment : IBounded2DShape, IEquatable<Segment>, IComparable, IComparable<Segment>
+  public partial struct Segment : IBounded2DShape, IEquatable<Segment>, IComparable, IComparable<Segment>
   {
     /// <summary>
     /// Empty Segment.

@@ -25,6 +25,28 @@ namespace Halfling.Serialization.Base
 			: base(baseSerializer)
 		{ }
 
+		#region Custom serializers
+
+		/// <summary>Makes a serializer that inherits this one's and adds the given generic deserializers.</summary>
+		public TSerializer GetSerializerWithCustomDeserializers(params Generic.IGenericDeserializer[] customDeserializers)
+		{
+			TSerializer serializer = CreateNewSerializer((TSerializer)this);
+			foreach (Generic.IGenericDeserializer d in customDeserializers)
+				serializer.RegisterCustomDeserializer(d);
+			return serializer;
+		}
+
+		/// <summary>Makes a serializer that inherits this one's and adds the given generic serializers.</summary>
+		public TSerializer GetSerializerWithCustomSerializers(params Generic.IGenericSerializer[] customSerializers)
+		{
+			TSerializer serializer = CreateNewSerializer((TSerializer)this);
+			foreach (Generic.IGenericSerializer s in customSerializers)
+				serializer.RegisterCustomSerializer(s);
+			return serializer;
+		}
+
+		#endregion
+
 		#region Reading
 
 		/// <summary>True if the source has a node at the path.</summary>

@@ -1,3 +1,5 @@
+using Halfling.Performance;
+
 namespace Halfling.Geometry.Containers.Dim2 {
     
     /// <summary>

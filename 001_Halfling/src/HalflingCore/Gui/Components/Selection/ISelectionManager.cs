@@ -13,5 +13,7 @@ namespace Halfling.Gui.Components.Selection
 		bool AttemptToDeselect(Widget widget);
 
 		bool IsWidgetSelected(Widget widget);
+
+		bool DeselectWidget(Widget widget);
 	}
 }

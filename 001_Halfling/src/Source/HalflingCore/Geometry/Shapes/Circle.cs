@@ -20,7 +20,7 @@ namespace Halfling.Geometry
     [ReflectiveSerializable(Explicit = true)]
     [ReflectivePortableHashable]
     [ReflectiveEditable(Explicit = true)]
-    public struct Circle : IBounded2DShape, IEquatable<Circle>, IComparable, IComparable<Circle>
+    public partial struct Circle : IBounded2DShape, IEquatable<Circle>, IComparable, IComparable<Circle>
     {
         #region Static Fields
         /// <summary>
