@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Halfling;
 using static Halfling.App;
-using Halfling.Content;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Logging;

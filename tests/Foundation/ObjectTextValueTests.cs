@@ -1,7 +1,9 @@
 using Halfling.Geometry;
 using Halfling.Graphics;
+using Halfling.ObjectBits;
 using Halfling.ObjectText;
 using Halfling.Serialization;
+using Halfling.Serialization.ObjectBits;
 using Halfling.Serialization.ObjectText;
 using Xunit;
 
@@ -21,6 +23,24 @@ namespace Halfling.Tests.Foundation
 			Assert.Equal(new IntVector2D(7, 8), s.Read<IntVector2D>(file, "Cell"));
 			Assert.Equal(new Color(1f, 0.5f, 0.25f, 1f), s.Read<Color>(file, "Tint"));
 			Assert.Equal(new Color(1f, 1f, 1f, 0.5f), s.Read<Color>(file, "Shade"));
+		}
+
+		[Fact]
+		public void VectorsAndColorsSurviveAnObjectBitsRoundTrip()
+		{
+			var s = new ObjectBitsSerializer();
+
+			Assert.Equal(new Vector2D(1.5f, -2f), RoundTrip(s, new Vector2D(1.5f, -2f)));
+			Assert.Equal(new IntVector2D(7, -8), RoundTrip(s, new IntVector2D(7, -8)));
+			Assert.Equal(new Color(1f, 0.5f, 0.25f, 0.125f), RoundTrip(s, new Color(1f, 0.5f, 0.25f, 0.125f)));
+			Assert.Equal(new IntColor(1, 2, 3, 4), RoundTrip(s, new IntColor(1, 2, 3, 4)));
+		}
+
+		private static T RoundTrip<T>(ObjectBitsSerializer s, T value)
+		{
+			var node = new OBNode();
+			s.Write(node, value);
+			return s.Read<T>(node);
 		}
 
 		[Fact]

@@ -47,6 +47,18 @@ namespace Halfling.Serialization
 
 		SkipReflectionDeserializer = 256,
 
-		SkipSelfContentDeserializer = 512
+		SkipSelfContentDeserializer = 512,
+
+		/// <summary>
+		/// Older name of <see cref="SkipCustomDeserializer"/>: a custom deserializer reads
+		/// its own type without running itself again.
+		/// </summary>
+		SkipOtherDeserializers = SkipCustomDeserializer,
+
+		/// <summary>
+		/// Older name of <see cref="SkipCustomDeserializer"/> (the custom deserializers were the
+		/// generic ones).
+		/// </summary>
+		IgnoreGenericSerializers = SkipCustomDeserializer
 	}
 }

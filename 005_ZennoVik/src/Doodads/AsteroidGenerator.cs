@@ -29,7 +29,7 @@ namespace ZennoVik.Doodads
         [PortableHash]
         public string[] AsteroidPartTypes;
 
-        public Ship GenerateAsteroid(ShipRules asteroidRules, OwnerID ownerID)
+        public Ship GenerateAsteroid(ShipRules asteroidRules)
         {
             if (asteroidRules == null)
                 throw new System.ArgumentNullException("asteroidRules");
@@ -41,7 +41,7 @@ namespace ZennoVik.Doodads
                     throw new System.InvalidOperationException("Asteroid part type '" + partTypeID + "' must be size 1x1.");
             }
 
-            Ship asteroid = new Ship(asteroidRules, "", ownerID, -1);
+            Ship asteroid = new Ship(asteroidRules, "", -1);
             int numParts = App.Rand.Int32(this.MinParts, this.MaxParts);
             List<IntVector2D> openCells = new List<IntVector2D>();
 

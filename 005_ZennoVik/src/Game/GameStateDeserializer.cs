@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Halfling;
-using Halfling.Game.Resources;
 using Halfling.Network;
 using Halfling.Network.Rpc;
 using Halfling.Serialization;

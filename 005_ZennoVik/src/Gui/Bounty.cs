@@ -7,7 +7,6 @@ using Halfling.Geometry;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;
-using Halfling.Xml;
 using Microsoft.Scripting.Hosting;
 using ZennoVik.Game.Cameras;
 using ZennoVik.Ships;

@@ -9,11 +9,8 @@ namespace Halfling.Serialization
         AttributeTargets.Class |
         AttributeTargets.Struct |
         AttributeTargets.Interface)]
-    public class ReflectiveSerializableAttribute : Attribute
+    public class ReflectiveSerializableAttribute : ReflectiveSerialization
     {
-        public bool Explicit { get; set; }
-        public bool InvokeDefaultConstructor { get; set; }
-
         public ReflectiveSerializableAttribute()
         {
             InvokeDefaultConstructor = true;
@@ -27,15 +24,24 @@ namespace Halfling.Serialization
         AttributeTargets.Property |
         AttributeTargets.Field)]
     [MeansImplicitUse]
-    public class SerialAttribute : Attribute
+    public class SerialAttribute : SerializeAttribute
     {
-        public bool Read { get; set; }
-        public bool Write { get; set; }
-        public bool Optional { get; set; }
-        public bool ForceReflective { get; set; }
-        public string Alias { get; set; }
-        public object DefaultValue { get; set; }
-        public float ProgressWeight { get; set; }
+        private bool _forceReflective;
+
+        /// <summary>
+        /// The member's existing object is read into and written reflectively (it must not be null).
+        /// </summary>
+        public bool ForceReflective
+        {
+            get { return _forceReflective; }
+            set
+            {
+                _forceReflective = value;
+                ReadContentOnly = value;
+                ReadFlags = value ? ReadFlags.SkipCustomContentDeserializer | ReadFlags.SkipSelfContentDeserializer : ReadFlags.None;
+                WriteFlags = value ? WriteFlags.SkipCustomSerializer | WriteFlags.SkipSelfSerializer | WriteFlags.DisablePolymorphism : WriteFlags.None;
+            }
+        }
 
         public SerialAttribute()
         {
@@ -67,6 +73,15 @@ namespace Halfling.Serialization
         AttributeTargets.Interface)]
     public class SerialBaseTypeAttribute : Attribute
     {
+        public SerialBaseTypeAttribute()
+        {
+        }
+
+        public SerialBaseTypeAttribute(string typeFieldName)
+        {
+            TypeFieldName = typeFieldName;
+        }
+
         public string TypeFieldName { get; set; } = "Type";
         public string ValueFieldName { get; set; } = "Value";
         public string NullTypeName { get; set; } = "NULL";
@@ -74,6 +89,21 @@ namespace Halfling.Serialization
         public bool AllowNull { get; set; }
     }
 
+
+    /// <summary>
+    /// Same as <see cref="SerialAttribute"/> with Optional set: the member may be missing when reading.
+    /// </summary>
+    [AttributeUsage(
+        AttributeTargets.Property |
+        AttributeTargets.Field)]
+    [MeansImplicitUse]
+    public class SerialOptionalAttribute : SerialAttribute
+    {
+        public SerialOptionalAttribute()
+        {
+            Optional = true;
+        }
+    }
 
     [AttributeUsage(
         AttributeTargets.Class |

@@ -8,6 +8,7 @@ using Halfling.Gui;
 using Halfling.Gui.Components.DataBinding;
 using Halfling.Gui.Components.Selection;
 using Halfling.Pooling;
+using Halfling.Serialization;
 using Halfling.Timing;
 using ZennoVik.Game.Gui;
 using ZennoVik.Menus;

@@ -6,7 +6,6 @@ using Halfling.Graphics;
 using Halfling.Gui;
 using Halfling.Gui.Components;
 using Halfling.Gui.Dialogs;
-using Halfling.Gui.Windows;
 using Halfling.Timing;
 using ZennoVik.Game.Gui;
 using ZennoVik.Menus;

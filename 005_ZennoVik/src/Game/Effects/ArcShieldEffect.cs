@@ -2,7 +2,6 @@ using System;
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Graphics;
-using Halfling.Math.Functions;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Timing;

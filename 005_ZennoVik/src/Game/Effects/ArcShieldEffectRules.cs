@@ -1,9 +1,6 @@
-using Halfling.Collision;
-using Halfling.Entities.Dim2.Statics.Rules;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Serialization;
-using Halfling.Geometry.Forms;
 
 namespace ZennoVik.Game.Effects
 {

@@ -2,8 +2,6 @@ using System;
 using Halfling.Gui;
 using Halfling.Graphics;
 using Halfling.Geometry;
-using Halfling.Content;
-using Halfling.Xml;
 using ZennoVik.Ships;
 using Halfling.Gui.Components.Rects;
 using Halfling.Gui.Triggers.TweenTriggers;

@@ -4,7 +4,6 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Gui;
 using Halfling.Gui.Dialogs;
-using Halfling.Gui.Events;
 using Halfling.Input;
 using Halfling.Timing;
 

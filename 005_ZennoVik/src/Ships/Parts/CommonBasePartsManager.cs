@@ -8,7 +8,6 @@ using Halfling.Geometry;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships.Crew;
 using Halfling.Scene.Dim2;
-using Halfling.Performance;
 using ZennoVik.Game.Cameras;
 using ZennoVik.Game;
 using ZennoVik.Ships.Blueprints;

@@ -1,8 +1,6 @@
 using Halfling;
 using Halfling.Audio;
 using Halfling.Geometry;
-using Halfling.Gui.Windows;
-using Halfling.Inputs;
 using Halfling.Timing;
 using ZennoVik.Game.Tutorials;
 using ZennoVik.Ships;

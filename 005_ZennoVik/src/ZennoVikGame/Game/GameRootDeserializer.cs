@@ -6,9 +6,7 @@ using Halfling.Network.Rpc;
 using Halfling;
 using Halfling.Input;
 using Halfling.Gui;
-using Halfling.PortableMath;
 using Halfling.Geometry;
-using Halfling.HID;
 using ZennoVik.Game;
 
 namespace ZennoVik.Game

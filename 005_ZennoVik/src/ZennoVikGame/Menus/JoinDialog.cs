@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Halfling;
 using Halfling.Geometry;
 using Halfling.Gui;
-using Halfling.PortableMath;
 using Halfling.Application;
 using Halfling.Input;
 

@@ -9,7 +9,6 @@ using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Geometry.Containers;
 using Halfling.Geometry.Containers.Dim2;
-using Halfling.Geometry.Dim2;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 namespace Halfling.Serialization.Generic;
 
-public class GenericSerializer
+public partial class GenericSerializer
 {
     private readonly GenericSerializer _baseSerializer;
 
@@ -48,13 +48,13 @@ public class GenericSerializer
         {
             // register the default serializers and deserializers
             var defaultSerializers = DefaultSerializerAttribute.GetDefaultSerializers<IGenericSerializer>();
-            foreach (IGenericSerializer s in defaultSerializers)
+            foreach ((IGenericSerializer s, int _) in defaultSerializers)
             {
                 RegisterCustomSerializer(s);
             }
 
             var defaultDeserializers = DefaultSerializerAttribute.GetDefaultSerializers<IGenericDeserializer>();
-            foreach (var d in defaultDeserializers)
+            foreach ((IGenericDeserializer d, int _) in defaultDeserializers)
             {
                 RegisterCustomDeserializer(d);
             }

@@ -7,7 +7,7 @@ using Halfling.Serialization.Base;
 
 namespace Halfling.Serialization.ObjectText
 {
-	public class ObjectTextSerializer :
+	public partial class ObjectTextSerializer :
 		BasePathSerializer
 		<
 		ObjectTextSerializer,

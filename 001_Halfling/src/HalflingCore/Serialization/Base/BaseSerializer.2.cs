@@ -311,6 +311,8 @@ namespace Halfling.Serialization.Base
 
 				if(!serializationInfo.DisableNullSerialization && obj == null)
 				{
+					if((flags & WriteFlags.DisablePolymorphism) == 0 && TryWriteNullPolymorphically(dest, type, flags, pt, serializationInfo))
+						return;
 					if(TryPutNullToDest(ref dest))
 						return;
 				}
@@ -1049,6 +1051,19 @@ namespace Halfling.Serialization.Base
 
 			_deserializationReflectionInfos.Add(type, info);
 			return info;
+		}
+
+		/// <summary>
+		/// Writes a null object of a [SerialBaseType(AllowNull = true)] type as its null type name.
+		/// </summary>
+		private bool TryWriteNullPolymorphically(TDest dest, Type type, WriteFlags flags, ProgressTracker pt, SerializationInfo serializationInfo)
+		{
+			foreach(SerializationMethod method in serializationInfo.SerializationMethods)
+			{
+				if(method is DerivedTypeSerializationMethod derived && derived.AllowsNull)
+					return derived.TrySerialize(_self, dest, null, type, flags, pt);
+			}
+			return false;
 		}
 
 		private static SerializeAttribute GetSerializeAttribute(MemberInfo mi)

@@ -271,6 +271,7 @@ namespace Halfling.Serialization.Base
 		{
 			private string _typeFieldName;
 			private string _valueFieldName;
+			private string _nullTypeName;
 
 			Dictionary<Type, string> _namesByType;
 
@@ -278,6 +279,7 @@ namespace Halfling.Serialization.Base
 			{
 				_typeFieldName = sbta.TypeFieldName;
 				_valueFieldName = sbta.ValueFieldName;
+				_nullTypeName = sbta.AllowNull ? sbta.NullTypeName : null;
 
 				var polySubclasses = BaseSerializer<TSerializer, TSource, TDest, TDestSymlink, TIBaseSerializable, TIBaseSerializer, TIBaseDeserializer, TIBaseContentDeserializable, TIBaseContentDeserializer, TConstructorAttribute>.GetAllPolymorphicSubclasses(type, sbta.Explicit);
 
@@ -307,16 +309,33 @@ namespace Halfling.Serialization.Base
 				if (flags.HasFlag(WriteFlags.DisablePolymorphism))
 					return false;
 
+				var writer = s.CreateGenericSerialWriter(dest);
+
+				if (obj == null)
+				{
+					if (_nullTypeName == null)
+						throw new SerializeException("Cannot serialize a null type polymorphically unless the AllowNull property is true on the SerialBaseType attribute.");
+					writer.WriteToPath(_typeFieldName, _nullTypeName, progressTracker: null);
+					return true;
+				}
+
 				if (!_namesByType.TryGetValue(obj.GetType(), out string name))
 					throw new SerializeException($"Type of type '{obj.GetType()}' is not a serializable subclass of '{type}'.");
 
-				var writer = s.CreateGenericSerialWriter(dest);
-
 				writer.WriteToPath(_typeFieldName, name, progressTracker: null);
-				writer.WriteToPath(_valueFieldName, obj, flags | WriteFlags.DisablePolymorphism | WriteFlags.DontSetObjectSaver | WriteFlags.DontTrackMultipleReferences, progressTracker);
+
+				// An empty value field name puts the value's members next to the type name.
+				WriteFlags valueFlags = flags | WriteFlags.DisablePolymorphism | WriteFlags.DontSetObjectSaver | WriteFlags.DontTrackMultipleReferences;
+				if (string.IsNullOrEmpty(_valueFieldName))
+					writer.Write(obj, obj.GetType(), valueFlags, progressTracker);
+				else
+					writer.WriteToPath(_valueFieldName, obj, valueFlags, progressTracker);
 
 				return true;
 			}
+
+			/// <summary>True if null objects of the type are written as the null type name.</summary>
+			public bool AllowsNull => _nullTypeName != null;
 		}
 
 		#endregion
@@ -509,6 +528,7 @@ namespace Halfling.Serialization.Base
 		{
 			string _typeFieldName;
 			string _valueFieldName;
+			string _nullTypeName;
 
 			Dictionary<string, Type> _typesByName;
 
@@ -516,6 +536,7 @@ namespace Halfling.Serialization.Base
 			{
 				_typeFieldName = sbta.TypeFieldName;
 				_valueFieldName = sbta.ValueFieldName;
+				_nullTypeName = sbta.AllowNull ? sbta.NullTypeName : null;
 
 				_typesByName =
 					BaseSerializer<TSerializer, TSource, TDest, TDestSymlink, TIBaseSerializable, TIBaseSerializer, TIBaseDeserializer, TIBaseContentDeserializable, TIBaseContentDeserializer, TConstructorAttribute>.GetAllPolymorphicSubclasses(type, sbta.Explicit);
@@ -547,10 +568,17 @@ namespace Halfling.Serialization.Base
 				TSource nameSrc = s.GetSourceAtPath(source, _typeFieldName);
 				string name = s.Read<string>(nameSrc, progressTracker: null);
 
+				if (_nullTypeName != null && name == _nullTypeName)
+				{
+					obj = null;
+					return true;
+				}
+
 				if (!_typesByName.TryGetValue(name, out Type subType))
 					throw new DeserializeException($"Type name '{name}' at path '{s.GetSourceName(nameSrc)}' is not a deserializable subclass of '{type}'.");
 				
-				TSource valueSrc = s.GetSourceAtPath(source, _valueFieldName);
+				// An empty value field name means the value's members are next to the type name.
+				TSource valueSrc = string.IsNullOrEmpty(_valueFieldName) ? source : s.GetSourceAtPath(source, _valueFieldName);
 				obj = s.Read(valueSrc, subType, flags | ReadFlags.DisablePolymorphism | ReadFlags.DontSetObjectSaver | ReadFlags.DontTrackMultipleReferences, progressTracker);
 				
 				return true;
@@ -939,6 +967,9 @@ namespace Halfling.Serialization.Base
 				bool forceNoOption = flags.HasFlag(ReadFlags.ForceNoOption);
 
 				s.ReflectiveRead(source, obj, _dri, forceNoOption, progressTracker);
+
+				if (obj is IAfterReflectiveDeserialize afterDeserialize)
+					afterDeserialize.AfterReflectiveDeserialize();
 
 				return true;
 			}

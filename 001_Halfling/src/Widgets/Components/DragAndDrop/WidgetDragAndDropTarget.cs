@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using Halfling.Events;
 using Halfling.Serialization;
 

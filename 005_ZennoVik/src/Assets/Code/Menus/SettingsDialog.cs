@@ -11,7 +11,6 @@ using Halfling.Gui.Components.DataBinding;
 using Halfling.Gui.Components.Focus;
 using Halfling.Gui.Components.ToolTips;
 using Halfling.Gui.Dialogs;
-using Halfling.Gui.Serialization;
 using Halfling.Input;
 using Halfling.Windows;
 using ZennoVik.Menus;

@@ -1,5 +1,4 @@
 using System;
-using Cartography;
 using Halfling.Application;
 using Halfling.Gui.Components.Selection;
 using Halfling.Gui;
@@ -8,7 +7,6 @@ using JetBrains.Annotations;
 using ZennoVik.Game.CreativeMode;
 using ZennoVik.Game.CreativeMode.SelectionStates;
 using ZennoVik.Game.Gui;
-using Color = ZennoVik.Options.Color;
 using Extensions = Halfling.Gui.Extensions;
 
 namespace ZennoVik.Game.BountyMode.Gui

@@ -1,7 +1,6 @@
 namespace ZennoVik.Ships.Generators.Stages {
 	using Halfling.Developer.Editing;
 	using Halfling.Geometry;
-	using Halfling.Maps;
 	using Halfling.Serialization;
 	using ZennoVik.Ships.Parts;
 	using System;

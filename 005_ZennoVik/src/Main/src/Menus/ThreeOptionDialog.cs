@@ -5,7 +5,6 @@ using Halfling;
 using static Halfling.App;
 using Halfling.Geometry;
 using Halfling.Gui;
-using Halfling.Inputs;
 
 namespace ZennoVik.Menus
 {

@@ -6,7 +6,6 @@ using Halfling.Gui;
  
 using Halfling.Gui.Tweens;
 using Halfling.IO;
-using Halfling.Json;
  
 using Halfling.Scripting;
 using Halfling.Serialization;

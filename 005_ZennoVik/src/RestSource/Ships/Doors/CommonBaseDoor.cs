@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Halfling;
 using Halfling.Collections;
-using Halfling.Display;
 using Halfling.Geometry;
 using Halfling.Scene.Dim2;
 using ZennoVik.Game;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Halfling.Geometry;
-using Halfling.Messaging;
 
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships.Parts.Ammo;

@@ -1,7 +1,6 @@
 namespace ZennoVik.Ships.Crew {
 	using System;
 	using System.Collections.Generic;
-	using HM = Halfling.Maps;
 	using H = Halfling;
 	using HS = Halfling.Serialization;
 	using HSG = Halfling.Serialization.Generic;

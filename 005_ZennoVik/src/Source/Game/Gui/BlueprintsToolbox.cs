@@ -13,7 +13,6 @@ using Halfling.Gui.Components.Toggles;
 using Halfling.Gui.Components.Triggers;
 using Halfling.Gui.Dialogs;
 using Halfling.Gui.Layout;
-using Halfling.Gui.Menus;
 using Halfling.Gui.Triggers.TweenTriggers;
 using ZennoVik.Game.Cameras;
 using ZennoVik.Game.SelectionStates;

@@ -6,7 +6,6 @@ using Halfling;
 using Halfling.Game;
 using Halfling.Geometry;
 using Halfling.Graphics;
-using Halfling.Messaging;
 using Halfling.Pooling;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;

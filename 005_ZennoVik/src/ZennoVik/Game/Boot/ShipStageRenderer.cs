@@ -1,4 +1,3 @@
-using Halfling.DataStructures;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Scene.Dim2;

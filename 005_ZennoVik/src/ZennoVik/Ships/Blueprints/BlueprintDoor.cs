@@ -1,5 +1,4 @@
 using Halfling.Geometry;
-using Halfling.Sprites;
 using ZennoVik.Ships.Parts.Doors;
 using ZennoVik.Ships.Rendering;
 using System;

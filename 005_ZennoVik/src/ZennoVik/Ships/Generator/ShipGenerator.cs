@@ -5,7 +5,6 @@ using ZennoVik.Ships.Generators;
 using ZennoVik.Ships.Parts;
 using Halfling;
 using Halfling.IO;
-using Halfling.Assets;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Geometry;

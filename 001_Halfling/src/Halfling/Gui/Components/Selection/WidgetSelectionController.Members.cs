@@ -3,7 +3,7 @@ using Halfling.Serialization;
 namespace Halfling.Gui.Components.Selection
 {
 	// State of the controller whose members are in Halfling/Halfling/Gui/Components/Selection/WidgetSelectionController.cs.
-	public partial class WidgetSelectionController
+	public partial class WidgetSelectionController : ISelectionStateProvider
 	{
 		private bool p_isSelected;
 		private ISelectionManager p_selectionManager;

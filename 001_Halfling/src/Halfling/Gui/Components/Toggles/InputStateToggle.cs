@@ -20,12 +20,12 @@ namespace Halfling.Gui.Components.Toggles
 		#region Constructor
 
 		/// <param name="provider">The provider to follow.</param>
-		/// <param name="states">The states (flags) in which the toggle is on.</param>
-		public InputStateToggle(IInputStateProvider provider, InputState states)
+		/// <param name="toggleState">The states (flags) in which the toggle is on.</param>
+		public InputStateToggle(IInputStateProvider provider, InputState toggleState)
 		{
 			if (provider == null) throw new ArgumentNullException("provider");
 			_provider = provider;
-			_states = states;
+			_states = toggleState;
 			provider.InputStateChanged += OnInputStateChanged;
 			Refresh();
 		}

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Halfling.Assets;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Gui;
-using Halfling.Messaging;
-using Halfling.Physics;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using Halfling.Timing;

@@ -7,7 +7,6 @@ using Halfling.Geometry;
 using ZennoVik.Ships.Rendering;
 using Halfling.Serialization;
 using Microsoft.Xna.Framework;
-using SerializableAttribute = Halfling.Serialization.SerializableAttribute;
 
 namespace ZennoVik.Ships.Parts.Graphics
 {

@@ -6,7 +6,6 @@ using Halfling.Geometry;
 using Halfling.Serialization;
 using ZennoVik.Ships.Rendering;
 using Microsoft.Xna.Framework;
-using SerializableAttribute = Halfling.Serialization.SerializableAttribute;
 
 namespace ZennoVik.Ships.Parts.Graphics
 {

@@ -8,7 +8,6 @@ using Halfling.Timing;
 using ZennoVik.Ships.Rendering;
 using Halfling.Serialization;
 using Microsoft.Xna.Framework;
-using SerializableAttribute = Halfling.Serialization.SerializableAttribute;
 using Vector2D = Halfling.Geometry.Vector2D;
 
 namespace ZennoVik.Ships.Parts.Graphics

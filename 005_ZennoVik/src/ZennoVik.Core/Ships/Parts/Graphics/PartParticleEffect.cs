@@ -1,6 +1,5 @@
 using Halfling;
 using Halfling.Geometry;
-using Halfling.Math;
 using Halfling.Particles.Dim2;
 using Halfling.Random;
 using Halfling.Serialization;

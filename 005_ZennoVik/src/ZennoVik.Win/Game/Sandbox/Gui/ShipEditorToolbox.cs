@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using static Halfling.App;
 using Halfling.Game;
-using Halfling.Game.Components;
 using Halfling.Graphics;
 using Halfling.Geometry;
 using Halfling.Input;

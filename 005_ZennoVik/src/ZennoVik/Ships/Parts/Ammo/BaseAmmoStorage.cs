@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Halfling;
 using Halfling.Collections;
-using Halfling.RLE;
 using Halfling.Serialization;
 using ZennoVik.Game;
 using ZennoVik.Ships.Crew;

@@ -7,7 +7,6 @@ using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Gui.Components.DataBinding;
 using Halfling.Input;
-using Halfling.Mathematics;
 using Halfling.Pooling;
 using Halfling.Scene.Dim2;
 using ZennoVik.Ships;

@@ -5,7 +5,7 @@ namespace Halfling.Gui.Components.Toggles
     /// <summary>
     /// A base class for toggles that implements most of the boilerplate so that derived classes can focus on the actual toggling logic.
     /// </summary>
-    public abstract class BaseToggle
+    public abstract class BaseToggle : IToggle
     {
         private bool p_isOn;
 

@@ -5,7 +5,6 @@ using Halfling.Graphics.Text;
 using Halfling.Gui;
 using Halfling.Gui.Components.Graphics;
 using Halfling.Input;
-using Halfling.MonoGame;
 using ZennoVik.Game;
 using ZennoVik.Ships;
 using System;

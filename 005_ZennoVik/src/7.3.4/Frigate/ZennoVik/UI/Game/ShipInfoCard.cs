@@ -6,7 +6,6 @@ using Halfling.Gui.Dialogs;
 using Halfling.Gui.Widgets;
 using Halfling.Input;
 using Halfling.IO;
-using Halfling.Utils;
 using ZennoVik.Game.Cameras;
 using System;
 

@@ -4,7 +4,6 @@ using Halfling.Serialization;
 using Halfling.Random;
 using ZennoVik.Ships.Parts;
 using System.Linq;
-using Halfling.Assets;
 using Halfling.Developer.Editing;
 
 namespace ZennoVik.Ships.Generators.Stages

@@ -1,17 +1,12 @@
 using Halfling;
-using Halfling.Assets;
 using Halfling.Collections;
-using Halfling.Debugging;
-using Halfling.GameObjects;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Gui;
-using Halfling.GUI;
 using Halfling.Input;
 using Halfling.Logging;
 using Halfling.Pathfinding;
 using Halfling.Performance;
-using Halfling.Physics;
 using Halfling.Pooling;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;

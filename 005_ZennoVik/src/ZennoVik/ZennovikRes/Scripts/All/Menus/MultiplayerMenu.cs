@@ -4,7 +4,6 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;
 using Halfling.Gui;
-using Halfling.Gui.Label;
 using Halfling.Network;
 using ZennoVik.Game;
 using ZennoVik.Networking;
