@@ -7,7 +7,6 @@ using Halfling.Application;
 using Halfling.Audio;
 using Halfling.Geometry;
 using Halfling.Gui;
-using Halfling.Gui.Drawers;
 using Halfling.Logging;
 using Halfling.ObjectText;
 using Halfling.Serialization;

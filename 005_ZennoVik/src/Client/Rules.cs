@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Halfling;
 using Halfling.Audio;
-using Halfling.Core;
 using Halfling.Graphics;
 using Halfling.ObjectText;
 using Halfling.Serialization;

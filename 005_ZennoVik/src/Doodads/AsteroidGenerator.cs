@@ -55,7 +55,7 @@ namespace ZennoVik.Doodads
                 int orientationIndex = App.Rand.Int32(0, 3);
                 BlueprintPart bp = asteroid.BlueprintParts.CreateBlueprintPart(partRule, cell, orientationIndex, false, ignorePartCollision: true, ignoreBPCollision: true);
 
-                foreach (IntVector2D adjCell in bp.GetAdjacentCells(AdjacencyFlags.Sides))
+                foreach (IntVector2D adjCell in bp.GetAdjacentCells(adjacency: AdjacencyFlags.Sides))
                 {
                     if (!asteroid.BlueprintParts.HasPartAt(adjCell))
                         openCells.Add(adjCell);

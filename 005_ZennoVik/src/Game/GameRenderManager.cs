@@ -3,7 +3,6 @@ using Halfling;
 using Halfling.Collections;
 using Halfling.Developer.Editing;
 using Halfling.Graphics;
-using Halfling.Graphics.Materials;
 using Halfling.Scene.Dim2;
 using ZennoVik.Game.Backgrounds;
 using ZennoVik.Ships;
@@ -75,7 +74,7 @@ namespace ZennoVik.Game
 		}
 
 
-		public void SetBackground(BackgroundStyleRules style, ulong? seed)
+		public void SetBackground(BackgroundStyleRules style, ulong? seed = null)
 		{
 			Background.Dispose();
 			Game.Components.Remove(Background);

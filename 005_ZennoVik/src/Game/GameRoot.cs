@@ -55,6 +55,7 @@ namespace ZennoVik.Game {
         public Viewport Viewport { get; }
         [Editable] public GameRenderManager Rendering { get; }
         [Editable] public PlayerState PlayerState { get; } = new();
+        public Halfling.Audio.AudioGroup DefaultAudioGroup { get; private set; }
         public ConcurrentSoundEffectManager ConcurrentSounds { get; }
         [Editable] public GameGui Gui { get; }
         public GameOverlayRenderer Overlays { get; }
@@ -403,14 +404,18 @@ namespace ZennoVik.Game {
             IsOnStateStack = false;
             Dispose();
         }
-        void IAppState.Activated() {
+        void IAppState.PushedDelayed() { }
+        void IAppState.PoppedDelayed() { }
+        bool IAppState.KeepInLimbo => false;
+        bool IAppState.AlwaysUpdate => false;
+        void IAppState.ActivatedDelayed() {
             SynchronizationContext.SetSynchronizationContext(_syncContext);
             App.Window.Deactivated += OnWindowDeactivated;
             Activating?.Invoke(this, EventArgs.Empty);
             if (Settings.LockCursor) App.Mouse.Trap();
             DefaultAudioGroup.ResumeAll();
         }
-        void IAppState.Deactivated() {
+        void IAppState.DeactivatedDelayed() {
             SynchronizationContext.SetSynchronizationContext(App.Director.SynchronizationContext);
             DefaultAudioGroup.PauseAll();
             App.Window.Deactivated -= OnWindowDeactivated;

@@ -9,6 +9,7 @@ namespace ZennoVik
 		public const int Weapons = -2;
 		public const int BlueprintPartsAndDoors = -1;
 		public const int Parts = 0;
+		public const int Physics = FixedUpdateBuckets.Physics;
 		public const int ResetPathfinding = 7;
 		public const int PathContiguity = 8;
 		public const int Jobs = 9;

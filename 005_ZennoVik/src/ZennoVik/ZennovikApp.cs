@@ -87,6 +87,12 @@ namespace ZennoVik
         {
             base.Initialize();
 
+            if (App.Graphics != null)
+            {
+                App.Graphics.OptimizeCustomPrimitive<AtlasVert>();
+                App.Graphics.OptimizeCustomPrimitive<AtlasQuad>();
+            }
+
             if (SettingsFile.Contains("InitState"))
             {
                 InitState = App.ObjectTextSerializer.Read<InitialState>(SettingsFile["InitState"]);
@@ -207,16 +213,6 @@ namespace ZennoVik
                 ;
             }
             return tools;
-        }
-
-        protected override void OptimizeCustomPrimitives()
-        {
-            base.OptimizeCustomPrimitives();
-            if (App.Graphics != null)
-            {
-                App.Graphics.OptimizeCustomPrimitive<AtlasVert>();
-                App.Graphics.OptimizeCustomPrimitive<AtlasQuad>();
-            }
         }
     }
 }

@@ -229,5 +229,20 @@ namespace Halfling.Graphics
 		{
 			private T[] _array;
 		}
+
+		public partial class TransformPopper
+		{
+			private readonly GraphicsManager _gfx;
+		}
+
+		public partial class ClipperPopper
+		{
+			private readonly GraphicsManager _gfx;
+		}
+
+		public partial class RenderTargetPopper
+		{
+			private readonly GraphicsManager _gfx;
+		}
 	}
 }

@@ -40,6 +40,9 @@ namespace Halfling.ObjectText
 		/// <summary>The path of the node with its file, as in "&lt;file&gt;/path".</summary>
 		string PathWithFile { get; }
 
+		/// <summary>Same as <see cref="PathWithFile"/> (its older name).</summary>
+		string FullPath { get; }
+
 		/// <summary>Number of children (0 for nodes that have none).</summary>
 		int ChildCount { get; }
 

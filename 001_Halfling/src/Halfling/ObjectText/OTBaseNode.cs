@@ -83,6 +83,8 @@ namespace Halfling.ObjectText
 			}
 		}
 
+		public string FullPath => PathWithFile;
+
 		public string PathWithFile
 		{
 			get

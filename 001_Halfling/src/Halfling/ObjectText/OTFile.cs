@@ -10,7 +10,7 @@ namespace Halfling.ObjectText
 	/// An ObjectText file: the root group of a document. Files that its paths name ("&lt;file&gt;/path") are loaded once
 	/// per original root and kept, so edits to them can be saved.
 	/// </summary>
-	public class OTFile : OTGroupNode
+	public partial class OTFile : OTGroupNode
 	{
 		private readonly Dictionary<string, OTFile> _loadedFiles;
 		private bool _dirty;

@@ -21,6 +21,16 @@ namespace Halfling.ObjectText
 		/// <summary>Everything on one line.</summary>
 		public static readonly IOTFormatter Compact = new CompactFormatter();
 
+		/// <summary>Leaves the text as it was written.</summary>
+		public static readonly IOTFormatter None = new NoneFormatter();
+
+		private class NoneFormatter : IOTFormatter
+		{
+			public void Format(IOTNode node)
+			{
+			}
+		}
+
 		private class HumanReadableFormatter : IOTFormatter
 		{
 			public void Format(IOTNode node)

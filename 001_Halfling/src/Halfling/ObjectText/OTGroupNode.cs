@@ -115,6 +115,9 @@ namespace Halfling.ObjectText
 			}
 		}
 
+		/// <summary>Gets the child with the specified name (its own or inherited).</summary>
+		public new IOTGroupedNode this[string name] => (IOTGroupedNode)base[name];
+
 		public bool TryGetNode(string name, out IOTGroupedNode node)
 		{
 			node = GetChild(name) as IOTGroupedNode;
@@ -170,6 +173,11 @@ namespace Halfling.ObjectText
 		/// Makes the node a group for writing into: a group stays (with its layout), keeping only its own children named
 		/// in keepChildren and the bases named in keepBases (null keeps none); any other node is replaced by an empty group.
 		/// </summary>
+		public static OTGroupNode Replace(IOTNode node, string[] keepChildren)
+		{
+			return Replace(node, keepChildren, null);
+		}
+
 		public static OTGroupNode Replace(IOTNode node, string[] keepChildren, string[] keepBases)
 		{
 			var group = node as OTGroupNode;

@@ -4,6 +4,6 @@ namespace Halfling.Graphics
 {
 	public interface IRenderable
 	{
-		void Draw(Renderer ren);
+		void Draw(GraphicsManager ren);
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Halfling;
 using static Halfling.App;
-using Halfling.Core;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Scene.Dim2;

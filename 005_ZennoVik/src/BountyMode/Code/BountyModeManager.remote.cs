@@ -119,8 +119,8 @@ namespace ZennoVik.Game.BountyMode
 						Rules.EnemyCloseNoBuildRadius);
 
 				// Not allowed to be too close to enemies
-				using (var iShipLst = Game.Ships.FindIntersectingWith(c, true, 
-				                         s => s.IsEnemiesWith(ship)))
+				var iShipLst = new System.Collections.Generic.List<Ship>();
+				Game.Ships.FindIntersectingWith(c, iShipLst, true, s => s.IsEnemiesWith(ship));
 				{
 					modeData.ConstructionLegalCheckResult = iShipLst.Count == 0;
 				}

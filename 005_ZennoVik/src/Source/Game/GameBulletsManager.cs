@@ -5,8 +5,6 @@ using FarseerPhysics.Factories;
 using Halfling;
 using Halfling.Collections;
 using Halfling.Geometry;
-using Halfling.Graphics.Abstracts;
-using Halfling.Graphics.Buffers;
 using Halfling.Input;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;

@@ -6,7 +6,6 @@ using Halfling;
 using Halfling.Application;
 using Halfling.Collections;
 using Halfling.Geometry;
-using Halfling.Graphics.Primitives;
 using Halfling.Platform;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;

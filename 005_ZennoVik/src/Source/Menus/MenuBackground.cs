@@ -2,7 +2,6 @@ using ZennoVik.Game;
 using ZennoVik.Game.Backgrounds;
 using Halfling.Gui;
 using Halfling.Gui.Components.Rects;
-using Halfling.Gui.Components.Scene;
 using Halfling.Scene.Dim2;
 using System;
 using Halfling.Geometry;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
 
 namespace Halfling.Serialization.Base
 {
@@ -115,6 +117,22 @@ namespace Halfling.Serialization.Base
 		public T Read<T>(TSource source, string path, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null)
 		{
 			return ReadFromPath<T>(source, path, flags, progressTracker);
+		}
+
+		/// <summary>
+		/// Makes an object of the type (by its default constructor, or uninitialized) and reads its members reflectively.
+		/// </summary>
+		public T ReflectiveRead<T>(TSource source, bool forceNoOption = false, ProgressTracker progressTracker = null)
+		{
+			if (source == null)
+				throw new ArgumentNullException(nameof(source));
+			Type type = typeof(T);
+			ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			object target = constructor != null
+				? constructor.Invoke(new object[0])
+				: type.IsValueType ? Activator.CreateInstance(type) : FormatterServices.GetSafeUninitializedObject(type);
+			ReflectiveRead(source, target, type, forceNoOption, progressTracker);
+			return (T)target;
 		}
 
 		public void ReflectiveReadFromPath(TSource source, string path, object target, bool forceNoOption = false, ProgressTracker progressTracker = null)

@@ -57,6 +57,8 @@ namespace Halfling.Serialization.Base
 			public ContentDeserializationMethod[] ContentDeserializationMethods;
 			public ConstructorInfo DefaultConstructor;
 			public bool TrackMultipleReferences;
+			/// <summary>[DeserializeOnceAndSave]: a source is read once per serializer; later reads give the same object.</summary>
+			public bool Store;
 			public bool DisableNullSerialization;
 			public FieldInfo ObjectSaverField;
 		}

@@ -139,7 +139,7 @@ namespace Halfling.Serialization.DefaultSerializers
     }
 
     [DefaultSerializer]
-    public class EnumSerializer : IGenericSerializer, IGenericDeserializer
+    public class EnumSerializer : IGenericSerializer, IGenericDeserializer, IObjectTextSerializer, IObjectTextDeserializer
     {
         public bool CanWrite(Type type)
         {
@@ -175,7 +175,7 @@ namespace Halfling.Serialization.DefaultSerializers
     }
 
     [DefaultSerializer]
-    public class FlagsEnumSerializer : IGenericSerializer, IGenericDeserializer
+    public class FlagsEnumSerializer : IGenericSerializer, IGenericDeserializer, IObjectTextSerializer, IObjectTextDeserializer
     {
         public bool CanWrite(Type type)
         {
@@ -196,7 +196,7 @@ namespace Halfling.Serialization.DefaultSerializers
             foreach (object flag in Enum.GetValues(type))
             {
                 long flagValue = Convert.ToInt64(flag);
-                if ((value & flagValue) == flagValue)
+                if ((value & flagValue) == flagValue && (flagValue != 0 || value == 0))
                 {
                     values.Add(Enum.GetName(type, flag));
                 }
@@ -204,7 +204,7 @@ namespace Halfling.Serialization.DefaultSerializers
 
             if (values.Count == 1)
             {
-                s.Write(node, values[0], WriteFlags.None, null);
+                s.Write(node, (object)values[0], WriteFlags.None, null);
             }
             else
             {

@@ -10,7 +10,7 @@ namespace Halfling.Serialization.ObjectText
     /// <summary>
     /// Helper class that evaluates a string containing a mathematical expression using MXParser library.
     /// </summary>
-    internal static class ExpressionEvaluator
+    internal static partial class ExpressionEvaluator
     {
         /// <summary>
         /// Evaluates the expression in <paramref name="input"/> using the default variables in <paramref name="varsAndConsts"/> and returns the result.

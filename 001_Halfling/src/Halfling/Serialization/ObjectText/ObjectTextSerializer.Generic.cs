@@ -14,6 +14,21 @@ namespace Halfling.Serialization.ObjectText
 		public ObjectTextSerializer(ObjectTextSerializer baseSerializer, GenericSerializer genericSerializer)
 			: base(baseSerializer)
 		{
+			RegisterGenericSerializer(genericSerializer);
+		}
+
+		/// <summary>
+		/// Makes a serializer with the default serializers and the custom serializers and deserializers that are
+		/// registered with the generic serializer.
+		/// </summary>
+		public ObjectTextSerializer(GenericSerializer genericSerializer)
+			: base(true)
+		{
+			RegisterGenericSerializer(genericSerializer);
+		}
+
+		private void RegisterGenericSerializer(GenericSerializer genericSerializer)
+		{
 			if (genericSerializer == null)
 				throw new ArgumentNullException(nameof(genericSerializer));
 

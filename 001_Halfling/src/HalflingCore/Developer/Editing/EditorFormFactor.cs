@@ -29,6 +29,11 @@ namespace Halfling.Developer.Editing
 		/// The object should be edited immediately below all other properties and is placed in an expander widget that is open by default.
 		/// If the object has been moved from its original position, a button is provided to move it back.
 		/// </summary>
-		ExpandableBelowOrPopout
+		ExpandableBelowOrPopout,
+
+		/// <summary>
+		/// There is no editor for the object.
+		/// </summary>
+		None
 	}
 }

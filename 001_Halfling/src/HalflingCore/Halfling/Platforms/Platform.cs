@@ -194,8 +194,8 @@ namespace Halfling.Platforms
 
 		private static Platform CreatePlatform(string dll, string typeName)
 		{
-			string folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			string path = Path.Combine(folder, dll);
+			string folder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			string path = System.IO.Path.Combine(folder, dll);
 			Assembly assembly = Assembly.LoadFile(path);
 			if (assembly == null)
 				throw new Exception($"Could not load assembly at path '{path}'.");

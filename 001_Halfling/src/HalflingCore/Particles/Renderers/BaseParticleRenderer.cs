@@ -4,7 +4,7 @@ using Halfling.Serialization;
 
 namespace Halfling.Particles.Renderers {
 	[ReflectiveSerialization(Explicit = true)]
-	public abstract partial class BaseParticleRenderer<TGeometry> {
+	public abstract partial class BaseParticleRenderer<TGeometry> : IParticleRenderer {
 		[Serialize(Optional = true)]
 		public string? Name { get; set; }
 

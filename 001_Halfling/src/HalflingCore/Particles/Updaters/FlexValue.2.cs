@@ -12,7 +12,7 @@ using Halfling.Serialization.Generic;
 namespace Halfling.Particles.Updaters
 {
 	[StructLayout(LayoutKind.Explicit)]
-	public struct FlexValue : IGenericSerializable
+	public struct FlexValue : IGenericSerializable, IEditable
 	{
 		public FlexValue(float floatValue)
 		{

@@ -8,7 +8,7 @@ using Halfling.Serialization.Generic;
 namespace Halfling.Particles.Updaters
 {
 	[SerializeContent(Explicit = true), SerialDerivedType(TypeName = "Lerp")]
-	public class ParticleLerp : BaseParticleDataUpdater
+	public class ParticleLerp : BaseParticleDataUpdater, IEditable
 	{
 		[Serialize(Optional = true)]
 		public ParticleDataID LerpIn { get; set; }

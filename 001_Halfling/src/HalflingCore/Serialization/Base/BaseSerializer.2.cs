@@ -36,6 +36,7 @@ namespace Halfling.Serialization.Base
 		private readonly Dictionary<Type, SerializationReflectionInfo> _serializationReflectionInfos = new Dictionary<Type, SerializationReflectionInfo>();
 		private readonly Dictionary<Type, DeserializationInfo> _deserializationInfos = new Dictionary<Type, DeserializationInfo>();
 		private readonly Dictionary<Type, DeserializationReflectionInfo> _deserializationReflectionInfos = new Dictionary<Type, DeserializationReflectionInfo>();
+		private readonly Dictionary<Type, List<StoredObject>> _storedObjects = new Dictionary<Type, List<StoredObject>>();
 
 		protected abstract string GetSourceName(TSource source);
 		protected abstract string GetDestName(TDest dest);
@@ -431,6 +432,10 @@ namespace Halfling.Serialization.Base
 
 				source = DereferenceSource(source);
 
+				bool store = deserializationInfo.Store && (flags & (ReadFlags.SkipCustomDeserializer | ReadFlags.SkipSelfDeserializer | ReadFlags.ForceNoOption | ReadFlags.DisablePolymorphism)) == 0;
+				if(store && StoredObject.TryGetStoredObject(type, GetSourceTrackingKey(source), _storedObjects, out object storedObj))
+					return storedObj;
+
 				object trackingKey = null;
 				if(deserializationInfo.TrackMultipleReferences && (flags & ReadFlags.DontTrackMultipleReferences) == 0)
 				{
@@ -473,6 +478,9 @@ namespace Halfling.Serialization.Base
 
 				if(deserializationInfo.TrackMultipleReferences && retObj != null && trackingKey != null)
 					ss.TrackObject(trackingKey, retObj);
+
+				if(store)
+					StoredObject.SaveStoredObject(retObj, type, GetSourceTrackingKey(source), _storedObjects);
 
 				if(!hadMethod)
 				{
@@ -744,7 +752,7 @@ namespace Halfling.Serialization.Base
 
 			List<Type> allTypes = GetAllTypes(type);
 
-			ReflectiveSerialization reflectiveAttrib = type.GetCustomAttribute<ReflectiveSerialization>();
+			ReflectiveSerialization reflectiveAttrib = GetReflectiveSerializationAttribute(type);
 			bool isExplicit = reflectiveAttrib?.Explicit ?? false;
 
 			// Fields
@@ -852,8 +860,9 @@ namespace Halfling.Serialization.Base
 			info.TrackMultipleReferences = type.GetCustomAttribute<TrackMultipleReferencesAttribute>()?.AppliesToSerializer(typeof(TSerializer)) ?? false;
 			info.DisableNullSerialization = type.GetCustomAttribute<DisableNullSerializationAttribute>()?.AppliesToSerializer(typeof(TSerializer)) ?? false;
 			info.ObjectSaverField = ObjectSaverAttribute.GetObjectSaverField(type);
+			info.Store = Attribute.IsDefined(type, typeof(DeserializeOnceAndSaveAttribute));
 
-			ReflectiveSerialization reflectiveAttrib = type.GetCustomAttribute<ReflectiveSerialization>();
+			ReflectiveSerialization reflectiveAttrib = GetReflectiveSerializationAttribute(type);
 			if(reflectiveAttrib == null || reflectiveAttrib.InvokeDefaultConstructor)
 				info.DefaultConstructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { }, null);
 
@@ -939,7 +948,7 @@ namespace Halfling.Serialization.Base
 
 			List<Type> allTypes = GetAllTypes(type);
 
-			ReflectiveSerialization reflectiveAttrib = type.GetCustomAttribute<ReflectiveSerialization>();
+			ReflectiveSerialization reflectiveAttrib = GetReflectiveSerializationAttribute(type);
 			bool isExplicit = reflectiveAttrib?.Explicit ?? false;
 
 			// Fields
@@ -1051,6 +1060,21 @@ namespace Halfling.Serialization.Base
 
 			_deserializationReflectionInfos.Add(type, info);
 			return info;
+		}
+
+		/// <summary>
+		/// The type's [ReflectiveSerialization] or [ReflectiveSerializable]: the one nearest to the type in its
+		/// hierarchy (the two may both stand in a hierarchy).
+		/// </summary>
+		private static ReflectiveSerialization GetReflectiveSerializationAttribute(Type type)
+		{
+			for(Type t = type; t != null; t = t.BaseType)
+			{
+				object[] attribs = t.GetCustomAttributes(typeof(ReflectiveSerialization), false);
+				if(attribs.Length != 0)
+					return (ReflectiveSerialization)attribs[0];
+			}
+			return null;
 		}
 
 		/// <summary>

@@ -664,6 +664,18 @@ namespace Halfling.Serialization.Base
 					}
 				}
 
+				// Types without the attribute are read by a public (serializer, source[, progress tracker]) constructor.
+				if (!type.IsAbstract)
+				{
+					cons = type.GetConstructor(new[] { typeof(TSerializer), typeof(TSource), typeof(ProgressTracker) })
+						?? type.GetConstructor(new[] { typeof(TSerializer), typeof(TSource) });
+					if (cons != null)
+					{
+						dm = new SpecificConstructorDeserializationMethod(s, cons);
+						return true;
+					}
+				}
+
 				dm = null;
 				return false;
 			}
@@ -737,6 +749,18 @@ namespace Halfling.Serialization.Base
 							throw new DeserializeException($"Static constructor method '{meth.Name}' returns a '{meth.ReturnType}' which is not assignable to expected type '{type}'.");
 
 						dm = new GenericConstructorDeserializationMethod(meth);
+						return true;
+					}
+				}
+
+				// Types without the attribute are read by a public (GenericSerialReader[, ProgressTracker]) constructor.
+				if (!type.IsAbstract)
+				{
+					cons = type.GetConstructor(new[] { typeof(GenericSerialReader), typeof(ProgressTracker) })
+						?? type.GetConstructor(new[] { typeof(GenericSerialReader) });
+					if (cons != null)
+					{
+						dm = new GenericConstructorDeserializationMethod(cons);
 						return true;
 					}
 				}

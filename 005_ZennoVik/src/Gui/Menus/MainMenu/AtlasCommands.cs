@@ -16,7 +16,6 @@ using ZennoVik.Ships.Crew;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships;
 using ZennoVik.Ships.AI;
-using ZennoVik.Game.Campaign;
 using ZennoVik.Game;
 
 namespace ZennoVik.Ships.Rendering
@@ -212,8 +211,8 @@ namespace ZennoVik.Ships.Rendering
                         if (value < damageCoverage)
                         {
                             byte colorValue = rand.UInt8();
-                            Color pixel = modImage.GetPixel(c, r);
-                            pixel = Color.FromArgb(255, colorValue, colorValue, colorValue);
+                            System.Drawing.Color pixel = modImage.GetPixel(c, r);
+                            pixel = System.Drawing.Color.FromArgb(255, colorValue, colorValue, colorValue);
                             modImage.SetPixel(c, r, pixel);
                         }
                         else

@@ -4,7 +4,6 @@ using Halfling.Audio;
 using Halfling.Geometry;
 using Halfling.Gui;
  
-using Halfling.Gui.Tweens;
 using Halfling.IO;
  
 using Halfling.Scripting;

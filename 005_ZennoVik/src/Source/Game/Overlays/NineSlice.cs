@@ -6,10 +6,7 @@ using Halfling.Graphics;
 using Halfling.Graphics.RenderTrees;
 using Halfling.Gui;
 using Halfling.Gui.Animation;
-using Halfling.Gui.Components.AutoSize;
 using Halfling.Gui.Components.Children;
-using Halfling.Gui.Components.InputMap;
-using Halfling.Gui.Components.Layout;
 using Halfling.Gui.Components.Selection;
 using Halfling.Serialization;
 

@@ -2,10 +2,10 @@ namespace ZennoVik.Ships.Parts {
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using Crew.Jobs;
+	using ZennoVik.Ships.Crew.Jobs;
 	using Doors;
 	using Halfling.Pooling;
-	using Crew;
+	using ZennoVik.Ships.Crew;
 
 	internal class StructureContiguityManager : CommonBaseContiguityManager<Part,
 		ContiguousPartsSet<Part>> {

@@ -134,7 +134,7 @@ namespace ZennoVik.Ships.Rendering
             WhenSpawned = 2,
             Random = 3,
         }
-        public Time GetAnimationStartTime(Clock gameClock)
+        public Time GetAnimationStartTime(Clock gameClock = null)
         {
             switch (AnimationStartTime)
             {

@@ -6,6 +6,7 @@ using ZennoVik.Ships;
 using System;
 using System.Collections.Generic;
 using ZennoVik.Game.CreativeMode;
+using List = Halfling.ObjectText.OTListNode;
 
 namespace ZennoVik.Game
 {

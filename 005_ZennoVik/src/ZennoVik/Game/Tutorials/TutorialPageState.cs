@@ -6,5 +6,6 @@ namespace ZennoVik.Game.Tutorials
 		NotSeen,
 		Seen,
 		Hidden,
+		Available,
 	}
 }

@@ -41,6 +41,9 @@ namespace ZennoVik.Ships.Blueprints
 		#region Fields
 
 		private readonly HashSet<BlueprintPart> _unmatchedParts = new HashSet<BlueprintPart>();
+		private readonly Dictionary<IntVector2D, int> _prohibitedCellCounts = new Dictionary<IntVector2D, int>();
+		private readonly Dictionary<IntVector2D, Action<IntVector2D>> _cellAddedHandlers = new Dictionary<IntVector2D, Action<IntVector2D>>();
+		private readonly Dictionary<IntVector2D, Action<IntVector2D>> _cellRemovedHandlers = new Dictionary<IntVector2D, Action<IntVector2D>>();
 
 		#endregion
 
@@ -86,6 +89,33 @@ namespace ZennoVik.Ships.Blueprints
 			}
 		}
 
+		/// <summary>
+		/// Power of the design: what its parts supply, against what they need to operate.
+		/// </summary>
+		public PartUIStats TotalPowerUIStats
+		{
+			get
+			{
+				float needed = 0, supplied = 0;
+				foreach (BlueprintPart part in this)
+				{
+					needed += part.Rules.PowerNeeded;
+					supplied += part.Rules.PowerSupplied;
+				}
+				return new PartUIStats(needed, needed, supplied);
+			}
+		}
+
+		#endregion
+
+		#region Events
+
+		/// <summary>Raised when a cell becomes part of some blueprint part's prohibited zone.</summary>
+		public event Action<IntVector2D> ProhibitedCellAdded;
+
+		/// <summary>Raised when a cell is no longer in any blueprint part's prohibited zone.</summary>
+		public event Action<IntVector2D> ProhibitedCellRemoved;
+
 		#endregion
 
 		#region Constructors
@@ -98,6 +128,7 @@ namespace ZennoVik.Ships.Blueprints
 			ship.ComponentsCreated += OnShipComponentsCreated;
 			PartAdded += OnBlueprintPartAdded;
 			PartRemoving += OnBlueprintPartRemoving;
+			PartRemoved += OnBlueprintPartRemoved;
 		}
 
 		#endregion
@@ -347,6 +378,87 @@ namespace ZennoVik.Ships.Blueprints
 
 		#endregion
 
+		#region Cells
+
+		/// <summary>
+		/// The blueprint parts whose prohibited zone holds the cell.
+		/// </summary>
+		public IEnumerable<BlueprintPart> GetPartsCausingProhibition(IntVector2D cell)
+		{
+			return this.Where(p => p.GetProhibitedCells().Contains(cell)).ToList();
+		}
+
+		/// <summary>
+		/// Calls the handler with the cell whenever a blueprint part comes to cover the cell.
+		/// </summary>
+		public void RegisterCellAddedHandler(IntVector2D cell, Action<IntVector2D> handler)
+		{
+			AddHandler(_cellAddedHandlers, cell, handler);
+		}
+
+		public void UnregisterCellAddedHandler(IntVector2D cell, Action<IntVector2D> handler)
+		{
+			RemoveHandler(_cellAddedHandlers, cell, handler);
+		}
+
+		/// <summary>
+		/// Calls the handler with the cell whenever the blueprint part covering the cell is removed.
+		/// </summary>
+		public void RegisterCellRemovedHandler(IntVector2D cell, Action<IntVector2D> handler)
+		{
+			AddHandler(_cellRemovedHandlers, cell, handler);
+		}
+
+		public void UnregisterCellRemovedHandler(IntVector2D cell, Action<IntVector2D> handler)
+		{
+			RemoveHandler(_cellRemovedHandlers, cell, handler);
+		}
+
+		private static void AddHandler(Dictionary<IntVector2D, Action<IntVector2D>> handlers, IntVector2D cell,
+			Action<IntVector2D> handler)
+		{
+			if (handler == null) throw new ArgumentNullException(nameof(handler));
+			Action<IntVector2D> existing;
+			handlers.TryGetValue(cell, out existing);
+			handlers[cell] = existing + handler;
+		}
+
+		private static void RemoveHandler(Dictionary<IntVector2D, Action<IntVector2D>> handlers, IntVector2D cell,
+			Action<IntVector2D> handler)
+		{
+			Action<IntVector2D> existing;
+			if (!handlers.TryGetValue(cell, out existing)) return;
+			existing -= handler;
+			if (existing == null) handlers.Remove(cell);
+			else handlers[cell] = existing;
+		}
+
+		private void RaiseCellHandlers(Dictionary<IntVector2D, Action<IntVector2D>> handlers, BlueprintPart part)
+		{
+			foreach (IntVector2D cell in part.GetCells(PartRectType.Normal))
+			{
+				Action<IntVector2D> handler;
+				if (handlers.TryGetValue(cell, out handler)) handler(cell);
+			}
+		}
+
+		private void CountProhibitedCells(BlueprintPart part, int delta)
+		{
+			foreach (IntVector2D cell in part.GetProhibitedCells())
+			{
+				int count;
+				_prohibitedCellCounts.TryGetValue(cell, out count);
+				count += delta;
+				if (count > 0) _prohibitedCellCounts[cell] = count;
+				else _prohibitedCellCounts.Remove(cell);
+
+				if (delta > 0 && count == 1) ProhibitedCellAdded?.Invoke(cell);
+				else if (delta < 0 && count == 0) ProhibitedCellRemoved?.Invoke(cell);
+			}
+		}
+
+		#endregion
+
 		#region Private Methods
 
 		private IEnumerable<BlueprintPart> GetOverlappingParts(IntRect rect)
@@ -385,6 +497,8 @@ namespace ZennoVik.Ships.Blueprints
 
 		private void OnBlueprintPartAdded(BlueprintPart part)
 		{
+			CountProhibitedCells(part, 1);
+			RaiseCellHandlers(_cellAddedHandlers, part);
 			if (Ship.Parts.GetExactPart(part.Rules, part.Location, part.Rotation) == null)
 				_unmatchedParts.Add(part);
 		}
@@ -392,6 +506,12 @@ namespace ZennoVik.Ships.Blueprints
 		private void OnBlueprintPartRemoving(BlueprintPart part)
 		{
 			_unmatchedParts.Remove(part);
+			CountProhibitedCells(part, -1);
+		}
+
+		private void OnBlueprintPartRemoved(BlueprintPart part)
+		{
+			RaiseCellHandlers(_cellRemovedHandlers, part);
 		}
 
 		private void OnPhysicalPartAdded(Part part)

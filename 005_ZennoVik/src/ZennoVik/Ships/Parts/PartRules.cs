@@ -129,6 +129,10 @@ namespace ZennoVik.Ships.Parts
 		[Serial(Optional = true)]
 		public int CrewCapacity;
 
+		/// <summary>Power the part supplies to the ship, and power it needs to operate (the build interface's power bar).</summary>
+		[Serial(Optional = true)]
+		public float PowerSupplied, PowerNeeded;
+
 		/// <summary>Where crew stand while operating the part, in rules space.</summary>
 		[Serial(Optional = true)]
 		public Vector2D[] CrewDestinations;
@@ -430,7 +434,7 @@ namespace ZennoVik.Ships.Parts
 				if (!comp.HasSpecialBlueprints) continue;
 				Vector2D fromCenter = comp.GetTotalLocation(this) - new Vector2D(Size.X / 2f, Size.Y / 2f);
 				Vector2D loc = center + fromCenter.Rotate(partDir);
-				comp.DrawSpecialBlueprints(loc, partDir + comp.GetTotalRotation(this), colorScale);
+				comp.DrawSpecialBlueprints(loc, (Direction)(partDir + comp.GetTotalRotation(this)), colorScale);
 			}
 		}
 

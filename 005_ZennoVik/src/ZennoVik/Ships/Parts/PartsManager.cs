@@ -188,6 +188,14 @@ namespace ZennoVik.Ships.Parts
 		}
 
 		/// <summary>
+		/// Whether any of the ship's parts (their physics fixtures) intersect the shape, given in world space.
+		/// </summary>
+		public bool IntersectsWithWorldShape(I2DShape worldShape)
+		{
+			return Ship.Physics.IntersectsWithWorldShape(worldShape);
+		}
+
+		/// <summary>
 		/// Checks the matching of every part against the blueprints again.
 		/// </summary>
 		public void UpdateValidity()

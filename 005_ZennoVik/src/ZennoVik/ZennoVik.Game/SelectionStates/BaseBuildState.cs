@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Halfling;
 using Halfling.Graphics;
-using Halfling.Graphics.Renderables;
 using Halfling.Gui;
 using ZennoVik.Game.Gui;
 using ZennoVik.Ships.Parts;

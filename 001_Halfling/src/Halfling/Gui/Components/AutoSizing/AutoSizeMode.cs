@@ -1,4 +1,5 @@
-namespace Halfling.Gui.Components.AutoSizing
+// In Halfling.Gui (not Components.AutoSizing): nearly all callers (dialogs, quick gui, menus, ZennoVik) use it with only `using Halfling.Gui`.
+namespace Halfling.Gui
 {
 	/// <summary>
 	/// How a widget's auto-size controller applies the desired size of its content.

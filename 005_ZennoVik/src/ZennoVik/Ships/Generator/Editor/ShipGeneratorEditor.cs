@@ -8,7 +8,6 @@ using Halfling.Developer.Editing;
 using Halfling.Gui;
 using Halfling.Gui.Quick;
 using Halfling.Gui.Quick.Components;
-using Halfling.Gui.Quick.MenuWidgetFactories;
 using Halfling.Gui.Quick.WidgetModifiers;
 using Halfling.IO;
 using Halfling.Geometry;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Halfling;
 using Halfling.Geometry;
+using Halfling.Serialization;
 using Halfling.Serialization.Generic;
 using ZennoVik.Ships.Crew;
 using ZennoVik.Ships.Crew.Jobs;

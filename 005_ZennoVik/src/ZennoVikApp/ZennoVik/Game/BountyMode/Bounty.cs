@@ -120,7 +120,7 @@ namespace ZennoVik.Game.BountyMode
             foreach (Ship target in _targetShips)
             {
                 if (target != null && target.Game == Game)
-                    Game.Ships.Remove(target);
+                    Game.Ships.Remove(target, true);
             }
         }
                 

@@ -22,7 +22,7 @@ namespace ZennoVik.Game.BountyMode
             if (!IsTooCloseToEnemy(PotentialShipLoc))
             {
                 int cost = ShipPrototype.TotalBlueprintCost;
-                DrawCostTextUnderCursor(cost, rightAlignYesStopBuyingOption: true);
+                DrawCostTextUnderCursor(cost, true);
             }
             else
             {

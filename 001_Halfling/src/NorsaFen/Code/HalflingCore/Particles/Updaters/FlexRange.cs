@@ -14,7 +14,7 @@ namespace Halfling.Particles.Updaters
     /// An explicit union of the Range struct for each of the explicity supported particle data types.
     /// </summary>
     [StructLayout(LayoutKind.Explicit)]
-    public partial struct FlexRange : IGenericSerializable
+    public partial struct FlexRange : IGenericSerializable, IEditable
     {
         public FlexRange(Range<float> floatRange):this()
         {

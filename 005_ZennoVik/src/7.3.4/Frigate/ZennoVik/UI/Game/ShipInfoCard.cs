@@ -3,7 +3,6 @@ using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Gui.Components.Input;
 using Halfling.Gui.Dialogs;
-using Halfling.Gui.Widgets;
 using Halfling.Input;
 using Halfling.IO;
 using ZennoVik.Game.Cameras;

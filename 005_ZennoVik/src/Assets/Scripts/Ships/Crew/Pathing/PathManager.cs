@@ -10,7 +10,6 @@ using Halfling.Performance;
 using Halfling.Pooling;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
-using Halfling.Utilities;
 using ZennoVik.Ships.Crew.Pathing;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships.Parts.Doors;
@@ -446,10 +445,10 @@ namespace ZennoVik.Ships.Crew.Pathing
 					int pfX = x + _pathfinder.XOffset;
 
 					// In order of TravelDirection enum...
-					_costs[0, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x, y - 1, TravelDirection.North);
-					_costs[1, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x - 1, y, TravelDirection.East);
-					_costs[2, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x + 1, y, TravelDirection.West);
-					_costs[3, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x, y + 1, TravelDirection.South);
+					_costs[0, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x, y - 1, TravelDirection.Up);
+					_costs[1, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x - 1, y, TravelDirection.Left);
+					_costs[2, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x + 1, y, TravelDirection.Right);
+					_costs[3, pfX, pfY] = myBaseCost + this.GetHalfTravelCost(part, x, y + 1, TravelDirection.Down);
 				}
 			}
 
@@ -460,8 +459,8 @@ namespace ZennoVik.Ships.Crew.Pathing
 			{
 				int pfX = x + _pathfinder.XOffset;
 
-				_costs[3, pfX, pfTopY] = myBaseCost + this.GetHalfTravelCost(part, x, xTop, TravelDirection.South);
-				_costs[0, pfX, pfBottomY] = myBaseCost + this.GetHalfTravelCost(part, x, yBottom, TravelDirection.North);
+				_costs[3, pfX, pfTopY] = myBaseCost + this.GetHalfTravelCost(part, x, xTop, TravelDirection.Down);
+				_costs[0, pfX, pfBottomY] = myBaseCost + this.GetHalfTravelCost(part, x, yBottom, TravelDirection.Up);
 			}
 
 			// Update left and right edges
@@ -471,8 +470,8 @@ namespace ZennoVik.Ships.Crew.Pathing
 			{
 				int pfY = y + _pathfinder.YOffset;
 
-				_costs[2, pfLeftX, pfY] = myBaseCost + this.GetHalfTravelCost(part, xLeft, y, TravelDirection.West);
-				_costs[1, pfRightX, pfY] = myBaseCost + this.GetHalfTravelCost(part, xRight, y, TravelDirection.East);
+				_costs[2, pfLeftX, pfY] = myBaseCost + this.GetHalfTravelCost(part, xLeft, y, TravelDirection.Right);
+				_costs[1, pfRightX, pfY] = myBaseCost + this.GetHalfTravelCost(part, xRight, y, TravelDirection.Left);
 			}
 		}
 		private float GetHalfTravelCost(Part sourcePart, int x, int y, TravelDirection dir)

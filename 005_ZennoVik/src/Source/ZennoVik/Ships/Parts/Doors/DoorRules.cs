@@ -177,7 +177,7 @@ namespace ZennoVik.Ships.Parts.Doors
             }
         }
 
-        public void DrawBlueprint(Vector2D center, float radians, DoorOrientation orientation, Color color, bool valid)
+        public void DrawBlueprint(Vector2D center, float radians, DoorOrientation orientation, Color color, bool valid = false)
         {
             var atlasSprite = this.GetBlueprintAtlasSprite(orientation);
 

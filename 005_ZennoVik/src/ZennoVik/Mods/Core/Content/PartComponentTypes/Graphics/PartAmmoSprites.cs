@@ -1,5 +1,4 @@
 using System;
-using Halfling.Core;
 using Halfling.Geometry;
 using Halfling.Serialization;
 using Halfling.Timing;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Halfling.Core;
 using Halfling.Geometry;
 using Halfling.Serialization;
 using ZennoVik.Ships.Rendering;

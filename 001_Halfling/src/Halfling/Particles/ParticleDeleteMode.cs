@@ -1,4 +1,4 @@
-namespace Halfling.Particles.Renderers
+namespace Halfling.Particles
 {
 	/// <summary>
 	/// How dead particles are removed from a particle buffer.
