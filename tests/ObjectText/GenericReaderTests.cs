@@ -29,6 +29,9 @@ namespace Halfling.Tests.ObjectText
 		[Serial(Optional = true)]
 		public int Version;
 
+		[Serial(Optional = true)]
+		public SerialTestSide Side;
+
 		public void Deserialize(GenericSerialReader reader)
 		{
 			reader.ReflectiveRead(this);
@@ -56,13 +59,80 @@ namespace Halfling.Tests.ObjectText
 		}
 	}
 
+	/// <summary>A saved object as the game writes them: it writes itself and is read back by its reader constructor.</summary>
+	public class GenericTestCrewman : IGenericSerializable
+	{
+		public readonly string Name;
+		public readonly int Health;
+
+		public GenericTestCrewman(string name, int health)
+		{
+			Name = name;
+			Health = health;
+		}
+
+		public GenericTestCrewman(GenericSerialReader reader)
+		{
+			Name = reader.Read<string>("Name");
+			Health = reader.ReadOptional("Health", 100);
+		}
+
+		public void WriteTo(GenericSerialWriter writer, ProgressTracker progressTracker)
+		{
+			writer.Write("Name", Name);
+			if (Health != 100)
+				writer.Write("Health", Health);
+		}
+	}
+
+	public class GenericTestCrew : IGenericSerializable
+	{
+		public readonly List<GenericTestCrewman> Members = new List<GenericTestCrewman>();
+
+		public GenericTestCrew()
+		{
+		}
+
+		public GenericTestCrew(GenericSerialReader reader)
+		{
+			Members.AddRange(reader.Read<GenericTestCrewman[]>("Members"));
+		}
+
+		public void WriteTo(GenericSerialWriter writer, ProgressTracker progressTracker)
+		{
+			writer = writer.GetWriterWithCustomSerializers(new GenericTestCrewmanIDSerializer());
+			writer.GetWriterAtPath("Info").Write("Count", Members.Count);
+			writer.Write("Members", Members.ToArray());
+		}
+	}
+
+	/// <summary>
+	/// Writes each crewman with an ID next to its own fields, the way the game's save serializers do
+	/// (WriteFlags.ForceInline writes the object itself without running this serializer again).
+	/// </summary>
+	internal class GenericTestCrewmanIDSerializer : IGenericSerializer
+	{
+		private int _nextID;
+
+		public bool CanWrite(Type type)
+		{
+			return type == typeof(GenericTestCrewman);
+		}
+
+		public void Write(GenericSerialWriter writer, object obj, Type type, ProgressTracker progressTracker)
+		{
+			writer.Write("UniqueID", _nextID++);
+			writer.Write(obj, WriteFlags.ForceInline, progressTracker);
+		}
+	}
+
 	/// <summary>
 	/// The game's way of reading its rules and saves: a GenericSerialReader over a file from its root, custom generic
 	/// deserializers through a GenericSerializer, and files read from and written to compressed streams.
 	/// </summary>
 	public class GenericReaderTests
 	{
-		private const string RulesText = "Bullets\n[\n\t{ ID = shell; Speed = 3 }\n\t{ ID = bolt }\n]\nExtra { Count = 2 }\n";
+		private const string RulesText = "Bullets\n[\n\t{ ID = shell; Speed = 3 }\n\t{ ID = bolt }\n]\nSide = Back\nExtra { Count = 2 }\n";
 
 		[Fact]
 		public void RulesReadThroughGenericReaderAndCustomDeserializer()
@@ -80,11 +150,33 @@ namespace Halfling.Tests.ObjectText
 			Assert.Equal(3f, rules.Bullets[0].Speed);
 			Assert.Equal(1f, rules.Bullets[1].Speed);
 			Assert.Same(rules.Bullets[1], bulletDeserializer.ByID["bolt"]);
+			// The generic serializer's own defaults don't take over what the ObjectText serializer reads by name.
+			Assert.Equal(SerialTestSide.Back, rules.Side);
 
 			GenericSerialReader extra = new ObjectTextSerialReader(file, "", ots).GetReaderAtPath("Extra");
 			Assert.True(extra.HasValueAt("Count"));
 			Assert.Equal(2, extra.Read<int>("Count"));
 			Assert.Equal(5, extra.ReadOptional("Missing", 5));
+		}
+
+		[Fact]
+		public void SavedObjectsWriteThemselvesAndReadBackByReaderConstructors()
+		{
+			var ots = new ObjectTextSerializer(true);
+			var crew = new GenericTestCrew();
+			crew.Members.Add(new GenericTestCrewman("Ann", 100));
+			crew.Members.Add(new GenericTestCrewman("Bob", 40));
+			var file = new OTFile();
+			ots.Write(file, "Crew", crew);
+
+			Assert.Equal(2, ots.Read<int>(file, "Crew/Info/Count"));
+			Assert.Equal(1, ots.Read<int>(file, "Crew/Members/1/UniqueID"));
+			Assert.False(file.ExistsAtPath("Crew/Members/0/Health"));
+
+			GenericTestCrew read = ots.Read<GenericTestCrew>(file, "Crew");
+			Assert.Equal(new[] { "Ann", "Bob" }, read.Members.ConvertAll(m => m.Name));
+			Assert.Equal(100, read.Members[0].Health);
+			Assert.Equal(40, read.Members[1].Health);
 		}
 
 		[Fact]

@@ -117,6 +117,46 @@ namespace Halfling.Tests.ObjectText
 		public SerialTestGenerator Second;
 	}
 
+	[ReflectiveSerializable(Explicit = true)]
+	public class SerialTestComponent
+	{
+		public string ID;
+
+		[Serial(Optional = true)]
+		public int Size;
+	}
+
+	[ReflectiveSerializable(Explicit = true)]
+	public class SerialTestPart
+	{
+		[Serial]
+		public Dictionary<string, SerialTestComponent> Components;
+	}
+
+	/// <summary>
+	/// A default deserializer as the game declares them for its dictionaries of rules: each entry takes its name as ID.
+	/// </summary>
+	[DefaultSerializer]
+	internal class SerialTestComponentsDeserializer : IObjectTextDeserializer
+	{
+		public bool CanRead(Type type)
+		{
+			return type == typeof(Dictionary<string, SerialTestComponent>);
+		}
+
+		public object Read(ObjectTextSerializer s, IOTNode node, Type type, ProgressTracker progressTracker)
+		{
+			var result = new Dictionary<string, SerialTestComponent>();
+			foreach (IOTNode child in (OTGroupNode)node)
+			{
+				var component = s.Read<SerialTestComponent>(child);
+				component.ID = child.Name;
+				result.Add(component.ID, component);
+			}
+			return result;
+		}
+	}
+
 	/// <summary>
 	/// The reflective rules that the game's rules classes rest on: [Serial] Optional, DefaultValue, Alias and
 	/// AlternateAliases, [SerialOptional], explicit types, derived types by name with the value inline, the null type
@@ -193,6 +233,15 @@ namespace Halfling.Tests.ObjectText
 			Assert.Equal("g", user.First.Name);
 			Assert.Same(user.First, user.Second);
 			Assert.Same(user.First, s_ots.Read<SerialTestGenerator>(file, "Gen"));
+		}
+
+		[Fact]
+		public void DefaultDeserializerGoesBeforeTheCatchAllStringDictionary()
+		{
+			OTFile file = OTFile.FromText("Part { Components { Gun { Size = 2 } } }");
+			SerialTestPart part = s_ots.Read<SerialTestPart>(file, "Part");
+			Assert.Equal("Gun", part.Components["Gun"].ID);
+			Assert.Equal(2, part.Components["Gun"].Size);
 		}
 
 		[Fact]

@@ -53,7 +53,7 @@ namespace Halfling.Geometry
 				}
 			}
 
-			using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, flags.ReadOnly(), ctxMenu, EditorHelpers.ContextMenuTooltip))
+			using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, EditorHelpers.ReadOnly(flags), ctxMenu, EditorHelpers.ContextMenuTooltip))
 			{
 				if (useLtrb)
 				{

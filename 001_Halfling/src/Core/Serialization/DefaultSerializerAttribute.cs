@@ -17,7 +17,7 @@ namespace Halfling.Serialization
             foreach ( var a in AppDomain.CurrentDomain.GetAssemblies() )
             {
                 //For all types defined in an assembly.
-                foreach ( var t in a.GetTypes() )
+                foreach ( var t in GetLoadableTypes( a ) )
                 {
                     //Get the interface serializer attribute.
                     var attrib = Attribute.GetCustomAttribute( t, typeof( DefaultSerializerAttribute ) ) as DefaultSerializerAttribute;

@@ -3,7 +3,6 @@ using Halfling.Game;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Gui.Components;
-using Halfling.Gui.Components.Events;
 using Halfling.Gui.Components.Hierarchy;
 using Halfling.Gui.Quick;
 using Halfling.Gui.Quick.WidgetModifiers;

@@ -25,7 +25,7 @@ namespace Halfling.Geometry
                 if (gui.MenuToggleItem("LTRB", use) && !use)
                     useLTRB.Value = true;
             }
-            using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, flags.ReadOnly(), panelMenu, EditorHelpers.ContextMenuTooltip))
+            using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, EditorHelpers.ReadOnly(flags), panelMenu, EditorHelpers.ContextMenuTooltip))
             {
                 if (useLTRB)
                 {

@@ -77,3 +77,4 @@ namespace Halfling.Gui.DataBinding { }
 namespace Halfling.Gui.Components.Scene { }
 namespace Halfling.Serialization.Audio { }
 namespace Halfling.Serialization.Graphics { }
+namespace Halfling.Serialization.XMLText { }

@@ -1,6 +1,6 @@
 namespace Halfling.Network
 {
-	public abstract class LocalConnection : Connection
+	public abstract partial class LocalConnection : Connection
 	{
 		protected LocalConnection(MessengerID id, Messenger localMessenger) : base(id, localMessenger)
 		{

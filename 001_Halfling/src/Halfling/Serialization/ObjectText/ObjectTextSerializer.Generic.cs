@@ -32,13 +32,15 @@ namespace Halfling.Serialization.ObjectText
 			if (genericSerializer == null)
 				throw new ArgumentNullException(nameof(genericSerializer));
 
+			// Ahead of the default generic serializers of the same level (the specific ones still go first).
 			var bridge = new GenericSerializerBridge(genericSerializer);
-			RegisterCustomSerializer((IGenericSerializer)bridge);
-			RegisterCustomDeserializer((IGenericDeserializer)bridge);
+			RegisterCustomSerializer((IGenericSerializer)bridge, 1);
+			RegisterCustomDeserializer((IGenericDeserializer)bridge, 1);
 		}
 
 		/// <summary>
-		/// Hands the types that a <see cref="GenericSerializer"/> has custom serializers for on to it.
+		/// Hands the types that a <see cref="GenericSerializer"/> has custom serializers for (registered by hand: its
+		/// default ones are this serializer's defaults too) on to them.
 		/// </summary>
 		private class GenericSerializerBridge : IGenericSerializer, IGenericDeserializer
 		{
@@ -51,22 +53,22 @@ namespace Halfling.Serialization.ObjectText
 
 			public bool CanWrite(Type type)
 			{
-				return _genericSerializer.HasCustomSerializer(type);
+				return _genericSerializer.FindRegisteredSerializer(type) != null;
 			}
 
 			public void Write(GenericSerialWriter writer, object obj, Type type, ProgressTracker progressTracker)
 			{
-				_genericSerializer.UseCustomSerializer(writer, obj, type, progressTracker);
+				_genericSerializer.FindRegisteredSerializer(type).Write(writer, obj, type, progressTracker);
 			}
 
 			public bool CanRead(Type type)
 			{
-				return _genericSerializer.HasCustomDeserializer(type);
+				return _genericSerializer.FindRegisteredDeserializer(type) != null;
 			}
 
 			public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker)
 			{
-				return _genericSerializer.UseCustomDeserializer(reader, type, progressTracker);
+				return _genericSerializer.FindRegisteredDeserializer(type).Read(reader, type, progressTracker);
 			}
 		}
 

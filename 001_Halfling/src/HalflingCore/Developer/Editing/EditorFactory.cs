@@ -13,6 +13,11 @@ namespace Halfling.Developer.Editing {
     private readonly List<IEditor> _editors;
     private readonly Dictionary<(Type type, MemberInfo member), EditingInfo> _editingInfos;
 
+    /// <summary>
+    /// Whether reference-type values get a "&gt;&gt;" button that opens their editor in a window of its own.
+    /// </summary>
+    public bool AllowPopouts { get; set; }
+
     public EditorFactory() : this(true) { }
 
     /// <summary>
@@ -182,11 +187,11 @@ namespace Halfling.Developer.Editing {
               skipSelfEditor: false);
 
             curFieldValue = EditorHelpers.WrapWithLabeledFormFactor(gui, ef, 
-              name: field.Name,
+              labelName: field.Name,
               curValue: curFieldValue,
               curPath: fieldPath,
-              ff: ff,
-              normalGui: () => ef.OnEditorGui(gui, ef,
+              formFactor: ff,
+              onEditorGui: () => ef.OnEditorGui(gui, ef,
                 type: field.Field.FieldType,
                 member: field.Field,
                 curValue: curFieldValue,
@@ -194,7 +199,7 @@ namespace Halfling.Developer.Editing {
                 flags: memberFlags,
                 skipCustomEditor: false,
                 skipSelfEditor: false),
-              gm: field.ToolTip == null ? null : QuickWidgetModifiers.ToolTip(field.ToolTip));
+              field.ToolTip == null ? null : QuickWidgetModifiers.ToolTip(field.ToolTip));
 
             if (!memberFlags.HasFlag(EditorFlags.ReadOnly)) {
               field.Field.SetValue(curValue, curFieldValue);
@@ -220,11 +225,11 @@ namespace Halfling.Developer.Editing {
               skipSelfEditor: false);
 
             curPropertyValue = EditorHelpers.WrapWithLabeledFormFactor(gui, ef, 
-              name: property.Name,
+              labelName: property.Name,
               curValue: curPropertyValue,
               curPath: propertyPath,
-              ff: ff,
-              normalGui: () => ef.OnEditorGui(gui, ef,
+              formFactor: ff,
+              onEditorGui: () => ef.OnEditorGui(gui, ef,
                 type: property.Property.PropertyType,
                 member: property.Property,
                 curValue: curPropertyValue,
@@ -232,7 +237,7 @@ namespace Halfling.Developer.Editing {
                 flags: memberFlags,
                 skipCustomEditor: false,
                 skipSelfEditor: false),
-              gm: property.ToolTip == null ? null : QuickWidgetModifiers.ToolTip(property.ToolTip));
+              property.ToolTip == null ? null : QuickWidgetModifiers.ToolTip(property.ToolTip));
 
             if (!memberFlags.HasFlag(EditorFlags.ReadOnly)) {
               property.Property.SetValue(curValue, curPropertyValue);
@@ -278,7 +283,7 @@ namespace Halfling.Developer.Editing {
 
     private EditingInfo GetEditingInfo(Type type, MemberInfo member) {
       if (!_editingInfos.TryGetValue((type, member), out var ei)) {
-        var reflective = (ReflectiveEditingAttribute)Attribute.GetCustomAttribute(type, typeof(ReflectiveEditingAttribute));
+        var reflective = (ReflectiveEditableAttribute)Attribute.GetCustomAttribute(type, typeof(ReflectiveEditableAttribute));
 
         ei = new EditingInfo {
           CustomEditor = _editors.FirstOrDefault(e => e.CanEdit(this, type, member)),

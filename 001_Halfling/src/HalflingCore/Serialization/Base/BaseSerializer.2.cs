@@ -213,10 +213,7 @@ namespace Halfling.Serialization.Base
 				throw new ArgumentNullException(nameof(s));
 
 			var os = new Ordered<TIBaseSerializer, int>(s, order);
-			int index = _customSpecificSerializers.BinarySearch(os);
-			if(index < 0)
-				index = ~index;
-			_customSpecificSerializers.Insert(index, os);
+			InsertByOrder(_customSpecificSerializers, os);
 
 			_serializationInfos.Clear();
 			_customSerializerRegistered?.Invoke(this, EventArgs.Empty);
@@ -228,10 +225,7 @@ namespace Halfling.Serialization.Base
 				throw new ArgumentNullException(nameof(s));
 
 			var os = new Ordered<IGenericSerializer, int>(s, order);
-			int index = _customGenericSerializers.BinarySearch(os);
-			if(index < 0)
-				index = ~index;
-			_customGenericSerializers.Insert(index, os);
+			InsertByOrder(_customGenericSerializers, os);
 
 			_serializationInfos.Clear();
 			_customSerializerRegistered?.Invoke(this, EventArgs.Empty);
@@ -243,10 +237,7 @@ namespace Halfling.Serialization.Base
 				throw new ArgumentNullException(nameof(d));
 
 			var od = new Ordered<TIBaseDeserializer, int>(d, order);
-			int index = _customSpecificDeserializers.BinarySearch(od);
-			if(index < 0)
-				index = ~index;
-			_customSpecificDeserializers.Insert(index, od);
+			InsertByOrder(_customSpecificDeserializers, od);
 
 			_deserializationInfos.Clear();
 			_customDeserializerRegistered?.Invoke(this, EventArgs.Empty);
@@ -258,10 +249,7 @@ namespace Halfling.Serialization.Base
 				throw new ArgumentNullException(nameof(d));
 
 			var od = new Ordered<IGenericDeserializer, int>(d, order);
-			int index = _customGenericDeserializers.BinarySearch(od);
-			if(index < 0)
-				index = ~index;
-			_customGenericDeserializers.Insert(index, od);
+			InsertByOrder(_customGenericDeserializers, od);
 
 			_deserializationInfos.Clear();
 			_customDeserializerRegistered?.Invoke(this, EventArgs.Empty);
@@ -270,10 +258,7 @@ namespace Halfling.Serialization.Base
 		public void RegisterCustomContentDeserializer(TIBaseContentDeserializer d, int order = 0)
 		{
 			var od = new Ordered<TIBaseContentDeserializer, int>(d, order);
-			int index = _customSpecificContentDeserializers.BinarySearch(od);
-			if(index < 0)
-				index = ~index;
-			_customSpecificContentDeserializers.Insert(index, od);
+			InsertByOrder(_customSpecificContentDeserializers, od);
 
 			_deserializationInfos.Clear();
 			_customDeserializerRegistered?.Invoke(this, EventArgs.Empty);
@@ -282,10 +267,7 @@ namespace Halfling.Serialization.Base
 		public void RegisterCustomContentDeserializer(IGenericContentDeserializer d, int order = 0)
 		{
 			var od = new Ordered<IGenericContentDeserializer, int>(d, order);
-			int index = _customGenericContentDeserializers.BinarySearch(od);
-			if(index < 0)
-				index = ~index;
-			_customGenericContentDeserializers.Insert(index, od);
+			InsertByOrder(_customGenericContentDeserializers, od);
 
 			_deserializationInfos.Clear();
 			_customDeserializerRegistered?.Invoke(this, EventArgs.Empty);
@@ -1063,6 +1045,19 @@ namespace Halfling.Serialization.Base
 		}
 
 		/// <summary>
+		/// Puts a custom serializer in its list: a higher order is tried first ([DefaultSerializer(Order = -1)] ones,
+		/// such as the catch-all string dictionary serializer, after the others); equal orders keep the order in
+		/// which they were registered.
+		/// </summary>
+		private static void InsertByOrder<T>(List<Ordered<T, int>> list, Ordered<T, int> item)
+		{
+			int index = 0;
+			while(index < list.Count && list[index].Order >= item.Order)
+				index++;
+			list.Insert(index, item);
+		}
+
+		/// <summary>
 		/// The type's [ReflectiveSerialization] or [ReflectiveSerializable]: the one nearest to the type in its
 		/// hierarchy (the two may both stand in a hierarchy).
 		/// </summary>
@@ -1198,7 +1193,8 @@ namespace Halfling.Serialization.Base
 					Logger.LogError("LoaderExceptions:");
 					foreach(Exception le in e.LoaderExceptions)
 						Logger.LogError("\t" + le.Message);
-					throw;
+					// The types that did load can still be sub-types.
+					types = e.Types.Where(t => t != null).ToArray();
 				}
 
 				foreach(Type t in types)

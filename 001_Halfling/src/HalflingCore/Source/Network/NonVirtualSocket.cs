@@ -10,7 +10,7 @@ namespace Halfling.Network
   /// <summary>
   /// Platform-agnostic networking interface.
   /// </summary>
-  public class NonVirtualSocket : IDisposable
+  public class NonVirtualSocket : IVirtualSocket, IDisposable
   {
     public int MaxPacketSize { get { return 1200; } }
 

@@ -154,6 +154,13 @@ public class DeveloperTools : GuiRoot {
 	}
 
 	/**
+	* @brief Open an editor window to edit a specific object instance (the name the game's shell commands use)
+	* @param obj An object to edit
+	* @see OpenEditorWindow
+	*/
+	public void Edit(object obj) => OpenEditorWindow(obj);
+
+	/**
 	* @brief Open a texture preview window
 	* @param tex A texture instance to display
 	*

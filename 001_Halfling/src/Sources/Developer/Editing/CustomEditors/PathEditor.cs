@@ -3,6 +3,7 @@ using JetBrains.Annotations;
 using Halfling.Gui;
 using Halfling.Gui.Quick;
 using Halfling.Gui.Quick.WidgetModifiers;
+using Halfling.IO;
 
 namespace Halfling.Developer.Editing.CustomEditors
 {

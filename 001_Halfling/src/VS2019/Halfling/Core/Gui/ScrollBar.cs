@@ -14,7 +14,7 @@ namespace Halfling.Gui
 	/// Scroll bar widget made of increment and decrement buttons, a paddle and two page areas.
 	/// </summary>
 	[ReflectiveSerialization(Explicit = true)]
-	public class ScrollBar
+	public partial class ScrollBar
 		: StaticWidget
 	{
 		#region Constants and Fields

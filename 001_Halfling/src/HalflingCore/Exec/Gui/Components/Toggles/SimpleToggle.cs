@@ -5,7 +5,7 @@ namespace Halfling.Gui.Components.Toggles
     /// <summary>
     /// A simple toggle that provides an <see cref="IsOn"/> flag toggled through setting it.
     /// </summary>
-    public class SimpleToggle
+    public class SimpleToggle : IToggle
     {
         private bool p_isOn;
 
