@@ -92,7 +92,7 @@ namespace Halfling.Scene.Dim2
             get
             {
                 if (Body != null)
-                    return Body.Rotation;
+                    return (Direction)Body.Rotation;
                 return _storedRotation;
             }
             set
@@ -229,10 +229,10 @@ namespace Halfling.Scene.Dim2
             {
                 _updating = true;
                 Node.Location = Body.Position;
-                Node.Rotation = Body.Rotation;
+                Node.Rotation = (Direction)Body.Rotation;
                 _updating = false;
 
-                SetInterpolatingFrom(Body.Position, Body.Rotation, root.Clock.Time, 0f);
+                SetInterpolatingFrom(Body.Position, (Direction)Body.Rotation, root.Clock.Time, 0f);
             }
         }
 
@@ -269,7 +269,7 @@ namespace Halfling.Scene.Dim2
                     DestroyingBody(this, EventArgs.Empty);
 
                 _storedLocation = Body.Position;
-                _storedRotation = Body.Rotation;
+                _storedRotation = (Direction)Body.Rotation;
                 _storedLinearVelocity = Body.LinearVelocity;
                 _storedAngularVelocity = Body.AngularVelocity;
                 Body.Dispose();

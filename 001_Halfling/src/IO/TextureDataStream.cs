@@ -12,7 +12,7 @@ namespace Halfling.IO
 		{
 			if (data == null)
 				throw new ArgumentNullException("data");
-			if (data.Format != TextureDataFormat.R8G8B8A8)
+			if (data.Format != TextureFormat.Uncompressed)
 				throw new ArgumentException("The specified TextureData object must not be compressed.");
 			if (rBits < 0)
 				throw new ArgumentOutOfRangeException("rBits", "rBits parameter must not be negative.");

@@ -9,7 +9,7 @@ namespace ZennoVik {
         #region Paths for data in the Data folder
 
         // Data
-        public static readonly Path DataFolder = "Data";
+        public static readonly Path DataFolder = (Path)"Data";
         public static readonly Path RulesFile = DataFolder / "rules.txt";
         public static readonly Path ShipGeneratorsFolder = DataFolder / "Generators";
         public static readonly Path CreditsFile = DataFolder / "credits.txt";

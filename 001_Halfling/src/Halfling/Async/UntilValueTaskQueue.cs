@@ -7,7 +7,7 @@ using Halfling.Pooling;
 
 namespace Halfling.Async
 {
-	public class UntilValueTaskQueue<TValue>
+	public partial class UntilValueTaskQueue<TValue>
 	{
 		private MinQueue<TaskQueue> _tasks;
 		private Dictionary<TValue, TaskQueue> _tasksByTargetValue;

@@ -369,7 +369,7 @@ namespace Halfling.Scene.Dim2
         /// property when the component does not override its <see cref="Draw"/>
         /// method will raise an exception.
         /// </remarks>
-        protected int RenderBucket
+        public int RenderBucket
         {
             get
             {
@@ -466,7 +466,7 @@ namespace Halfling.Scene.Dim2
         /// property when the component does not override its <see cref="Update"/>
         /// method will raise an exception.
         /// </remarks>
-        protected int UpdateBucket
+        public int UpdateBucket
         {
             get
             {
@@ -926,7 +926,7 @@ namespace Halfling.Scene.Dim2
 
         int IRenderableSceneObject.RenderLayer { get { return RenderLayer; } }
 
-        void IRenderableSceneObject.Draw(Viewport viewport, Camera camera, SceneRoot root, RotRect viewRect)
+        void IRenderableSceneObject.Draw(Viewport viewport, Camera camera, SceneRoot root, Rect viewRect)
         {
             DrawFields df = _drawFields;
 
@@ -1038,7 +1038,7 @@ namespace Halfling.Scene.Dim2
         /// <param name="camera">The view the component is drawing through.</param>
         /// <param name="root">The root of the component (if there is one) to which this component is a branch.</param>
         /// <param name="viewRect">The view rectangle through which we are about to draw this component.  Do not modify.</param>
-        protected virtual void Draw(Viewport viewport, Camera camera, SceneRoot root, RotRect viewRect)
+        protected virtual void Draw(Viewport viewport, Camera camera, SceneRoot root, Rect viewRect)
         {
             throw new InvalidOperationException("The Draw method has not been overridden " +
                 "in the derived class.");
@@ -1105,7 +1105,7 @@ namespace Halfling.Scene.Dim2
         /// <param name="root">The root of the component (if there is one) to which this component is a branch.</param>
         /// <param name="viewRect">The view rectangle through which the component current is about to draw.</param>
         protected virtual Rect? GetRenderBounds(Viewport viewport, Camera camera,
-            SceneRoot root, RotRect viewRect)
+            SceneRoot root, Rect viewRect)
         {
             throw new InvalidOperationException("The GetRenderBounds method has not been overridden " +
                 "in the derived class.");
@@ -1154,7 +1154,7 @@ namespace Halfling.Scene.Dim2
         }
 
         private void OnSceneDrawCallback(Viewport viewport, Camera camera, SceneRoot root,
-            RotRect viewRect, object customData)
+            Rect viewRect, object customData)
         {
             DrawCallback cb = (DrawCallback)customData;
 
@@ -1615,9 +1615,9 @@ namespace Halfling.Scene.Dim2
         /// Instructs the underlying scene state structure that this
         /// component should recalculate the bounding box governing its
         /// drawing.  At or near the beginning of the next scene update
-        /// cycle, <see cref="GetRenderBounds(Viewport, Camera, SceneRoot, RotRect)"/>
+        /// cycle, <see cref="GetRenderBounds(Viewport, Camera, SceneRoot, Rect)"/>
         /// will be invoked.  This method can only be used when the user
-        /// overrides <see cref="Draw"/> and <see cref="GetRenderBounds(Viewport, Camera, SceneRoot, RotRect)"/>.
+        /// overrides <see cref="Draw"/> and <see cref="GetRenderBounds(Viewport, Camera, SceneRoot, Rect)"/>.
         /// </summary>
         protected void SetNeedsReBound()
         {
@@ -1642,7 +1642,7 @@ namespace Halfling.Scene.Dim2
             }
         }
 
-        private void ReBound(Viewport viewport, Camera camera, SceneRoot root, RotRect viewRect)
+        private void ReBound(Viewport viewport, Camera camera, SceneRoot root, Rect viewRect)
         {
             if (_drawFields._needsReBound)
             {

@@ -58,6 +58,12 @@ namespace Halfling.Graphics
 		/// <summary>Gets what the device can do.</summary>
 		public abstract GraphicsCapabilities Capabilities { get; }
 
+		/// <summary>Gets the projection that maps pixels of the current viewport (origin top-left, y down) to clip space.</summary>
+		public Matrix PixelOrthographicProjection
+		{
+			get { return Matrix.ProjectionOrthographic(this, 1f); }
+		}
+
 		#endregion
 
 		#region Frame

@@ -196,7 +196,7 @@ namespace Halfling.Graphics
 
             // ImageLockMode.WriteOnly is preferred but ReadWrite can be used on bitmaps previously modified without lock.
             // Slight performance hit, but doesn't make sense to force the user to always lock new bitmaps before this call.
-            ImageLockMode lockMode = (toLoc == IntVector2D.Zero && fromRect.Size == toBmp.Size)
+            ImageLockMode lockMode = (toLoc == IntVector2D.Zero && fromRect.Size == (IntVector2D)toBmp.Size)
                 ? ImageLockMode.WriteOnly : ImageLockMode.ReadWrite;
             using (BitmapLock bmpLock = toBmp.Lock(lockMode))
             {

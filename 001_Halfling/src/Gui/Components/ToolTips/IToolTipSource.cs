@@ -9,5 +9,6 @@ namespace Halfling.Gui.Components.ToolTips
 		ITextProvider TextProvider { get; }
 		IRectProvider RectProvider { get; }
 		IWidgetStatus Status { get; }
+		void OnAboutToBeDisplayed();
 	}
 }

@@ -10,9 +10,7 @@ using Halfling.Geometry;
 using Halfling.Gui.Components.Windows;
 using Halfling.Graphics.Text;
 using Halfling.Gui.Components.ResourceAssignment;
-using Halfling.Gui.Components.Resources;
 using Halfling.Graphics;
-using Transform = Halfling.Math.Transform;
 
 namespace Halfling.Gui
 {
@@ -174,19 +172,19 @@ namespace Halfling.Gui
         public Button CloseButton { get; private set; }
 
         /// <summary>
-        /// <see cref="IWidgetDragController"/> which allows the <see cref="WindowBox"/> to be dragged by <see cref="TitleLabel"/>
+        /// <see cref="WidgetDragController"/> which allows the <see cref="WindowBox"/> to be dragged by <see cref="TitleLabel"/>
         /// </summary>
-        public IWidgetDragController DragController { get; private set; }
+        public WidgetDragController DragController { get; private set; }
 
         /// <summary>
-        /// <see cref="IWidgetResizeController"/> which allows the <see cref="WindowBox"/> to be resized by dragging its edges.
+        /// <see cref="WidgetResizeController"/> which allows the <see cref="WindowBox"/> to be resized by dragging its edges.
         /// </summary>
-        public IWidgetResizeController ResizeController { get; private set; }
+        public WidgetResizeController ResizeController { get; private set; }
 
         /// <summary>
-        /// <see cref="IWidgetRaiseController"/> which raises the <see cref="WindowBox"/> to the top of the <see cref="Widget.Children"/>'s <see cref="Widget"/> ordering when clicked on.
+        /// <see cref="WidgetRaiseController"/> which raises the <see cref="WindowBox"/> to the top of the <see cref="Widget.Children"/>'s <see cref="Widget"/> ordering when clicked on.
         /// </summary>
-        public IWidgetRaiseController RaiseController { get; private set; }
+        public WidgetRaiseController RaiseController { get; private set; }
 
         /// <summary>
         /// Gets or Sets if the <see cref="WindowBox{TChild}"/> should close itself when <see cref="CloseButton"/> is clicked.

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Halfling.Messaging;
 using Halfling.ObjectText;
 using Halfling.Serialization;
 using Halfling.Serialization.ObjectText;

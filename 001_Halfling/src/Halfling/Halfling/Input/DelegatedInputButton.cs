@@ -1,5 +1,4 @@
 using System;
-using Halfling.Messaging;
 
 namespace Halfling.Input
 {

@@ -17,3 +17,12 @@ namespace Halfling.Scene.Dim2
 	/// <summary>Called before or after the scene handles input; worldMouseLoc is the mouse in world space.</summary>
 	public delegate void SceneInputCallback(Vector2D worldMouseLoc, SceneRoot root, object customData);
 }
+
+namespace Halfling.Scene.Dim2
+{
+	/// <summary>
+	/// Handles, in place of the scene, every object of a bucket for which it was set (SceneRoot.SetCustom...BucketHandler):
+	/// the objects are objects[startIndex] to objects[startIndex + count - 1].
+	/// </summary>
+	public delegate void CustomHandler<T>(T[] objects, int startIndex, int count);
+}

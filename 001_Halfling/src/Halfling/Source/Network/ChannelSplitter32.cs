@@ -6,7 +6,7 @@ using System.IO;
 
 namespace Halfling.Network
 {
-  public class ChannelSplitter32 : ChannelSplitter<int>
+  public partial class ChannelSplitter32 : ChannelSplitter<int>
   {
     /// <summary>
     /// Simply constructs a ChannelSplitter instance.

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace Halfling.Network
 {
-  public class ChannelSplitter16 : ChannelSplitter<short>
+  public partial class ChannelSplitter16 : ChannelSplitter<short>
   {
     /// <summary>
     /// Simply constructs a ChannelSplitter instance.

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Halfling.Network
 {
-  public class ChannelSplitter8 : ChannelSplitter<byte>
+  public partial class ChannelSplitter8 : ChannelSplitter<byte>
   {
     /// <summary>
     /// Simply constructs a ChannelSplitter instance.

@@ -112,7 +112,7 @@ namespace Halfling.Scene.Dim2 {
 				throw new InvalidOperationException("Cannot handle input if the camera component's is not attached to a node in a scene.");
 			}
 			if (ForcePixelOrthographicLens) {
-				Camera.LensSize = GetBaseViewportRect().Size * PixelOrthographicFactor;
+				Camera.LensSize = (Vector2D)GetBaseViewportRect().Size * PixelOrthographicFactor;
 			}
 			Vector2D point = TransformScreenPointToWorld(App.Mouse.Location);
 			if (BeforeInput != null) {
@@ -159,7 +159,7 @@ namespace Halfling.Scene.Dim2 {
 
 		public void UpdateCameraLens() {
 			if (ForcePixelOrthographicLens) {
-				Camera.LensSize = GetBaseViewportRect().Size * PixelOrthographicFactor;
+				Camera.LensSize = (Vector2D)GetBaseViewportRect().Size * PixelOrthographicFactor;
 			}
 		}
 
@@ -412,7 +412,7 @@ namespace Halfling.Scene.Dim2 {
 				_cachedViewportRect = GetBaseViewportRect();
 				float camXFactor, camYFactor, viewportXFactor, viewportYFactor;
 				GetXYFactors(Camera.LensSize, _cachedViewportRect, AspectMode, out camXFactor, out camYFactor, out viewportXFactor, out viewportYFactor);
-				_cachedCameraRect = GetCameraRect(camXFactor, camYFactor);
+				_cachedCameraRect = GetCameraRect(camXFactor, camYFactor).BoundingRect;
 				_cachedViewportRect = _cachedViewportRect.Inflate((int)(_cachedViewportRect.Width * (viewportXFactor - 1.0f) * 0.5f), (int)(_cachedViewportRect.Height * (viewportYFactor - 1.0f) * 0.5f));
 				_cachedViewportTransform = Matrix.Scaling(1.0f / camXFactor, -1.0f / camYFactor) * Camera.CameraTransform;
 				_hasCachedValues = true;

@@ -648,7 +648,7 @@ namespace Halfling.Scene.Dim2
         {
             if (relativeTo != null && !ReferenceEquals(relativeTo, this.Parent))
             {
-                return relativeTo.TransformRotationFrom(0f, this);
+                return relativeTo.TransformRotationFrom(Direction.Zero, this);
             }
             return this.Rotation;
         }

@@ -101,7 +101,7 @@ namespace Halfling.Scene.Dim2
 
             // piggyback on the scene's collidable quadtree
             var searchResults = RootNode.Collidables.FindIntersectsWith(_transformedShape, CollisionMask);
-            var collisions = searchResults.GetObjects<Collidee, IBounded2DShape>();
+            var collisions = searchResults.Select(geo => geo.Object);
 
             // process collisions
             foreach (var collidee in collisions)

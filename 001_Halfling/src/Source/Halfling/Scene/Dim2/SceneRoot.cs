@@ -109,7 +109,7 @@ namespace Halfling.Scene.Dim2
 		{
 			get
 			{
-				return SelfActive;
+				return NodeActive;
 			}
 		}
 
@@ -705,7 +705,7 @@ namespace Halfling.Scene.Dim2
 		/// <param name="camera">The camera being used to view this scene.</param>
 		/// <param name="viewRect">The area of the scene that is in view of the camera.</param>
 		/// <param name="renderMask">A bitwise mask indicating which render layers are to be rendered.</param>
-		public virtual void Draw(Viewport viewport, Camera camera, RotRect viewRect, uint renderMask)
+		public virtual void Draw(Viewport viewport, Camera camera, Rect viewRect, uint renderMask)
 		{
 			App.Graphics.SetFloat(BuiltinShaderConstantIDs.GameTime, (float)Clock.Time);
 

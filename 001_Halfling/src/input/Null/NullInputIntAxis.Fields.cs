@@ -1,0 +1,11 @@
+namespace Halfling.Input.Null
+{
+	public partial class NullInputIntAxis
+	{
+		#region Fields
+
+		private readonly InputManager _im;
+
+		#endregion
+	}
+}
