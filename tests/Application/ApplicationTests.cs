@@ -277,7 +277,9 @@ namespace Halfling.Tests.Application
 
 			director.ClearStates();
 			Assert.Throws<InvalidOperationException>(() => director.GetRunIterator().GetEnumerator().MoveNext());
-			Assert.Throws<ArgumentNullException>(() => director.PushState(null));
+			// PushState checks its argument before it returns its pop task.
+			Action pushNull = () => director.PushState(null);
+			Assert.Throws<ArgumentNullException>(pushNull);
 		}
 
 		#endregion

@@ -2,7 +2,7 @@ using System;
 
 namespace Halfling.Graphics
 {
-	public class ShaderConstantEventArgs : EventArgs
+	public partial class ShaderConstantEventArgs : EventArgs
 	{
 		public string Name { get; private set; }
 		public ShaderConstantType Type { get; private set; }

@@ -74,7 +74,7 @@ namespace Halfling.Gui
         /// <summary>
         /// INTERNAL USE ONLY
         /// </summary>
-        event EventHandler<Events.ValueChangedEventArgs<String>> ITextProvider.TextChanged
+        event EventHandler<ValueChangedEventArgs<String>> ITextProvider.TextChanged
         {
             add { Item.TextChanged += value; }
             remove { Item.TextChanged -= value; }

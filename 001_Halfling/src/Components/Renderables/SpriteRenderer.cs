@@ -74,7 +74,7 @@ namespace Halfling.Scene.Dim2
             }
         }
 
-        protected override void Draw(Viewport viewport, Camera camera, SceneRoot root, Halfling.Geometry.RotRect viewRect)
+        protected override void Draw(Viewport viewport, Camera camera, SceneRoot root, Rect viewRect)
         {
             App.Graphics.SetToMaterial(this);
             App.Graphics.Draw<Quad>(ref _quad);
@@ -96,7 +96,7 @@ namespace Halfling.Scene.Dim2
             SetNeedsReBound();
         }
 
-        protected override Rect? GetRenderBounds(Viewport viewport, Camera camera, SceneRoot root, Halfling.Geometry.RotRect viewRect)
+        protected override Rect? GetRenderBounds(Viewport viewport, Camera camera, SceneRoot root, Rect viewRect)
         {
             Halfling.Geometry.Vector2D size = Size;
             float xRadius = size.X / 2;

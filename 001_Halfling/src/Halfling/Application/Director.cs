@@ -673,7 +673,7 @@ namespace Halfling.Application
             switch (this.DebugMode)
             {
                 case DebugMode.FpsInCorner:
-                    DynamicFont.Default.DrawText(App.Graphics, Fps.ToString("N"), IntVector2D.Zero, Color.White, new Color(0, 0, 0, .4f), (int)(16 * GuiRoot.GlobalUIScale), Graphics.Text.FontStyle.Regular, 0, true);
+                    DynamicFont.Default.DrawText(App.Graphics, Fps.ToString("N"), IntVector2D.Zero, Color.White, new Color(0, 0, 0, .4f), (int)(16 * GuiRoot.GlobalUIScale), System.Drawing.FontStyle.Regular, 0, true);
                     break;
                 case DebugMode.FpsFollowsCursor:
                     var loc = (IntVector2D)App.Mouse.Location;
@@ -687,7 +687,7 @@ namespace Halfling.Application
                         loc.X += 32;
                         loc.Y += 32;
                     }
-                    DynamicFont.Default.DrawText(App.Graphics, Fps.ToString("N"), loc, Color.White, new Color(0, 0, 0, .4f), (int)(16 * GuiRoot.GlobalUIScale), Graphics.Text.FontStyle.Regular, 0, true);
+                    DynamicFont.Default.DrawText(App.Graphics, Fps.ToString("N"), loc, Color.White, new Color(0, 0, 0, .4f), (int)(16 * GuiRoot.GlobalUIScale), System.Drawing.FontStyle.Regular, 0, true);
                     break;
                 case DebugMode.Full:
                     StringBuilder debugText = new StringBuilder("");
@@ -730,7 +730,7 @@ namespace Halfling.Application
                         debugText.Append(e.GetDebugText());
                     }
 
-                    DynamicFont.Default.DrawText(App.Graphics, debugText.ToString(), IntVector2D.Zero, Color.White, new Color(0, 0, 0, .4f), (int)(16 * GuiRoot.GlobalUIScale), Graphics.Text.FontStyle.Regular, 0, true);
+                    DynamicFont.Default.DrawText(App.Graphics, debugText.ToString(), IntVector2D.Zero, Color.White, new Color(0, 0, 0, .4f), (int)(16 * GuiRoot.GlobalUIScale), System.Drawing.FontStyle.Regular, 0, true);
                     break;
             }
 		}

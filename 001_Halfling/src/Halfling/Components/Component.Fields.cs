@@ -11,6 +11,19 @@ namespace Halfling.Scene.Dim2
 
 	public abstract partial class Component
 	{
+		#region Properties
+
+		/// <summary>
+		/// Gets or sets whether this component is (self-) active: the same as <see cref="SelfActive"/>.
+		/// </summary>
+		public bool ComponentActive
+		{
+			get { return SelfActive; }
+			set { SelfActive = value; }
+		}
+
+		#endregion
+
 		#region Fields
 
 		internal Node _node;

@@ -1,3 +1,4 @@
+using System;
 using Halfling.Gui.Components.Children;
 
 namespace Halfling.Gui
@@ -12,5 +13,20 @@ namespace Halfling.Gui
 
 		/// <summary>Children laid out by a layout algorithm in what the docked children leave.</summary>
 		public WidgetLayoutChildren<TChild> Children { get; private set; }
+
+		/// <summary>Copies the settings of a layout box of other child types (scroll and window boxes copy plain boxes).</summary>
+		public void CopySettingsFrom<T1, T2>(LayoutBox<T1, T2> other)
+			where T1 : Widget
+			where T2 : Widget
+		{
+			if (other == null)
+				throw new ArgumentNullException(nameof(other));
+
+			DoCopySettingsFrom(base.CopySettingsFrom, other, () =>
+			{
+				DockedChildren.CopySettingsFrom(other.DockedChildren);
+				Children.CopySettingsFrom(other.Children);
+			});
+		}
 	}
 }

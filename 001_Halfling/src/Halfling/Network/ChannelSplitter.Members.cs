@@ -98,6 +98,24 @@ namespace Halfling.Network
 		/// </summary>
 		public bool AutoForward { get; set; }
 		#endregion
+
+		#region Constructors
+		/// <summary>
+		/// Creates a combiner over the local connections a Messenger has now. It is made while the Messenger itself is
+		/// being constructed, so it must not enumerate the Messenger (a subclass's connections do not exist yet);
+		/// connections opened later are added by the owner (ChannelMulticaster) as they open.
+		/// </summary>
+		internal ChannelCombiner(Messenger messenger)
+			: this()
+		{
+			if (messenger == null) throw new ArgumentNullException(nameof(messenger));
+
+			foreach (var connection in messenger.LocalConnections)
+			{
+				Add(connection);
+			}
+		}
+		#endregion
 	}
 
 	public partial class ChannelSplitter8

@@ -97,7 +97,7 @@ namespace Halfling.Scene.Dim2
 		#region Render logic
 
 		protected override void Draw(
-			Viewport viewport, Camera camera, SceneRoot root, RotRect viewRect)
+			Viewport viewport, Camera camera, SceneRoot root, Rect viewRect)
 		{
 			if (RenderInWorldSpace)
 			{
@@ -115,7 +115,7 @@ namespace Halfling.Scene.Dim2
 		}
 
 		protected override Rect? GetRenderBounds(
-			Viewport viewport, Camera camera, SceneRoot root, RotRect viewRect)
+			Viewport viewport, Camera camera, SceneRoot root, Rect viewRect)
 		{
 			Rect? bounds = null;
 			for (int i = 0; i < UpdaterComponents.Count; i++)

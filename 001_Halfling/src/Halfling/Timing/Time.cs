@@ -10,7 +10,7 @@ using Halfling.Serialization;
 namespace Halfling.Timing
 {
 	[ReflectiveSerialization( Explicit = true )]
-	public partial struct Time : IEquatable<Time>, IFormattable, IEditable
+	public partial struct Time : IEquatable<Time>, IFormattable
 	{
 		public static readonly Time Epsilon = double.Epsilon;
 		public static readonly Time MaxValue = double.MaxValue;
@@ -19,16 +19,6 @@ namespace Halfling.Timing
 		public static readonly Time NaN = double.NaN;
 		public static readonly Time NegativeInfinity = double.NegativeInfinity;
 		public static readonly Time PositiveInfinity = double.PositiveInfinity;
-
-		EditorFormFactor IEditable.GetEditorFormFactor( EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags )
-		{
-			return EditorFormFactor.Inline;
-		}
-
-		object IEditable.OnEditorGui( QuickGui gui, EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags )
-		{
-			return (Time) gui.DoubleEditField( this, EditorHelpers.ReadOnly( flags ) );
-		}
 
 		public double Days
 		{

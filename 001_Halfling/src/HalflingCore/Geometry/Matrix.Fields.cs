@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Halfling.Serialization;
 
 namespace Halfling.Geometry
 {
@@ -10,21 +11,37 @@ namespace Halfling.Geometry
 	{
 		#region Fields
 
+		[Serialize]
 		public float XX;
+		[Serialize]
 		public float XY;
+		[Serialize]
 		public float XZ;
+		[Serialize]
 		public float XW;
+		[Serialize]
 		public float YX;
+		[Serialize]
 		public float YY;
+		[Serialize]
 		public float YZ;
+		[Serialize]
 		public float YW;
+		[Serialize]
 		public float ZX;
+		[Serialize]
 		public float ZY;
+		[Serialize]
 		public float ZZ;
+		[Serialize]
 		public float ZW;
+		[Serialize]
 		public float WX;
+		[Serialize]
 		public float WY;
+		[Serialize]
 		public float WZ;
+		[Serialize]
 		public float WW;
 
 		public static readonly Matrix Zero;

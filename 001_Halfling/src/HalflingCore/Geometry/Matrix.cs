@@ -657,7 +657,9 @@ namespace Halfling.Geometry
             }
             else
             {
-                s.ReflectiveRead(source, this, readSelfSerializer: false);
+                object boxed = this;
+                s.ReflectiveRead(source, boxed);
+                this = (Matrix)boxed;
             }
         }
 

@@ -8,6 +8,7 @@ using Halfling.Gui.Components.Audio;
 using Halfling.Gui.Components.Droppers;
 using Halfling.Gui.Components.Focus;
 using Halfling.Gui.Components.Menus;
+using Halfling.Gui.Quick.Components;
 using Halfling.Gui.Components.Rects;
 using Halfling.Serialization;
 

@@ -3,6 +3,9 @@ using Halfling;
 using Halfling.Particles.Dim2;
 using Halfling.Scene.Dim2;
 using Halfling.Timing;
+using ParticleSpawner = Halfling.Scene.Dim2.ParticleSpawner;
+using ParticleUpdater = Halfling.Scene.Dim2.ParticleUpdater;
+using ParticleRenderer = Halfling.Scene.Dim2.ParticleRenderer;
 
 namespace ZennoVik.Game.Effects
 {

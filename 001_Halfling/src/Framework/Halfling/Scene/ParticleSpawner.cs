@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Halfling.Timing;
-using Halfling.Model;
 using Halfling.Particles.Dim2;
 using Halfling.Geometry;
 

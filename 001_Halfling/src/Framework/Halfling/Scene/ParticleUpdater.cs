@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Halfling.Model;
 using Halfling.Particles.Dim2;
 using Halfling.Timing;
 

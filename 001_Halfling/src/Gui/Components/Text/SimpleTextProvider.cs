@@ -1,6 +1,5 @@
 using Halfling.Events;
 using Halfling.Serialization;
-using Halfling.Serialization.Proxies;
 using System;
 
 namespace Halfling.Gui.Components.Text

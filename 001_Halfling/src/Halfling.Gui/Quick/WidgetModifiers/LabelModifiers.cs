@@ -11,9 +11,9 @@ namespace Halfling.Gui.Quick.WidgetModifiers
         protected override void Modify(Label widget, bool value)
         {
             if(value)
-                widget.TextRenderer.FontStyle |= FontStyle.Strikeout;
+                widget.TextRenderer.FontStyle |= System.Drawing.FontStyle.Strikeout;
             else
-                widget.TextRenderer.FontStyle &= ~FontStyle.Strikeout;
+                widget.TextRenderer.FontStyle &= ~System.Drawing.FontStyle.Strikeout;
         }
     }
 

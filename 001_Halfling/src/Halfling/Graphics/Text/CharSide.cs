@@ -1,11 +1,14 @@
 namespace Halfling.Graphics.Text
 {
-	/// <summary>
-	/// A side of a character (e.g. where a caret is placed).
-	/// </summary>
-	public enum CharSide
+	public partial struct CaretLocation
 	{
-		Left,
-		Right,
+		/// <summary>
+		/// A side of a character (where the caret is placed).
+		/// </summary>
+		public enum CharSide
+		{
+			Left,
+			Right,
+		}
 	}
 }

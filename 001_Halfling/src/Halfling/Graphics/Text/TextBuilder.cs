@@ -42,7 +42,7 @@ namespace Halfling.Graphics.Text
 			public char Char;
 			public int SourceIndex;
 			public int Size;
-			public FontStyle Style;
+			public System.Drawing.FontStyle Style;
 			public Color Color;
 		}
 
@@ -72,7 +72,10 @@ namespace Halfling.Graphics.Text
 		public Color Color { get; set; } = Color.White;
 		public Color BackgroundColor { get; set; } = Color.Transparent;
 		public int FontSize { get; set; } = 16;
-		public FontStyle FontStyle { get; set; } = FontStyle.Regular;
+		/// <summary>
+		/// Style of text outside formatting tags (the GDI style enum, as the text renderers hold it).
+		/// </summary>
+		public System.Drawing.FontStyle FontStyle { get; set; } = System.Drawing.FontStyle.Regular;
 		public HAlignment HAlignment { get; set; } = HAlignment.Left;
 		public VAlignment VAlignment { get; set; } = VAlignment.Top;
 		public OversizeMode OversizeMode { get; set; } = OversizeMode.None;
@@ -188,7 +191,7 @@ namespace Halfling.Graphics.Text
 			var list = new List<StyledChar>(text.Length);
 			var sizes = new Stack<int>();
 			var colors = new Stack<Color>();
-			var styles = new Stack<FontStyle>();
+			var styles = new Stack<System.Drawing.FontStyle>();
 			var open = new Stack<string>();
 			int size = FontSize;
 			var style = FontStyle;
@@ -252,17 +255,17 @@ namespace Halfling.Graphics.Text
 			return list;
 		}
 
-		private static bool TryApplyTag(string name, ref int size, ref FontStyle style, ref Color color,
-			out int newSize, out FontStyle newStyle, out Color newColor)
+		private static bool TryApplyTag(string name, ref int size, ref System.Drawing.FontStyle style, ref Color color,
+			out int newSize, out System.Drawing.FontStyle newStyle, out Color newColor)
 		{
 			newSize = size;
 			newStyle = style;
 			newColor = color;
 			switch (name)
 			{
-				case "b": newStyle = style | FontStyle.Bold; return true;
-				case "i": newStyle = style | FontStyle.Italic; return true;
-				case "u": newStyle = style | FontStyle.Underline; return true;
+				case "b": newStyle = style | System.Drawing.FontStyle.Bold; return true;
+				case "i": newStyle = style | System.Drawing.FontStyle.Italic; return true;
+				case "u": newStyle = style | System.Drawing.FontStyle.Underline; return true;
 			}
 			if (name.Length > 1 && name[0] == 's' && int.TryParse(name.Substring(1), NumberStyles.None, CultureInfo.InvariantCulture, out int s) && s > 0)
 			{

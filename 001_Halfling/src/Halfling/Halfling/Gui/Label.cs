@@ -8,7 +8,7 @@ using Halfling.Events;
 
 namespace Halfling.Gui
 {
-    public class Label : StaticWidget
+    public partial class Label : StaticWidget
     {
         #region Static methods and properties
 

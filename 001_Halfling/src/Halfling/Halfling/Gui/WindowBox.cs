@@ -57,10 +57,10 @@ namespace Halfling.Gui
                     p_default.CloseButton.DockMode = DockMode.Right;
                     p_default.CloseButton.Width = 32;
                     p_default.CloseButton.Text = "X";
-                    p_default.CloseButton.StateNormalTextRenderer.FontStyle = FontStyle.Bold;
-                    p_default.CloseButton.StateHighlightedTextRenderer.FontStyle = FontStyle.Bold;
-                    p_default.CloseButton.StatePressedTextRenderer.FontStyle = FontStyle.Bold;
-                    p_default.CloseButton.StateDisabledTextRenderer.FontStyle = FontStyle.Bold;
+                    p_default.CloseButton.StateNormalTextRenderer.FontStyle = System.Drawing.FontStyle.Bold;
+                    p_default.CloseButton.StateHighlightedTextRenderer.FontStyle = System.Drawing.FontStyle.Bold;
+                    p_default.CloseButton.StatePressedTextRenderer.FontStyle = System.Drawing.FontStyle.Bold;
+                    p_default.CloseButton.StateDisabledTextRenderer.FontStyle = System.Drawing.FontStyle.Bold;
                     p_default.CloseButton.StateNormalNineSlice.Flags = NineSliceFlags.Center;
                     p_default.CloseButton.StateHighlightedNineSlice.Flags = NineSliceFlags.Center;
                     p_default.CloseButton.StatePressedNineSlice.Flags = NineSliceFlags.Center;

@@ -1,12 +1,10 @@
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using DotNetFix.System.Numerics.Unsafe;
 using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Gui.Quick;
 using Halfling.Serialization;
-using Halfling.View;
 using Color=Halfling.Graphics.Color;
 
 namespace Halfling.Particles.Updaters

@@ -7,6 +7,18 @@ namespace Halfling.Scene.Dim2 {
 
 	public partial class Viewport {
 
+		// Construction
+
+		/// <summary>Creates a viewport over the whole render target, with no camera yet.</summary>
+		public Viewport() {
+		}
+
+		/// <summary>Creates a viewport over <paramref name="region"/> (null: the whole render target) that views through <paramref name="camera"/>.</summary>
+		public Viewport(IntRect? region, Camera camera) {
+			Region = region;
+			Camera = camera;
+		}
+
 		// Properties
 
 		/// <summary>Bit mask of the render layers this viewport draws (ANDed with the camera's mask).</summary>

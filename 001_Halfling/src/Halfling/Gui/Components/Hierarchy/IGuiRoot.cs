@@ -44,9 +44,11 @@ namespace Halfling.Gui.Components.Hierarchy
 		float TransformToPixels(float ui);
 		Vector2D TransformToPixels(Vector2D uiVector);
 		Rect TransformToPixels(Rect uiRect);
+		Halfling.Graphics.Quad TransformToPixels(Halfling.Graphics.Quad uiQuad);
 		float TransformToUI(float pixel);
 		Vector2D TransformToUI(Vector2D pixelVector);
 		Rect TransformToUI(Rect pixelRect);
+		Halfling.Graphics.Quad TransformToUI(Halfling.Graphics.Quad pixelQuad);
 
 		/// <summary>All widgets under a UI point, front-most first.</summary>
 		IEnumerable<Widget> GetWidgetsUnderPoint(Vector2D uiPoint, bool inputActiveOnly = false, bool frontOccludesBack = false, Predicate<Widget> condition = null);

@@ -1,6 +1,6 @@
 using System;
-using System.Linq;
 using Halfling.Geometry;
+using Halfling.Gui.Components.Input;
 using Halfling.Gui.Components.Rects;
 using Halfling.Input;
 
@@ -35,10 +35,25 @@ namespace Halfling.Gui.Components.Windows
 		/// </summary>
 		public Widget DragTarget { get; set; }
 
+		private IInputButton p_mouseButton;
 		/// <summary>
-		/// The mouse buttons that start a drag.
+		/// The button that drags while held down over the widget.
 		/// </summary>
-		public MouseButton[] MouseButtons { get; set; } = { MouseButton.Left };
+		public IInputButton MouseButton
+		{
+			get => p_mouseButton;
+			set
+			{
+				if (value == null)
+					throw new ArgumentNullException(nameof(value));
+
+				if (IsActive)
+					Widget?.UnregisterMouseButtonPressed(p_mouseButton, OnMouseButtonPressed);
+				p_mouseButton = value;
+				if (IsActive)
+					Widget?.RegisterMouseButtonPressed(p_mouseButton, OnMouseButtonPressed);
+			}
+		}
 
 		/// <summary>
 		/// When set, the target is kept inside this provider's screen rect.
@@ -57,6 +72,7 @@ namespace Halfling.Gui.Components.Windows
 		public WidgetDragController(Widget dragTarget)
 		{
 			DragTarget = dragTarget ?? throw new ArgumentNullException(nameof(dragTarget));
+			p_mouseButton = Widget.GlobalDefaultInteractionButton;
 		}
 
 		#endregion
@@ -69,13 +85,25 @@ namespace Halfling.Gui.Components.Windows
 				throw new ArgumentNullException(nameof(other));
 
 			base.CopySettingsFrom(other);
-			MouseButtons = (MouseButton[])other.MouseButtons.Clone();
+			MouseButton = other.MouseButton;
 			BoundsProvider = other.BoundsProvider;
 		}
 
 		#endregion
 
 		#region Input
+
+		protected override void OnComponentActivated()
+		{
+			Widget.RegisterMouseButtonPressed(MouseButton, OnMouseButtonPressed);
+		}
+
+		protected override void OnComponentDeactivated()
+		{
+			Widget.UnregisterMouseButtonPressed(MouseButton, OnMouseButtonPressed);
+			if (_dragging)
+				EndDrag();
+		}
 
 		protected internal override bool OnMouseEntered()
 		{
@@ -87,9 +115,9 @@ namespace Halfling.Gui.Components.Windows
 			return Widget.IsInputEnabled;
 		}
 
-		protected internal override void OnMouseButtonPressed(MouseButton button)
+		private void OnMouseButtonPressed(object sender, InputButtonEventArgs e)
 		{
-			if (!Widget.IsInputEnabled || _dragging || !MouseButtons.Contains(button))
+			if (!Widget.IsInputEnabled || _dragging)
 				return;
 
 			_dragging = true;
@@ -104,7 +132,7 @@ namespace Halfling.Gui.Components.Windows
 			if (!_dragging)
 				return;
 
-			if (!MouseButtons.Any(b => App.Mouse.ButtonIsDown(b)))
+			if (!MouseButton.IsDown || !IsActive)
 			{
 				EndDrag();
 				return;

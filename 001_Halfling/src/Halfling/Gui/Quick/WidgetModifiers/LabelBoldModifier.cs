@@ -8,9 +8,9 @@ namespace Halfling.Gui.Quick.WidgetModifiers
 		protected override void Modify(Label widget, bool value)
 		{
 			if(value)
-				widget.TextRenderer.FontStyle |= Graphics.Text.FontStyle.Bold;
+				widget.TextRenderer.FontStyle |= System.Drawing.FontStyle.Bold;
 			else
-				widget.TextRenderer.FontStyle &= ~Graphics.Text.FontStyle.Bold;
+				widget.TextRenderer.FontStyle &= ~System.Drawing.FontStyle.Bold;
 		}
 	}
 }

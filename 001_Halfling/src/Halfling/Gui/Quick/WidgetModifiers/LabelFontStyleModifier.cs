@@ -2,12 +2,12 @@ using Halfling.Graphics.Text;
 
 namespace Halfling.Gui.Quick.WidgetModifiers
 {	
-	public sealed class LabelFontStyleModifier : BaseQuickWidgetModifier<Label, FontStyle, LabelFontStyleModifier>
+	public sealed class LabelFontStyleModifier : BaseQuickWidgetModifier<Label, System.Drawing.FontStyle, LabelFontStyleModifier>
 	{
-		public LabelFontStyleModifier(FontStyle value) : base(value)
+		public LabelFontStyleModifier(System.Drawing.FontStyle value) : base(value)
 		{}		
 		
-		protected override void Modify(Label widget, FontStyle value)
+		protected override void Modify(Label widget, System.Drawing.FontStyle value)
 		{
 			widget.TextRenderer.FontStyle = value;
 		}

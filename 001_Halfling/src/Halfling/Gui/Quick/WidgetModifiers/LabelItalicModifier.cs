@@ -8,9 +8,9 @@ namespace Halfling.Gui.Quick.WidgetModifiers
 		protected override void Modify(Label widget, bool value)
 		{
 			if(value)
-				widget.TextRenderer.FontStyle |= Graphics.Text.FontStyle.Italic;
+				widget.TextRenderer.FontStyle |= System.Drawing.FontStyle.Italic;
 			else
-				widget.TextRenderer.FontStyle &= ~Graphics.Text.FontStyle.Italic;
+				widget.TextRenderer.FontStyle &= ~System.Drawing.FontStyle.Italic;
 		}
 	}
 }

@@ -8,9 +8,9 @@ namespace Halfling.Gui.Quick.WidgetModifiers
 		protected override void Modify(Label widget, bool value)
 		{
 			if(value)
-				widget.TextRenderer.FontStyle |= Graphics.Text.FontStyle.Underline;
+				widget.TextRenderer.FontStyle |= System.Drawing.FontStyle.Underline;
 			else
-				widget.TextRenderer.FontStyle &= ~Graphics.Text.FontStyle.Underline;
+				widget.TextRenderer.FontStyle &= ~System.Drawing.FontStyle.Underline;
 		}
 	}
 }

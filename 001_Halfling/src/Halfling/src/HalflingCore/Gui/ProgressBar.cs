@@ -27,15 +27,15 @@ namespace Halfling.Gui
 
         #region Value
 
-        public event EventHandler<Events.ValueChangedEventArgs<float>> ValueChanged;
+        public event EventHandler<ValueChangedEventArgs<float>> ValueChanged;
 
-        event EventHandler<Events.ValueChangedEventArgs<float>> Components.Values.IRangedValueProvider<float>.MinValueChanged
+        event EventHandler<ValueChangedEventArgs<float>> Components.Values.IRangedValueProvider<float>.MinValueChanged
         {
             add => this.p_minValueChanged += value;
             remove => this.p_minValueChanged -= value;
         }
 
-        event EventHandler<Events.ValueChangedEventArgs<float>> Components.Values.IRangedValueProvider<float>.MaxValueChanged
+        event EventHandler<ValueChangedEventArgs<float>> Components.Values.IRangedValueProvider<float>.MaxValueChanged
         {
             add => this.p_maxValueChanged += value;
             remove => this.p_maxValueChanged -= value;
@@ -52,7 +52,7 @@ namespace Halfling.Gui
                     float oldValue = this.p_value;
                     this.p_value = value;
 
-                    this.ValueChanged?.Invoke(this, new Events.ValueChangedEventArgs<float>(oldValue, value));
+                    this.ValueChanged?.Invoke(this, new ValueChangedEventArgs<float>(oldValue, value));
                 }
             }
         }
@@ -68,7 +68,7 @@ namespace Halfling.Gui
                     float oldMinValue = this.p_emptyValue;
                     this.p_emptyValue = value;
 
-                    this.p_minValueChanged?.Invoke(this, new Events.ValueChangedEventArgs<float>(oldMinValue, value));
+                    this.p_minValueChanged?.Invoke(this, new ValueChangedEventArgs<float>(oldMinValue, value));
                 }
             }
         }
@@ -86,7 +86,7 @@ namespace Halfling.Gui
                     float oldMaxValue = this.p_fullValue;
                     this.p_fullValue = value;
 
-                    this.p_maxValueChanged?.Invoke(this, new Events.ValueChangedEventArgs<float>(oldMaxValue, value));
+                    this.p_maxValueChanged?.Invoke(this, new ValueChangedEventArgs<float>(oldMaxValue, value));
                 }
             }
         }

@@ -11,7 +11,7 @@ namespace Halfling.Gui.Components.Focus
 		/// <summary>
 		/// Raised when the focused widget changes.
 		/// </summary>
-		public event EventHandler<Events.ValueChangedEventArgs<Widget>> FocusedWidgetChanged;
+		public event EventHandler<ValueChangedEventArgs<Widget>> FocusedWidgetChanged;
 
 		/// <summary>
 		/// The currently focused widget.
@@ -32,7 +32,7 @@ namespace Halfling.Gui.Components.Focus
 
 					var focusedWidgetChanged = FocusedWidgetChanged;
 					if (focusedWidgetChanged != null)
-						focusedWidgetChanged(this, new Events.ValueChangedEventArgs<Widget>(oldFocusedWidget, this.FocusedWidget));
+						focusedWidgetChanged(this, new ValueChangedEventArgs<Widget>(oldFocusedWidget, this.FocusedWidget));
 				}
 			}
 		}

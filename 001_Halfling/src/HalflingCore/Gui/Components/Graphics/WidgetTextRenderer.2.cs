@@ -16,13 +16,13 @@ using Halfling.Graphics.Text;
 namespace Halfling.Gui.Components.Graphics
 {
     [SerializeContent(Explicit = true)]
-    public class WidgetTextRenderer : WidgetComponent,
+    public partial class WidgetTextRenderer : WidgetComponent,
         IBaseSerializable<ObjectTextSerializer, Halfling.ObjectText.IOTNode>,
         IBaseContentDeserializable<ObjectTextSerializer, Halfling.ObjectText.IOTNode>,
         AutoSizing.IDesiredSizeProvider,
         IContentsBoundsProvider
     {
-        public event System.EventHandler<Events.ValueChangedEventArgs<string>> TextChanged;
+        public event System.EventHandler<ValueChangedEventArgs<string>> TextChanged;
         public event System.EventHandler<EventArgs> TextGeometryChanged;
         public event System.EventHandler<RectEventArgs> BoundsChanged;
 
@@ -39,7 +39,7 @@ namespace Halfling.Gui.Components.Graphics
         private EventHandler<EventArgs> e_desiredScreenHeightPotentiallyChanged;
         private EventHandler<EventArgs> e_contentsBoundsPotentiallyChanged;
 
-        private System.EventHandler<Halfling.Events.ValueChangedEventArgs<string>> _onProvidedTextChanged;
+        private System.EventHandler<ValueChangedEventArgs<string>> _onProvidedTextChanged;
 
         private IRectProvider p_rectProvider;
         /// <summary>
@@ -103,7 +103,7 @@ namespace Halfling.Gui.Components.Graphics
                 }
             }
         }
-        private System.EventHandler<Events.ValueChangedEventArgs<Vector2D>>
+        private System.EventHandler<ValueChangedEventArgs<Vector2D>>
             _onOffsetChanged;
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Halfling.Gui.Components.Graphics
                 SetNeedsRefresh();
                 InvalidateDesiredSizesAndContentsBounds();
 
-                TextChanged?.Invoke(this, new Events.ValueChangedEventArgs<string>(oldText, Text));
+                TextChanged?.Invoke(this, new ValueChangedEventArgs<string>(oldText, Text));
             }
         }
 
@@ -148,7 +148,7 @@ namespace Halfling.Gui.Components.Graphics
                 if (p_textProvider != null)
                 {
                     _onProvidedTextChanged
-                        = Events.WeakEventHandler<Halfling.Events.ValueChangedEventArgs<string>>
+                        = Events.WeakEventHandler<ValueChangedEventArgs<string>>
                         .Create(OnProvidedTextChanged, e => p_textProvider.TextChanged -= e);
                     p_textProvider.TextChanged += _onProvidedTextChanged;
 
@@ -718,7 +718,7 @@ namespace Halfling.Gui.Components.Graphics
 
         private void RegisterOnOffsetChanged()
         {
-            _onOffsetChanged = Events.WeakEventHandler<Events.ValueChangedEventArgs<Vector2D>>.Create(
+            _onOffsetChanged = Events.WeakEventHandler<ValueChangedEventArgs<Vector2D>>.Create(
                 OnScreenRectOrOffsetOrUIScaleChanged, e => OffsetProvider.ValueChanged -= e);
             OffsetProvider.ValueChanged += _onOffsetChanged;
         }
@@ -756,7 +756,7 @@ namespace Halfling.Gui.Components.Graphics
             }
 
             var oldRect = _textBuilder.Rect;
-            if (Widget.AutoSize.AutoWidthMode != AutoWidthMode.None)
+            if (Widget.AutoSize.AutoWidthMode != AutoSizeMode.Disable)
             {
                 var newRect = oldRect;
                 newRect.Width = (int)Root.TransformToPixels(Widget.AutoSize.MaxWidth - Padding.Left - Padding.Right);
@@ -874,7 +874,7 @@ namespace Halfling.Gui.Components.Graphics
             drawCall.Node.Add(quad);
         }
 
-        private void OnProvidedTextChanged(object sender, Halfling.Events.ValueChangedEventArgs<string> e)
+        private void OnProvidedTextChanged(object sender, ValueChangedEventArgs<string> e)
         {
             Text = e.NewValue;
         }

@@ -34,7 +34,8 @@ namespace Halfling.Scene.Dim2
 		public SceneRoot(string name, float fixedUpdateInterval)
 			: base(name)
 		{
-			Clock = new ScaledClock(App.Clock ?? new HighResClock(), true);
+			// Scale the application clock (the director polls it); with no application clock, own one and poll it.
+			Clock = App.Clock != null ? new ScaledClock(App.Clock, false) : new ScaledClock(new HighResClock(), true);
 			FixedUpdater = new FixedUpdater(new Time(fixedUpdateInterval));
 			BoundedRenderables = new GeoTree<IRenderableSceneObject, Rect>();
 		}
@@ -42,6 +43,14 @@ namespace Halfling.Scene.Dim2
 		#endregion
 
 		#region Properties
+
+		/// <summary>
+		/// Gets this root: a scene root is the root of its own scene (its descendents take it as their root).
+		/// </summary>
+		public override SceneRoot Root
+		{
+			get { return this; }
+		}
 
 		/// <summary>
 		/// Gets or sets a function that may veto the drawing of a renderable; it receives the renderable and its

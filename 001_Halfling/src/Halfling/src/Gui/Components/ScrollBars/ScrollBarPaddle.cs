@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Halfling.Mathz;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Fonts;

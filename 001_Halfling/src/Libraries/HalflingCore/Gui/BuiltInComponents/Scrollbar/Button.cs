@@ -43,7 +43,7 @@ namespace Halfling.Gui
                     p_default.StateNormalTextRenderer.Color = Color.White;
                     p_default.StateNormalTextRenderer.BackgroundColor = Color.Zero;
                     p_default.StateNormalTextRenderer.FontSize = 16;
-                    p_default.StateNormalTextRenderer.FontStyle = FontStyle.Regular;
+                    p_default.StateNormalTextRenderer.FontStyle = System.Drawing.FontStyle.Regular;
                     p_default.StateNormalTextRenderer.HAlignment = HAlignment.Center;
                     p_default.StateNormalTextRenderer.VAlignment = VAlignment.Center;
                     p_default.StateNormalTextRenderer.OversizeMode = OversizeMode.Wrap;
@@ -53,7 +53,7 @@ namespace Halfling.Gui
                     p_default.StateHighlightedTextRenderer.Color = Color.White;
                     p_default.StateHighlightedTextRenderer.BackgroundColor = Color.Zero;
                     p_default.StateHighlightedTextRenderer.FontSize = 16;
-                    p_default.StateHighlightedTextRenderer.FontStyle = FontStyle.Regular;
+                    p_default.StateHighlightedTextRenderer.FontStyle = System.Drawing.FontStyle.Regular;
                     p_default.StateHighlightedTextRenderer.HAlignment = HAlignment.Center;
                     p_default.StateHighlightedTextRenderer.VAlignment = VAlignment.Center;
                     p_default.StateHighlightedTextRenderer.XmlFormatting = false;
@@ -63,7 +63,7 @@ namespace Halfling.Gui
                     p_default.StatePressedTextRenderer.Color = Color.White;
                     p_default.StatePressedTextRenderer.BackgroundColor = Color.Zero;
                     p_default.StatePressedTextRenderer.FontSize = 16;
-                    p_default.StatePressedTextRenderer.FontStyle = FontStyle.Regular;
+                    p_default.StatePressedTextRenderer.FontStyle = System.Drawing.FontStyle.Regular;
                     p_default.StatePressedTextRenderer.HAlignment = HAlignment.Center;
                     p_default.StatePressedTextRenderer.VAlignment = VAlignment.Center;
                     p_default.StatePressedTextRenderer.XmlFormatting = false;
@@ -73,7 +73,7 @@ namespace Halfling.Gui
                     p_default.StateDisabledTextRenderer.Color = new Color(0.5f, 0.5f, 0.5f);
                     p_default.StateDisabledTextRenderer.BackgroundColor = Color.Zero;
                     p_default.StateDisabledTextRenderer.FontSize = 16;
-                    p_default.StateDisabledTextRenderer.FontStyle = FontStyle.Regular;
+                    p_default.StateDisabledTextRenderer.FontStyle = System.Drawing.FontStyle.Regular;
                     p_default.StateDisabledTextRenderer.HAlignment = HAlignment.Center;
                     p_default.StateDisabledTextRenderer.VAlignment = VAlignment.Center;
                     p_default.StateDisabledTextRenderer.XmlFormatting = false;

@@ -1,0 +1,7 @@
+namespace Halfling.Gui
+{
+	public partial class WindowBox
+	{
+		private static WindowBox p_default;
+	}
+}

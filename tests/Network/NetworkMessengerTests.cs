@@ -1,0 +1,141 @@
+using System.Threading.Tasks;
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Halfling.Network;
+using Xunit;
+
+namespace Halfling.Tests.Network
+{
+	/// <summary>
+	/// The messenger that GenericApp creates, message splitting, and UDP sessions on the loopback address only.
+	/// </summary>
+	public class NetworkMessengerTests
+	{
+		static NetworkMessenger CreateOnLoopback(int appID)
+		{
+			var messenger = new NetworkMessenger();
+			var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+			messenger.InitializeNetworking(appID, new NonVirtualSocket(udp, null, true));
+			return messenger;
+		}
+
+		static IPEndPoint LoopbackEndPointOf(UdpClient udp)
+		{
+			return new IPEndPoint(IPAddress.Loopback, ((IPEndPoint)udp.Client.LocalEndPoint).Port);
+		}
+
+		static void Pump(Func<bool> done, double seconds, params Messenger[] messengers)
+		{
+			var watch = Stopwatch.StartNew();
+			while (!done() && watch.Elapsed.TotalSeconds < seconds)
+			{
+				foreach (var m in messengers)
+					m.SendReceiveMessages();
+				Thread.Sleep(5);
+			}
+		}
+
+		[Fact]
+		public async Task TheAppsMessengerPollsWithNoSocketAndRefusesToConnect()
+		{
+			var messenger = new NetworkMessenger();
+
+			for (int i = 0; i < 3; i++)
+				messenger.SendReceiveMessages();
+
+			Assert.Equal(NetworkMessengerState.NotInitialized, messenger.State);
+			Assert.Equal(0, messenger.ConnectionCount);
+			await Assert.ThrowsAsync<InvalidOperationException>(() => messenger.ConnectTo(new IPEndPoint(IPAddress.Loopback, 9), null));
+		}
+
+		[Fact]
+		public void SplitterDeliversToTheChannelNamedInTheMessageAndRejectsUnopenedOnes()
+		{
+			var a = new Messenger();
+			var b = new Messenger();
+			a.ConnectTo(b);
+			b.SendReceiveMessages();
+			var sendSide = new ChannelSplitter8(a.Multicaster, 0);
+			var receiveSide = new ChannelSplitter8(b.Multicaster, 0);
+			var channel3 = receiveSide.OpenChannel(3);
+			var channel4 = receiveSide.OpenChannel(4);
+
+			var data = MessageData.Alloc();
+			data.GetWriter(true).Write("hello");
+			sendSide.OpenChannel(3).SendMessage(data);
+			data.Release();
+			a.SendMessages();
+			b.ReceiveMessages();
+
+			Assert.Equal(1, channel3.QueuedMessageCount);
+			Assert.Equal(0, channel4.QueuedMessageCount);
+			Assert.Equal("hello", channel3.DequeueMessage().Data.GetReader(true).ReadString());
+
+			var stray = MessageData.Alloc();
+			sendSide.OpenChannel(5).SendMessage(stray);
+			stray.Release();
+			a.SendMessages();
+			Assert.Throws<RoutingException<byte>>(() => b.ReceiveMessages());
+		}
+
+		[Fact]
+		public void LoopbackSessionConnectsAndDeliversAReliableMessage()
+		{
+			var serverUdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+			var server = new NetworkMessenger(77, new NonVirtualSocket(serverUdp, null, true));
+			var client = CreateOnLoopback(77);
+			try
+			{
+				server.ConnectionRequested += (s, e) => e.Accept();
+				var connecting = client.ConnectTo(LoopbackEndPointOf(serverUdp), null);
+				Pump(() => connecting.IsCompleted, 5, server, client);
+
+				Assert.True(connecting.IsCompleted);
+				Assert.Equal(ConnectionResponse.Accepted, connecting.Result.Response);
+				Assert.Equal(1, server.ConnectionCount);
+
+				var serverChannel = new ChannelSplitter8(server.Multicaster, 0).OpenChannel(7);
+				var clientChannel = new ChannelSplitter8(client.Multicaster, 0).OpenChannel(7);
+				var data = MessageData.Alloc();
+				data.GetWriter(true).Write(42);
+				clientChannel.SendMessage(data, TransmitMode.Reliable);
+				data.Release();
+				Pump(() => serverChannel.QueuedMessageCount > 0, 5, client, server);
+
+				Assert.Equal(42, serverChannel.DequeueMessage().Data.GetReader(true).ReadInt32());
+			}
+			finally
+			{
+				client.ShutdownNetworking(immediate: true).Wait(1000);
+				server.ShutdownNetworking(immediate: true).Wait(1000);
+			}
+		}
+
+		[Fact]
+		public void PacketsOfAnotherApplicationAreIgnored()
+		{
+			var serverUdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+			var server = new NetworkMessenger(1, new NonVirtualSocket(serverUdp, null, true));
+			var client = CreateOnLoopback(2);
+			try
+			{
+				bool requested = false;
+				server.ConnectionRequested += (s, e) => requested = true;
+				var connecting = client.ConnectTo(LoopbackEndPointOf(serverUdp), null);
+				Pump(() => requested, 1, server, client);
+
+				Assert.False(requested);
+				Assert.False(connecting.IsCompleted);
+				Assert.Equal(0, server.ConnectionCount);
+			}
+			finally
+			{
+				client.ShutdownNetworking(immediate: true).Wait(1000);
+				server.ShutdownNetworking(immediate: true).Wait(1000);
+			}
+		}
+	}
+}
