@@ -10,7 +10,7 @@ using Halfling.Timing;
 namespace Halfling.Audio
 {
 	[TrackMultipleReferences]
-	public abstract partial class Sound : IDisposable, ISoundEffect, IEditable
+	public abstract partial class Sound : IDisposable, ISoundEffect
 	{
 		/// <summary>Parameters that were passed to the Sound constructor.</summary>
 		public partial class CreationParameters
@@ -69,17 +69,5 @@ namespace Halfling.Audio
 
 		public void Dispose() => Dispose(true);
 		protected virtual void Dispose(bool disposing) { }
-
-		Developer.Editing.EditorFormFactor IEditable.GetEditorFormFactor(EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags) => EditorFormFactor.ExpandableBelowOrPopout;
-
-		object IEditable.OnEditorGui(Gui.Quick.QuickGui gui, EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags)
-		{
-			using(gui.InlineLabelLayout("Duration"))
-				gui.Label($"{Duration:.00} seconds", QuickWidgetModifiers.TextAlignLeft);
-			if(gui.Button("PREVIEW"))
-				App.Audio.Play(this);
-
-			return this;
-		}
 	}
 }

@@ -9,7 +9,7 @@ namespace Halfling.Gui.Components.Input
 	/// (or, with <see cref="ClickMode.OnPress"/>, the press itself), a hotkey press, repeated clicks while held when
 	/// <see cref="Holdable"/>, and double clicks.
 	/// </summary>
-	public class WidgetClickController : WidgetComponent
+	public class WidgetClickController : WidgetComponent, ITrigger
 	{
 		#region Nested types
 
@@ -39,6 +39,13 @@ namespace Halfling.Gui.Components.Input
 
 		public event EventHandler<EventArgs> Clicked;
 		public event EventHandler<EventArgs> DoubleClicked;
+
+		/// <summary>A click triggers (audio, triggers and the like listen to clicks through this).</summary>
+		event EventHandler<EventArgs> ITrigger.Triggered
+		{
+			add { Clicked += value; }
+			remove { Clicked -= value; }
+		}
 
 		#endregion
 

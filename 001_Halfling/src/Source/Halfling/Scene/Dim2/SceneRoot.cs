@@ -970,7 +970,7 @@ namespace Halfling.Scene.Dim2
 		protected virtual void OnReceiveState(object sender, MessageReceivedEventArgs e)
 		{
 			// Get the sender's ID.
-			int senderID = e.Message.SenderID.Value;
+			MessengerID senderID = e.Message.SenderID.Value;
 
 			// Get state callbacks for this peer.
 			SortedDictionary<int, ReadStateCallback> di;

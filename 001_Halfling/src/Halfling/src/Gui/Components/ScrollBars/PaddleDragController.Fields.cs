@@ -5,7 +5,7 @@ using Halfling.Input;
 
 namespace Halfling.Gui.Components.ScrollBars
 {
-	public partial class PaddleDragController
+	public partial class PaddleDragController : IInputStateProvider
 	{
 		#region Fields
 
