@@ -131,7 +131,7 @@ namespace Halfling.Gui
     public ToggleButton( ToggleButton copySettingsFrom )
       : base( copySettingsFrom: null )
     {
-      ToggleRectController = new InnerRectProvider( innerRectProvider: StateNormalNineSlice );
+      ToggleRectController = new InnerRectProvider( outerRectProvider: StateNormalNineSlice );
       ToggleRectController.RemainderContentsDesiredSizeProvider = new DesiredSizeMultiProvider(
           operation: DesiredSizeMultiOperation.Max,
           providers: new IDesiredSizeProvider[]

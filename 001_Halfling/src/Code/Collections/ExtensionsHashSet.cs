@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace Halfling.Collections
 {
-	public static class ExtensionsHashSet
+	public static partial class ExtensionsHashSet
 	{
 		/// <summary>
 		/// Returns any item in set. Looping over the HashSet is the fastest way to obtain it.

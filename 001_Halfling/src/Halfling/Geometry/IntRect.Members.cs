@@ -16,6 +16,14 @@ namespace Halfling.Geometry
 		}
 
 		/// <summary>
+		/// The whole-number center (X + W/2, Y + H/2); the name the callers that want integer cells use.
+		/// </summary>
+		public IntVector2D IntCenter
+		{
+			get { return new IntVector2D(X + Width / 2, Y + Height / 2); }
+		}
+
+		/// <summary>
 		/// The smallest rectangle that holds both <paramref name="a"/> and <paramref name="b"/>.
 		/// </summary>
 		public static IntRect BoundRects(IntRect a, IntRect b)

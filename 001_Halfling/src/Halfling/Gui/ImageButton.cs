@@ -48,7 +48,7 @@ namespace Halfling.Gui
     public ImageButton(ImageButton copySettingsFrom)
       : base(copySettingsFrom: null)
     {
-      ImageRectController = new InnerRectProvider(innerRectProvider: StateNormalNineSlice);
+      ImageRectController = new InnerRectProvider(outerRectProvider: StateNormalNineSlice);
       ImageRectController.RemainderContentsDesiredSizeProvider = new DesiredSizeMultiProvider(
           operation: DesiredSizeMultiOperation.Max,
           providers: new IDesiredSizeProvider[]

@@ -1029,15 +1029,15 @@ namespace Halfling.Gui
 		/// Runs a settings copy: first the base class's copy, then this class's own. <see cref="SettingsCopied"/> and
 		/// <see cref="OnAfterSettingsCopied"/> run once, after the outermost copy is done.
 		/// </summary>
-		protected void DoCopySettingsFrom<T>(Action<T> baseCopySettingsFrom, T other, Action copyOwnSettings) where T : Widget
+		protected void DoCopySettingsFrom<T>(Action<T> desiredCopier, T other, Action myCopier) where T : Widget
 		{
 			if (other == null) throw new ArgumentNullException("other");
 
 			_copySettingsDepth++;
 			try
 			{
-				baseCopySettingsFrom?.Invoke(other);
-				copyOwnSettings?.Invoke();
+				desiredCopier?.Invoke(other);
+				myCopier?.Invoke();
 			}
 			finally
 			{

@@ -13,7 +13,19 @@ namespace Halfling.Geometry
 		/// </summary>
 		public T Transform<T>(T shape) where T : IShape
 		{
-			return (T)Transform((IShape)shape);
+			// The point overloads take an optional perspectiveDivide, so a call with the point alone binds here;
+			// pass the flag so they are reached (Transform(IShape) dispatches points back to this method).
+			switch (shape)
+			{
+				case Vector2D v2:
+					return (T)(IShape)Transform(v2, true);
+				case Vector3D v3:
+					return (T)(IShape)Transform(v3, true);
+				case Vector4D v4:
+					return (T)(IShape)Transform(v4, true);
+				default:
+					return (T)Transform((IShape)shape);
+			}
 		}
 
 		/// <summary>

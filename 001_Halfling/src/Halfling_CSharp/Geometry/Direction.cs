@@ -416,7 +416,7 @@ namespace Halfling.Geometry
             return a._radians;
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static explicit operator Direction(float f)
+        public static implicit operator Direction(float f)
         {
             return new Direction(f);
         }

@@ -197,5 +197,37 @@ namespace Halfling
 			}
 			return false;
 		}
+
+		/// <summary>
+		/// Escapes the characters that the XML text markup reads as markup (&amp; &lt; &gt; " '), so that a name
+		/// typed by a player shows as written inside formatted text.
+		/// </summary>
+		public static string EscapeForXml(this string s)
+		{
+			if(s == null)
+				return null;
+			StringBuilder sb = new StringBuilder(s.Length);
+			foreach(char c in s)
+			{
+				switch(c)
+				{
+					case '&': sb.Append("&amp;"); break;
+					case '<': sb.Append("&lt;"); break;
+					case '>': sb.Append("&gt;"); break;
+					case '"': sb.Append("&quot;"); break;
+					case '\'': sb.Append("&apos;"); break;
+					default: sb.Append(c); break;
+				}
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>
+		/// string.Format with this string as the format.
+		/// </summary>
+		public static string Fmt(this string format, params object[] args)
+		{
+			return string.Format(format, args);
+		}
 	}
 }
