@@ -13,18 +13,18 @@ namespace Halfling.Developer.Editing.CustomEditors
         protected override PointF OnEditorGui(QuickGui gui, EditorFactory ef, MemberInfo member,
             PointF curValue, string curPath, EditorFlags flags)
         {
-            using(gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0),
+            using(gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0),
                 EditorHelpers.ReadOnly(flags)))
             {
                 using(gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0)))
+                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
                 {
                     gui.Label("X:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
                     curValue.X = gui.SingleEditField(curValue.X);
                 }
 
                 using(gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0)))
+                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
                 {
                     gui.Label("Y:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
                     curValue.Y = gui.SingleEditField(curValue.Y);
@@ -76,12 +76,12 @@ namespace Halfling.Developer.Editing.CustomEditors
 
             if(att.MultiLine)
             {
-                return gui.TextEditField(TextEditField.Mode.MultiLine, curValue, EditorHelpers.ReadOnly(flags),
+                return gui.TextEditField(TextEditField.Style.MultiLine, curValue, EditorHelpers.ReadOnly(flags),
                     QuickWidgetModifiers.AutoHeight, QuickWidgetModifiers.HorizontalScrollBar(ScrollBarShowMode.WhenNeeded),
                     QuickWidgetModifiers.VerticalScrollBar(ScrollBarShowMode.Never));
             }
 
-            return gui.TextEditField(TextEditField.Mode.SingleLine, curValue, EditorHelpers.ReadOnly(flags));
+            return gui.TextEditField(TextEditField.Style.SingleLine, curValue, EditorHelpers.ReadOnly(flags));
         }
     }
 
@@ -171,18 +171,18 @@ namespace Halfling.Developer.Editing.CustomEditors
         protected override Size OnEditorGui(QuickGui gui, EditorFactory ef, MemberInfo member,
             Size curValue, string curPath, EditorFlags flags)
         {
-            using(gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0),
+            using(gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0),
                 EditorHelpers.ReadOnly(flags)))
             {
                 using(gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0)))
+                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
                 {
                     gui.Label("W:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
                     curValue.Width = gui.Int32EditField(curValue.Width);
                 }
 
                 using(gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0)))
+                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
                 {
                     gui.Label("H:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
                     curValue.Height = gui.Int32EditField(curValue.Height);
@@ -199,18 +199,18 @@ namespace Halfling.Developer.Editing.CustomEditors
         protected override SizeF OnEditorGui(QuickGui gui, EditorFactory ef, MemberInfo member,
             SizeF curValue, string curPath, EditorFlags flags)
         {
-            using(gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0),
+            using(gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight, QuickWidgetModifiers.WidgetPadding(0, 0),
                 EditorHelpers.ReadOnly(flags)))
             {
                 using(gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0)))
+                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
                 {
                     gui.Label("W:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
                     curValue.Width = gui.SingleEditField(curValue.Width);
                 }
 
                 using(gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, QuickWidgetModifiers.DisableAutoWidth,
-                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0)))
+                    QuickWidgetModifiers.PercentileWidth(50), QuickWidgetModifiers.WidgetPadding(0, 0)))
                 {
                     gui.Label("H:", QuickWidgetModifiers.Dock(DockMode.Left), QuickWidgetModifiers.Width(24));
                     curValue.Height = gui.SingleEditField(curValue.Height);

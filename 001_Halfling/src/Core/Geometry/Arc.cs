@@ -19,7 +19,7 @@ using Halfling.Serialization.ObjectText;
 [ReflectiveSerializable(Explicit = true)]
 [ReflectivePortableHashable]
 [ReflectiveEditable(Explicit = true)]
-public struct Arc: IEquatable<Arc>, IComparable, IComparable<Arc>, IObjectTextSerializable {
+public partial struct Arc: IEquatable<Arc>, IComparable, IComparable<Arc>, IObjectTextSerializable {
 
     //==========================================================================================
     //  Fields

@@ -6,5 +6,10 @@ namespace Halfling.Geometry
 		/// A full turn in radians.
 		/// </summary>
 		public const float TwoPi = (float)(System.Math.PI * 2);
+
+		/// <summary>
+		/// A half turn.
+		/// </summary>
+		public static readonly Angle OneEighty = new Angle(3.1415927f);
 	}
 }

@@ -21,6 +21,7 @@ namespace Halfling.Developer.Editing.CustomEditors
 		{
 			return gui.ToggleButton
 			(
+				ToggleButton.Style.Check,
 				curValue.ToString (),
 				curValue,
 				EditorHelpers.ReadOnly (flags));

@@ -25,11 +25,11 @@ namespace Halfling.Developer.Editing.CustomEditors
 			using(gui.ContextMenu (out menu))
 			{
 				bool isAscii = ascii;
-				if(gui.MenuToggleItem ("C-Style", !isAscii) && isAscii)
+				if(gui.MenuToggleItem (ToggleButton.Style.Radio, "C-Style", !isAscii) && isAscii)
 				{
 					ascii.Value = false;
 				}
-				if(gui.MenuToggleItem ("Ascii", isAscii) && !isAscii)
+				if(gui.MenuToggleItem (ToggleButton.Style.Radio, "Ascii", isAscii) && !isAscii)
 				{
 					ascii.Value = true;
 				}
@@ -50,7 +50,7 @@ namespace Halfling.Developer.Editing.CustomEditors
 				string str = StringTools.FormatString (new string (curValue, 1), true, false);
 				gui.TextEditField
 				(
-					TextEditField.Mode.SingleLine,
+					TextEditField.Style.SingleLine,
 					ref str,
 					EditorHelpers.ReadOnly (flags),
 					menu,

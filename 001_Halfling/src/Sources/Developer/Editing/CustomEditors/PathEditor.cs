@@ -21,7 +21,7 @@ namespace Halfling.Developer.Editing.CustomEditors
 		)
 		{
 			string val = gui.TextEditField (
-				TextEditField.Mode.SingleLine,
+				TextEditField.Style.SingleLine,
 				(string) curValue,
 				EditorHelpers.ReadOnly (flags));
 

@@ -48,11 +48,11 @@ namespace Halfling.Developer.Editing
 			using(gui.ContextMenu (out menu))
 			{
 				bool noTog = noSlider;
-				if(gui.MenuToggleItem ("Slider", !noTog) && noTog)
+				if(gui.MenuToggleItem (ToggleButton.Style.Radio, "Slider", !noTog) && noTog)
 				{
 					noSlider.Value = false;
 				}
-				if(gui.MenuToggleItem ("Text", noTog) && !noTog)
+				if(gui.MenuToggleItem (ToggleButton.Style.Radio, "Text", noTog) && !noTog)
 				{
 					noSlider.Value = true;
 				}
