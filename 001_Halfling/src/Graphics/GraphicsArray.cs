@@ -36,6 +36,11 @@ namespace Halfling.Graphics
 		/// Applies changes made to the data in this buffer.
 		/// </summary>
 		public abstract void Apply();
+
+		/// <summary>
+		/// Tells the device that the data may be uploaded now; devices that buffer changes override this.
+		/// </summary>
+		public virtual void UploadHint() { }
 		#endregion
 
 		#region Dispose

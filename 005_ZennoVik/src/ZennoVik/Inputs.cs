@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
+using Halfling.Collections;
 using Halfling.Input;
 
 namespace ZennoVik

@@ -42,12 +42,12 @@ namespace Halfling.Geometry
 			{
 				bool ltrb = useLtrb;
 
-				if (gui.MenuToggleItem("XYWH", !ltrb) && ltrb)
+				if (gui.MenuToggleItem(ToggleButton.Style.Radio, "XYWH", !ltrb) && ltrb)
 				{
 					useLtrb.Value = false;
 				}
 
-				if (gui.MenuToggleItem("LTRB", ltrb) && !ltrb)
+				if (gui.MenuToggleItem(ToggleButton.Style.Radio, "LTRB", ltrb) && !ltrb)
 				{
 					useLtrb.Value = true;
 				}

@@ -58,5 +58,15 @@ namespace Halfling.Collections
 
             return true;
         }
+
+        /// <summary>
+        /// A read-only collection over the array.
+        /// </summary>
+        public static System.Collections.ObjectModel.ReadOnlyCollection<T> ToCollection<T>(this T[] array)
+        {
+            if (array == null)
+                throw new ArgumentNullException("array");
+            return new System.Collections.ObjectModel.ReadOnlyCollection<T>(array);
+        }
     }
 }

@@ -33,5 +33,25 @@ namespace Halfling.Collections
 			TValue otherValue;
 			return dict.TryGetValue(key, out otherValue) && otherValue.Equals(value);
 			}
+
+		/// <summary>
+		/// Removes every entry that <paramref name="match"/> picks, and returns how many were removed.
+		/// </summary>
+		public static int RemoveAll<TKey, TValue>(this Dictionary<TKey, TValue> dict, Predicate<KeyValuePair<TKey, TValue>> match)
+			{
+			if (dict == null) throw new ArgumentNullException("dict");
+			if (match == null) throw new ArgumentNullException("match");
+			List<TKey> doomed = null;
+			foreach (KeyValuePair<TKey, TValue> pair in dict)
+				{
+				if (match(pair))
+					(doomed ?? (doomed = new List<TKey>())).Add(pair.Key);
+				}
+			if (doomed == null)
+				return 0;
+			foreach (TKey key in doomed)
+				dict.Remove(key);
+			return doomed.Count;
+			}
 		}
 	}

@@ -20,9 +20,9 @@ namespace Halfling.Geometry
         using (gui.ContextMenu(out ctx)) {
 
             bool iR = isRadians;
-            if (gui.MenuToggleItem("Degrees", !iR) && iR)
+            if (gui.MenuToggleItem(ToggleButton.Style.Radio, "Degrees", !iR) && iR)
                 isRadians.Value = false;
-            if (gui.MenuToggleItem("Radians", iR) && !iR)
+            if (gui.MenuToggleItem(ToggleButton.Style.Radio, "Radians", iR) && !iR)
                 isRadians.Value = true;
         }//using
 

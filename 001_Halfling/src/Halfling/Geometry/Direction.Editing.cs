@@ -19,11 +19,11 @@ namespace Halfling.Geometry
             using (gui.ContextMenu(out cmr))
             {
                 bool isRadiansValue = (bool)isRadians;
-                if (gui.MenuToggleItem("Degrees", !isRadiansValue) && isRadiansValue)
+                if (gui.MenuToggleItem(ToggleButton.Style.Radio, "Degrees", !isRadiansValue) && isRadiansValue)
                 {
                     isRadians.Value = false;
                 }
-                if (gui.MenuToggleItem("Radians", isRadiansValue) && !isRadiansValue)
+                if (gui.MenuToggleItem(ToggleButton.Style.Radio, "Radians", isRadiansValue) && !isRadiansValue)
                 {
                     isRadians.Value = true;
                 }

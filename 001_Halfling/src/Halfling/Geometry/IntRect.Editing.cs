@@ -20,9 +20,9 @@ namespace Halfling.Geometry
             using (gui.ContextMenu(out panelMenu))
             {
                 bool use = useLTRB;
-                if (gui.MenuToggleItem("XYWH", !use) && use)
+                if (gui.MenuToggleItem(ToggleButton.Style.Radio, "XYWH", !use) && use)
                     useLTRB.Value = false;
-                if (gui.MenuToggleItem("LTRB", use) && !use)
+                if (gui.MenuToggleItem(ToggleButton.Style.Radio, "LTRB", use) && !use)
                     useLTRB.Value = true;
             }
             using (gui.LayoutRegion(LayoutAlgorithms.StretchTopToBottom, EditorHelpers.ReadOnly(flags), panelMenu, EditorHelpers.ContextMenuTooltip))

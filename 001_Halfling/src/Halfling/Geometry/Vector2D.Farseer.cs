@@ -19,5 +19,13 @@ namespace Halfling.Geometry
 		{
 			return new Vector2(v.X, v.Y);
 		}
+
+		/// <summary>
+		/// A game vector minus a physics vector (both convert either way, so the mixed case is spelled out).
+		/// </summary>
+		public static Vector2D operator -(Vector2D a, Vector2 b)
+		{
+			return new Vector2D(a.X - b.X, a.Y - b.Y);
+		}
 	}
 }

@@ -131,6 +131,11 @@ namespace Halfling.Graphics
 
 		public abstract void Draw<T>(ref T primitive) where T : struct, ICustomPrimitive;
 
+		public void Draw<T>(T primitive) where T : struct, ICustomPrimitive
+		{
+			Draw(ref primitive);
+		}
+
 		public abstract void Draw<T>(GraphicsArray<T> array, int start, int count) where T : struct, ICustomPrimitive;
 
 		public abstract void DrawInterleaved<T1, T2>(GraphicsArray<T1> array1, GraphicsArray<T2> array2, int start, int count)

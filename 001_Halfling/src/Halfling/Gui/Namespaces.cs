@@ -78,3 +78,7 @@ namespace Halfling.Gui.Components.Scene { }
 namespace Halfling.Serialization.Audio { }
 namespace Halfling.Serialization.Graphics { }
 namespace Halfling.Serialization.XMLText { }
+namespace Halfling.Physics { }
+namespace Halfling.Rendering { }
+namespace Halfling.AssetManagement { }
+namespace Halfling.Typography { }

@@ -7,6 +7,12 @@ namespace Halfling.Gui
 		private WidgetToolTips p_toolTips;
 
 		/// <summary>
+		/// Where the tool tips of this widget and its descendants are shown; when null, the
+		/// widget's own tool tip display component or its parent's display is used.
+		/// </summary>
+		public IToolTipDisplay ToolTipDisplay { get; set; }
+
+		/// <summary>
 		/// The widget's tool tip source; added to the components the first time it is asked for.
 		/// </summary>
 		public WidgetToolTips ToolTips

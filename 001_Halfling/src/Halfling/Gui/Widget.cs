@@ -356,7 +356,7 @@ namespace Halfling.Gui
 		/// <summary>Where this widget shows tool tips: a tool tip display among its components, else its parent's.</summary>
 		public IToolTipDisplay GetToolTipDisplay()
 		{
-			IToolTipDisplay display = Components.Get<IToolTipDisplay>();
+			IToolTipDisplay display = ToolTipDisplay ?? Components.Get<IToolTipDisplay>();
 			if (display != null) return display;
 			return p_parent?.ToolTipDisplay;
 		}

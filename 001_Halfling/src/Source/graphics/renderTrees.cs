@@ -587,7 +587,7 @@ namespace Halfling.Graphics.RenderTrees {
         /// Clones this node along with its quads and material.
         /// </summary>
         public override QuadListNode Clone() {
-            return new QuadListNode(_quads, this);
+            return new QuadListNode(_quads, _mat);
         }
         #endregion ICloneable
         #region BaseTreeLeafNode
@@ -600,7 +600,7 @@ namespace Halfling.Graphics.RenderTrees {
                 quad.V2.Color *= vertexColorScale;
                 quad.V3.Color *= vertexColorScale;
                 quad.V4.Color *= vertexColorScale;
-                gfx.Draw(quad);
+                gfx.Draw(ref quad);
             }
         }
         protected override Rect? GetBounds(RenderTreeRoot.InternalRenderSettings renderSettings) {
@@ -608,10 +608,10 @@ namespace Halfling.Graphics.RenderTrees {
             int count = _quads.Count;
             for (int i = 0; i < count; i++) {
                 Quad quad = _quads[i];
-                var p1 = renderSettings.Transform.TransformPoint(quad.V1.Location, true);
-                var p2 = renderSettings.Transform.TransformPoint(quad.V2.Location, true);
-                var p3 = renderSettings.Transform.TransformPoint(quad.V3.Location, true);
-                var p4 = renderSettings.Transform.TransformPoint(quad.V4.Location, true);
+                var p1 = renderSettings.Transform.TransformPoint(quad.V1.Location, true).XY;
+                var p2 = renderSettings.Transform.TransformPoint(quad.V2.Location, true).XY;
+                var p3 = renderSettings.Transform.TransformPoint(quad.V3.Location, true).XY;
+                var p4 = renderSettings.Transform.TransformPoint(quad.V4.Location, true).XY;
                 Rect newRect = Rect.BoundPoints(p1, p2, p3, p4);
                 result = result == null ? newRect
                     : Rect.BoundRects(result.Value, newRect);
@@ -653,7 +653,7 @@ namespace Halfling.Graphics.RenderTrees {
 
             public void Draw(GraphicsManager gfx) {
                 gfx.Transform = gfx.BaseTransform;
-                gfx.Clipper = _clipper;
+                gfx.Clipper = (IntRect?)_clipper;
                 gfx.SetToMaterial(_mat);
                 _quads.Draw(gfx);
             }
@@ -814,13 +814,13 @@ namespace Halfling.Graphics.RenderTrees {
             quad.V2.Color *= vertexColorScale;
             quad.V3.Color *= vertexColorScale;
             quad.V4.Color *= vertexColorScale;
-            gfx.Draw(quad);
+            gfx.Draw(ref quad);
         }
         protected override Rect? GetBounds(RenderTreeRoot.InternalRenderSettings renderSettings) {
-            var p1 = renderSettings.Transform.TransformPoint(_quad.V1.Location, true);
-            var p2 = renderSettings.Transform.TransformPoint(_quad.V2.Location, true);
-            var p3 = renderSettings.Transform.TransformPoint(_quad.V3.Location, true);
-            var p4 = renderSettings.Transform.TransformPoint(_quad.V4.Location, true);
+            var p1 = renderSettings.Transform.TransformPoint(_quad.V1.Location, true).XY;
+            var p2 = renderSettings.Transform.TransformPoint(_quad.V2.Location, true).XY;
+            var p3 = renderSettings.Transform.TransformPoint(_quad.V3.Location, true).XY;
+            var p4 = renderSettings.Transform.TransformPoint(_quad.V4.Location, true).XY;
             return Rect.BoundPoints(p1, p2, p3, p4);
         }
         protected override IRenderBatch CreateRenderBatch(GraphicsManager gfx,
@@ -856,7 +856,7 @@ namespace Halfling.Graphics.RenderTrees {
 
             public void Draw(GraphicsManager gfx) {
                 gfx.Transform = gfx.BaseTransform;
-                gfx.Clipper = _clipper;
+                gfx.Clipper = (IntRect?)_clipper;
                 gfx.SetToMaterial(_mat);
                 _quads.Draw(gfx);
             }

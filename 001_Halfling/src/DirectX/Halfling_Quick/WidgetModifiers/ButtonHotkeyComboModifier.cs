@@ -14,7 +14,7 @@ namespace Halfling.Gui.Quick.WidgetModifiers
 
         protected override void Modify(Button widget, Key[] value)
         {
-            widget.HotkeyCombination = value;
+            widget.Hotkey = value == null ? null : App.Keyboard?.CreateHotkey(value);
         }
 
         protected override bool ValuesEqual(Key[] val1, Key[] val2)

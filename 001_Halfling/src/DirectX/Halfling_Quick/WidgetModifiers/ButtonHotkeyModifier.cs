@@ -12,7 +12,7 @@ namespace Halfling.Gui.Quick.WidgetModifiers
 
         protected override void Modify(Button widget, Key value)
         {
-            widget.Hotkey = value;
+            widget.Hotkey = App.Keyboard?.CreateHotkey(value);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Halfling.Gui.Quick.WidgetModifiers
 
         protected override void Modify(Button widget, Key value)
         {
-            widget.InputStateController.SecondaryHotkey = value;
+            widget.InputStateController.SecondaryHotkey = App.Keyboard?.CreateHotkey(value);
         }
     }
 }

@@ -69,7 +69,7 @@ namespace Halfling.Developer.Profiling
 		{
 			gui.LayoutAlgorithm = LayoutAlgorithms.StretchTopToBottom;
 
-			if (!_paused && gui.Phase == QuickGuiPhase.Declaration)
+			if (!_paused && ((IQuickGui)gui).Phase == QuickGuiPhase.Declaration)
 			{
 				_samples.Enqueue(null);
 				Profiler.GetLastFrameProfilingInfo(_samples, out TimeSpan totalFrameTime);
@@ -198,7 +198,7 @@ namespace Halfling.Developer.Profiling
 				}
 			}
 
-			private class QuickType
+			private class QuickType : Halfling.Gui.Quick.WidgetTypes.IQuickWidgetType<SampleWidget>
 			{
 				public SampleWidget Create() => new SampleWidget();
 				public static QuickType Instance { get; } = new QuickType();

@@ -56,7 +56,7 @@ namespace Halfling.Developer
 			HorizontalScrollBar.SelfActive = false;
 
 			Children.ChildAdded += (a, b) => KeepScrolledToEnd();
-			LocalRectSizeChanged += (_, __) => KeepScrolledToEnd();
+			ScreenRectSizeChanged += (_, __) => KeepScrolledToEnd();
 			void HandleActivated(object a, EventArgs b) => KeepScrolledToEnd();
 			Activated += HandleActivated;
 
@@ -89,7 +89,7 @@ namespace Halfling.Developer
 				_submitBtn.Clicked += OnSubmit;
 
 				var historyMenu = new ContextMenu();
-				var historyMenuQuickMgr = new QuickWidgetManager(OnHistoryGui, root: historyMenu);
+				var historyMenuQuickMgr = new QuickWidgetManager(OnHistoryGui, historyMenu);
 				historyMenu.Components.Add(historyMenuQuickMgr);
 
 				var historyBtn = new Button()

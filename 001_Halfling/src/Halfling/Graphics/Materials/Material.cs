@@ -137,13 +137,13 @@ namespace Halfling.Graphics {
 			pt?.PushSlice( 1, 1, nameof( Shader ) );
 			
 			if( group.Contains( nameof( Shader ) ) ) {
-				Shader = s.Read<Shader>( group[nameof( Shader )], pt: pt );
+				Shader = s.Read<Shader>( group[nameof( Shader )], progressTracker: pt );
 				foreach( var c in Shader.Constants ) {
 					if( group.Contains( c.Name ) ) {
 						var obj = s.Read( group[c.Name], c.SystemType );
 	                    if( ShaderConstants == null )
     	                    ShaderConstants = new ShaderConstantCollection();
-						ShaderConstants.Add( c.Name, c.Type, obj );
+						ShaderConstants.Add( c.ID, c.Type, obj );
 					}
 				}
 			}
@@ -152,7 +152,7 @@ namespace Halfling.Graphics {
 			pt?.PushSlice( 1, 1, nameof( Texture ) );
 
 			if( group.Contains( nameof( Texture ) ) )
-				Texture = s.Read<Texture>( group[nameof( Texture )], pt: pt );
+				Texture = s.Read<Texture>( group[nameof( Texture )], progressTracker: pt );
 			else
 				Texture = null;
 
@@ -161,7 +161,7 @@ namespace Halfling.Graphics {
 			if( group.Contains( nameof( TargetBlendMode ) ) )
 				TargetBlendMode = s.Read<TargetBlendMode>( group[nameof( TargetBlendMode )] );
 			else
-				TargetBlendMode = TargetBlendMode.BlendAlpha;
+				TargetBlendMode = TargetBlendMode.AlphaBlend;
 
 			if( group.Contains( nameof( Color ) ) )
 				Color = s.Read<Color>( group[nameof( Color )] );
@@ -232,10 +232,10 @@ namespace Halfling.Graphics {
 				s.Write( g, nameof( Shader ), Shader );
 				if( ShaderConstants != null )
 		            foreach( var c in ShaderConstants )
-						if( Shader.DefinesConstant( c.Key.First, c.Key.Second ) )
-							s.Write( g, c.Key.First, c.Value );
+						if( Shader.DefinesConstant( c.Key.Item1, c.Key.Item2 ) )
+							s.Write( g, c.Key.Item1.GetConstantName( c.Key.Item2 ), c.Value );
 			} else if( g.Contains( nameof( Shader ) ) )
-				g[nameof( Shader )].Parent.LocalChildren.Remove( nameof( Shader ) );
+				g[nameof( Shader )].Parent.LocalChildren.Remove( g[nameof( Shader )] );
 			if( Texture != null || g.Contains( nameof( Texture ) ) )
 				s.Write( g, nameof( Texture ), Texture );
 			if( TargetBlendMode != default( TargetBlendMode ) || g.Contains( nameof( TargetBlendMode ) ) )
@@ -244,7 +244,7 @@ namespace Halfling.Graphics {
 				s.Write( g, nameof( Color ), Color );
 		}
 
-		private static Color GetDefaultColor( Group group ) => group.Count == 0 ? Graphics.Color.Zero : Graphics.Color.White;
+		internal static Color GetDefaultColor( Group group ) => group.Count == 0 ? Graphics.Color.Zero : Graphics.Color.White;
 
 
 		/// <summary>

@@ -50,6 +50,9 @@ namespace Halfling.Graphics.RenderTrees
 			}
 		}
 
+		/// <summary>A name for debugging; <see cref="ToString"/> returns it when set.</summary>
+		public string Name { get; set; }
+
 		/// <summary>The node this node is in, or null.</summary>
 		public IRenderTreeInternalNode Parent
 		{
@@ -64,6 +67,11 @@ namespace Halfling.Graphics.RenderTrees
 		#endregion
 
 		#region Methods
+
+		public override string ToString()
+		{
+			return Name ?? base.ToString();
+		}
 
 		public abstract TSelf Clone();
 

@@ -8,7 +8,7 @@ namespace Halfling.Gui
 	/// A label widget that displays the text of a tool tip source, driven by a tool tip display controller
 	/// </summary>
 	[SerializeContent(Explicit = true)]
-	public partial class ToolTipLabel : Label
+	public partial class ToolTipLabel : Label, IToolTipDisplay
 	{
 		/// <summary>
 		/// Get or set the default tool tip label; new tool tip labels will copy their settings from this one

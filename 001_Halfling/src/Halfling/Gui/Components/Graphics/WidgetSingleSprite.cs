@@ -168,7 +168,7 @@ namespace Halfling.Gui.Components.Graphics
                     WeakEventHandler.Subscribe<IRectProvider, RectEventArgs>(p_rectProvider, "ScreenRectChanged", OnScreenRectChanged, false);
                     Rect newRect = p_rectProvider.ScreenRect;
 
-                    if (!Extensions.Equals<Rect>(oldRect, newRect))
+                    if (!oldRect.Equals(newRect))
                         OnScreenRectChanged(p_rectProvider, new RectEventArgs(newRect, oldRect));
                 }
             }

@@ -23,6 +23,7 @@ using IronPython.Runtime;
 using IronPython.Runtime.Types;
 using Microsoft.Scripting.Hosting;
 using SourceCodeKind = Microsoft.Scripting.SourceCodeKind;
+using FontStyle = System.Drawing.FontStyle;
 
 namespace Halfling.Developer;
 

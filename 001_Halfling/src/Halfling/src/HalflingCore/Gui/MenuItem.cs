@@ -3,7 +3,7 @@ using System;
 namespace Halfling.Gui
 {
     [Serialization.ReflectiveSerialization(Explicit = true)]
-    public partial class MenuItem : Button, Components.Menus.IClickableMenuItem
+    public partial class MenuItem : Button, Gui.Components.Menus.IClickableMenuItem
     {
         public static MenuItem Default
         {
@@ -37,7 +37,7 @@ namespace Halfling.Gui
 
                     p_default.IconRectController.BorderPadding = new Borders(0);
                     p_default.IconRectController.InnerRectSize = new Geometry.Vector2D(24, 24);
-                    p_default.IconRectController.InnerRectMode = Components.Rects.InnerRectMode.Left;
+                    p_default.IconRectController.InnerRectMode = Gui.Components.Rects.InnerRectMode.Left;
                     p_default.IconRectController.ClipInnerRect = true;
 
                     p_default.IconSprite.SelfActive = false;
@@ -52,19 +52,19 @@ namespace Halfling.Gui
         public MenuItem(MenuItem copySettingsFrom)
             : base(null)
         {
-            this.IconRectController = new Components.Rects.InnerRectProvider(this.StateNormalNineSlice);
-            this.IconRectController.RemainderContentsDesiredSizeProvider = new Components.AutoSizing.DesiredSizeMultiProvider(
-                Components.AutoSizing.DesiredSizeMultiOperation.Max,
+            this.IconRectController = new Gui.Components.Rects.InnerRectProvider(this.StateNormalNineSlice);
+            this.IconRectController.RemainderContentsDesiredSizeProvider = new Gui.Components.AutoSizing.DesiredSizeMultiProvider(
+                Gui.Components.AutoSizing.DesiredSizeMultiOperation.Max,
                 this.StateNormalTextRenderer,
                 this.StateHighlightedTextRenderer,
                 this.StatePressedTextRenderer,
                 this.StateDisabledTextRenderer
             );
 
-            this.IconBackingSprite = new Components.Graphics.WidgetSingleSprite(this.IconRectController);
+            this.IconBackingSprite = new Gui.Components.Graphics.WidgetSingleSprite(this.IconRectController);
             this.Components.Add(this.IconBackingSprite);
 
-            this.IconSprite = new Components.Graphics.WidgetSingleSprite(this.IconRectController);
+            this.IconSprite = new Gui.Components.Graphics.WidgetSingleSprite(this.IconRectController);
             this.Components.Add(this.IconSprite);
 
             this.Clicked += this.OnClicked;
@@ -74,10 +74,10 @@ namespace Halfling.Gui
             this.StatePressedTextRenderer.RectProvider = this.IconRectController.RemainderRectProvider;
             this.StateDisabledTextRenderer.RectProvider = this.IconRectController.RemainderRectProvider;
 
-            this.AutoSize.DesiredSizeProvider = new Components.AutoSizing.DesiredSizeMultiProvider(
-                Components.AutoSizing.DesiredSizeMultiOperation.Add,
-                new Components.AutoSizing.DesiredSizeMultiProvider(
-                    Components.AutoSizing.DesiredSizeMultiOperation.Max,
+            this.AutoSize.DesiredSizeProvider = new Gui.Components.AutoSizing.DesiredSizeMultiProvider(
+                Gui.Components.AutoSizing.DesiredSizeMultiOperation.Add,
+                new Gui.Components.AutoSizing.DesiredSizeMultiProvider(
+                    Gui.Components.AutoSizing.DesiredSizeMultiOperation.Max,
                     this.StateNormalNineSlice,
                     this.StateHighlightedNineSlice,
                     this.StatePressedNineSlice,
@@ -122,7 +122,7 @@ namespace Halfling.Gui
 
         #region IClickableMenuItem Members
 
-        event EventHandler<EventArgs> Components.Menus.IClickableMenuItem.MenuItemClicked
+        event EventHandler<EventArgs> Gui.Components.Menus.IClickableMenuItem.MenuItemClicked
         {
             add => this.e_menuItemClicked += value;
             remove => this.e_menuItemClicked -= value;

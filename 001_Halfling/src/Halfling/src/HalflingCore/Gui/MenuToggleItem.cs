@@ -3,7 +3,7 @@ using System;
 namespace Halfling.Gui
 {
     [Serialization.ReflectiveSerialization(Explicit = true)]
-    public partial class MenuToggleItem : ToggleButton, Components.Menus.IClickableMenuItem
+    public partial class MenuToggleItem : ToggleButton, Gui.Components.Menus.IClickableMenuItem
     {
         public static MenuToggleItem DefaultCheck
         {
@@ -39,7 +39,7 @@ namespace Halfling.Gui
 
                     p_defaultCheck.IconRectController.BorderPadding = new Borders(0);
                     p_defaultCheck.IconRectController.InnerRectSize = new Geometry.Vector2D(24, 24);
-                    p_defaultCheck.IconRectController.InnerRectMode = Components.Rects.InnerRectMode.Left;
+                    p_defaultCheck.IconRectController.InnerRectMode = Gui.Components.Rects.InnerRectMode.Left;
                     p_defaultCheck.IconRectController.ClipInnerRect = true;
 
                     p_defaultCheck.IconSprite.SelfActive = false;
@@ -85,7 +85,7 @@ namespace Halfling.Gui
 
                     p_defaultRadio.IconRectController.BorderPadding = new Borders(0);
                     p_defaultRadio.IconRectController.InnerRectSize = new Geometry.Vector2D(24, 24);
-                    p_defaultRadio.IconRectController.InnerRectMode = Components.Rects.InnerRectMode.Left;
+                    p_defaultRadio.IconRectController.InnerRectMode = Gui.Components.Rects.InnerRectMode.Left;
                     p_defaultRadio.IconRectController.ClipInnerRect = true;
 
                     p_defaultRadio.IconSprite.SelfActive = false;
@@ -102,19 +102,19 @@ namespace Halfling.Gui
         {
             this.Clicked += this.OnClicked;
 
-            this.IconRectController = new Components.Rects.InnerRectProvider(this.StateNormalNineSlice);
-            this.IconRectController.RemainderContentsDesiredSizeProvider = new Components.AutoSizing.DesiredSizeMultiProvider(
-                Components.AutoSizing.DesiredSizeMultiOperation.Max,
+            this.IconRectController = new Gui.Components.Rects.InnerRectProvider(this.StateNormalNineSlice);
+            this.IconRectController.RemainderContentsDesiredSizeProvider = new Gui.Components.AutoSizing.DesiredSizeMultiProvider(
+                Gui.Components.AutoSizing.DesiredSizeMultiOperation.Max,
                 this.StateNormalTextRenderer,
                 this.StateHighlightedTextRenderer,
                 this.StatePressedTextRenderer,
                 this.StateDisabledTextRenderer
             );
 
-            this.IconBackingSprite = new Components.Graphics.WidgetSingleSprite(this.IconRectController);
+            this.IconBackingSprite = new Gui.Components.Graphics.WidgetSingleSprite(this.IconRectController);
             this.Components.Insert(this.Components.IndexOf(this.SelectedNineSlice), this.IconBackingSprite);
 
-            this.IconSprite = new Components.Graphics.WidgetSingleSprite(this.IconRectController);
+            this.IconSprite = new Gui.Components.Graphics.WidgetSingleSprite(this.IconRectController);
             this.Components.Add(this.IconSprite);
 
             if(copySettingsFrom != null)
@@ -174,7 +174,7 @@ namespace Halfling.Gui
 
         #region IClickableMenuItem Members
 
-        event EventHandler<EventArgs> Components.Menus.IClickableMenuItem.MenuItemClicked
+        event EventHandler<EventArgs> Gui.Components.Menus.IClickableMenuItem.MenuItemClicked
         {
             add => this.e_menuItemClicked += value;
             remove => this.e_menuItemClicked -= value;

@@ -1,4 +1,5 @@
 using System;
+using Halfling.Gui.Components.Rects;
 
 namespace Halfling.Gui
 {

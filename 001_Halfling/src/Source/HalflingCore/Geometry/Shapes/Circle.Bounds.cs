@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Halfling.Pooling;
+
 namespace Halfling.Geometry
 {
 	public partial struct Circle
@@ -59,6 +64,109 @@ namespace Halfling.Geometry
 		public static bool FindCollisionTime(Circle c1, Vector2D c1Vel, Circle c2, Vector2D c2Vel, out float t)
 		{
 			return FindCollisionTime(c1.Center, c1Vel, new Circle(c2.Center, c1.Radius + c2.Radius), c2Vel, out t);
+		}
+
+		#endregion
+
+		#region Bounding Points
+
+		/// <summary>
+		/// Forms the most compact circle that can contain all the specified points.
+		/// </summary>
+		public static Circle? BoundPoints(IEnumerable<Vector2D> points, float epsilon = 0.0001f)
+		{
+			if (points == null)
+				throw new ArgumentNullException(nameof(points));
+
+			using (var shuffledList = TempList<Vector2D>.Alloc()) {
+				shuffledList.AddRange(points);
+				using (var random = TempFastRand.Alloc(ulong.MinValue)) {
+					random.RandomizeOrder(shuffledList);
+				}
+				// Determine scope of calculation
+				Circle? circle = null;
+				for (int i = 0; i < shuffledList.Count; i++) {
+					Vector2D p = shuffledList[i];
+
+					if (!circle.HasValue || !IsInCircle(circle.Value, p))
+						circle = MECp(shuffledList.GetRange(0, i + 1), p);
+					Debug.Assert(IsInCircle(circle.Value, p));
+				}
+				return circle;
+			}
+
+			Circle MECp(List<Vector2D> curPoints, Vector2D temp)
+			{
+				Circle circle = new Circle(temp, 0f);
+				for (int i = 0; i < curPoints.Count; i++) {
+					Vector2D qq = curPoints[i];
+					if (!IsInCircle(circle, qq)) {
+						circle = circle.Radius == 0
+							? MECq(temp, qq) // Both points are not on R, so circle is MES to p and q
+							: MECc(curPoints.GetRange(0, i + 1), temp, qq);
+						Debug.Assert(IsInCircle(circle, qq));
+					}
+				}
+				Debug.Assert(IsInCircle(circle, temp));
+				return circle;
+			}
+
+			Circle MECc(List<Vector2D> curPoints, Vector2D p, Vector2D q)
+			{
+				Circle temp = MECq(p, q);
+				if (curPoints.TrueForAll(point => IsInCircle(temp, point)))
+					return temp;
+
+				// Resultant circle must have p and q on the border
+				Circle? candL = null, candR = null;
+				foreach (Vector2D i in curPoints) {
+					Vector2D vq = q - p;
+					double cross = vq.Cross(i - p);
+					Circle? circ = CircleFromPoints(p, q, i);
+					if (circ != null) {
+						if (cross > 0.0
+							&& (candL == null || vq.Cross(circ.Value.Center - p) > vq.Cross(candL.Value.Center - p)))
+							candL = circ;
+						else if (cross < 0.0
+							&& (candR == null || vq.Cross(circ.Value.Center - p) < vq.Cross(candR.Value.Center - p)))
+							candR = circ;
+					}
+				}
+
+				// Select which circle to return
+				if (candL == null && candR == null)
+					return temp;
+				if (candL == null)
+					return candR.Value;
+				return candR == null || candL.Value.Radius <= candR.Value.Radius
+					? candL.Value
+					: candR.Value;
+			}
+
+			Circle MECq(Vector2D a, Vector2D b)
+			{
+				// Create circle with points on its circumference
+				Circle result = new Circle(new Vector2D((a.X + b.X) / 2, (a.Y + b.Y) / 2), a.DistanceTo(b) / 2);
+				Debug.Assert(IsInCircle(result, a));
+				Debug.Assert(IsInCircle(result, b));
+				return result;
+			}
+
+			/// <summary>Tests whether the specified circle contains the specified point, with some small epsilon margin of error.</summary>
+			bool IsInCircle(Circle circle, Vector2D point) => circle.Center.DistanceSquaredTo(point) <= ((circle.Radius + epsilon).Squared());
+		}
+
+		internal static Circle? CircleFromPoints(Vector2D a, Vector2D b, Vector2D c)
+		{
+			float d = (a.X * (b.Y - c.Y) + b.X * (c.Y - a.Y) + c.X * (a.Y - b.Y)) * 2;
+			if (d.Equals(0))
+				return null;
+			else {
+				float x = (a.MagnitudeSquared * (b.Y - c.Y) + b.MagnitudeSquared * (c.Y - a.Y) + c.MagnitudeSquared * (a.Y - b.Y)) / d;
+				float y = (a.MagnitudeSquared * (c.X - b.X) + b.MagnitudeSquared * (a.X - c.X) + c.MagnitudeSquared * (b.X - a.X)) / d;
+				Vector2D center = new Vector2D(x, y);
+				return new Circle(center, center.DistanceTo(a));
+			}
 		}
 
 		#endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Halfling;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Gui;

@@ -258,7 +258,7 @@ namespace Halfling.Gui.Components.Graphics
             else
             {
                 if (group.Contains(nameof(Shader)))
-                    group[nameof(Shader)].Parent.LocalChildren.Remove(nameof(Shader));
+                    group[nameof(Shader)].Parent.LocalChildren.Remove(group[nameof(Shader)]);
             }
 
             if (Texture != null || group.Contains(nameof(Texture)))

@@ -9,11 +9,7 @@ using Halfling.Gui.Themes;
 using Halfling.Gui.Themes.Styles;
 using Halfling.Gui.Widgets;
 using Halfling.Gui.Widgets.Dock;
-using Halfling.Gui.Widgets.LayoutBox;
 using Halfling.Gui.Widgets.Progression;
-using Halfling.Gui.Widgets.ScrollBars;
-using Halfling.Gui.Widgets.Static;
-using Halfling.Gui.Widgets.Text;
 using Halfling.Input;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;
@@ -650,7 +646,7 @@ namespace Halfling.Gui.Quick
 
         public static IQuickWidgetModifier<Button> SecondaryHotkey(Key hotkey)
         {
-            return new ButtonHotkeyModifier(hotkey);
+            return new ButtonSecondaryHotkeyModifier(hotkey);
         }
 
         /// <summary>
@@ -660,7 +656,7 @@ namespace Halfling.Gui.Quick
         /// <returns></returns>
         public static IQuickWidgetModifier<Button> SecondaryHotkeyCombo(params Key[] hotkeyCombo)
         {
-            return new ButtonHotkeyComboModifier(hotkeyCombo);
+            return new ButtonSecondaryHotkeyComboModifier(hotkeyCombo);
         }
 
         #endregion
