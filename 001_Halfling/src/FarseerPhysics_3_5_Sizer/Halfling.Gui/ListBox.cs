@@ -76,7 +76,7 @@ namespace Halfling.Gui
             set
             {
                 if (value != null)
-                    SelectionManager.SetSelectedWidget(value);
+                    SelectionManager.SetSelectedWidgets(value);
                 else
                     SelectionManager.ClearSelected();
             }
@@ -86,7 +86,7 @@ namespace Halfling.Gui
 
         #region constructors
 
-        public ListBox(ListBox<TChild> copySettingsFrom) : base(null)
+        public ListBox(ListBox<TChild> copySettingsFrom) : base(default(ScrollBox<TChild>))
         {
             SelectionManager = new SelectionManager();
             Children.ChildAdded += OnChildAdded;

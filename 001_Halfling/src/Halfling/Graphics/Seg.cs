@@ -237,7 +237,7 @@ namespace Halfling.Graphics
 		/// </summary>
 		/// <param name="dest">Destination pointer.</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		unsafe void ICustomPrimitive.BlitVerticesTo(byte* dest)
+		unsafe void ICustomPrimitive.BlitTo(byte* dest)
 		{
 			*(Seg*)dest = this;
 		}
@@ -248,7 +248,7 @@ namespace Halfling.Graphics
 		/// </summary>
 		/// <param name="source">Source pointer.</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		unsafe void ICustomPrimitive.BlitFromVertices(byte* source)
+		unsafe void ICustomPrimitive.BlitFrom(byte* source)
 		{
 			this = *(Seg*)source;
 		}
@@ -259,7 +259,7 @@ namespace Halfling.Graphics
 		/// <param name="startIndex">Starting vertex index value.</param>
 		/// <param name="dest">Destination pointer for indices.</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		unsafe void ICustomPrimitive.WriteIndicesTo(ushort startIndex, ushort* dest)
+		internal unsafe void WriteIndicesTo(ushort startIndex, ushort* dest)
 		{
 			// Clockwise ordering
 			*dest = startIndex;

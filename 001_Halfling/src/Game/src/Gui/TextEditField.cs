@@ -208,7 +208,7 @@ namespace Halfling.Gui {
 				_clipboardController = clipboardController;
 			}
 
-			protected override void FilterIsDownOrWasDown(InputButtonID id, InputButton btn, ref bool down) {
+			protected override void FilterIsDownOrWasDown(InputButtonID id, Halfling.Input.InputButton btn, ref bool down) {
 				if (((IInputFilterSuppressor)_keyboardTextSelector).SuppressInputFiltering || ((IInputFilterSuppressor)_clipboardController).SuppressInputFiltering) {
 					return;
 				}

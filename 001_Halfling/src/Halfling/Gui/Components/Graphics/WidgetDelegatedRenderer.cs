@@ -112,7 +112,7 @@ namespace Halfling.Gui.Components.Graphics
                         WeakEventHandler.Subscribe<IRectProvider, RectEventArgs>(p_rectProvider, "ScreenRectChanged", OnScreenRectOrUIScaleChanged, false);
 
                         Rect newRect = p_rectProvider.ScreenRect;
-                        if (!Extensions.Equals<Rect>(oldRect, newRect))
+                        if (!oldRect.Equals(newRect))
                             OnScreenRectOrUIScaleChanged(p_rectProvider, new RectEventArgs(newRect, oldRect));
                     }
                 }

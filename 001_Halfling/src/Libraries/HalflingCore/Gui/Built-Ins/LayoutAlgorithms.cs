@@ -58,7 +58,7 @@ namespace Halfling.Gui
         /// <summary>
         /// Serializer for layout algorithms that allows you to write the algorithm's name out as a field.
         /// </summary>
-        public class Serializer : IOTSerializer
+        public class Serializer : IObjectTextSerializer, IObjectTextDeserializer
         {
             /// <summary>
             /// Checks if this serializer can write out the given type.

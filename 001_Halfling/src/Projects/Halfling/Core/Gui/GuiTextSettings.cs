@@ -1,6 +1,6 @@
 namespace Halfling.Gui
 {
-    using Drawing = System.Drawing;
+    using SysDrawing = System.Drawing;
 
     using Serialization;
     using Graphics;
@@ -20,7 +20,7 @@ namespace Halfling.Gui
         [Serial]
         public int FontSize;
         [Serial]
-        public Drawing.FontStyle FontStyle;
+        public SysDrawing.FontStyle FontStyle;
         [Serial]
         public HAlignment HAlignment;
         [Serial]
@@ -60,7 +60,7 @@ namespace Halfling.Gui
                         Color = Color.White,
                         BackColor = Color.Zero,
                         FontSize = 16,
-                        FontStyle = Drawing.FontStyle.Regular,
+                        FontStyle = SysDrawing.FontStyle.Regular,
                         HAlignment = HAlignment.Center,
                         VAlignment = VAlignment.Center,
                         AutoWrap = true
@@ -86,7 +86,7 @@ namespace Halfling.Gui
                         Color = Color.White,
                         BackColor = Color.Zero,
                         FontSize = 16,
-                        FontStyle = Drawing.FontStyle.Regular,
+                        FontStyle = SysDrawing.FontStyle.Regular,
                         HAlignment = HAlignment.Left,
                         VAlignment = VAlignment.Center,
                         AutoWrap = true
@@ -112,7 +112,7 @@ namespace Halfling.Gui
                         Color = new Color(0.5f, 0.5f, 0.5f),
                         BackColor = Color.Zero,
                         FontSize = 16,
-                        FontStyle = Drawing.FontStyle.Regular,
+                        FontStyle = SysDrawing.FontStyle.Regular,
                         HAlignment = HAlignment.Center,
                         VAlignment = VAlignment.Center,
                         AutoWrap = true
@@ -138,7 +138,7 @@ namespace Halfling.Gui
                         Color = Color.Black,
                         BackColor = Color.Zero,
                         FontSize = 16,
-                        FontStyle = Drawing.FontStyle.Regular,
+                        FontStyle = SysDrawing.FontStyle.Regular,
                         HAlignment = HAlignment.Left,
                         VAlignment = VAlignment.Center,
                         AutoWrap = true

@@ -67,28 +67,28 @@ namespace Halfling.Graphics.RenderTrees
 		/// <summary>
 		/// Perform the dynamic rendering step.
 		/// </summary>
-		/// <param name="ren">The renderer performing the rendering.</param>
+		/// <param name="gfx">The graphics manager performing the rendering.</param>
 		/// <param name="vertexColorScale">The color scale passed down from the parent.</param>
-		protected override void DrawDynamic(Renderer ren, Color vertexColorScale)
+		protected override void DrawDynamic(GraphicsManager gfx, Color vertexColorScale)
 		{
 			if (Callback == null)
 				return;
 
-			var world = ren.WorldTransform;
-			var clipper = ren.Clipper;
+			var world = gfx.Transform;
+			var clipper = gfx.Clipper;
 
-			ren.WorldTransform *= Transform;
+			gfx.Transform *= Transform;
 
 			if (Clipper != null)
 			{
-				IntRect iClipper = (IntRect)ren.WorldTransform.Transform(Clipper.Value);
-				ren.IntersectClippers(iClipper);
+				IntRect iClipper = (IntRect)gfx.Transform.TransformRect(Clipper.Value);
+				gfx.Clipper = clipper.HasValue ? (clipper.Value.FindIntersection(iClipper) ?? IntRect.Zero) : iClipper;
 			}
 
-			Callback(ren, vertexColorScale * ColorScale);
+			Callback(gfx, vertexColorScale * ColorScale);
 
-			ren.WorldTransform = world;
-			ren.Clipper = clipper;
+			gfx.Transform = world;
+			gfx.Clipper = clipper;
 		}
 	}
 }

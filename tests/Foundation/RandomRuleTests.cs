@@ -1,0 +1,50 @@
+using System;
+using Halfling.Random;
+using Xunit;
+
+namespace Halfling.Tests.Foundation
+{
+	public class RandomRuleTests
+	{
+		[Fact]
+		public void IntegersStayWithinInclusiveBoundsAndTheSameSeedRepeats()
+		{
+			var a = new FastRand(42);
+			var b = new FastRand(42);
+			bool sawLow = false, sawHigh = false;
+			for (int i = 0; i < 2000; i++)
+			{
+				int value = a.Int32(-3, 3);
+				Assert.InRange(value, -3, 3);
+				Assert.Equal(value, b.Int32(-3, 3));
+				sawLow |= value == -3;
+				sawHigh |= value == 3;
+			}
+			Assert.True(sawLow && sawHigh);
+			Assert.Throws<ArgumentOutOfRangeException>(() => a.Int32(5, 4));
+		}
+
+		[Fact]
+		public void RouletteWheelPicksByWeightAndSkipsWeightlessObjects()
+		{
+			var wheel = new RouletteWheel<string>();
+			Assert.Throws<InvalidOperationException>(() => wheel.PickRandom(new FastRand(1)));
+
+			wheel.Add("never", 0f);
+			wheel.Add("rare", 1f);
+			wheel.Add("common", 9f);
+			Assert.Equal(2, wheel.Count);
+
+			var rand = new FastRand(7);
+			int common = 0;
+			for (int i = 0; i < 1000; i++)
+			{
+				string picked = wheel.PickRandom(rand).Object;
+				Assert.NotEqual("never", picked);
+				if (picked == "common")
+					common++;
+			}
+			Assert.InRange(common, 850, 950);
+		}
+	}
+}
