@@ -243,7 +243,7 @@ namespace ZennoVik.Ships
         {
             RenderTarget target = Halfling.App.Graphics.CreateRenderTarget(new IntVector2D(512, 512));
             BlueprintRenderer.CaptureScreenShot(target);
-            var bmp = target.ToBitmap();
+            var bmp = target.ToBitmap(true);
             target.Dispose();
             
             var data = new ObjectTextFile();

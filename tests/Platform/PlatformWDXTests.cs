@@ -20,6 +20,25 @@ namespace Halfling.Tests.Platform
 {
 	public class PlatformWDXTests
 	{
+		#region Loading
+
+		[Fact]
+		public void CreateOnWindowsLoadsWin32PlatformFromBesideTheEngine()
+		{
+			var platform = Halfling.Platforms.Platform.Create(Halfling.OSPlatform.Windows);
+			try
+			{
+				Assert.Equal("Halfling.Platforms.Win32.Win32Platform", platform.GetType().FullName);
+				Assert.Equal("HalflingPlatformWDX", platform.GetType().Assembly.GetName().Name);
+			}
+			finally
+			{
+				platform.Dispose();
+			}
+		}
+
+		#endregion
+
 		#region Shader constant typing
 
 		private static ShaderReflectionVariable Variable(string name, ShaderVariableClass cls, ShaderVariableType type, int rows, int columns, int elements = 0)

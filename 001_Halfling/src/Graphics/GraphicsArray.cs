@@ -7,7 +7,7 @@ namespace Halfling.Graphics
 	/// Represents a device-managed buffer for primitives.
 	/// </summary>
 	/// <typeparam name="T">The type of primitive this buffer stores.</typeparam>
-	public abstract class GraphicsArray<T> : IDisposable, IEnumerable<T> where T : struct, ICustomPrimitive
+	public abstract class GraphicsArray<T> : IDisposable, IEnumerable<T> where T : struct
 	{
 		#region Indexers
 		/// <summary>
@@ -23,6 +23,21 @@ namespace Halfling.Graphics
 		/// Gets the allocated size of this buffer.
 		/// </summary>
 		public abstract int Size { get; }
+
+		/// <summary>
+		/// Gets how the device keeps this buffer.
+		/// </summary>
+		public PerformanceMode PerformanceMode { get; }
+		#endregion
+
+		#region Constructors
+		protected GraphicsArray(PerformanceMode perfMode)
+		{
+			if (!Enum.IsDefined(typeof(PerformanceMode), perfMode))
+				throw new System.ComponentModel.InvalidEnumArgumentException(nameof(perfMode), (int)perfMode, typeof(PerformanceMode));
+
+			PerformanceMode = perfMode;
+		}
 		#endregion
 
 		#region Methods
@@ -30,12 +45,27 @@ namespace Halfling.Graphics
 		/// Resizes this buffer to a new size.
 		/// </summary>
 		/// <param name="size">The new size of this buffer.</param>
-		public abstract void Resize(int size);
+		public virtual void Resize(int size) { Resize(size, true); }
+
+		/// <summary>
+		/// Resizes this buffer to a new size, keeping or dropping the data in it.
+		/// </summary>
+		public abstract void Resize(int size, bool keepData = true);
+
+		/// <summary>
+		/// Gets a reference to the primitive at the given index.
+		/// </summary>
+		public abstract ref T GetRef(int index, bool readOnly = false);
+
+		/// <summary>
+		/// Gets a pointer to the data of this buffer, valid until the buffer is next changed or resized.
+		/// </summary>
+		public abstract IntPtr GetUnsafeTempPointer(bool readOnly);
 		
 		/// <summary>
 		/// Applies changes made to the data in this buffer.
 		/// </summary>
-		public abstract void Apply();
+		public virtual void Apply() { }
 
 		/// <summary>
 		/// Tells the device that the data may be uploaded now; devices that buffer changes override this.

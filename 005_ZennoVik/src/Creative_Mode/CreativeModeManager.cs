@@ -192,7 +192,7 @@ namespace ZennoVik.Game.CreativeMode
 		{
 			// Confirm the removal.
 			if (Inputs.SuppressDeleteShipConfirmation ||
-				await TwoButtonDialog.Show("Remove selected ship(s) from the game? This cannot be undone.", "Remove") == TwoButtonDialog.DialogResponse.Button1)
+				await TwoButtonDialog.Show("Remove selected ship(s) from the game? This cannot be undone.", "Remove") == TwoButtonDialog.DialogResponse.Option1)
 			{
 				foreach (Ship ship in Game.PlayerInput.SelectedShips)
 					Game.Ships.Remove(ship, true);

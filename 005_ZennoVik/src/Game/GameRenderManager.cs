@@ -1,6 +1,7 @@
 using System;
 using Halfling;
 using Halfling.Collections;
+using Vector2D = Halfling.Geometry.Vector2D;
 using Halfling.Developer.Editing;
 using Halfling.Graphics;
 using Halfling.Scene.Dim2;

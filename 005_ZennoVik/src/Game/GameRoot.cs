@@ -367,7 +367,7 @@ namespace ZennoVik.Game {
             if (shipFilepath == null) throw new ArgumentNullException(nameof(shipFilepath));
 
             var game = new GameRoot(gameModeManager);
-            var ship = Ship.Load(ShipRules.Player, shipFilepath);
+            var ship = Ship.Load(ShipRules.Player, shipFilepath, 0, false, false, true);
             game.Ships.Add(ship);
             game.Camera.Location = ship.WorldCenter;
             game.PlayerInput.SelectSingleShip(ship, false);
@@ -443,7 +443,7 @@ namespace ZennoVik.Game {
                 Inputs.WorldMouseInputEnabled = true;
             }
 
-            WorldViewRect = Viewport.GetWorldViewRect();
+            WorldViewRect = (Rect)Viewport.GetWorldViewRect();
         }
 
         void IAppState.Draw(StateMethodInvoker drawParent) {

@@ -4,10 +4,12 @@ using Halfling;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Gui.Dialogs;
+using Halfling.Gui.Quick;
 using Halfling.Input;
 using Halfling.Timing;
 using ZennoVik.Ships;
 using ZennoVikShip = ZennoVik.Ships.Ship;
+using AbsolutePath = Halfling.IO.AbsolutePath;
 
 namespace ZennoVik.Game.Gui
 {
@@ -42,7 +44,7 @@ namespace ZennoVik.Game.Gui
         private async void OnDestructClicked(object sender, EventArgs e)
         {
             if (App.Keyboard.KeyIsDown(Key.LeftShift) ||
-                        await TwoButtonDialog.Show("Destroy the selected ship? This is irreversible!", "DESTROY!!") == TwoButtonDialog.DialogResponse.Yes)
+                        await TwoButtonDialog.Show("Destroy the selected ship? This is irreversible!", "DESTROY!!") == TwoButtonDialog.DialogResponse.Option1)
             {
                 Ship.SelfDestruct((Time)1.5f);
             }

@@ -126,7 +126,7 @@ namespace ZennoVik
         {
             if (Inputs.ToggleFullscreen.WasPressed && App.Window != null)
             {
-                App.Window.Fullscreen = !App.Window.Fullscreen;
+                App.Window.WindowMode = App.Window.WindowMode == Halfling.Windows.WindowMode.FullScreen ? Halfling.Windows.WindowMode.Windowed : Halfling.Windows.WindowMode.FullScreen;
             }
             if (Inputs.TakeScreenshot.WasPressed)
             {

@@ -51,7 +51,7 @@ namespace Halfling.Gui
                     p_default.ListBoxRectController.MatchWidth = true;
                     p_default.ListBoxRectController.MatchHeight = false;
 
-                    p_default.ListBox.CopySettingsFrom(ListBox.Default);
+                    p_default.ListBox.CopySettingsFrom(Gui.ListBox.Default);
                     p_default.ListBox.AutoSize.AutoHeightMode = AutoSizeMode.Enable;
                     p_default.ListBox.SelfActive = false;
 

@@ -17,6 +17,9 @@ namespace Halfling.Audio
 
 		#region Properties
 
+		/// <summary>Gets or sets the volume factor of the group (and its subgroups).</summary>
+		public virtual float Volume { get; set; } = 1.0f;
+
 		/// <summary>Gets or sets the speed factor of the group (and its subgroups).</summary>
 		public abstract float Speed { get; set; }
 

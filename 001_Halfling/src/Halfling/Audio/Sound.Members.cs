@@ -8,7 +8,7 @@ namespace Halfling.Audio
 		public CreationParameters CreateParams { get; private set; }
 
 		/// <summary>Gets the length of the sound.</summary>
-		public Time Duration { get; protected set; }
+		public abstract Time Duration { get; }
 
 		public partial class CreationParameters
 		{

@@ -186,6 +186,8 @@ namespace Halfling.Graphics
 
 		public abstract GraphicsArray<T> CreateGraphicsArray<T>(T[] initData, PerformanceMode perfMode) where T : struct, ICustomPrimitive;
 
+		public virtual void OptimizeCustomPrimitive<T>() where T : struct, ICustomPrimitive { }
+
 		public abstract Task<DrawingBitmap> GetScreenShot();
 
 		public abstract void CopyBackBufferTo(RenderTarget target, IntRect sourceRect, IntVector2D destLoc, bool copyRgba = true,

@@ -44,6 +44,28 @@ namespace Halfling.Graphics
 			}
 		}
 
+		/// <summary> Copies all the pixel data from an array into the first mip level. </summary>
+		protected void LoadArray(Fast2DArray<IntColor> data)
+		{
+			if (data == null)
+				throw new ArgumentNullException(nameof(data));
+
+			var copyMipData = GetInitializationData(0);
+			var handle = GCHandle.Alloc(data.InternalArray, GCHandleType.Pinned);
+			try
+			{
+				unsafe
+				{
+					CopyRect(handle.AddrOfPinnedObject(), data.Width * sizeof(IntColor), new IntRect(0, 0, data.Width, data.Height),
+						copyMipData.Pointer, copyMipData.StrideBytes, IntVector2D.Zero);
+				}
+			}
+			finally
+			{
+				handle.Free();
+			}
+		}
+
 		/// <summary> Copies some pixel data from an array into this texture. </summary>
 		public void CopyFrom(Fast2DArray<IntColor> fromArray, IntRect fromRect, int toMipLevel, IntVector2D toLoc)
 		{

@@ -73,9 +73,12 @@ namespace Halfling.Gui
 		/// <summary>An input filter that should apply while this GUI handles input.</summary>
 		public object InputFilter { get; set; }
 
+		/// <summary>Where the tool tips of the widgets of this GUI are shown, unless a widget names its own display.</summary>
+		public IToolTipDisplay ToolTipDisplay { get; set; }
+
 		IToolTipDisplay IWidgetParent.ToolTipDisplay
 		{
-			get { return null; }
+			get { return ToolTipDisplay; }
 		}
 
 		#endregion

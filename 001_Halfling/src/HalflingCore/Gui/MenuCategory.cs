@@ -15,7 +15,7 @@ using Halfling.Serialization;
 namespace Halfling.Gui
 {
 	[ReflectiveSerialization(Explicit=true)]
-	public class MenuCategory:Button{
+	public partial class MenuCategory:Button{
 		public new static MenuCategory Default{
 			get{
 				if(p_default==null){

@@ -9,6 +9,9 @@ namespace Halfling.Windows {
 
         public Time SuggestedSleepTime;
 
+        /// <summary> True when the frame was not drawn, so the window should not present it. </summary>
+        public bool DontPresent;
+
         #endregion
         #region Constructors
 

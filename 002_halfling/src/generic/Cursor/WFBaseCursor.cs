@@ -1,4 +1,5 @@
 using Halfling.Geometry;
+using Halfling.IO;
 using WFCursor = System.Windows.Forms.Cursor;
 
 namespace Halfling.Windows

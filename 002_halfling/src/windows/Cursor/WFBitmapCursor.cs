@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using Halfling.Geometry;
+using Halfling.IO;
 
 namespace Halfling.Windows
 {

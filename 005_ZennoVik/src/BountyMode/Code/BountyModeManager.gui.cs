@@ -140,7 +140,7 @@ namespace ZennoVik.Game.BountyMode
 
 			if (shipName != null)
 			{
-				var ship = SavedShipLibrary.GetSavedShip(shipName)?.Prototype;
+				var ship = global::ZennoVik.Ships.SavedShipLibrary.GetSavedShip(shipName)?.Prototype;
 
 				if (ship != null)
 				{
@@ -169,7 +169,7 @@ namespace ZennoVik.Game.BountyMode
 				string.Format("Are you sure you wish to sell the <u>{0}</u>?", ship.Metadata.ShipName),
 				string.Format("SELL\n{0}", (-refund).ToXmlCostString()));
 
-			if (response == TwoButtonDialog.DialogResponse.Response2)
+			if (response == TwoButtonDialog.DialogResponse.Option2)
 			{
 				Game.Ships.Remove(ship, true);
 				Game.PlayerState.Money += refund;

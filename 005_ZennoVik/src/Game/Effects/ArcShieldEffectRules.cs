@@ -1,3 +1,4 @@
+using Halfling;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Serialization;
@@ -133,7 +134,7 @@ namespace ZennoVik.Game.Effects
 				quads[i] = quad;
 			}
 
-			this.ArcQuads = App.Graphics.CreateGraphicsArray(quads);
+			this.ArcQuads = App.Graphics.CreateGraphicsArray(quads, PerformanceMode.Immutable);
 		}
 	}
 }

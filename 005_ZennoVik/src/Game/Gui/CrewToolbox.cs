@@ -86,8 +86,8 @@ namespace ZennoVik.Game.Gui
             var crewLabel = new Label();
             crewLabel.Text = "CREW";
             crewLabel.PercentileRect = new Rect(50, 0, 50, 60);
-            crewLabel.TextRenderer.HAlignment = Graphics.Text.HAlignment.Left;
-            crewLabel.TextRenderer.VAlignment = Graphics.Text.VAlignment.Bottom;
+            crewLabel.TextRenderer.HAlignment = Halfling.Graphics.Text.HAlignment.Left;
+            crewLabel.TextRenderer.VAlignment = Halfling.Graphics.Text.VAlignment.Bottom;
             crewLabel.TextRenderer.FontSize = 16;
             crewLabel.TextRenderer.Color = new Color(0.6f, 0.6f, 0.6f, 0.8f);
             crewLabel.TextRenderer.Padding = new Borders(0, 0, 0, 3);
@@ -96,8 +96,8 @@ namespace ZennoVik.Game.Gui
             var bedsLabel = new Label();
             bedsLabel.Text = "BEDS";
             bedsLabel.PercentileRect = new Rect(50, 60, 50, 40);
-            bedsLabel.TextRenderer.HAlignment = Graphics.Text.HAlignment.Left;
-            bedsLabel.TextRenderer.VAlignment = Graphics.Text.VAlignment.Top;
+            bedsLabel.TextRenderer.HAlignment = Halfling.Graphics.Text.HAlignment.Left;
+            bedsLabel.TextRenderer.VAlignment = Halfling.Graphics.Text.VAlignment.Top;
             bedsLabel.TextRenderer.FontSize = 16;
             bedsLabel.TextRenderer.Color = new Color(0.6f, 0.6f, 0.6f, 0.8f);
             bedsLabel.TextRenderer.Padding = new Borders(0, 2, 0, 0);
@@ -105,16 +105,16 @@ namespace ZennoVik.Game.Gui
 
             this._curCrewLabel = new Label();
             this._curCrewLabel.PercentileRect = new Rect(0, 0, 45, 60);
-            this._curCrewLabel.TextRenderer.HAlignment = Graphics.Text.HAlignment.Right;
-            this._curCrewLabel.TextRenderer.VAlignment = Graphics.Text.VAlignment.Bottom;
+            this._curCrewLabel.TextRenderer.HAlignment = Halfling.Graphics.Text.HAlignment.Right;
+            this._curCrewLabel.TextRenderer.VAlignment = Halfling.Graphics.Text.VAlignment.Bottom;
             this._curCrewLabel.TextRenderer.FontSize = 32;
             this._curCrewLabel.ToolTips.Text = "The current number of crew on the ship.";
             panel.AddChild(this._curCrewLabel);
             
             this._maxCrewLabel = new Label();
             this._maxCrewLabel.PercentileRect = new Rect(0, 60, 45, 40);
-            this._maxCrewLabel.TextRenderer.HAlignment = Graphics.Text.HAlignment.Right;
-            this._maxCrewLabel.TextRenderer.VAlignment = Graphics.Text.VAlignment.Top;
+            this._maxCrewLabel.TextRenderer.HAlignment = Halfling.Graphics.Text.HAlignment.Right;
+            this._maxCrewLabel.TextRenderer.VAlignment = Halfling.Graphics.Text.VAlignment.Top;
             this._maxCrewLabel.TextRenderer.FontSize = 24;
             this._maxCrewLabel.TextRenderer.Color = new Color(0.6f, 0.6f, 0.6f, 0.8f);
             this._maxCrewLabel.ToolTips.Text = "The maximum number of crew that the ship can carry.";

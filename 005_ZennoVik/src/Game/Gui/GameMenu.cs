@@ -11,6 +11,7 @@ using Halfling.Gui.Components.ToolTips;
 using Halfling.Gui.Components.Children;
 using Halfling.Gui.Components.Graphics;
 using static Halfling.App;
+using Color = Halfling.Graphics.Color;
 
 namespace ZennoVik.Game.Gui
 {
@@ -44,7 +45,7 @@ namespace ZennoVik.Game.Gui
 			howToPlayBtn.Text = "How to Play";
 			howToPlayBtn.ToolTips.Text = "Displays all of the tutorials about playing " + Config.GameName + ".";
 			_centerBox.AddChild(howToPlayBtn);
-			howToPlayBtn.Clicked += (a, b) => Director.PushState(new TutorialsDialog());
+			howToPlayBtn.Clicked += (a, b) => App.Director.PushState(new TutorialsDialog());
 
 			var newBtn = new Button();
 			newBtn.Height = 50;
@@ -118,15 +119,15 @@ namespace ZennoVik.Game.Gui
 		private async void OnNewGameClicked(object sender, EventArgs e)
 		{
 			var result = await TwoButtonDialog.Show("Start a new game? Any unsaved progress in the current game will be lost.");
-			if (result == TwoButtonDialog.DialogResponse.Button1)
+			if (result == TwoButtonDialog.DialogResponse.Option1)
 			{
 				var dialog = new NewGameDialog();
 				dialog.StartingNewGame += (a, b) =>
 				{
-					Director.PopState(this); // Clear the menu too.
-					Director.PopState(_game);
+					App.Director.PopState(this); // Clear the menu too.
+					App.Director.PopState(_game);
 				};
-				Director.PushState(dialog);
+				App.Director.PushState(dialog);
 			}
 		}
 
@@ -138,7 +139,7 @@ namespace ZennoVik.Game.Gui
 		private async void OnLoadClicked(object sender, EventArgs e)
 		{
 			var result = await TwoButtonDialog.Show("Load a saved game? Any unsaved progress in the current game will be lost.");
-			if (result == TwoButtonDialog.DialogResponse.Button1)
+			if (result == TwoButtonDialog.DialogResponse.Option1)
 			{
 				var filePath = await LoadSaveGameDialog.Show(LoadSaveGameDialogMode.Load);
 				if (filePath != null)
@@ -146,9 +147,9 @@ namespace ZennoVik.Game.Gui
 					GameRoot game = GameRoot.TryLoad(filePath, true);
 					if (game != null)
 					{
-						Director.PopState(this);
-						Director.PopState(_game);
-						Director.PushState(game);
+						App.Director.PopState(this);
+						App.Director.PopState(_game);
+						App.Director.PushState(game);
 						Metrics.OnGameLoaded(game, "game_menu");
 					}
 				}
@@ -157,27 +158,27 @@ namespace ZennoVik.Game.Gui
 
 		private static void OnSettingsClicked(object sender, EventArgs e)
 		{
-			Director.PushState(new SettingsDialog());
+			App.Director.PushState(new SettingsDialog());
 		}
 
 		private async void OnQuitClicked(object sender, EventArgs e)
 		{
 			var result = await TwoButtonDialog.Show("Quit the game? Any unsaved progress will be lost.");
-			if (result == TwoButtonDialog.DialogResponse.Button1)
+			if (result == TwoButtonDialog.DialogResponse.Option1)
 			{
-				Director.PopState(this);
-				Director.PopState(_game);
+				App.Director.PopState(this);
+				App.Director.PopState(_game);
 			}
 		}
 
 		private void OnResumeClicked(object sender, EventArgs e)
 		{
-			Director.PopState(this);
+			App.Director.PopState(this);
 		}
 
 		private static void OnBugReportClicked(object sender, EventArgs e)
 		{
-			Director.PushState(new BugReportDialog());
+			App.Director.PushState(new BugReportDialog());
 		}
 	}
 }

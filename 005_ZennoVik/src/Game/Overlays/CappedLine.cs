@@ -3,6 +3,7 @@ using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Serialization;
 using System;
+using static Halfling.App;
 
 namespace ZennoVik.Game.Overlays
 {

@@ -6,7 +6,7 @@ using Halfling;
 using Halfling.Application;
 using Halfling.Collections;
 using Halfling.Geometry;
-using Halfling.Platform;
+using Halfling.Platforms;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;

@@ -7,13 +7,14 @@ using Halfling.Gui.Triggers.TweenTriggers;
 using Halfling.Serialization;
 using Microsoft.Scripting.Hosting;
 using System;
-using Gui = Halfling.Gui;
 using Graphics = Halfling.Graphics;
 using Geometry = Halfling.Geometry;
 using Toggles = Halfling.Gui.Components.Toggles;
 
 namespace ZennoVik.Game.Tutorials
 {
+    using Gui = Halfling.Gui;
+
     internal class ToggledTutorialPage : LayoutBox
     {
         private readonly TutorialPageRules _page;
@@ -112,7 +113,7 @@ namespace ZennoVik.Game.Tutorials
 
         private async void OnHideClicked(object sender, EventArgs e)
         {
-            bool hide = Settings.ShowHideTutorialMessage ? (await TwoButtonDialog.Show("<green><b>TIP:</b></green> Hidden tutorials can still be accessed via the game menu.")) == TwoButtonDialog.DialogResponse.Yes : true;
+            bool hide = Settings.ShowHideTutorialMessage ? (await TwoButtonDialog.Show("<green><b>TIP:</b></green> Hidden tutorials can still be accessed via the game menu.")) == TwoButtonDialog.DialogResponse.Option1 : true;
             if (hide)
             {
                 _page.State = TutorialPageState.Hidden;

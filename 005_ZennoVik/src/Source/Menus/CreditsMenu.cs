@@ -4,6 +4,7 @@ using Halfling.Gui;
 using Halfling.Input;
 using Halfling.Timing;
 using System.IO;
+using HAlignment = Halfling.Graphics.Text.HAlignment;
 
 namespace ZennoVik.Menus
 {

@@ -22,7 +22,7 @@ using Halfling.Gui.Dialogs;
 using Halfling.Input;
 using Halfling.IO;
 using Halfling.Network;
-using Halfling.Platform;
+using Halfling.Platforms;
 using Halfling.Scene.Dim2;
 using Halfling.Serialization;
 using Halfling.Serialization.Generic;

@@ -164,7 +164,7 @@ namespace ZennoVik.Ships.Rendering
         {
             var sb = new StringBuilder();
             for( int i = 0; i < this.FrameCount; i++ )
-                sb.Append( (string)(Path)new Halfling.AbsolutePath( this.OriginalFiles[ i ] ) + ";" );
+                sb.Append( (string)(Path)new Halfling.IO.AbsolutePath( this.OriginalFiles[ i ] ) + ";" );
             return sb.ToString();
         }
 

@@ -22,7 +22,7 @@ namespace ZennoVik.Ships
             static ItemSaleDetails()
             {
                 ObjectPool<ItemSaleDetails>.Allocator = () => new ItemSaleDetails();
-                ObjectPool<ItemSaleDetails>.Initializer = isd => isd._refCount = 1;
+                ObjectPool<ItemSaleDetails>.Initializer = (ref ItemSaleDetails isd) => isd._refCount = 1;
             }
 
 
@@ -93,7 +93,7 @@ namespace ZennoVik.Ships
         static BillOfSale()
         {
             ObjectPool<BillOfSale>.Allocator = () => new BillOfSale();
-            ObjectPool<BillOfSale>.Initializer = bos => bos._refCount = 1;
+            ObjectPool<BillOfSale>.Initializer = (ref BillOfSale bos) => bos._refCount = 1;
         }
 
 

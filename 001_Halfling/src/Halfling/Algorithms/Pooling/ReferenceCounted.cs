@@ -16,7 +16,7 @@ namespace Halfling.Pooling
 		/// </summary>
 		public bool IsDestroyed { get { return _refCount == 0; } }
 
-		int _refCount;
+		protected internal int _refCount;
 
 		/// <summary>
 		/// Indicates the object is going into use.

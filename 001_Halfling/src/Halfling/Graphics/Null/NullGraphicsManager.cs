@@ -148,13 +148,13 @@ namespace Halfling.Graphics.Null
 
 		public override GraphicsArray<T> CreateGraphicsArray<T>(int size, PerformanceMode perfMode)
 		{
-			return new NullGraphicsArray<T>(new T[size]);
+			return new NullGraphicsArray<T>(new T[size], perfMode);
 		}
 
 		public override GraphicsArray<T> CreateGraphicsArray<T>(T[] initData, PerformanceMode perfMode)
 		{
 			if (initData == null) throw new ArgumentNullException(nameof(initData));
-			return new NullGraphicsArray<T>((T[])initData.Clone());
+			return new NullGraphicsArray<T>((T[])initData.Clone(), perfMode);
 		}
 
 		public override Task<Bitmap> GetScreenShot()

@@ -144,6 +144,8 @@ namespace Halfling.Audio.Null
 		#region NullSound
 		private class NullSound : Sound
 		{
+			public override Time Duration { get; }
+
 			public NullSound(AbsolutePath filepath, StreamingMode streamingMode, float duration) : base(new CreationParameters(filepath, streamingMode))
 			{
 				Duration = (Time)duration;

@@ -19,6 +19,8 @@ using Rational = SharpDX.DXGI.Rational;
 
 namespace Halfling.Windows.D3D11
 {
+    using DragEventArgs = System.Windows.Forms.DragEventArgs;
+
     internal sealed class D3D11Window : Win32BaseWindow
     {
         internal const Format DISPLAY_MODE_FORMAT = Format.B8G8R8A8_UNorm;
@@ -644,7 +646,7 @@ namespace Halfling.Windows.D3D11
         {
             using (var output = _adapter.GetOutput(monitorIndex))
             {
-                var modeDescList = output.GetDisplayModeList(DISPLAY_MODE_FORMAT, DisplayModeEnumerationFlags.None);
+                var modeDescList = output.GetDisplayModeList(DISPLAY_MODE_FORMAT, (DisplayModeEnumerationFlags)0);
 
                 var screenModes = new List<ScreenMode>();
                 foreach (var item in modeDescList)
@@ -724,7 +726,7 @@ namespace Halfling.Windows.D3D11
 
             using (var adapterOutput = _adapter.GetOutput(output))
             {
-                var modeDescList = adapterOutput.GetDisplayModeList(DISPLAY_MODE_FORMAT, DisplayModeEnumerationFlags.None);
+                var modeDescList = adapterOutput.GetDisplayModeList(DISPLAY_MODE_FORMAT, (DisplayModeEnumerationFlags)0);
                 foreach (var item in modeDescList)
                 {
                     var desc = item;
@@ -889,7 +891,7 @@ namespace Halfling.Windows.D3D11
         {
             using (var adapterOutput = _adapter.GetOutput(output))
             {
-                var modeDescList = adapterOutput.GetDisplayModeList(DISPLAY_MODE_FORMAT, DisplayModeEnumerationFlags.None);
+                var modeDescList = adapterOutput.GetDisplayModeList(DISPLAY_MODE_FORMAT, (DisplayModeEnumerationFlags)0);
                 foreach (var item in modeDescList)
                 {
                     if (screenMode.RefreshRate != 0)

@@ -204,7 +204,7 @@ namespace Halfling.Input.Raw
 			Logger.Log("Registered raw input for the mouse and keyboard.");
 
 			_messageFilter = new RawMessageFilter(this);
-			Application.AddMessageFilter(_messageFilter);
+			System.Windows.Forms.Application.AddMessageFilter(_messageFilter);
 			_form.KeyPress += OnFormKeyPress;
 			_form.Deactivate += OnFormDeactivate;
 
@@ -323,7 +323,7 @@ namespace Halfling.Input.Raw
 			{
 				if (disposing)
 				{
-					Application.RemoveMessageFilter(_messageFilter);
+					System.Windows.Forms.Application.RemoveMessageFilter(_messageFilter);
 					_form.KeyPress -= OnFormKeyPress;
 					_form.Deactivate -= OnFormDeactivate;
 					Mouse?.Untrap();

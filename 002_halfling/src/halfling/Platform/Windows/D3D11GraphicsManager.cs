@@ -20,6 +20,7 @@ using SharpDX.Mathematics.Interop;
 using DrawingBitmap = System.Drawing.Bitmap;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Device = SharpDX.Direct3D11.Device;
+using MapFlags = SharpDX.Direct3D11.MapFlags;
 
 namespace Halfling.Graphics.D3D11
 {
@@ -865,9 +866,9 @@ namespace Halfling.Graphics.D3D11
                 TargetBlendMode = color != null
                     ? TargetBlendMode.ReplaceNoBlend
                     : TargetBlendMode.DisableWriting;
-                DepthBufferMode = new DepthBufferMode(testing: false, writing: depth != null);
+                DepthBufferMode = new DepthBufferMode(testingEnabled: false, writingEnabled: depth != null);
                 StencilBufferMode = new StencilBufferMode(
-                    readMask: 0x00,
+                    testMask: 0x00,
                     writeMask: (byte)(stencil == null ? 0x00 : 0xff),
                     reference: stencil ?? 0x00,
                     comparison: StencilComparison.Always,
@@ -1231,7 +1232,7 @@ namespace Halfling.Graphics.D3D11
             {
                 var desc = BlendStateDescription.Default();
 
-                desc.RenderTarget[0].RenderTargetWriteMask = tbm.ChannelWriteMask;
+                desc.RenderTarget[0].RenderTargetWriteMask = (ColorWriteMaskFlags)tbm.ChannelWriteMask;
                 desc.RenderTarget[0].IsBlendEnabled =
                     tbm.ChannelWriteMask != ChannelMask.None &&
                     !(tbm.SourceRgbFactor == BlendFactor.One &&

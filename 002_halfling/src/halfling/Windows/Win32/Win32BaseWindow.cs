@@ -10,6 +10,8 @@ using SWFCursor = System.Windows.Forms.Cursor;
 
 namespace Halfling.Windows.Win32
 {
+	using DragEventArgs = System.Windows.Forms.DragEventArgs;
+
 	/// <summary>
 	/// The base of windows that live in a Windows Forms <see cref="System.Windows.Forms.Form"/>: DPI awareness, cursors,
 	/// drag-and-drop text and placement on the desktop. Input managers (<see cref="Input.Raw.RawInputManager"/>) hook its form.

@@ -8,6 +8,7 @@ using Halfling.Geometry;
 using Halfling.Graphics.Text;
 using Halfling.Gui;
 using Halfling.Gui.Components.DataBinding;
+using Halfling.Gui.Components.Children;
 using Halfling.Gui.Components.Focus;
 using Halfling.Gui.Components.ToolTips;
 using Halfling.Gui.Dialogs;
@@ -500,7 +501,7 @@ namespace ZennoVik.Menus
 			var resetTutorialsButton = new Button { Text = "Reset Tutorials", Height = 32, };
 			resetTutorialsButton.Clicked += async (a, b) =>
 			{
-				if (await TwoButtonDialog.Show("This will cause all tutorials to be displayed again.") == TwoButtonDialog.DialogResponse.LeftButton)
+				if (await TwoButtonDialog.Show("This will cause all tutorials to be displayed again.") == TwoButtonDialog.DialogResponse.Option1)
 				{
 					Settings.ResetTutorials();
 				}

@@ -126,7 +126,7 @@ namespace ZennoVik.Game.Gui {
 			// Get confirmation.
 			if (ignoreUI ||
 				await TwoButtonDialog.Show("Destroy all of the selected ships? This is irreversible!",
-					"DESTROY!!") == TwoButtonDialog.DialogResponse.PrimaryPressed)
+					"DESTROY!!") == TwoButtonDialog.DialogResponse.Option1)
 			{
 				foreach (var ship in _game.PlayerInput.SelectedShips) {
 					ship.SelfDestruct ((Halfling.Timing.Time)1.5f);

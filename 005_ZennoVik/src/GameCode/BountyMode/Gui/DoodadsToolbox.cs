@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using ZennoVik.Game.CreativeMode;
 using ZennoVik.Game.CreativeMode.SelectionStates;
 using ZennoVik.Game.Gui;
-using Extensions = Halfling.Gui.Extensions;
 
 namespace ZennoVik.Game.BountyMode.Gui
 {
@@ -93,7 +92,7 @@ namespace ZennoVik.Game.BountyMode.Gui
 
 
             asteroidButton.Selected += (a, b) => { asteroidPlacer.Randomize(); };
-            asteroidButton.Deselected += (a, b) => { asteroidPlacer.SetShipPrototype(null); };
+            asteroidButton.Deselected += (a, b) => { asteroidPlacer.SetShipPrototype(null, true); };
         }
 
         #endregion

@@ -9,7 +9,6 @@ using JetBrains.Annotations;
 using ZennoVik.Game.CreativeMode.SelectionStates;
 using ZennoVik.Game.Gui;
 using ZennoVik.Ships.Generators;
-using Extensions = Halfling.Gui.Extensions;
 
 namespace ZennoVik.Game.BountyMode.Gui
 {
@@ -51,7 +50,7 @@ namespace ZennoVik.Game.BountyMode.Gui
             AddChild(btn);
 
             btn.Selected += (a, b) => { shipPlacer.Randomize(); };
-            btn.Deselected += (a, b) => { shipPlacer.SetShipPrototype(null); };
+            btn.Deselected += (a, b) => { shipPlacer.SetShipPrototype(null, true); };
         }
 
         private void OnHandlingHotkeys(object sender, EventArgs e)

@@ -10,7 +10,6 @@ using ZennoVik.Game.CreativeMode.SelectionStates;
 using ZennoVik.Game.Gui;
 using ZennoVik.Ships;
 using ZennoVik.Ships.Rendering;
-using Extensions = Halfling.Gui.Extensions;
 
 namespace ZennoVik.Game.BountyMode.Gui
 {

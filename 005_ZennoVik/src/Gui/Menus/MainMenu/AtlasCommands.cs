@@ -11,6 +11,7 @@ using Halfling.ObjectText;
 using Halfling.Collections;
 using Halfling.Random;
 using Halfling.Application;
+using Halfling.IO;
 
 using ZennoVik.Ships.Crew;
 using ZennoVik.Ships.Parts;
@@ -94,7 +95,6 @@ namespace ZennoVik.Ships.Rendering
         static void BuildAtlas(IEnumerable<AtlasSprite> inputAtlasSprites, IMaterial outputMaterial)
         {
             MultiDictionary<Bitmap, AtlasSprite> spriteDictionary = new MultiDictionary<Bitmap, AtlasSprite>();
-            MultiDictionary<Bitmap, AtlasSprite> modulationDictionary = new MultiDictionary<Bitmap, AtlasSprite>();
 
             List<Bitmap> inputBitmaps = new List<Bitmap>();
             Dictionary<string, Bitmap> bitmapDictionary = new Dictionary<string, Bitmap>();
@@ -111,20 +111,6 @@ namespace ZennoVik.Ships.Rendering
                 }
 
                 spriteDictionary.Add(bitmap, entry);
-
-                if (entry.OriginalModulationFile != null)
-                {
-                    string modPath = new AbsolutePath(entry.OriginalModulationFile);
-
-                    Bitmap modBitmap;
-                    if (!bitmapDictionary.TryGetValue(modPath, out modBitmap))
-                    {
-                        bitmapDictionary.Add(modPath, modBitmap = entry.CreateModulationBitmap());
-                        inputBitmaps.Add(modBitmap);
-                    }
-
-                    modulationDictionary.Add(modBitmap, entry);
-                }
             }
 
             List<KeyValuePair<Bitmap, IntRect>> bitmapPlacements = new List<KeyValuePair<Bitmap, IntRect>>();
@@ -137,15 +123,16 @@ namespace ZennoVik.Ships.Rendering
             if (totalBitmap == null)
                 throw new Exception("Could not build atlas -- maximum size too small.");
 
-            totalBitmap.Save(outputMaterial.Texture.FilePath);
+            totalBitmap.Save(outputMaterial.Texture.CreateParams.FilePath);
 
             // worked so save out final bitmap and images
             Texture oldTexture = outputMaterial.Texture;
-            Texture newTexture = App.Renderer.CreateTexture(
+            Texture newTexture = App.Graphics.Textures.Create(
                                      totalBitmap,
-                                     oldTexture.ColorKey,
                                      oldTexture.SampleMode,
-                                     oldTexture.MipLevels);
+                                     oldTexture.UVMode,
+                                     oldTexture.MipLevels,
+                                     oldTexture.CreateParams.ColorKey);
             ((Material)outputMaterial).Texture = newTexture;
 
             // save dictionary entry rectangles as UV rect references
@@ -162,18 +149,6 @@ namespace ZennoVik.Ships.Rendering
                     uvRect = uvRect.Inflate(-SOURCE_DEFLATE_PIXELS, -SOURCE_DEFLATE_PIXELS);
                     Rect uvFinalRect = newTexture.GetUVRect(uvRect);
                     entry.UVRect = uvFinalRect;
-
-					entry.Saver.Save(entry, entry.GetType(), null);
-                }
-
-                foreach (AtlasSprite entry in modulationDictionary[bitmap])
-                {
-                    Rect uvRect = placement.Value;
-                    uvRect = uvRect.Inflate(-SOURCE_DEFLATE_PIXELS, -SOURCE_DEFLATE_PIXELS);
-                    Rect uvFinalRect = newTexture.GetUVRect(uvRect);
-                    entry.ModulationUVRect = uvFinalRect;
-
-					entry.Saver.Save(entry, entry.GetType(), null);
                 }
             }
 
@@ -193,12 +168,12 @@ namespace ZennoVik.Ships.Rendering
             Bitmap originalImage = new Bitmap(imagePath);
             Texture[] textures = new Texture[totalDamageLevels];
 
-            textures[0] = App.Renderer.CreateTexture(originalImage, new IntColor(), TextureSampleMode.Linear, 0);
+            textures[0] = App.Graphics.Textures.Create(originalImage, TextureSampleMode.Linear, mipLevels: 0);
 
             for (int i = 1; i < totalDamageLevels; i++)
             {
                 Bitmap modImage = new Bitmap(originalImage);
-                IRand rand = new Rand(0);
+                IRand rand = new FastRand(0);
 
                 float factor = (float)i / (float)totalDamageLevels;
                 float damageCoverage = factor * maxDamageCoverage;
@@ -226,7 +201,7 @@ namespace ZennoVik.Ships.Rendering
                               / (imagePath.FilenameWithoutExtension + "_" + (int)(factor * 100) + imagePath.Extension);
                 modImage.Save(text);
 
-                textures[i] = App.Renderer.CreateTexture(modImage, new IntColor(), TextureSampleMode.Linear, 0);
+                textures[i] = App.Graphics.Textures.Create(modImage, TextureSampleMode.Linear, mipLevels: 0);
             }
 
             DeveloperTools devTools = ZennoVikApp.Instance.DeveloperTools as DeveloperTools;

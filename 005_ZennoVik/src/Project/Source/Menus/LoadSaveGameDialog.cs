@@ -178,7 +178,7 @@ namespace ZennoVik.Menus
             {
                 var result = await TwoButtonDialog.Show("Overwrite existing saved game?");
 
-                if (result != TwoButtonDialog.DialogResponse.Confirmed)
+                if (result != TwoButtonDialog.DialogResponse.Option1)
                     return;
             }
 

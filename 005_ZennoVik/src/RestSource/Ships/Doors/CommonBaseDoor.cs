@@ -225,20 +225,20 @@ namespace ZennoVik.Ships.Parts.Doors {
 			return _doors.ContainsKey(doorLoc);
 		}
 
-		public bool HasDoorAt(IntVector2D cell, Crew.TravelDirection dir) {
+		public bool HasDoorAt(IntVector2D cell, Ships.Crew.TravelDirection dir) {
 
 			switch(dir) {
 
-				case Crew.TravelDirection.Left:
+				case Ships.Crew.TravelDirection.Left:
 					return HasDoorAt(new DoorLocation(cell, DoorOrientation.Vertical));
 
-				case Crew.TravelDirection.Up:
+				case Ships.Crew.TravelDirection.Up:
 					return HasDoorAt(new DoorLocation(cell, DoorOrientation.Horizontal));
 
-				case Crew.TravelDirection.Right:
+				case Ships.Crew.TravelDirection.Right:
 					return HasDoorAt(new DoorLocation(new IntVector2D(cell.X + 1, cell.Y), DoorOrientation.Vertical));
 
-				case Crew.TravelDirection.Down:
+				case Ships.Crew.TravelDirection.Down:
 					return HasDoorAt(new DoorLocation(new IntVector2D(cell.X, cell.Y + 1), DoorOrientation.Horizontal));
 
 				default:

@@ -29,7 +29,7 @@ namespace ZennoVik.Game.SelectionStates
 				if (ship == null)
 					return null;
 
-				using (var bsb = Pooling.TempStringBuilder.Alloc())
+				using (var bsb = Halfling.Pooling.TempStringBuilder.Alloc())
 				{
 					var sb = (StringBuilder)bsb;
 

@@ -94,7 +94,7 @@ namespace ZennoVik.Game.Tutorials
 			_window = new WindowBox();
 			_window.Size = new IntVector2D(DEFAULT_WIDTH, DEFAULT_HEIGHT);
 			_window.TitleText = "How to Play";
-			_window.CloseButton.Hotkey = App.Keyboard.CreateHotkey(ViKey.Tilde);
+			_window.CloseButton.Hotkey = App.Keyboard.CreateHotkey(ViKey.TildeBacktick);
 			_window.CloseButton.Clicked += OnCloseClicked;
 			_window.ScrollBarController.ShowVertical = ScrollBarShowMode.WhenNeeded;
 			_window.ScrollBarController.ShowHorizontal = ScrollBarShowMode.Never;

@@ -65,7 +65,7 @@ namespace ZennoVik.Ships.Parts {
 									newShip.Parts.AddPart(part);
 
 									foreach(var door in doorList) {
-										Ship.Doors.RemoveDoor(door, announce: true);
+										Ship.Doors.RemoveDoor(door, destroyed: false);
 										newShip.Doors.AddDoor(door);
 									}
 									doorList.Clear();
@@ -74,7 +74,7 @@ namespace ZennoVik.Ships.Parts {
 										Job job = crewman.Job;
 										Ship.Crew.RemoveCrewman(
 											crewman,
-											announce: true
+											killed: false
 										);
 										newShip.Crew.AddCrewman(crewman);
 
@@ -92,7 +92,7 @@ namespace ZennoVik.Ships.Parts {
 				}
 			}
 
-			newShip.MatchBlueprintsToPhysical(rebuildPhysics: false);
+			newShip.MatchBlueprintsToPhysical(matchDestroyed: false);
 			newShip.Physics.ForceUpdateFixtures();
 
 			// Move the body so its center of mass matches that of the original part set:

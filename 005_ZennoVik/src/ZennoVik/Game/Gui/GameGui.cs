@@ -284,7 +284,7 @@ namespace ZennoVik.Game.Gui
 					$"Repairing your ship will cost <red>{cost.ToMoneyString()}</red> but you only have {money.ToMoneyString()}. " +
 					"You can go into debt to repair, but while in debt you will not be able to buy any additions for your ship.",
 					"Go Into Debt");
-				return resp == TwoButtonDialog.DialogResponse.Button1;
+				return resp == TwoButtonDialog.DialogResponse.Option1;
 			}
 			return true;
 		}
@@ -299,7 +299,7 @@ namespace ZennoVik.Game.Gui
 		{
 			if (part == null)
 				throw new ArgumentNullException(nameof(part));
-			var partRectWorld = part.Ship.TransformShapeToWorld(part.PhysicalRect);
+			var partRectWorld = part.Ship.TransformShapeToWorld((Rect)part.PhysicalRect);
 			var partRectScreen = Game.Viewport.TransformScreenShapeFromWorld(partRectWorld);
 			var center = new Vector2D(
 				partRectScreen.X + partRectScreen.Width/2f,

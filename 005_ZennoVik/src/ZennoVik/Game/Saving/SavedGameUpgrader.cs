@@ -136,7 +136,7 @@ namespace ZennoVik.Game
 						crew.LocalChildren.Remove("UniqueID");
 						for (int k = 0; k < savedComponent.Count; k++)
 						{
-							crew.LocalChildren.Add(savedComponent[k].GetDefiningText());
+							crew.LocalChildren.Add(savedComponent.LocalChildren[k].GetDefiningText());
 						}
 					}
 				}

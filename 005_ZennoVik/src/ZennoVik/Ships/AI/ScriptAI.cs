@@ -44,12 +44,12 @@ namespace ZennoVik.Ships.AI
 
 		void Move(Vector2D loc, Direction? rot)
 		{
-			Ship.Commands.GiveCommand(new MoveCommand(Ship, loc, rot));
+			Ship.Commands.GiveCommand(new MoveCommand(Ship, loc, rot), false, false);
 		}
 
 		void Attack(Ship target)
 		{
-			Ship.Commands.GiveCommand(new AttackCommand(Ship, target));
+			Ship.Commands.GiveCommand(new AttackCommand(Ship, target), false, false);
 		}
 	}
 }

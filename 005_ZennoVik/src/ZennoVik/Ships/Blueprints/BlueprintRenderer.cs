@@ -14,6 +14,7 @@ using ZennoVik.Meta.GlobalRules;
 using ZennoVik.Ships.Parts;
 using ZennoVik.Ships.Parts.Doors;
 using ZennoVik.Ships.Rendering;
+using Color = Halfling.Graphics.Color;
 
 namespace ZennoVik.Ships.Blueprints
 {
@@ -49,7 +50,6 @@ namespace ZennoVik.Ships.Blueprints
         private readonly HashSet<BlueprintPart> _specialBlueprints = new HashSet<BlueprintPart>();
 
         public BlueprintRenderer([NotNull] Ship ship)
-            : base(ship)
         {
             if (ship == null)
                 throw new ArgumentNullException("ship");
@@ -292,7 +292,7 @@ namespace ZennoVik.Ships.Blueprints
             {
                 App.Graphics.Transform = Matrix.Scaling(2f/renderWidth*scale, -2f/renderHeight*scale);
                 App.Graphics.Clipper = null;
-                App.Graphics.Clear(Color.Zero);
+                App.Graphics.Clear(Color.Zero, null, null);
                 DrawBlueprintsAt(Vector2D.Zero, Direction.Zero, true, false);
             }
             App.Graphics.Viewport = oldVP;
@@ -308,7 +308,7 @@ namespace ZennoVik.Ships.Blueprints
             renderSize.Y = Math.Min(renderSize.Y, 4096);
             RenderTarget rt = App.Graphics.CreateRenderTarget(renderSize);
             CaptureScreenShot(rt);
-            Bitmap bmp = rt.ToBitmap();
+            Bitmap bmp = rt.ToBitmap(true);
             rt.Dispose();
             bmp.Save(filepath);
             bmp.Dispose();

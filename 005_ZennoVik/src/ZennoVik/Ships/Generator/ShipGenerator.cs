@@ -63,7 +63,7 @@ namespace ZennoVik.Ships.Generators
 
         public static string GetNameFromFilename(string filename)
         {
-            filename = Path.GetFileName(filename);
+            filename = System.IO.Path.GetFileName(filename);
 
             if (filename.EndsWith(".generator.txt", StringComparison.OrdinalIgnoreCase))
                 return filename.Substring(0, filename.Length - ".generator.txt".Length);

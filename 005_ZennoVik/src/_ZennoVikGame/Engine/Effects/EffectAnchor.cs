@@ -34,8 +34,7 @@ namespace ZennoVik.Game.Effects
             {
                 var mat = ship.LocalTransform;
                 var effectLoc = mat.Transform(
-                    _partComponent.Location + LocationOffset,
-                    isPosition: true
+                    _partComponent.Location + LocationOffset
                 );
                 _node.Location = effectLoc;
                 _node.Parameters.InheritVelocity = (Vector2D)ship.Physics.Body.GetLinearVelocityFromWorldPoint((Microsoft.Xna.Framework.Vector2)effectLoc);

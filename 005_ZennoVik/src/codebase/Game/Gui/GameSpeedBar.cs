@@ -29,7 +29,7 @@ namespace ZennoVik.Game.Gui
 
             ToolTipDisplay = gameGui.ToolTipLabelBelow;
 
-            Size = new IntVector2D(width: 0, height: 32);
+            Size = new IntVector2D(0, 32);
             AutoSize.AutoWidthMode = AutoSizeMode.OppositeResizePerUnused;
             NineSlice.Flags = NineSliceFlags.None;
             BlocksInput = false;

@@ -36,7 +36,7 @@ namespace ZennoVik.Game.Gui
         private void OnBeforeFrameDraw(object sender, System.EventArgs e)
         {
             var lerpT = Mathx.InverseLerp(_prevMoneyTime, _prevMoneyTime + LERP_DURATION, App.Clock.Time);
-            var lerpedMoney = Mathx.Lerp(_prevMoney, _newMoney, lerpT);
+            var lerpedMoney = (int)Mathx.Lerp(_prevMoney, _newMoney, lerpT);
 
             if (_playerState.Money != _newMoney)
             {

@@ -601,7 +601,7 @@ namespace ZennoVik.Game.Gui
 
 				string filename = await ShipDialog.Show(ShipDialogMode.Save, ship.Metadata.ShipName);
 				if(filename != null)
-					ship.SaveBlueprintsAs(filename);
+					ship.SaveBlueprintsAs(filename, true);
 			};
 
 			MenuItem loadBtn = menuBtn.AddItem("Load Blueprints");
@@ -932,7 +932,7 @@ namespace ZennoVik.Game.Gui
 				TwoButtonDialog.DialogResponse response = await TwoButtonDialog.Show("There are uncomitted modifications to this ship's blueprints. Are you sure you wish to discard these modifications?",
 				                                                                     "Discard Modifications",
 				                                                                     "Cancel");
-				if(response == TwoButtonDialog.DialogResponse.No)
+				if(response == TwoButtonDialog.DialogResponse.Option2)
 					return;
 
 				DiscardBlueprintChanges();
@@ -955,7 +955,7 @@ namespace ZennoVik.Game.Gui
 
 					string costText = $"REPAIR\n{cost.ToXmlCostString(_game)}";
 					TwoButtonDialog.DialogResponse repairDecision = await TwoButtonDialog.Show(msg, costText, "Cancel");
-					if(repairDecision == TwoButtonDialog.DialogResponse.No)
+					if(repairDecision == TwoButtonDialog.DialogResponse.Option2)
 						return false;
 
 					if(!await _game.Gui.ValidateRepairDebt(cost))

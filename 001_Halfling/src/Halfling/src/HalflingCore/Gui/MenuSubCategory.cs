@@ -3,7 +3,7 @@ using System;
 namespace Halfling.Gui
 {
     [Serialization.ReflectiveSerialization(Explicit = true)]
-    public partial class MenuSubCategory : MenuCategory, Components.Menus.IClickableMenuItem
+    public partial class MenuSubCategory : MenuCategory, Gui.Components.Menus.IClickableMenuItem
     {
         public static MenuSubCategory Default
         {
@@ -27,7 +27,7 @@ namespace Halfling.Gui
 
                     p_default.ArrowRectController.BorderPadding = new Borders(10, 2, 2, 2);
                     p_default.ArrowRectController.InnerRectSize = new Geometry.Vector2D(20, 20);
-                    p_default.ArrowRectController.InnerRectMode = Components.Rects.InnerRectMode.Right;
+                    p_default.ArrowRectController.InnerRectMode = Gui.Components.Rects.InnerRectMode.Right;
                     p_default.ArrowRectController.ClipInnerRect = true;
 
                     p_default.ArrowNineSlice.CenterSprite.CopyFrom(DefaultResources.ArrowRight);
@@ -45,7 +45,7 @@ namespace Halfling.Gui
 
                     p_default.IconRectController.BorderPadding = new Borders(0);
                     p_default.IconRectController.InnerRectSize = new Geometry.Vector2D(24, 24);
-                    p_default.IconRectController.InnerRectMode = Components.Rects.InnerRectMode.Left;
+                    p_default.IconRectController.InnerRectMode = Gui.Components.Rects.InnerRectMode.Left;
                     p_default.IconRectController.ClipInnerRect = true;
 
                     p_default.IconBackingSprite.SelfActive = true;
@@ -62,19 +62,19 @@ namespace Halfling.Gui
         {
             this.FocusController.ToggleTrigger = null;
 
-            this.ArrowRectController = new Components.Rects.InnerRectProvider(this.IconRectController.RemainderRectProvider);
+            this.ArrowRectController = new Gui.Components.Rects.InnerRectProvider(this.IconRectController.RemainderRectProvider);
             this.ArrowRectController.RemainderContentsDesiredSizeProvider = this.IconRectController;
 
-            this.ArrowNineSlice = new Components.Graphics.WidgetNineSlice(this.ArrowRectController);
+            this.ArrowNineSlice = new Gui.Components.Graphics.WidgetNineSlice(this.ArrowRectController);
             this.Components.Add(this.ArrowNineSlice);
 
-            this.ArrowDisabledNineSlice = new Components.Graphics.WidgetNineSlice(this.ArrowRectController);
+            this.ArrowDisabledNineSlice = new Gui.Components.Graphics.WidgetNineSlice(this.ArrowRectController);
             this.Components.Add(this.ArrowDisabledNineSlice);
 
-            this.AutoSize.DesiredSizeProvider = new Components.AutoSizing.DesiredSizeMultiProvider(
-                Components.AutoSizing.DesiredSizeMultiOperation.Add,
-                new Components.AutoSizing.DesiredSizeMultiProvider(
-                    Components.AutoSizing.DesiredSizeMultiOperation.Max,
+            this.AutoSize.DesiredSizeProvider = new Gui.Components.AutoSizing.DesiredSizeMultiProvider(
+                Gui.Components.AutoSizing.DesiredSizeMultiOperation.Add,
+                new Gui.Components.AutoSizing.DesiredSizeMultiProvider(
+                    Gui.Components.AutoSizing.DesiredSizeMultiOperation.Max,
                     this.StateNormalNineSlice,
                     this.StateHighlightedNineSlice,
                     this.StatePressedNineSlice,
@@ -83,38 +83,38 @@ namespace Halfling.Gui
                 this.ArrowRectController
             );
 
-            this.ComponentToggles[this.StateNormalNineSlice] = new Components.Toggles.AndToggle(
+            this.ComponentToggles[this.StateNormalNineSlice] = new Gui.Components.Toggles.AndToggle(
                 this.ComponentToggles[this.StateNormalNineSlice],
-                new Components.Toggles.FocusStateToggle(this.FocusController, false)
+                new Gui.Components.Toggles.FocusStateToggle(this.FocusController, false)
             );
 
-            this.ComponentToggles[this.StateNormalTextRenderer] = new Components.Toggles.AndToggle(
+            this.ComponentToggles[this.StateNormalTextRenderer] = new Gui.Components.Toggles.AndToggle(
                 this.ComponentToggles[this.StateNormalTextRenderer],
-                new Components.Toggles.FocusStateToggle(this.FocusController, false)
+                new Gui.Components.Toggles.FocusStateToggle(this.FocusController, false)
             );
 
-            this.ComponentToggles[this.StateHighlightedNineSlice] = new Components.Toggles.OrToggle(
+            this.ComponentToggles[this.StateHighlightedNineSlice] = new Gui.Components.Toggles.OrToggle(
                 this.ComponentToggles[this.StateHighlightedNineSlice],
-                new Components.Toggles.FocusStateToggle(this.FocusController, true)
+                new Gui.Components.Toggles.FocusStateToggle(this.FocusController, true)
             );
 
-            this.ComponentToggles[this.StateHighlightedTextRenderer] = new Components.Toggles.OrToggle(
+            this.ComponentToggles[this.StateHighlightedTextRenderer] = new Gui.Components.Toggles.OrToggle(
                 this.ComponentToggles[this.StateHighlightedTextRenderer],
-                new Components.Toggles.FocusStateToggle(this.FocusController, true)
+                new Gui.Components.Toggles.FocusStateToggle(this.FocusController, true)
             );
 
-            this.ComponentToggles[this.StatePressedNineSlice] = new Components.Toggles.AndToggle(
+            this.ComponentToggles[this.StatePressedNineSlice] = new Gui.Components.Toggles.AndToggle(
                 this.ComponentToggles[this.StatePressedNineSlice],
-                new Components.Toggles.FocusStateToggle(this.FocusController, false)
+                new Gui.Components.Toggles.FocusStateToggle(this.FocusController, false)
             );
 
-            this.ComponentToggles[this.StatePressedTextRenderer] = new Components.Toggles.AndToggle(
+            this.ComponentToggles[this.StatePressedTextRenderer] = new Gui.Components.Toggles.AndToggle(
                 this.ComponentToggles[this.StatePressedTextRenderer],
-                new Components.Toggles.FocusStateToggle(this.FocusController, false)
+                new Gui.Components.Toggles.FocusStateToggle(this.FocusController, false)
             );
 
-            this.ComponentToggles[this.ArrowNineSlice] = new Components.Toggles.InputStateToggle(this.InputStateController, ~(Components.Input.InputState.Disabled | Components.Input.InputState.InactiveDisabled));
-            this.ComponentToggles[this.ArrowDisabledNineSlice] = new Components.Toggles.InputStateToggle(this.InputStateController, Components.Input.InputState.Disabled | Components.Input.InputState.InactiveDisabled);
+            this.ComponentToggles[this.ArrowNineSlice] = new Gui.Components.Toggles.InputStateToggle(this.InputStateController, ~(Gui.Components.Input.InputState.Disabled | Gui.Components.Input.InputState.InactiveDisabled));
+            this.ComponentToggles[this.ArrowDisabledNineSlice] = new Gui.Components.Toggles.InputStateToggle(this.InputStateController, Gui.Components.Input.InputState.Disabled | Gui.Components.Input.InputState.InactiveDisabled);
 
             if(copySettingsFrom != null)
                 this.CopySettingsFrom(copySettingsFrom);
@@ -144,7 +144,7 @@ namespace Halfling.Gui
 
         #region IClickableMenuItem Members
 
-        event EventHandler<EventArgs> Components.Menus.IClickableMenuItem.MenuItemClicked
+        event EventHandler<EventArgs> Gui.Components.Menus.IClickableMenuItem.MenuItemClicked
         {
             add => this.FocusController.MenuItemClicked += value;
             remove => this.FocusController.MenuItemClicked -= value;

@@ -29,5 +29,10 @@ namespace Halfling.Gui
 		/// Crops the progress sprite's UVs to the filled part (when enabled).
 		/// </summary>
 		public WidgetSpriteUVManager ProgressSpriteUVs { get; private set; }
+
+		/// <summary>
+		/// The sprite drawn over the filled part of the bar (the center of <see cref="ProgressNineSlice"/>).
+		/// </summary>
+		public GuiSprite ProgressSprite => ProgressNineSlice.CenterSprite;
 	}
 }

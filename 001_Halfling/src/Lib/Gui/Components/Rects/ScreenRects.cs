@@ -81,7 +81,7 @@ namespace Halfling.Gui.Components.Rects
 	{
 		// ** CONSTRUCTORS **
 
-		public SimpleRectProvider(Rect screenRect, object sender)
+		public SimpleRectProvider(Rect screenRect, object sender = null)
 		{
 			_sender = sender ?? this;
 			_screenRect = screenRect;

@@ -341,7 +341,7 @@ namespace ZennoVik.Ships.Commands {
 
             Rect partSelRect = Rect.CenteredOn(
                 partUnderMouse.WorldSelectionCenter, partUnderMouse.SelectionSize);
-            Rules.TargetSubCommand.TentativeTargetNineSlice.Draw(partSelRect, partUnderMouse.Ship.Rotation);
+            Rules.TargetSubCommand.TentativeTargetNineSlice.Draw(partSelRect, partUnderMouse.Ship.Rotation, Color.White);
 
             partUnderMouse.Game.Gui.DrawHealthBarFor(partUnderMouse);
         }

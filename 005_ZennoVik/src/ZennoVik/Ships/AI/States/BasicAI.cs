@@ -53,7 +53,7 @@ namespace ZennoVik.Ships.AI.States
 						var range = new Circle(_target.WorldCenter, Rules.FleeRadius);
 						var point = App.Rand.PointInCircle(range);
 
-						Ship.Commands.GiveCommand(new MoveCommand(Ship, point));
+						Ship.Commands.GiveCommand(new MoveCommand(Ship, point, null), false, false);
 					}
 				}
 				else
@@ -61,14 +61,14 @@ namespace ZennoVik.Ships.AI.States
 					var command = Ship.Commands.CurrentCommand as AttackCommand;
 					if (command == null)
 					{
-						Ship.Commands.GiveCommand(new AttackCommand(Ship, _target));
+						Ship.Commands.GiveCommand(new AttackCommand(Ship, _target), false, false);
 					}
 					else
 					{
 						if (App.Rand.Single() < Rules.AttackAngleChangeChance)
 							command.AttackAngle = App.Rand.Direction();
 
-						command.SetBestAttackRotation();
+						command.SetBestAttackRotation(false);
 					}
 				}
 			}
@@ -78,7 +78,7 @@ namespace ZennoVik.Ships.AI.States
 				var range = new Circle(_patrolOrigin.Value, Rules.PatrolRadius);
 				var point = App.Rand.PointInCircle(range);
 
-				Ship.Commands.GiveCommand(new MoveCommand(Ship, point));
+				Ship.Commands.GiveCommand(new MoveCommand(Ship, point, null), false, false);
 			}
 		}
 

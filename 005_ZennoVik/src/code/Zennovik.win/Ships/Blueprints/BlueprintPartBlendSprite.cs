@@ -113,12 +113,12 @@ namespace ZennoVik.Ships.Blueprints
 			_validQuad = new ManagedShipQuad(
 				_part.Ship.BlueprintRenderer.PartQuads, null, false,
 				(Vector2D)_part.Location + (Vector2D)_part.Size / 2f, Vector2D.Zero,
-				Direction.Zero, Time.Zero);
+				Direction.Zero, _part.Ship.Root?.Clock);
 
 			_invalidQuad = new ManagedShipQuad(
 				_part.Ship.BlueprintRenderer.InvalidPartQuads, null, false,
 				(Vector2D)_part.Location + (Vector2D)_part.Size / 2f, Vector2D.Zero,
-				Direction.Zero, Time.Zero);
+				Direction.Zero, _part.Ship.Root?.Clock);
 		}
 
 		void UpdateSprites()

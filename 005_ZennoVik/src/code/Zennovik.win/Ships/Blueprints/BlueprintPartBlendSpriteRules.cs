@@ -17,7 +17,7 @@ namespace ZennoVik.Ships.Blueprints
 		    AmbiguousSprites;
 
 		[SerialAttribute]
-		public string[]
+		public Parts.PartCategory[]
 		    BlendsWithCategories;
 
 		Dictionary<byte, Rendering.UnambiguousBlendSprite> _unambiguousSprites;

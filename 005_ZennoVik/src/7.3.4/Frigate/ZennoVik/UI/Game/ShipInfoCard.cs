@@ -5,6 +5,7 @@ using Halfling.Gui.Components.Input;
 using Halfling.Gui.Dialogs;
 using Halfling.Input;
 using Halfling.IO;
+using Color = Halfling.Graphics.Color;
 using ZennoVik.Game.Cameras;
 using System;
 
@@ -181,7 +182,7 @@ namespace ZennoVik.Game.Gui
             if (!destroy)
             {
                 TwoButtonDialog.DialogResponse response = await TwoButtonDialog.Show($"Destroy the selected ship? This is irreversible!", "DESTROY!!", null);
-                destroy = response == TwoButtonDialog.DialogResponse.Button1;
+                destroy = response == TwoButtonDialog.DialogResponse.Option1;
             }
 
             if (destroy)
@@ -195,17 +196,17 @@ namespace ZennoVik.Game.Gui
         {
             ThreeButtonDialog.DialogResponse response = await ThreeButtonDialog.Show("Take a screenshot of the ship or its blueprints?", "Ship", "Blueprints", null);
 
-            if (response != ThreeButtonDialog.DialogResponse.Button3)
+            if (response != ThreeButtonDialog.DialogResponse.Option3)
             {
                 Ships.Ship ship = _game.PlayerInput.SingleSelectedShip;
 
                 System.IO.Directory.CreateDirectory((string)Paths.ScreenshotsFolder);
 
                 string fileName = string.IsNullOrWhiteSpace(ship?.Metadata.ShipName) ? "ship" : ship.Metadata.ShipName;
-                if (response == ThreeButtonDialog.DialogResponse.Button2) fileName += "_blueprints";
+                if (response == ThreeButtonDialog.DialogResponse.Option2) fileName += "_blueprints";
                 string screenshotPath = (string)new AbsolutePath((string)Paths.ScreenshotsFolder, fileName + ".png");
 
-                if (response == ThreeButtonDialog.DialogResponse.Button1)
+                if (response == ThreeButtonDialog.DialogResponse.Option1)
                 {
                     ship?.Renderer.SaveFullSizeScreenShotAs(screenshotPath);
                 }

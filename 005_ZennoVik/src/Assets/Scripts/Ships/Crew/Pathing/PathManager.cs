@@ -160,7 +160,7 @@ namespace ZennoVik.Ships.Crew.Pathing
 		{
 			if (_pathfinder != null)
 			{
-				foreach (var nodeDist in _pathfinder.FindAllShortestDistances(searchOrigin, maxSearchIterations: maxSearchIterations))
+				foreach (var nodeDist in _pathfinder.FindAllShortestDistances(searchOrigin, maxIterations: maxSearchIterations))
 				{
 					foreach (Crewman crew in this.Ship.Crew.GetCrewAt(nodeDist.Node))
 					{
@@ -174,7 +174,7 @@ namespace ZennoVik.Ships.Crew.Pathing
 			if (_pathfinder != null)
 			{
 				HashSet<Part> foundParts = new HashSet<Part>();
-				foreach (var nodeDist in _pathfinder.FindAllShortestDistances(searchOrigin, maxSearchIterations: maxSearchIterations))
+				foreach (var nodeDist in _pathfinder.FindAllShortestDistances(searchOrigin, maxIterations: maxSearchIterations))
 				{
 					Part part = this.Ship.Parts[nodeDist.Node, PartRectType.Normal];
 					if (foundParts.Add(part))
