@@ -10,7 +10,7 @@ namespace ZennoVik
 	static class Inputs
 	{
 
-		private static readonly InputButton s_worldMouseInputEnabled = new InputButton(false);
+		private static readonly InputButton s_worldMouseInputEnabled = new ConstantInputButton(false);
 
 		public static readonly InputButton Escape = SettingsFile.GetPrefs().NewButtonBinding("Escape", keyboardButtons: Keyboard.Escape);
 		public static readonly InputButton SaveGame = SettingsFile.GetPrefs().NewButtonBinding("SaveGame", keyboardButtons: Keyboard.Semicolon);
@@ -27,7 +27,7 @@ namespace ZennoVik
 		public static readonly InputButton PanDown = SettingsFile.GetPrefs().NewButtonBinding("PanDown", keyboardButtons: Keyboard.Down).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton ZoomIn = SettingsFile.GetPrefs().NewButtonBinding("ZoomIn", keyboardButtons: Keyboard.PageUp).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton ZoomOut = SettingsFile.GetPrefs().NewButtonBinding("ZoomOut", keyboardButtons: Keyboard.PageDown).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
-		public static readonly InputAxis WheelZoom = new InputAxis(() => WorldMouseInputEnabled ? (Settings.InvertMouseWheelZoom ? -Halfling.App.Mouse.WheelVelocity : Halfling.App.Mouse.WheelVelocity) : 0, () => WorldMouseInputEnabled ? (Settings.InvertMouseWheelZoom ? -Halfling.App.Mouse.WheelVelocity.PrevValue : Halfling.App.Mouse.WheelVelocity.PrevValue) : 0).AddInputScaling(InputBuckets.ViewController);
+		public static readonly InputAxis WheelZoom = new DelegatedScaledInputAxis(() => WorldMouseInputEnabled ? (Settings.InvertMouseWheelZoom ? -Halfling.App.Mouse.WheelVelocity : Halfling.App.Mouse.WheelVelocity) : 0, () => WorldMouseInputEnabled ? (Settings.InvertMouseWheelZoom ? -Halfling.App.Mouse.WheelVelocity.PrevValue : Halfling.App.Mouse.WheelVelocity.PrevValue) : 0).AddInputScaling(InputBuckets.ViewController);
 		public static readonly InputButton DragView = SettingsFile.GetPrefs().NewButtonBinding("DragView", mouseButtons: MouseButtonType.RightButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled && !Settings.RightClickDeselect);
 		public static readonly InputButton FocusMode = SettingsFile.GetPrefs().NewButtonBinding("FocusMode", keyboardButtons: Keyboard.F).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton FocusSelected = SettingsFile.GetPrefs().NewButtonBinding("FocusSelected", keyboardButtons: Keyboard.F, mouseButtons: MouseButtonType.MiddleButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
