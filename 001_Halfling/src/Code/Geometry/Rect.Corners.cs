@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 namespace Halfling.Geometry
 {
 	/// <summary>
-	/// The corner names that Matrix and GraphicsManager use (the other version of Rect calls its corners so).
+	/// The corner and edge names that Matrix, GraphicsManager and DeveloperTools use (the other version of Rect has them).
 	/// </summary>
 	public partial struct Rect
 	{
@@ -32,6 +32,18 @@ namespace Halfling.Geometry
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
 			get { return BottomRight; }
 		}
+
+		#endregion
+
+		#region Edges
+
+		public Segment TopEdge { [MethodImpl(MethodImplOptions.AggressiveInlining)] get { return new Segment(TopLeftCorner, TopRightCorner); } }
+
+		public Segment LeftEdge { [MethodImpl(MethodImplOptions.AggressiveInlining)] get { return new Segment(BottomLeftCorner, TopLeftCorner); } }
+
+		public Segment RightEdge { [MethodImpl(MethodImplOptions.AggressiveInlining)] get { return new Segment(TopRightCorner, BottomRightCorner); } }
+
+		public Segment BottomEdge { [MethodImpl(MethodImplOptions.AggressiveInlining)] get { return new Segment(BottomRightCorner, BottomLeftCorner); } }
 
 		#endregion
 	}

@@ -19,35 +19,38 @@ namespace Halfling.Input
 
 	public abstract partial class Keyboard
 	{
-		/// <summary>The key names that input bindings use, as <see cref="Key"/> values.</summary>
-		public static Key Escape => Key.Escape;
-		public static Key Semicolon => Key.Semicolon;
-		public static Key F5 => Key.F5;
-		public static Key F9 => Key.F9;
-		public static Key F11 => Key.F11;
-		public static Key P => Key.P;
-		public static Key F => Key.F;
-		public static Key Q => Key.Q;
-		public static Key W => Key.W;
-		public static Key E => Key.E;
-		public static Key X => Key.X;
-		public static Key Y => Key.Y;
-		public static Key Z => Key.Z;
-		public static Key LeftShift => Key.LeftShift;
-		public static Key LeftControl => Key.LeftControl;
-		public static Key LeftAlt => Key.LeftAlt;
-		public static Key Return => Key.Return;
-		public static Key Space => Key.Space;
-		public static Key Tab => Key.Tab;
-		public static Key Delete => Key.Delete;
-		public static Key PageUp => Key.PageUp;
-		public static Key PageDown => Key.PageDown;
-		public static Key Left => Key.LeftArrow;
-		public static Key Right => Key.RightArrow;
-		public static Key Up => Key.UpArrow;
-		public static Key Down => Key.DownArrow;
-		public static Key OemPeriod => Key.Period;
-		public static Key OemComma => Key.Comma;
+		/// <summary>
+		/// The key names that input bindings use, as the <see cref="Key"/> values of the virtual (layout) keys that the
+		/// input manager polls; the left modifier names stand for either modifier key.
+		/// </summary>
+		public static Key Escape => Key.ViEscape;
+		public static Key Semicolon => Key.ViColon;
+		public static Key F5 => Key.ViF5;
+		public static Key F9 => Key.ViF9;
+		public static Key F11 => Key.ViF11;
+		public static Key P => Key.ViP;
+		public static Key F => Key.ViF;
+		public static Key Q => Key.ViQ;
+		public static Key W => Key.ViW;
+		public static Key E => Key.ViE;
+		public static Key X => Key.ViX;
+		public static Key Y => Key.ViY;
+		public static Key Z => Key.ViZ;
+		public static Key LeftShift => Key.ViShift;
+		public static Key LeftControl => Key.ViControl;
+		public static Key LeftAlt => Key.ViAlt;
+		public static Key Return => Key.ViEnter;
+		public static Key Space => Key.ViSpace;
+		public static Key Tab => Key.ViTab;
+		public static Key Delete => Key.ViDelete;
+		public static Key PageUp => Key.ViPageUp;
+		public static Key PageDown => Key.ViPageDown;
+		public static Key Left => Key.ViLeftArrow;
+		public static Key Right => Key.ViRightArrow;
+		public static Key Up => Key.ViUpArrow;
+		public static Key Down => Key.ViDownArrow;
+		public static Key OemPeriod => Key.ViPeriodGreater;
+		public static Key OemComma => Key.ViCommaLesser;
 	}
 
 	#endregion
@@ -63,25 +66,6 @@ namespace Halfling.Input
 			get { return true; }
 			set { if (!value) throw new NotSupportedException("This button has no bindings to change."); }
 		}
-	}
-
-	/// <summary>
-	/// A button that stays down or up as it was made.
-	/// </summary>
-	public class ConstantInputButton : InputButton
-	{
-		private readonly bool _isDown;
-
-		public ConstantInputButton(bool isDown)
-		{
-			_isDown = isDown;
-		}
-
-		public override bool IsDown => _isDown;
-
-		public override bool WasDown => _isDown;
-
-		protected override InputManager GetInputManager() => App.Input;
 	}
 
 	/// <summary>
@@ -120,37 +104,6 @@ namespace Halfling.Input
 	}
 
 	/// <summary>
-	/// An axis whose values come from delegates; scaled by the input buckets added with <see cref="AddInputScaling"/>.
-	/// </summary>
-	public class DelegatedScaledInputAxis : InputAxis
-	{
-		private readonly Func<float> _value;
-		private readonly Func<float> _prevValue;
-		private readonly List<int> _buckets = new List<int>();
-
-		public DelegatedScaledInputAxis(Func<float> value, Func<float> prevValue)
-		{
-			if (value == null) throw new ArgumentNullException(nameof(value));
-			if (prevValue == null) throw new ArgumentNullException(nameof(prevValue));
-			_value = value;
-			_prevValue = prevValue;
-		}
-
-		public override float Value => _value() * InputScaling.GetScale(_buckets);
-
-		public override float PrevValue => _prevValue() * InputScaling.GetScale(_buckets);
-
-		/// <summary>Scales this axis by the scale of the input bucket.</summary>
-		public DelegatedScaledInputAxis AddInputScaling(int bucket)
-		{
-			if (!_buckets.Contains(bucket)) _buckets.Add(bucket);
-			return this;
-		}
-
-		protected override InputManager GetInputManager() => App.Input;
-	}
-
-	/// <summary>
 	/// A named button bound to keys and mouse buttons, kept in the app preferences (and so in the settings file) under
 	/// "Input." + name. The keys are read as hotkeys: each non-modifier key ends one, with the modifiers before it
 	/// (Ctrl Y Ctrl Z = Ctrl+Y or Ctrl+Z); modifiers left at the end make one of their own. A hotkey with a main key
@@ -164,14 +117,13 @@ namespace Halfling.Input
 		/// <summary>The prefix of the preference keys that bindings are kept under.</summary>
 		public const string PreferencePrefix = "Input.";
 
-		private static readonly Key[][] s_modifierFamilies =
-		{
-			new[] { Key.LeftShift, Key.RightShift, Key.Shift },
-			new[] { Key.LeftControl, Key.RightControl, Key.Control },
-			new[] { Key.LeftAlt, Key.RightAlt, Key.Alt },
-		};
+		private static readonly Key[] s_modifiers = { Key.ViShift, Key.ViControl, Key.ViAlt, Key.ViCommand, Key.ViPlatformCmdCtrl };
+
+		/// <summary>The modifiers that must be up for a hotkey with a main key that does not name them.</summary>
+		private static readonly Key[] s_exclusiveModifiers = { Key.ViShift, Key.ViControl, Key.ViAlt };
 
 		private readonly AppPreferences _prefs;
+		private readonly Func<InputManager> _inputManager;
 		private readonly Key[] _defaultKeys;
 		private readonly MouseButtonType[] _defaultMouseButtons;
 		private readonly List<int> _buckets = new List<int>();
@@ -185,12 +137,15 @@ namespace Halfling.Input
 
 		#region Constructors
 
-		public InputButtonBinding(AppPreferences prefs, string name, Key[] keyboardButtons, MouseButtonType[] mouseButtons)
+		/// <param name="inputManager">Gives the input manager to read the keys and mouse buttons from (may give null).</param>
+		public InputButtonBinding(AppPreferences prefs, string name, Key[] keyboardButtons, MouseButtonType[] mouseButtons, Func<InputManager> inputManager)
 		{
 			if (prefs == null) throw new ArgumentNullException(nameof(prefs));
 			if (string.IsNullOrEmpty(name)) throw new ArgumentNullException(nameof(name));
+			if (inputManager == null) throw new ArgumentNullException(nameof(inputManager));
 
 			_prefs = prefs;
+			_inputManager = inputManager;
 			Name = name;
 			_defaultKeys = (Key[])(keyboardButtons ?? new Key[0]).Clone();
 			_defaultMouseButtons = (MouseButtonType[])(mouseButtons ?? new MouseButtonType[0]).Clone();
@@ -261,7 +216,7 @@ namespace Halfling.Input
 
 		public override string ToString() => Name + " (" + Format(_keys, _mouseButtons) + ")";
 
-		protected override InputManager GetInputManager() => App.Input;
+		protected override InputManager GetInputManager() => _inputManager();
 
 		private void SetBindings(Key[] keys, MouseButtonType[] mouseButtons, bool save)
 		{
@@ -278,7 +233,7 @@ namespace Halfling.Input
 
 		private bool AnyDown(bool now)
 		{
-			InputManager im = App.Input;
+			InputManager im = _inputManager();
 			if (im == null) return false;
 
 			Keyboard kb = im.Keyboard;
@@ -310,15 +265,11 @@ namespace Halfling.Input
 			}
 			if (!IsModifier(hotkey[hotkey.Length - 1]))
 			{
-				// A hotkey with a main key: no modifier family it does not name may be down.
-				foreach (Key[] family in s_modifierFamilies)
+				// A hotkey with a main key: no modifier it does not name may be down.
+				foreach (Key modifier in s_exclusiveModifiers)
 				{
-					if (hotkey.Any(family.Contains)) continue;
-					foreach (Key modifier in family)
-					{
-						if (modifier == family[family.Length - 1]) continue;
-						if (now ? kb.KeyIsDown(modifier) : kb.KeyWasDown(modifier)) return false;
-					}
+					if (Array.IndexOf(hotkey, modifier) >= 0) continue;
+					if (now ? kb.KeyIsDown(modifier) : kb.KeyWasDown(modifier)) return false;
 				}
 			}
 			return true;
@@ -326,7 +277,7 @@ namespace Halfling.Input
 
 		private static bool IsModifier(Key key)
 		{
-			return s_modifierFamilies.Any(f => f.Contains(key));
+			return Array.IndexOf(s_modifiers, key) >= 0;
 		}
 
 		private static Key[][] SplitHotkeys(Key[] keys)
@@ -357,13 +308,27 @@ namespace Halfling.Input
 			}
 		}
 
-		/// <summary>Writes bindings as "Key Key|MouseButton", e.g. "LeftControl Z|" or "Return|LeftButton".</summary>
+		/// <summary>Whether the input manager has a button for the key (the virtual and hardware keys).</summary>
+		private static bool CanBePolled(Key key)
+		{
+			try
+			{
+				key.ToInputButtonID();
+				return true;
+			}
+			catch (NotSupportedException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>Writes bindings as "Key Key|MouseButton", e.g. "ViControl ViZ|" or "ViEnter|LeftButton".</summary>
 		internal static string Format(Key[] keys, MouseButtonType[] mouseButtons)
 		{
 			return string.Join(" ", keys) + "|" + string.Join(" ", mouseButtons);
 		}
 
-		/// <summary>Reads what <see cref="Format"/> writes; false for anything else (unknown names included).</summary>
+		/// <summary>Reads what <see cref="Format"/> writes; false for anything else (unknown or unpolled names included).</summary>
 		internal static bool TryParse(string text, out Key[] keys, out MouseButtonType[] mouseButtons)
 		{
 			keys = null;
@@ -376,7 +341,7 @@ namespace Halfling.Input
 			foreach (string name in halves[0].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				Key key;
-				if (!Enum.TryParse(name, false, out key) || !Enum.IsDefined(typeof(Key), key)) return false;
+				if (!Enum.TryParse(name, false, out key) || !Enum.IsDefined(typeof(Key), key) || !CanBePolled(key)) return false;
 				keyList.Add(key);
 			}
 			var buttonList = new List<MouseButtonType>();
@@ -392,23 +357,5 @@ namespace Halfling.Input
 		}
 
 		#endregion
-	}
-
-	/// <summary>
-	/// Makes input bindings that are kept in the app preferences.
-	/// </summary>
-	public static class InputBindingPreferences
-	{
-		/// <summary>A button bound to the keys (read as hotkeys, see <see cref="InputButtonBinding"/>) and mouse button.</summary>
-		public static InputButtonBinding NewButtonBinding(this AppPreferences prefs, string name, Key[] keyboardButtons = null, MouseButtonType? mouseButtons = null)
-		{
-			return new InputButtonBinding(prefs, name, keyboardButtons, mouseButtons.HasValue ? new[] { mouseButtons.Value } : null);
-		}
-
-		/// <summary>A button bound to the key and mouse button.</summary>
-		public static InputButtonBinding NewButtonBinding(this AppPreferences prefs, string name, Key keyboardButtons, MouseButtonType? mouseButtons = null)
-		{
-			return prefs.NewButtonBinding(name, new[] { keyboardButtons }, mouseButtons);
-		}
 	}
 }
