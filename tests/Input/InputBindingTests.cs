@@ -1,6 +1,7 @@
 // Tests of the input bindings that the game's Inputs makes: kept in the app preferences (and so in the settings
 // file), read back from them, put back to their defaults.
 using System;
+using System.Collections.Generic;
 using Halfling.Application;
 using Halfling.Input;
 using Halfling.Input.Null;
@@ -14,6 +15,81 @@ namespace Halfling.Tests.Input
 		{
 			var im = new NullInputManager();
 			return new InputButtonBinding(prefs, name, keys, buttons, () => im);
+		}
+
+		/// <summary>An input manager whose buttons the test presses.</summary>
+		private class PressableInputManager : NullInputManager
+		{
+			private readonly Dictionary<InputButtonID, SimpleInputButton> _buttons = new Dictionary<InputButtonID, SimpleInputButton>();
+
+			protected override InputButton CreateButton(InputButtonID id)
+			{
+				var button = new SimpleInputButton(this);
+				_buttons[id] = button;
+				return button;
+			}
+
+			/// <summary>Makes exactly these keys down (the ones down before become "was down").</summary>
+			public void Poll(params Key[] down)
+			{
+				foreach (Key key in new[] { Key.ViShift, Key.ViControl, Key.ViAlt, Key.ViY, Key.ViZ, Key.ViEnter })
+				{
+					InputButton unused = Keyboard[key];
+				}
+				var ids = new HashSet<InputButtonID>();
+				foreach (Key key in down) ids.Add(key.ToInputButtonID());
+				foreach (var pair in _buttons) pair.Value.Update(ids.Contains(pair.Key));
+			}
+		}
+
+		[Fact]
+		public void KeysAreReadAsHotkeysWithExclusiveModifiers()
+		{
+			var prefs = new AppPreferences();
+			var im = new PressableInputManager();
+			var undo = new InputButtonBinding(prefs, "Undo", new[] { Keyboard.LeftControl, Keyboard.Z }, null, () => im);
+			var redo = new InputButtonBinding(prefs, "Redo", new[] { Keyboard.LeftControl, Keyboard.Y, Keyboard.LeftControl, Keyboard.Z, Keyboard.LeftControl, Keyboard.LeftShift, Keyboard.Z }, null, () => im);
+			var grab = new InputButtonBinding(prefs, "GrabPart", new[] { Keyboard.LeftShift }, null, () => im);
+
+			im.Poll(Key.ViControl, Key.ViShift, Key.ViZ);
+			Assert.True(redo.WasPressed);
+			Assert.False(undo.IsDown);
+			Assert.True(grab.IsDown);
+
+			im.Poll(Key.ViControl, Key.ViZ);
+			Assert.True(undo.WasPressed);
+			Assert.True(redo.IsDown);
+			Assert.False(grab.IsDown);
+			Assert.True(grab.WasReleased);
+
+			im.Poll(Key.ViZ);
+			Assert.False(undo.IsDown);
+			Assert.False(redo.IsDown);
+		}
+
+		[Fact]
+		public void DisabledOrZeroScaledBindingIsUp()
+		{
+			var prefs = new AppPreferences();
+			var im = new PressableInputManager();
+			bool enabled = false;
+			var place = new InputButtonBinding(prefs, "PlaceShip", new[] { Keyboard.Return }, null, () => im)
+				.WithEnabledCondition(() => enabled).AddInputScaling(5);
+
+			im.Poll(Key.ViEnter);
+			Assert.False(place.IsDown);
+			enabled = true;
+			Assert.True(place.IsDown);
+			InputScaling.SetScale(5, 0f);
+			try
+			{
+				Assert.False(place.IsDown);
+			}
+			finally
+			{
+				InputScaling.SetScale(5, 1f);
+			}
+			Assert.True(place.IsDown);
 		}
 
 		[Fact]

@@ -37,7 +37,7 @@ namespace Halfling.Gui
 
 		#endregion
 
-		public partial class TextFieldWidget
+		public partial class TextFieldWidget : IModifiableTextProvider
 		{
 			#region Fields
 

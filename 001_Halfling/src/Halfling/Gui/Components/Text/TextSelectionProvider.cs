@@ -6,13 +6,13 @@ namespace Halfling.Gui.Components.Text
 	/// <summary>
 	/// The selection of a text field: an anchor (<see cref="SelectionStartIndex"/>) and the caret
 	/// (<see cref="SelectionEndIndex"/>), both counted in characters between 0 and the text's length.
-	/// Edits replace or delete the selected characters of the field's text.
+	/// Edits replace or delete the selected characters of the provider's text (a text field's widget).
 	/// </summary>
 	public class TextSelectionProvider
 	{
 		#region Fields
 
-		private readonly TextEditField.TextFieldWidget _textField;
+		private readonly IModifiableTextProvider _textField;
 		private int _start;
 		private int _end;
 
@@ -26,7 +26,7 @@ namespace Halfling.Gui.Components.Text
 
 		#region Constructor
 
-		public TextSelectionProvider(TextEditField.TextFieldWidget textField)
+		public TextSelectionProvider(IModifiableTextProvider textField)
 		{
 			_textField = textField ?? throw new ArgumentNullException(nameof(textField));
 			_textField.TextChanged += OnTextChanged;
