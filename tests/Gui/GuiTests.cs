@@ -1,11 +1,3 @@
-// PENDING (not compiled: the extension keeps it out of tests/Tests.csproj).
-// Rename to GuiTests.cs once these are in the HalflingCore build: Widget, GuiRoot<T>, WidgetChildren,
-// WidgetDockedChildren, WidgetInputStateController, WidgetClickController, DataBinder. They wait on Matrix,
-// Rect.BoundRects, InternalNode (renderTrees.cs -> Material, GraphicsList -> GraphicsManager), App/AppStateEx, MinQueue
-// and the non-generic GuiRoot (-> SimpleBox -> StaticWidget -> WidgetNineSlice -> GuiSprite).
-// The input tests drive the mouse with App.Mouse.Location and App.Mouse.Set(button, isDown): the headless (Null)
-// mouse has to let a test set its location and buttons (today NullMouse.SetLocation is a no-op).
-// All 14 tests pass under Mono against a build of the GUI files with stand-ins for the missing foundation types.
 using System;
 using System.Collections.Generic;
 using Halfling.Geometry;
@@ -15,6 +7,7 @@ using Halfling.Gui.Components.Children;
 using Halfling.Gui.Components.DataBinding;
 using Halfling.Gui.Components.Input;
 using Halfling.Input;
+using Halfling.Input.Null;
 using Halfling.Gui.Components.Rects;
 using Xunit;
 
@@ -42,6 +35,58 @@ namespace Halfling.Tests.Gui
 		{
 			Docked = new WidgetDockedChildren<Widget>(this);
 			Components.Add(Docked);
+		}
+	}
+
+	/// <summary>
+	/// Drives the headless (Null) mouse through the input manager's filter, which the Null devices read.
+	/// </summary>
+	internal class TestMouse : BaseInputFilter
+	{
+		private IntVector2D _location, _prevLocation;
+		private bool _leftDown, _prevLeftDown;
+
+		public static TestMouse Install()
+		{
+			var mouse = new TestMouse();
+			App.Input = new NullInputManager { InputFilter = mouse };
+			return mouse;
+		}
+
+		public void Set(int x, int y, bool leftDown)
+		{
+			_prevLocation = _location;
+			_prevLeftDown = _leftDown;
+			_location = new IntVector2D(x, y);
+			_leftDown = leftDown;
+		}
+
+		public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
+		{
+			if (id == InputButtonID.MouseLeft)
+				isDown = _leftDown;
+		}
+
+		public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
+		{
+			if (id == InputButtonID.MouseLeft)
+				wasDown = _prevLeftDown;
+		}
+
+		public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value)
+		{
+			if (id == InputIntAxisID.CursorXLocation)
+				value = _location.X;
+			else if (id == InputIntAxisID.CursorYLocation)
+				value = _location.Y;
+		}
+
+		public override void FilterPrevValue(InputIntAxisID id, InputIntAxis axis, ref int prevValue)
+		{
+			if (id == InputIntAxisID.CursorXLocation)
+				prevValue = _prevLocation.X;
+			else if (id == InputIntAxisID.CursorYLocation)
+				prevValue = _prevLocation.Y;
 		}
 	}
 
@@ -164,9 +209,11 @@ namespace Halfling.Tests.Gui
 			return root;
 		}
 
-		private static void MoveMouse(GuiRoot<TestBox> root, int x, int y)
+		private readonly TestMouse _mouse = TestMouse.Install();
+
+		private void MoveMouse(GuiRoot<TestBox> root, int x, int y)
 		{
-			App.Mouse.Location = new IntVector2D(x, y);
+			_mouse.Set(x, y, false);
 			root.Input();
 		}
 
@@ -268,10 +315,11 @@ namespace Halfling.Tests.Gui
 			_button.ClickController.Clicked += (s, e) => _clicks++;
 		}
 
+		private readonly TestMouse _mouse = TestMouse.Install();
+
 		private void Frame(int x, int y, bool leftDown)
 		{
-			App.Mouse.Location = new IntVector2D(x, y);
-			App.Mouse.Set(MouseButton.Left, leftDown);
+			_mouse.Set(x, y, leftDown);
 			_root.Input();
 		}
 
