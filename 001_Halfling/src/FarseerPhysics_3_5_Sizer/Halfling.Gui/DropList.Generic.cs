@@ -139,6 +139,13 @@ namespace Halfling.Gui
 		[Serialize(Optional = true)]
 		public bool AutoCenterOnSelected { get; set; }
 
+		/// <summary>Gets or sets the selected item of the list (null if none).</summary>
+		public TChild SelectedWidget
+		{
+			get { return ListBox.SelectedWidget; }
+			set { ListBox.SelectedWidget = value; }
+		}
+
 		#endregion
 
 		#region Methods
@@ -162,6 +169,12 @@ namespace Halfling.Gui
 				HideListWhenSelected = other.HideListWhenSelected;
 				AutoCenterOnSelected = other.AutoCenterOnSelected;
 			});
+		}
+
+		/// <summary>Adds an item to the end of the list.</summary>
+		public void AddChild(TChild child)
+		{
+			ListBox.Children.Add(child);
 		}
 
 		private void OnWidgetSelected(object sender, WidgetEventArgs e)

@@ -19,6 +19,12 @@ namespace Halfling.Gui
 			Single = SingleLine,
 		}
 
+		/// <summary>A single line field with the default settings (<see cref="Style.SingleLine"/>).</summary>
+		public TextEditField()
+			: this(Style.SingleLine)
+		{
+		}
+
 		/// <summary>Same values as <see cref="Style"/>, the name other versions use.</summary>
 		public enum Mode
 		{

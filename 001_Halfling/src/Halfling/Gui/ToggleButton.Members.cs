@@ -16,5 +16,11 @@ namespace Halfling.Gui
 		public WidgetNineSlice DeselectedNineSlice { get; private set; }
 		public WidgetNineSlice SelectedDisabledNineSlice { get; private set; }
 		public WidgetNineSlice DeselectedDisabledNineSlice { get; private set; }
+
+		/// <summary>A check box with the default settings (<see cref="Style.Check"/>).</summary>
+		public ToggleButton()
+			: this(Style.Check)
+		{
+		}
 	}
 }

@@ -14,6 +14,15 @@ namespace Halfling.Gui
 			set { SelfActive = value; }
 		}
 
+		/// <summary>
+		/// Whether the widget itself takes input (ignoring its parent); same as <see cref="SelfInputActive"/>.
+		/// </summary>
+		public bool WidgetInputEnabled
+		{
+			get { return SelfInputActive; }
+			set { SelfInputActive = value; }
+		}
+
 		bool IActiveStateToggled.Active
 		{
 			get { return SelfActive; }

@@ -130,6 +130,10 @@ namespace Halfling.Gui
 
 		public event EventHandler<EventArgs> RootChanged;
 		public event EventHandler<EventArgs> ParentChanged;
+		/// <summary>Raised after the widget was given a parent.</summary>
+		public event EventHandler<EventArgs> Parented;
+		/// <summary>Raised after the widget was taken from its parent.</summary>
+		public event EventHandler<EventArgs> Unparented;
 		public event EventHandler<EventArgs> DockModeChanged;
 		public event EventHandler<EventArgs> HasIdentityTransformChanged;
 
@@ -310,6 +314,7 @@ namespace Halfling.Gui
 			RefreshFromParentRect();
 			RefreshStatus();
 			ParentChanged?.Invoke(this, EventArgs.Empty);
+			Parented?.Invoke(this, EventArgs.Empty);
 		}
 
 		public void UnsetParent()
@@ -335,6 +340,7 @@ namespace Halfling.Gui
 			RefreshScreenRectFromLocal();
 			RefreshStatus();
 			ParentChanged?.Invoke(this, EventArgs.Empty);
+			Unparented?.Invoke(this, EventArgs.Empty);
 		}
 
 		/// <summary>Sets the GUI root of this widget; children lists pass it on to their children.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Halfling.Mathematics;
 using Halfling.Serialization;
 
 namespace Halfling.Graphics
@@ -22,6 +21,10 @@ namespace Halfling.Graphics
 	public partial class PrimitiveManager<T> : IEnumerable, IDisposable
 		where T : struct, ICustomPrimitive
 	{
+		private GraphicsList<T> _list;
+		private List<InternalManagedPrimitive> _managedPrimitives;
+		private bool _disposed;
+
 		public int Count
 		{
 			get { return _list.Count; }
@@ -115,6 +118,9 @@ namespace Halfling.Graphics
 
 		private partial class InternalManagedPrimitive : ManagedPrimitive<T>
 		{
+			private PrimitiveManager<T> _pm;
+			private int _index;
+
 			public override PrimitiveManager<T> Manager
 			{
 				get { return _pm; }
