@@ -145,6 +145,15 @@ namespace Halfling.Scene.Dim2
         // Constructors
 
         /// <summary>
+        /// Gets or sets the bucket of this component's FixedUpdate method.
+        /// </summary>
+        public new int FixedUpdateBucket
+        {
+            get { return base.FixedUpdateBucket; }
+            set { base.FixedUpdateBucket = value; }
+        }
+
+        /// <summary>
         /// Initializes a new instance of PhysicsWrapper with an actual body.
         /// </summary>
         /// <param name="body">The body to set.</param>
@@ -185,6 +194,72 @@ namespace Halfling.Scene.Dim2
             _endLoc = Location;
             _startRot = fromRot;
             _endRot = Rotation;
+        }
+
+        /// <summary>
+        /// Transforms a point to world space from the space local to the body.
+        /// </summary>
+        public Vector2D TransformPointToWorld(Vector2D point)
+        {
+            return point.RotateAroundOrigin(Rotation) + Location;
+        }
+
+        /// <summary>
+        /// Transforms a point from world space to the space local to the body.
+        /// </summary>
+        public Vector2D TransformPointFromWorld(Vector2D point)
+        {
+            return (point - Location).RotateAroundOrigin(-Rotation);
+        }
+
+        /// <summary>
+        /// Transforms a shape to world space from the space local to the body.
+        /// </summary>
+        public T TransformShapeToWorld<T>(T shape)
+            where T : IShape
+        {
+            return (T)(Halfling.Geometry.Matrix.Translation(Location) * Halfling.Geometry.Matrix.RotationZ(Rotation)).Transform(shape);
+        }
+
+        /// <summary>
+        /// Transforms a shape from world space to the space local to the body.
+        /// </summary>
+        public T TransformShapeFromWorld<T>(T shape)
+            where T : IShape
+        {
+            return (T)(Halfling.Geometry.Matrix.RotationZ(-Rotation) * Halfling.Geometry.Matrix.Translation(-Location)).Transform(shape);
+        }
+
+        /// <summary>
+        /// Transforms a vector to world space from the space local to the body.
+        /// </summary>
+        public Vector2D TransformVectorToWorld(Vector2D vector)
+        {
+            return vector.RotateAroundOrigin(Rotation);
+        }
+
+        /// <summary>
+        /// Transforms a vector from world space to the space local to the body.
+        /// </summary>
+        public Vector2D TransformVectorFromWorld(Vector2D vector)
+        {
+            return vector.RotateAroundOrigin(-Rotation);
+        }
+
+        /// <summary>
+        /// Transforms a rotation to world space from the space local to the body.
+        /// </summary>
+        public Direction TransformRotationToWorld(Direction rotation)
+        {
+            return rotation + (float)Rotation;
+        }
+
+        /// <summary>
+        /// Transforms a rotation from world space to the space local to the body.
+        /// </summary>
+        public Direction TransformRotationFromWorld(Direction rotation)
+        {
+            return rotation - Rotation;
         }
 
         // Protected Methods

@@ -117,6 +117,9 @@ namespace Halfling.Application
 		/// <summary>Gets or sets whether or not the director is paused.</summary>
 		public bool Paused { get; set; }
 
+		/// <summary>Gets or sets the time the main loop is suggested to sleep after each frame.</summary>
+		public Time FrameSleep { get; set; }
+
 		/// <summary>Gets whether or not the director is in the process of exiting.</summary>
 		public bool IsExiting { get; private set; }
 
@@ -262,10 +265,10 @@ namespace Halfling.Application
 
 				FrameCount++;
 
-				yield return new ApplicationMainIterationResult();
+				yield return new ApplicationMainIterationResult() { SuggestedSleepTime = FrameSleep };
 
 				while (Paused && !IsExiting && (_stateStack.Count > 0))
-					yield return new ApplicationMainIterationResult();
+					yield return new ApplicationMainIterationResult() { SuggestedSleepTime = FrameSleep };
 			}
 
 		    if (_stateStack.Count == 0)

@@ -11,7 +11,7 @@ using System.Drawing;
 namespace Halfling.Graphics
 {
     [ReflectiveSerializable(Explicit = true)]
-    public partial class CircleRenderer : IDisposable, IObjectTextSerializable
+    public partial class CircleRenderer : ISprite, IDisposable, IObjectTextSerializable
     {
         [Serial(Optional = true)]
         public Shader Shader { get; set; }
@@ -177,7 +177,7 @@ namespace Halfling.Graphics
             gfx.Draw(_quads);
         }
 
-        void IObjectTextSerializable.WriteTo(ObjectTextSerializer s, IOTNode node, ProgressTracker progressTracker)
+        public void WriteTo(ObjectTextSerializer s, IOTNode node, ProgressTracker progressTracker)
         {
             var group = node as OTGroupNode ?? OTGroupNode.Replace(node);
 
@@ -186,11 +186,11 @@ namespace Halfling.Graphics
                 s.Write(group, "Shader", Shader);
                 if (ShaderConstants != null)
                     foreach (var constant in ShaderConstants)
-                        if (Shader.DefinesConstant(constant.Key.First, constant.Key.Second))
-                            s.Write(group, constant.Key.First.GetConstantName(constant.Key.Second), constant.Value);
+                        if (Shader.DefinesConstant(constant.Key.Item1, constant.Key.Item2))
+                            s.Write(group, constant.Key.Item1.GetConstantName(constant.Key.Item2), constant.Value);
             }
             else if (group.Contains("Shader"))
-                group["Shader"].Parent.LocalChildren.Remove("Shader");
+                group["Shader"].Parent.LocalChildren.Remove(group["Shader"]);
 
             if ((Texture != null) || group.Contains("Texture"))
                 s.Write(group, "Texture", Texture);

@@ -400,7 +400,7 @@ namespace Halfling.Gui
 				}
 			}
 
-			if (ScreenRect.Contains(uiPoint) && (condition == null || condition(this)))
+			if (IsInsideShape(uiPoint) && (condition == null || condition(this)))
 			{
 				yield return this;
 			}
@@ -915,7 +915,7 @@ namespace Halfling.Gui
 				return false;
 			}
 
-			bool inside = !suppressed && ScreenRect.Contains(p_root.UIMouseLocation);
+			bool inside = !suppressed && IsInsideShape(p_root.UIMouseLocation);
 			if (!inside)
 			{
 				if (p_isMouseOver) ProcessMouseLeft();

@@ -14,6 +14,11 @@ namespace HalflingCore.Properties
 		/// </summary>
 		internal static byte[] DefaultShader => GetBytes("DefaultShader.hlsl");
 
+		/// <summary>
+		/// Gets the text of the default circle shader (DefaultCircleShader.hlsl), which CircleRenderer draws with.
+		/// </summary>
+		internal static byte[] DefaultCircleShader => GetBytes("DefaultCircleShader.hlsl");
+
 		private static byte[] GetBytes(string fileName)
 		{
 			string name = "HalflingCore.Properties." + fileName;

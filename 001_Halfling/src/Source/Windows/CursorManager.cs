@@ -69,7 +69,7 @@ namespace Halfling.Windows
 			}
 
 			var texData = TextureData.LoadFrom(filepath);
-			var tex = this.CreateCursor(texData, true, new AbsolutePath(filepath), hotSpot, scale);
+			var tex = this.CreateCursor(texData, true, new AbsolutePath(filepath), hotSpot, scale * CursorScale);
 			_cursors.Add(tex);
 			return tex;
 		}
@@ -86,7 +86,7 @@ namespace Halfling.Windows
 				throw new ArgumentNullException(nameof(stream));
 
 			var texData = TextureData.LoadFrom(stream);
-			var tex = this.CreateCursor(texData, true, null, hotSpot, scale);
+			var tex = this.CreateCursor(texData, true, null, hotSpot, scale * CursorScale);
 			_cursors.Add(tex);
 			return tex;
 		}
@@ -109,7 +109,7 @@ namespace Halfling.Windows
 			if (data.Format != TextureFormat.Uncompressed)
 				throw new InvalidOperationException("Cannot create a Cursor from a compressed TextureData.");
 
-			var cur = this.CreateCursor(data, false, null, hotSpot, scale);
+			var cur = this.CreateCursor(data, false, null, hotSpot, scale * CursorScale);
 			_cursors.Add(cur);
 			return cur;
 		}

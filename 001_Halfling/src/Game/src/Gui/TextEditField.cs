@@ -386,9 +386,20 @@ namespace Halfling.Gui {
 		}
 
 		#region Properties
-		public event EventHandler<ValueChangedEventArgs<string>> TextChanged {
-			add { this.InternalTextField.TextChanged += value; }
-			remove { this.InternalTextField.TextChanged -= value; }
+		public event EventHandler<global::Halfling.Events.ValueChangedEventArgs<string>> TextChanged {
+			add {
+				if (e_textChanged == null) this.InternalTextField.TextChanged += OnInternalTextChanged;
+				e_textChanged += value;
+			}
+			remove {
+				e_textChanged -= value;
+				if (e_textChanged == null) this.InternalTextField.TextChanged -= OnInternalTextChanged;
+			}
+		}
+		private EventHandler<global::Halfling.Events.ValueChangedEventArgs<string>> e_textChanged;
+		// The inner field's text provider event uses the engine-wide ValueChangedEventArgs; callers of the field take Halfling.Events'.
+		private void OnInternalTextChanged(object sender, ValueChangedEventArgs<string> e) {
+			e_textChanged?.Invoke(sender, new global::Halfling.Events.ValueChangedEventArgs<string>(e.OldValue, e.NewValue));
 		}
 		
 		/// <summary>

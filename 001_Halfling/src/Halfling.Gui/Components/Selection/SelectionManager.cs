@@ -74,6 +74,13 @@ namespace Halfling.Gui.Components.Selection
             get { return _queue.Count; }
         }
 
+        /// <summary>
+        /// Gets the selected <see cref="Widget"/> at an index, in order of when they were selected.
+        /// </summary>
+        public Widget this[int index] {
+            get { return _queue[index]; }
+        }
+
         int ICollection<Widget>.Count {
             get { return SelectedCount; }
         }

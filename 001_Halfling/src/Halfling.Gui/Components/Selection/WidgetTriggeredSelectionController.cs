@@ -30,6 +30,11 @@ namespace Halfling.Gui.Components.Selection
         public bool EnableDeselect { get; set; }
 
         /// <summary>
+        /// Gets or sets whether triggering the Trigger property selects the Widget when it is not selected.
+        /// </summary>
+        public bool EnableSelect { get; set; } = true;
+
+        /// <summary>
         /// Gets or sets the trigger to use to move between selected/deselected states.
         /// </summary>
         /// <exception cref="System.ArgumentNullException">The value is null.</exception>
@@ -64,6 +69,7 @@ namespace Halfling.Gui.Components.Selection
 
             base.CopySettingsFrom(other);
 
+            EnableSelect = other.EnableSelect;
             EnableDeselect = other.EnableDeselect;
         }
 
@@ -87,7 +93,7 @@ namespace Halfling.Gui.Components.Selection
         {
             if (IsSelected && EnableDeselect)
                 AttemptToDeselect();
-            else
+            else if (EnableSelect)
                 AttemptToSelect();
         }
 

@@ -65,7 +65,7 @@ namespace Halfling.Gui.Dialogs
                     p_default.Button.CopySettingsFrom(Button.Default);
                     p_default.Button.PercentileRect = new Rect(25f, 0f, 50f, 100f);
                     p_default.Button.Text           = "Okay";
-                    p_default.Button.Hotkey         = Key.Enter;
+                    p_default.Button.Hotkey         = App.Keyboard?.CreateHotkey(Key.ViEnter);
                 }
                 return p_default;
             }

@@ -76,19 +76,19 @@ namespace Halfling.Gui.Dialogs
                     p_default.Option1Button.CopySettingsFrom(Button.Default);
                     p_default.Option1Button.PercentileRect = new Rect(00f, 0f, 32f, 100f);
                     p_default.Option1Button.Text           = "Yes";
-                    p_default.Option1Button.Hotkey         = Key.Y;
+                    p_default.Option1Button.Hotkey         = App.Keyboard?.CreateHotkey(Key.ViY);
 
                     // Option 2 Button
                     p_default.Option2Button.CopySettingsFrom(Button.Default);
                     p_default.Option2Button.PercentileRect = new Rect(34f, 0f, 32f, 100f);
                     p_default.Option2Button.Text           = "No";
-                    p_default.Option2Button.Hotkey         = Key.N;
+                    p_default.Option2Button.Hotkey         = App.Keyboard?.CreateHotkey(Key.ViN);
 
                     // Option 3 Button
                     p_default.Option3Button.CopySettingsFrom(Button.Default);
                     p_default.Option3Button.PercentileRect = new Rect(68f, 0f, 32f, 100f);
                     p_default.Option3Button.Text           = "Cancel";
-                    p_default.Option3Button.Hotkey         = Key.Escape;
+                    p_default.Option3Button.Hotkey         = App.Keyboard?.CreateHotkey(Key.ViEscape);
                 }
                 return p_default;
             }

@@ -75,13 +75,13 @@ namespace Halfling.Gui.Dialogs
                     p_default.Option1Button.CopySettingsFrom(Button.Default);
                     p_default.Option1Button.PercentileRect = new Rect(00f, 0f, 49f, 100f);
                     p_default.Option1Button.Text           = "Okay";
-                    p_default.Option1Button.Hotkey         = Key.Enter;
+                    p_default.Option1Button.Hotkey         = App.Keyboard?.CreateHotkey(Key.ViEnter);
 
                     // Option 2 Button
                     p_default.Option2Button.CopySettingsFrom(Button.Default);
                     p_default.Option2Button.PercentileRect = new Rect(51f, 0f, 49f, 100f);
                     p_default.Option2Button.Text           = "Cancel";
-                    p_default.Option2Button.Hotkey         = Key.Escape;
+                    p_default.Option2Button.Hotkey         = App.Keyboard?.CreateHotkey(Key.ViEscape);
                 }
                 return p_default;
             }

@@ -31,6 +31,10 @@ namespace Halfling.Gui.Layout
 			BottomLeftVertical,
 			BottomRightHorizontal,
 			BottomRightVertical,
+
+			/// <summary>Columns filled from the top down, starting at the top left (the name other versions use).</summary>
+			TopToBottom = TopLeftVertical,
+			Vertical = TopLeftVertical,
 		}
 
 		private readonly LayoutDirection _direction;

@@ -114,6 +114,46 @@ namespace Halfling.Gui.Quick
 			SelfActive = false;
 		}
 
+		/// <summary>
+		/// Adds a menu item; clicking it runs the handler and hides the menu.
+		/// </summary>
+		/// <param name="name">The item text.</param>
+		/// <param name="icon">The item icon, or null for none.</param>
+		/// <param name="onClicked">The click handler, or null for none.</param>
+		public MenuItem AddItem(string name, Graphics.ISprite icon = null, EventHandler<EventArgs> onClicked = null)
+		{
+			var item = new MenuItem();
+			item.Text = name;
+
+			if (icon != null)
+			{
+				item.IconSprite.SelfActive = true;
+				item.IconSprite.CopySpriteFrom(icon);
+			}
+
+			if (onClicked != null)
+				item.Clicked += onClicked;
+			item.Clicked += OnItemClicked;
+
+			AddChild(item);
+			return item;
+		}
+
+		/// <summary>
+		/// Adds a separator between items.
+		/// </summary>
+		public MenuSeparator AddSeparator()
+		{
+			var separator = new MenuSeparator();
+			AddChild(separator);
+			return separator;
+		}
+
+		private void OnItemClicked(object sender, EventArgs e)
+		{
+			Hide();
+		}
+
 		private void AttachTo(IGuiRoot root)
 		{
 			if (_shownOn == root && Parent != null)

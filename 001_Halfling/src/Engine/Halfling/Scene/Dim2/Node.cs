@@ -201,6 +201,24 @@ namespace Halfling.Scene.Dim2
         }
 
         /// <summary>
+        /// Gets or sets the location of the node in world space (the root coordinate space).
+        /// </summary>
+        public Vector2D WorldLocation
+        {
+            get { return Parent != null ? Parent.TransformPointToWorld(Location) : Location; }
+            set { Location = Parent != null ? Parent.TransformPointFromWorld(value) : value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the rotation of the node in world space (the root coordinate space).
+        /// </summary>
+        public Direction WorldRotation
+        {
+            get { return Parent != null ? Parent.TransformRotationToWorld(Rotation) : Rotation; }
+            set { Rotation = Parent != null ? Parent.TransformRotationFromWorld(value) : value; }
+        }
+
+        /// <summary>
         /// Gets this node's local scale.
         /// </summary>
         /// <value>The scaling factors of this node relative to its parent.</value>

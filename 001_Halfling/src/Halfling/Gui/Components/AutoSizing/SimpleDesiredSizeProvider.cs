@@ -37,6 +37,12 @@ namespace Halfling.Gui.Components.AutoSizing
             }
         }
 
+        /// <summary>A provider that desires no size until its sizes are set; it raises its events as itself.</summary>
+        public SimpleDesiredSizeProvider()
+            : this(0f, 0f, null)
+        {
+        }
+
         public SimpleDesiredSizeProvider(float desiredScreenWidth, float desiredScreenHeight, object sender)
         {
             _sender = sender ?? this;

@@ -110,6 +110,17 @@ namespace Halfling.Gui.Components.Children
 			return null;
 		}
 
+		/// <summary>Whether a bound widget shows the data item.</summary>
+		public bool HasWidgetForData(TData data)
+		{
+			EqualityComparer<TData> cmp = EqualityComparer<TData>.Default;
+			for (int i = 0; i < _data.Count; i++)
+			{
+				if (cmp.Equals(_data[i], data)) return true;
+			}
+			return false;
+		}
+
 		/// <summary>Runs the updater on every bound widget.</summary>
 		public void UpdateAll()
 		{

@@ -62,9 +62,11 @@ namespace Halfling.Gui.Components.Status
             remove { SelfDeactivated -= value; }
         }
 
-        bool IWidgetStatus.IsActive
+        /// <summary>Same as <see cref="SelfActive"/>: a simple status has no parent.</summary>
+        public bool IsActive
         {
             get { return SelfActive; }
+            set { SelfActive = value; }
         }
 
         public bool SelfActive

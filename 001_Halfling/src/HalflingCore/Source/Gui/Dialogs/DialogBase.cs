@@ -50,18 +50,12 @@ namespace Halfling.Gui.Dialogs
 
       void DrawTranslucentOverlay()
       {
-         var projection = App.Renderer.ProjectionTransform;
-         var view = App.Renderer.ViewTransform;
-         var model = App.Renderer.WorldTransform;
-         App.Renderer.ProjectionTransform = Matrix.YFlip;
-         App.Renderer.ViewTransform = Matrix.Identity;
-         App.Renderer.WorldTransform = Matrix.Identity;
-         App.Renderer.SetToMaterial(null);
+         var transform = App.Graphics.Transform;
+         App.Graphics.Transform = Matrix.YFlip;
+         App.Graphics.SetToMaterial(null);
          var gfx = new Graphics.Quad(Rect.FromEdges(-1, -1, 1, 1), BackgroundColor);
-         App.Renderer.Draw(ref gfx);
-         App.Renderer.ProjectionTransform = projection;
-         App.Renderer.ViewTransform = view;
-         App.Renderer.WorldTransform = model;
+         App.Graphics.Draw(ref gfx);
+         App.Graphics.Transform = transform;
       }
    }
 }

@@ -15,7 +15,7 @@ namespace Halfling.Gui.Dialogs
          {
             if (p_default == null)
             {
-               p_default = new OneButtonTextEntryDialog(null, "");
+               p_default = new OneButtonTextEntryDialog((OneButtonTextEntryDialog)null, "");
                p_default.BackgroundColor = new Graphics.Color(0, 0, 0, 0.5f);
                p_default.UpdateParent = true;
 
@@ -45,7 +45,7 @@ namespace Halfling.Gui.Dialogs
                p_default.Button.CopySettingsFrom(Button.Default);
                p_default.Button.PercentileRect = new Rect(25, 0, 50, 100);
                p_default.Button.Text = "Okay";
-               p_default.Button.Hotkey = Key.Enter;
+               p_default.Button.Hotkey = App.Keyboard?.CreateHotkey(Key.ViEnter);
             }
             return p_default;
          }

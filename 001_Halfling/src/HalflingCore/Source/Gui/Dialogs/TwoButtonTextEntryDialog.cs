@@ -15,7 +15,7 @@ namespace Halfling.Gui.Dialogs
          {
             if (p_default == null)
             {
-               p_default = new TwoButtonTextEntryDialog(null, "");
+               p_default = new TwoButtonTextEntryDialog((TwoButtonTextEntryDialog)null, "");
                p_default.BackgroundColor = new Graphics.Color(0, 0, 0, 0.5f);
                p_default.UpdateParent = true;
 
@@ -45,12 +45,12 @@ namespace Halfling.Gui.Dialogs
                p_default.Option1Button.CopySettingsFrom(Button.Default);
                p_default.Option1Button.PercentileRect = new Rect(0, 0, 49, 100);
                p_default.Option1Button.Text = "Okay";
-               p_default.Option1Button.Hotkey = Key.Enter;
+               p_default.Option1Button.Hotkey = App.Keyboard?.CreateHotkey(Key.ViEnter);
 
                p_default.Option2Button.CopySettingsFrom(Button.Default);
                p_default.Option2Button.PercentileRect = new Rect(51, 0, 49, 100);
                p_default.Option2Button.Text = "Cancel";
-               p_default.Option2Button.Hotkey = Key.Escape;
+               p_default.Option2Button.Hotkey = App.Keyboard?.CreateHotkey(Key.ViEscape);
             }
             return p_default;
          }

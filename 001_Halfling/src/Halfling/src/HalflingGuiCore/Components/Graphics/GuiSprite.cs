@@ -218,6 +218,18 @@ namespace Halfling.Gui.Components.Graphics
             }
         }
 
+        /// <summary>Same as <see cref="CopyFrom(IMaterial)"/> (the name the widget sprite components use).</summary>
+        public void CopySpriteFrom(IMaterial material)
+        {
+            CopyFrom(material);
+        }
+
+        /// <summary>Same as <see cref="CopyFrom(ISprite)"/> (the name the widget sprite components use).</summary>
+        public void CopySpriteFrom(ISprite sprite)
+        {
+            CopyFrom(sprite);
+        }
+
         /// <summary>
         /// Copies all settings (not including rects) from <paramref name="other"/>.
         /// </summary>
