@@ -7,6 +7,25 @@ namespace Halfling.Graphics
 	public partial struct Quad
 	{
 		/// <summary>
+		/// A quad over <paramref name="rect"/> turned by <paramref name="rotation"/> about its center,
+		/// with the given vertex color and UVs.
+		/// </summary>
+		public Quad(Rect rect, Direction rotation, Color color, Rect uvRect)
+			: this(rect, color, uvRect)
+		{
+			SetPosition(rect, rotation);
+		}
+
+		/// <summary>
+		/// A quad over <paramref name="rect"/> turned by <paramref name="rotation"/> about its center,
+		/// with the sprite's color and UVs.
+		/// </summary>
+		public Quad(Rect rect, Direction rotation, ISprite sprite)
+			: this(rect, rotation, sprite.VertexColor, sprite.UVRect)
+		{
+		}
+
+		/// <summary>
 		/// Moves the corners onto <paramref name="rect"/> turned by <paramref name="rotation"/> about its center,
 		/// keeping Z, colors and UVs.
 		/// </summary>

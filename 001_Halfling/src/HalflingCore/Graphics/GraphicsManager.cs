@@ -884,6 +884,12 @@ namespace Halfling.Graphics
 			SetFloat4( ShaderConstantID.Lookup( constantName, ShaderConstantType.Float4 ), value );
 		}
 
+		/// <summary>Sets a float4 shader constant to a color, as (R, G, B, A).</summary>
+		public void SetFloat4( ShaderConstantID constantID, Color value )
+		{
+			SetFloat4( constantID, new Vector4D( value.R, value.G, value.B, value.A ) );
+		}
+
 		public void SetFloat4( ShaderConstantID constantID, Vector4D value )
 		{
 			if( value != _float4Constants[ constantID ] )

@@ -30,6 +30,10 @@ namespace Halfling.Graphics
 			get { return _list.Count; }
 		}
 
+		public PrimitiveManager(GraphicsManager gfx)
+			: this(gfx, PerformanceMode.Dynamic)
+		{
+		}
 		public PrimitiveManager(GraphicsManager gfx, PerformanceMode perfMode)
 		{
 			if(gfx == null)
