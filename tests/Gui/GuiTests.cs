@@ -92,6 +92,7 @@ namespace Halfling.Tests.Gui
 
 	public class GuiLayoutTests
 	{
+		private readonly TestMouse _mouse = TestMouse.Install();
 		private static readonly Rect Fill = new Rect(0, 0, 1, 1);
 
 		private static GuiRoot<TRoot> MakeRoot<TRoot>(TRoot rootWidget, SimpleRectProvider bounds) where TRoot : Widget

@@ -86,6 +86,11 @@ namespace Halfling.Graphics.Text
 		/// </summary>
 		public float FontScale { get; set; } = 1;
 
+		/// <summary>
+		/// The Z coordinate given to every quad built.
+		/// </summary>
+		public float ZDepth { get; set; }
+
 		#endregion
 
 		#region Ctors
@@ -94,6 +99,14 @@ namespace Halfling.Graphics.Text
 		{
 			Text = text;
 			Rect = rect;
+		}
+
+		/// <summary>
+		/// A builder whose text is aligned about a point (a rect of no size at <paramref name="loc"/>).
+		/// </summary>
+		public TextBuilder(string text, IntVector2D loc)
+			: this(text, new IntRect(loc.X, loc.Y, 0, 0))
+		{
 		}
 
 		#endregion
@@ -164,6 +177,22 @@ namespace Halfling.Graphics.Text
 					var charRect = effectPadding.ExtendRect(new Rect(division.Location + offset, division.Size));
 					var position = new Rect(x, line.Y, pc.Width, line.Height);
 					result.Add(new TextGeometry(new Quad(charRect, pc.Source.Color, uvRect), Font.Texture, pass, position, pc.Source.SourceIndex));
+				}
+			}
+			if (ZDepth != 0)
+			{
+				for (int i = 0; i < result.Count; i++)
+				{
+					var geo = result[i];
+					if (!geo.Quad.HasValue)
+						continue;
+					var q = geo.Quad.Value;
+					q.V1.Location.Z = ZDepth;
+					q.V2.Location.Z = ZDepth;
+					q.V3.Location.Z = ZDepth;
+					q.V4.Location.Z = ZDepth;
+					geo.Quad = q;
+					result[i] = geo;
 				}
 			}
 			return result;

@@ -220,12 +220,12 @@ namespace Halfling.Graphics.Text
 		/// </summary>
 		public bool AutoWrap
 		{
-			get { return _builder.AutoWrap; }
+			get { return _builder.OversizeMode == OversizeMode.Wrap; }
 			set
 			{
 				if (value != AutoWrap)
 				{
-					_builder.AutoWrap = value;
+					_builder.OversizeMode = value ? OversizeMode.Wrap : OversizeMode.None;
 					_needCalc = true;
 				}
 			}
@@ -334,7 +334,7 @@ namespace Halfling.Graphics.Text
 			{
 				DrawCall call = _drawCalls[i];
 				App.Graphics.SetToMaterial(call.Material);
-				App.Graphics.Draw(call.Quads);
+				call.Quads.Draw(App.Graphics);
 			}
 		
 			if (UseOrthographicTransforms)
@@ -359,18 +359,18 @@ namespace Halfling.Graphics.Text
 			for (int i = 0; i != _drawCalls.Count; i++)
 				_drawCalls[i].Quads.Dispose();
 			_drawCalls.Clear();
-			_boundingRect = IntRect.Zero;
+			_boundingRect = Halfling.Geometry.Rect.Zero;
 
-			List<TextBuilder.TextGeometry> geos = new List<TextBuilder.TextGeometry>(_builder.BuildTextGeometry());
-			List<IntRect> charPos = new List<IntRect>();
+			List<TextGeometry> geos = new List<TextGeometry>(_builder.BuildTextGeometry());
+			List<Rect> charPos = new List<Rect>();
 
 			for (int i = 0; i != geos.Count; i++)
 			{
-				TextBuilder.TextGeometry geo = geos[i];
+				TextGeometry geo = geos[i];
 				if (geo.Pass == 0)
 				{
 					charPos.Add(geo.Position);
-					_boundingRect = _boundingRect != IntRect.Zero ? IntRect.BoundRects(_boundingRect, geo.Position) : geo.Position;
+					_boundingRect = _boundingRect != Halfling.Geometry.Rect.Zero ? BoundRects(_boundingRect, geo.Position) : geo.Position;
 				}
 				if (geo.Quad != null)
 				{
