@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Halfling.Gui.Components.DataBinding;
 using Xunit;
 
-namespace Halfling.Tests.Gui4
+namespace Halfling.Tests.Gui
 {
 	public class ListDataSourceTests
 	{
