@@ -11,7 +11,7 @@ for d in FarseerPhysics mXparser TeximpNet SharpDX.XAudio2 SharpDX.D3DCompiler S
 done
 ls "$tmp"/stubs/*.dll | grep -v CodingSeb > "$tmp/refs"
 printf '%s\n' $N/dynamiclanguageruntime/1.3.5/lib/net462/Microsoft.{Dynamic,Scripting}.dll $N/ironpython/3.4.2/lib/net462/IronPython{,.Modules}.dll \
-	$N/jetbrains.annotations/2024.3.0/lib/netstandard2.0/JetBrains.Annotations.dll $N/naudio.{core,winmm}/2.2.1/lib/netstandard2.0/NAudio.{Core,WinMM}.dll \
+	$N/jetbrains.annotations/2024.3.0/lib/netstandard2.0/JetBrains.Annotations.dll $N/naudio.core/2.2.1/lib/netstandard2.0/NAudio.Core.dll $N/naudio.winmm/2.2.1/lib/netstandard2.0/NAudio.WinMM.dll \
 	$N/nvorbis/0.10.5/lib/net45/NVorbis.dll $N/system.memory/4.5.5/lib/net461/System.Memory.dll $N/system.buffers/4.5.1/lib/net461/System.Buffers.dll \
 	$N/system.runtime.compilerservices.unsafe/4.5.3/lib/net461/System.Runtime.CompilerServices.Unsafe.dll \
 	$N/sharpdx/4.0.1/lib/net45/SharpDX.dll $N/sharpdx.direct3d11/4.0.1/lib/net45/SharpDX.Direct3D11.dll $N/sharpdx.dxgi/4.0.1/lib/net45/SharpDX.DXGI.dll 2>/dev/null | sort -u >> "$tmp/refs"
