@@ -12,6 +12,7 @@ ap.add_argument('--target', default='library')
 ap.add_argument('--errs', default=None)
 ap.add_argument('--outdll', default=None)
 ap.add_argument('--extra', action='append', help='extra reference dll')
+ap.add_argument('--name', default='greedy.dll', help='output file name: the assembly name (InternalsVisibleTo)')
 a = ap.parse_args()
 ROOT = os.path.abspath(os.path.join(os.path.dirname(__file__), '..', '..'))
 CSC = ['dotnet', '/usr/share/dotnet/sdk/10.0.401/Roslyn/bincore/csc.dll']
@@ -23,12 +24,13 @@ if a.refs:
 files = [l.strip() for l in open(a.cand) if l.strip() and not l.startswith('#')]
 keep = set(l.strip() for l in open(a.keep)) if a.keep else set()
 nowarn = 'CS0108,CS0114,CS0162,CS0168,CS0169,CS0219,CS0414,CS0436,CS0618,CS0649,CS0659,CS0660,CS0661,CS0672,CS1998,CS8981'
+OUT = '/tmp/greedy_%d/%s' % (os.getpid(), a.name); os.makedirs(os.path.dirname(OUT), exist_ok=True)
 rx = re.compile(r'^(.*?)\((\d+),(\d+)\): error (CS\d+): (.*)$')
 for rnd in range(a.rounds):
     with tempfile.NamedTemporaryFile('w', suffix='.rsp', delete=False) as f:
         for x in files: f.write('"%s"\n' % os.path.join(ROOT, x))
         rsp = f.name
-    cmd = CSC + ['-noconfig','-nostdlib+','-t:'+a.target,'-langversion:latest','-unsafe+','-nologo','-nowarn:'+nowarn,'-out:/tmp/greedy_%d.dll'%os.getpid()] + (['-r:'+r for r in a.extra] if a.extra else []) + ['-r:'+r for r in refs] + ['@'+rsp]
+    cmd = CSC + ['-noconfig','-nostdlib+','-t:'+a.target,'-langversion:latest','-unsafe+','-nologo','-nowarn:'+nowarn,'-out:'+OUT] + (['-r:'+r for r in a.extra] if a.extra else []) + ['-r:'+r for r in refs] + ['@'+rsp]
     p = subprocess.run(cmd, stdout=subprocess.PIPE, stderr=subprocess.STDOUT, text=True)
     bad = collections.Counter(); msgs = []
     for line in p.stdout.splitlines():
@@ -46,5 +48,5 @@ for rnd in range(a.rounds):
         break
     ds = set(drop); files = [x for x in files if x not in ds]
 if a.outdll and not bad:
-    import shutil; shutil.copy('/tmp/greedy_%d.dll'%os.getpid(), a.outdll)
+    import shutil; shutil.copy(OUT, a.outdll)
 open(a.out, 'w').write('\n'.join(files) + '\n')

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Halfling.Geometry;
 using Halfling.Gui;
+using Halfling.Gui.Components.Rects;
 using Halfling.Gui.Layout;
 using Xunit;
 
@@ -10,11 +11,15 @@ namespace Halfling.Tests.Gui
 	{
 		private static List<Widget> MakeChildren(int count, float width, float height)
 		{
+			// children of a box in a GUI, as a layout gets them (a widget in no GUI is not active)
+			var box = new TestBox();
+			new GuiRoot<TestBox>(new SimpleRectProvider(new Rect(0, 0, 100, 100), null)).RootWidget = box;
 			var children = new List<Widget>();
 			for (int i = 0; i < count; i++)
 			{
 				var w = new Widget(null);
 				w.LocalRect = new Rect(0, 0, width, height);
+				box.Children.Add(w);
 				children.Add(w);
 			}
 			return children;

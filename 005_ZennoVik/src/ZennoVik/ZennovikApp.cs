@@ -86,6 +86,7 @@ namespace ZennoVik
         protected override void Initialize()
         {
             base.Initialize();
+            AudioGroups.Init();
 
             if (App.Graphics != null)
             {

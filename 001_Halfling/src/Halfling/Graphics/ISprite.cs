@@ -5,6 +5,7 @@ namespace Halfling.Graphics
 	/// <summary>
 	/// A material together with the part of its texture to show (UV rect), a size and a vertex color.
 	/// </summary>
+	[Serialization.DeserializeAs(typeof(Sprite))]
 	public interface ISprite : IMaterial
 	{
 		/// <summary>Color multiplied into the vertices.</summary>

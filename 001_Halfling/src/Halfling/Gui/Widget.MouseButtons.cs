@@ -31,8 +31,17 @@ namespace Halfling.Gui
 
 		#region Static
 
-		/// <summary>The button that interacts with widgets by default (dragging, raising windows...); set by the application.</summary>
-		public static IInputButton GlobalDefaultInteractionButton { get; set; }
+		private static IInputButton p_globalDefaultInteractionButton;
+
+		/// <summary>
+		/// The button that interacts with widgets by default (dragging, raising windows...); set by the application, else
+		/// the left button of the current mouse.
+		/// </summary>
+		public static IInputButton GlobalDefaultInteractionButton
+		{
+			get { return p_globalDefaultInteractionButton ?? App.Mouse?.LeftButton; }
+			set { p_globalDefaultInteractionButton = value; }
+		}
 
 		#endregion
 

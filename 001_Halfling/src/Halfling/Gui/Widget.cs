@@ -477,10 +477,10 @@ namespace Halfling.Gui
 			}
 		}
 
-		/// <summary>Active and every parent active.</summary>
+		/// <summary>Active and every parent active, up to a GUI root (a widget in no GUI is not active).</summary>
 		public bool IsActive
 		{
-			get { return p_selfActive && (p_parent == null || p_parent.WidgetStatus.IsActive); }
+			get { return p_selfActive && p_parent != null && p_parent.WidgetStatus.IsActive; }
 		}
 
 		/// <summary>Active, taking input, and every parent taking input.</summary>
@@ -812,12 +812,13 @@ namespace Halfling.Gui
 			p_localRect = value;
 			if (updateAnchorOffsets) RecalculateAnchorOffsets();
 
+			// the screen rect first, so that LocalRectChanged handlers (a parent's culling) read the new one
+			RefreshScreenRectFromLocal();
+
 			if (old != value)
 			{
 				LocalRectChanged?.Invoke(this, new RectEventArgs(value, old));
 			}
-
-			RefreshScreenRectFromLocal();
 		}
 
 		private Rect GetParentScreenRect()

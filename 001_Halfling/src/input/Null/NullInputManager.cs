@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Halfling.Geometry;
 
 namespace Halfling.Input.Null
@@ -31,7 +32,18 @@ namespace Halfling.Input.Null
             return GetType().Name;
         }
 
-        protected override void UpdateState() { }
+        private readonly Queue<char> _liveChars = new Queue<char>();
+
+        /// <summary>Characters typed with no OS to type them: the keyboard hands them on from the next Poll.</summary>
+        public void TypeChars(string chars)
+        {
+            foreach (char c in chars) _liveChars.Enqueue(c);
+        }
+
+        protected override void UpdateState()
+        {
+            ((NullKeyboard)Keyboard).TakeTypedChars(_liveChars);
+        }
 
         protected override InputButton CreateButton(InputButtonID btn)
         {
@@ -174,13 +186,11 @@ namespace Halfling.Input.Null
 
         private class NullKeyboard : Keyboard
         {
-            public override event EventHandler<CharTypedEventArgs> CharTyped
-            {
-                add { }
-                remove { }
-            }
+            private readonly Queue<char> _typed = new Queue<char>();
 
-            public override int TypedCharacterCount => 0;
+            public override event EventHandler<CharTypedEventArgs> CharTyped;
+
+            public override int TypedCharacterCount => _typed.Count;
 
             public NullKeyboard(InputManager im)
                 : base(im)
@@ -188,12 +198,26 @@ namespace Halfling.Input.Null
 
             public override char DequeueTypedChar()
             {
-                throw new InvalidOperationException("Type character queue is empty.");
+                if (_typed.Count == 0) throw new InvalidOperationException("Type character queue is empty.");
+                return _typed.Dequeue();
             }
 
             public override char PeekTypedChar()
             {
-                throw new InvalidOperationException("Type character queue is empty.");
+                if (_typed.Count == 0) throw new InvalidOperationException("Type character queue is empty.");
+                return _typed.Peek();
+            }
+
+            /// <summary>Hands on the characters typed since the last poll (those of the poll before, unread, are gone).</summary>
+            internal void TakeTypedChars(Queue<char> live)
+            {
+                _typed.Clear();
+                while (live.Count > 0)
+                {
+                    char c = live.Dequeue();
+                    _typed.Enqueue(c);
+                    CharTyped?.Invoke(this, new CharTypedEventArgs(c));
+                }
             }
 
             public override ViKey GetPlatformCmdCtrlKey()

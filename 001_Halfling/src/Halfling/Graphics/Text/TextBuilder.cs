@@ -68,7 +68,9 @@ namespace Halfling.Graphics.Text
 
 		public string Text { get; set; }
 		public bool XmlFormatting { get; set; }
-		public DynamicFont Font { get; set; }
+		/// <summary>The font; with none set, <see cref="DynamicFont.Default"/>.</summary>
+		public DynamicFont Font { get => p_font ?? DynamicFont.Default; set => p_font = value; }
+		private DynamicFont p_font;
 		public Color Color { get; set; } = Color.White;
 		public Color BackgroundColor { get; set; } = Color.Transparent;
 		public int FontSize { get; set; } = 16;

@@ -8,9 +8,9 @@ namespace Halfling.Gui.Animation
     /// <summary>
     /// Defines a <see cref="Vector2D"/> to multiply a widget's scale by using its <see cref="Widget.RenderSettings">RenderSettings</see>.
     /// </summary>
-    /// <seealso cref="Halfling.Gui.Components.Animation.IInfluencer" />
+    /// <seealso cref="Halfling.Gui.Animation.IAnimInfluencer" />
     public partial class ScaleInfluencer
-        : IInfluencer
+        : IAnimInfluencer
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="ScaleInfluencer"/> class.
@@ -30,7 +30,7 @@ namespace Halfling.Gui.Animation
             ForceWidgetRendering = forceWidgetRendering;
         }
 
-        #region IInfluencer Members
+        #region IAnimInfluencer Members
 
         /// <summary>
         /// Adds the influenced property values to the

@@ -46,11 +46,11 @@ namespace ZennoVik.Game.Gui {
             Triggers.Add(new Halfling.Gui.Triggers.TweenTriggers.WidgetActiveTweenTrigger((widget, weightFunc) => {
                 widget.Animator.AddActiveInfluencer(new Halfling.Gui.Animation.ColorInfluencer(
                     Color.TransparentWhite,
-                    () => (1f - weightFunc()), allowUnlockedControl: true
+                    () => (1f - weightFunc()), forceWidgetRendering: true
                 ));
                 widget.Animator.AddActiveInfluencer(new Halfling.Gui.Animation.OffsetInfluencer(
                     new Halfling.Geometry.Vector2D(0, 50),
-                    () => (1f - weightFunc()), allowUnlockedControl: true
+                    () => (1f - weightFunc()), forceWidgetRendering: true
                 ));
             }) {
                 InTime = 0.1f,

@@ -23,6 +23,7 @@ using ZennoVik.Ships;
 using ZennoVik.Ships.Parts;
 using Color = Halfling.Graphics.Color;
 using Matrix = Halfling.Geometry.Matrix;
+using static Halfling.Gui.GuiRoot;
 
 namespace ZennoVik.Game.Gui
 {

@@ -69,7 +69,7 @@ namespace ZennoVik.Game.Gui
 
             if (_tickUpSound == null)
             {
-                _tickUpSound = App.Audio.Play(ZennoVikApp.Rules.Game.GameGui.MoneyTickUpSound, AudioGroups.Interface, keepAlive: true);
+                _tickUpSound = App.Audio.Play(ZennoVikApp.Rules.Game.GameGui.MoneyTickUpSound, AudioGroups.Interface, loop: true);
                 await _tickUpSound.UntilStopped();
                 _tickUpSound = null;
             }
@@ -82,7 +82,7 @@ namespace ZennoVik.Game.Gui
 
             if (_tickDownSound == null)
             {
-                _tickDownSound = App.Audio.Play(ZennoVikApp.Rules.Game.GameGui.MoneyTickDownSound, AudioGroups.Interface, keepAlive: true);
+                _tickDownSound = App.Audio.Play(ZennoVikApp.Rules.Game.GameGui.MoneyTickDownSound, AudioGroups.Interface, loop: true);
                 await _tickDownSound.UntilStopped();
                 _tickDownSound = null;
             }

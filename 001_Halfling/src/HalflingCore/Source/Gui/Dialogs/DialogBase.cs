@@ -16,6 +16,21 @@ namespace Halfling.Gui.Dialogs
          AutoClear = false;
       }
 
+      /// <summary>
+      /// Adds a child to the dialog, under a full-screen box that is made the root widget when the dialog has none (as GuiRoot does).
+      /// </summary>
+      public void AddChild(Widget child)
+      {
+         var box = RootWidget as SimpleBox;
+         if (box == null)
+         {
+            box = new SimpleBox { AnchorRect = AnchorPresets.Fill, BlocksInput = false };
+            box.NineSlice.ComponentActive = false;
+            RootWidget = box;
+         }
+         box.AddChild(child);
+      }
+
       public void CopySettingsFrom(DialogBase other)
       {
          if (other == null)

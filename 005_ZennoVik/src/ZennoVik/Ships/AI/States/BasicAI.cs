@@ -3,7 +3,6 @@ using Halfling;
 using Halfling.Geometry;
 using Halfling.Pooling;
 using Halfling.Serialization;
-using Halfling.Utility;
 using Microsoft.Scripting.Hosting;
 using ZennoVik.Ships.Commands;
 

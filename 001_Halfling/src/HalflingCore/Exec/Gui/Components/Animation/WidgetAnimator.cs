@@ -166,7 +166,7 @@ public class WidgetAnimator : WidgetComponent
     /// <param name="forceWidgetRendering">Whether the widget should be forced to render while this animation is active.</param>
     /// <param name="mask">Which channels to animate.</param>
     /// <param name="clock">The clock to use.</param>
-    public Task TweenColorFrom(Graphics.Color color, Timing.Time duration, EasingFunc easing = null,
+    public Task TweenColorFrom(Halfling.Graphics.Color color, Timing.Time duration, EasingFunc easing = null,
         bool forceWidgetRendering = false, ColorChannelMask mask = ColorChannelMask.All, Timing.Clock clock = default)
     {
         return AddActiveInfluencer(ColorInfluencer.TweenFrom(color, duration, easing, forceWidgetRendering, mask, clock));
@@ -181,7 +181,7 @@ public class WidgetAnimator : WidgetComponent
     /// <param name="forceWidgetRendering">Whether the widget should be forced to render while this animation is active.</param>
     /// <param name="mask">Which channels to animate.</param>
     /// <param name="clock">The clock to use.</param>
-    public Task TweenColorTo(Graphics.Color color, Timing.Time duration, EasingFunc easing = null,
+    public Task TweenColorTo(Halfling.Graphics.Color color, Timing.Time duration, EasingFunc easing = null,
         bool forceWidgetRendering = false, ColorChannelMask mask = ColorChannelMask.All, Timing.Clock clock = default)
     {
         return AddActiveInfluencer(ColorInfluencer.TweenTo(color, duration, easing, forceWidgetRendering, mask, clock));
@@ -300,7 +300,7 @@ public class WidgetAnimator : WidgetComponent
         }
     }
     
-    private class AnimatorPropertyValues
+    private class AnimatorPropertyValues : IAnimatorPropertyValues
     {
         private readonly Dictionary<IAnimPropertyType, (float totalValue, float totalWeight)> _curValues;
         private readonly Dictionary<IAnimPropertyType, float> _initialValues;

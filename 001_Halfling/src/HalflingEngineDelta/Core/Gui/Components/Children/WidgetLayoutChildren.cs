@@ -52,7 +52,7 @@ namespace Halfling.Gui.Components.Children
             ChildOrderChanged += OnChildOrderChanged;
         }
 
-        public void CopySettingsFrom(WidgetLayoutChildren<TChild> other)
+        public void CopySettingsFrom<T>(WidgetLayoutChildren<T> other) where T : Widget
         {
             if (other == null)
             {
@@ -167,7 +167,7 @@ namespace Halfling.Gui.Components.Children
 
             if (LayoutAlgorithm != null)
             {
-                LayoutAlgorithm.DoLayout(GetChildrenForLayout(), OffsetClientScreenRect, WidgetPadding);
+                LayoutAlgorithm.DoLayout(GetChildrenForLayout(), new Rect(Vector2D.Zero, OffsetClientScreenRect.Size), WidgetPadding);
                 _needsLayout = false;
 
                 // The order these are called in matters; it's possible the InvalidateDesiredWidth makes a

@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using Halfling.Application;
+using Halfling.Geometry;
+using Halfling.Graphics.Null;
+using Halfling.Graphics.Text;
+using Halfling.Gui;
+using Halfling.Gui.Components.Rects;
+using Halfling.Input;
+using Halfling.Input.Null;
+using Halfling.Platforms;
+using Halfling.Timing;
+using Halfling.Windows;
+using Xunit;
+
+namespace Halfling.Tests.Gui
+{
+	/// <summary>
+	/// Drives the headless mouse and keyboard keys through the input manager's filter, which the Null devices read.
+	/// </summary>
+	internal class TestMouseAndKeys : BaseInputFilter
+	{
+		private IntVector2D _location, _prevLocation;
+		private bool _leftDown, _prevLeftDown;
+		private readonly HashSet<InputButtonID> _keys = new HashSet<InputButtonID>();
+		private readonly HashSet<InputButtonID> _prevKeys = new HashSet<InputButtonID>();
+
+		/// <summary>Sets the state the next poll reads; the state set before becomes the previous one.</summary>
+		public void Set(int x, int y, bool leftDown, params InputButtonID[] keysDown)
+		{
+			_prevLocation = _location;
+			_prevLeftDown = _leftDown;
+			_prevKeys.Clear();
+			_prevKeys.UnionWith(_keys);
+			_location = new IntVector2D(x, y);
+			_leftDown = leftDown;
+			_keys.Clear();
+			_keys.UnionWith(keysDown);
+		}
+
+		public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
+		{
+			isDown = id == InputButtonID.MouseLeft ? _leftDown : _keys.Contains(id);
+		}
+
+		public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
+		{
+			wasDown = id == InputButtonID.MouseLeft ? _prevLeftDown : _prevKeys.Contains(id);
+		}
+
+		public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value)
+		{
+			if (id == InputIntAxisID.CursorXLocation)
+				value = _location.X;
+			else if (id == InputIntAxisID.CursorYLocation)
+				value = _location.Y;
+		}
+
+		public override void FilterPrevValue(InputIntAxisID id, InputIntAxis axis, ref int prevValue)
+		{
+			if (id == InputIntAxisID.CursorXLocation)
+				prevValue = _prevLocation.X;
+			else if (id == InputIntAxisID.CursorYLocation)
+				prevValue = _prevLocation.Y;
+		}
+	}
+
+	/// <summary>
+	/// A form of the engine's own widgets in a GuiRoot run by the Director on the headless platform: Null window,
+	/// Null input devices and the Null graphics manager.
+	/// </summary>
+	public class GuiFormTests : IDisposable
+	{
+		// One input manager and default font for all, as in an app: the widget defaults keep the keyboard buttons and
+		// the font they were made with.
+		private static readonly TestMouseAndKeys _input = new TestMouseAndKeys();
+		private static NullInputManager _inputManager;
+		private static DynamicFont _font;
+		private readonly NullGraphicsManager _graphics;
+		private readonly Director _director;
+		private readonly IEnumerator<ApplicationMainIterationResult> _frames;
+		private readonly DynamicFont _oldDefaultFont;
+
+		private readonly GuiRoot _gui;
+		private readonly SimpleBox _form;
+		private readonly Label _title;
+		private readonly TextEditField _nameField;
+		private readonly ListBox _list;
+		private readonly ListItem[] _items;
+		private readonly Button _okButton;
+
+		public GuiFormTests()
+		{
+			Halfling.Platforms.Platform platform = Halfling.Platforms.Platform.Create(OSPlatform.Linux);
+			App.Platform = platform;
+			App.Window = platform.CreateWindow(WindowMode.ResizableWindow, IntVector2D.Zero, new IntVector2D(800, 600));
+			_graphics = (NullGraphicsManager)platform.CreateGraphicsManager(App.Window);
+			App.Graphics = _graphics;
+			if (_inputManager == null)
+				_inputManager = (NullInputManager)platform.CreateInputManager(App.Window);
+			_inputManager.InputFilter = _input;
+			_input.Set(0, 0, false);
+			_input.Set(0, 0, false);
+			App.Input = _inputManager;
+			App.Audio = null;
+			App.Clock = new HighResClock();
+			// the default font, as GenericApp creates it at start-up
+			_oldDefaultFont = DynamicFont.Default;
+			if (_font == null)
+				_font = new DynamicFont(System.Drawing.FontFamily.GenericSansSerif, false, _graphics);
+			DynamicFont.Default = _font;
+			_director = new Director();
+			App.Director = _director;
+
+			_gui = new GuiRoot();
+			// GuiRoot() sets the fill anchors after the root box is placed; Widget keeps the box's (zero) size then.
+			_gui.RootWidget.LocalRect = new Rect(0, 0, 800, 600);
+			_form = new SimpleBox { LocalRect = new Rect(50, 40, 400, 380) };
+			_gui.AddChild(_form);
+
+			_title = new Label { LocalRect = new Rect(10, 10, 380, 24), Text = "Your name" };
+			_nameField = new TextEditField(TextEditField.Style.SingleLine) { LocalRect = new Rect(10, 40, 300, 28) };
+			_list = new ListBox { LocalRect = new Rect(10, 80, 300, 200) };
+			_items = new ListItem[3];
+			string[] names = { "alpha", "beta", "gamma" };
+			for (int i = 0; i < names.Length; i++)
+			{
+				// ListItem.Default's height of 28 is not carried by Widget.CopySettingsFrom (it copies no rect)
+				_items[i] = new ListItem { Text = names[i], Height = 28 };
+				_list.AddChild(_items[i]);
+			}
+			_okButton = new Button { LocalRect = new Rect(10, 300, 100, 30), Text = "OK" };
+			_form.AddChild(_title);
+			_form.AddChild(_nameField);
+			_form.AddChild(_list);
+			_form.AddChild(_okButton);
+
+			_frames = _director.GetRunIterator(_gui).GetEnumerator();
+		}
+
+		public void Dispose()
+		{
+			_director.Exit();
+			while (_frames.MoveNext()) { }
+			_frames.Dispose();
+			DynamicFont.Default = _oldDefaultFont;
+			App.Clock?.Dispose();
+			App.Clock = null;
+			App.Director = null;
+			App.Input = null;
+			App.Graphics = null;
+			App.Window = null;
+			App.Platform = null;
+		}
+
+		/// <summary>One Director frame (input, update, draw) with the mouse and keys in the given state.</summary>
+		private void Frame(int x, int y, bool leftDown, params InputButtonID[] keysDown)
+		{
+			_input.Set(x, y, leftDown, keysDown);
+			Assert.True(_frames.MoveNext());
+		}
+
+		private void Click(Vector2D at)
+		{
+			Frame((int)at.X, (int)at.Y, false);
+			Frame((int)at.X, (int)at.Y, true);
+			Frame((int)at.X, (int)at.Y, false);
+		}
+
+		private void Type(string chars)
+		{
+			_inputManager.TypeChars(chars);
+			Frame(0, 0, false);
+		}
+
+		[Fact]
+		public void FormLaysOutTakesMouseAndKeyboardAndDrawsHeadless()
+		{
+			Frame(0, 0, false);
+
+			// layout: the nested widgets sit inside the form's 1-pixel border, the list stacks its items from its top
+			Assert.Equal(new Rect(61, 81, 300, 28), _nameField.ScreenRect);
+			Assert.Equal(new Rect(62, 82, 298, 26), _nameField.InternalTextField.ScreenRect);
+			Assert.Equal(new Rect(62, 122, 298, 28), _items[0].ScreenRect);
+			Assert.Equal(new Rect(62, 150, 298, 28), _items[1].ScreenRect);
+			Assert.Equal(new Rect(62, 178, 298, 28), _items[2].ScreenRect);
+
+			// mouse: clicking the text field focuses it, then typed characters go in through the Null keyboard
+			Click(_nameField.ScreenRect.Center);
+			Assert.True(_nameField.FocusController.IsFocused);
+			Type("Bilbo");
+			Assert.Equal("Bilbo", _nameField.Text);
+
+			// keyboard keys through the Null devices: Home moves the caret, then typing inserts at the start
+			Frame(0, 0, false, InputButtonID.ViKeyHome);
+			Frame(0, 0, false);
+			Type("Mr ");
+			Assert.Equal("Mr Bilbo", _nameField.Text);
+
+			// a list item is selected by a click
+			Click(_items[1].ScreenRect.Center);
+			Assert.Same(_items[1], _list.SelectedWidget);
+
+			int clicks = 0;
+			_okButton.Clicked += (s, e) => clicks++;
+			Click(_okButton.ScreenRect.Center);
+			Assert.Equal(1, clicks);
+
+			// each frame was drawn through the Null graphics manager
+			Assert.Equal(_director.FrameCount, _graphics.FrameCount);
+			Assert.True(_graphics.DrawCallCount > 0);
+		}
+	
+		[Fact]
+		public void TextFieldEditsOnlyWhileFocusedAndListKeepsOneSelection()
+		{
+			Frame(0, 0, false);
+			Click(_nameField.ScreenRect.Center);
+
+			// Backspace deletes before the caret; the single-line field drops Enter
+			Type("Sam\b\bmx\n");
+			Assert.Equal("Smx", _nameField.Text);
+
+			// Ctrl+A through the Null keyboard selects all; typing replaces the selection
+			Frame(0, 0, false, InputButtonID.ViKeyControl);
+			Frame(0, 0, false, InputButtonID.ViKeyControl, InputButtonID.ViKeyA);
+			Frame(0, 0, false);
+			Type("Frodo");
+			Assert.Equal("Frodo", _nameField.Text);
+
+			// a click outside takes the focus away, and typing no longer reaches the field
+			Click(_title.ScreenRect.Center);
+			Assert.False(_nameField.FocusController.IsFocused);
+			Type("zzz");
+			Assert.Equal("Frodo", _nameField.Text);
+			// nor do those characters arrive when the field is focused again (clicked right of the text: caret at its end)
+			Click(_nameField.ScreenRect.Center);
+			Type("!");
+			Assert.Equal("Frodo!", _nameField.Text);
+
+			// selecting another item deselects the one before; clicking the selected item keeps it selected
+			var changes = new List<string>();
+			foreach (ListItem item in _items)
+				item.SelectionChanged += (s, e) => changes.Add(item.Text + (item.IsSelected ? "+" : "-"));
+			Click(_items[1].ScreenRect.Center);
+			Click(_items[2].ScreenRect.Center);
+			Click(_items[2].ScreenRect.Center);
+			Assert.Same(_items[2], _list.SelectedWidget);
+			Assert.False(_items[1].IsSelected);
+			Assert.Equal(new[] { "beta+", "beta-", "gamma+" }, changes);
+		}
+	}
+}
