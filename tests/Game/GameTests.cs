@@ -22,7 +22,8 @@ namespace ZennoVik.Tests
 	{
 		/// <summary>
 		/// Starts the game as `mono ZennoVik.exe` does (ZennoVikApp.Main on the headless platform, Data/ in the working
-		/// folder, settings and log in the user's config folder) and waits for the Director to show the main menu.
+		/// folder, settings and log in a config folder of its own) and waits for the Director to show the main menu.
+		/// The game runs in an application domain of its own, so that the engine's statics it sets stay out of the other tests.
 		/// </summary>
 		[Fact]
 		public void MainLoadsRulesAndShowsTheMainMenu()
@@ -30,34 +31,51 @@ namespace ZennoVik.Tests
 			string folder = Path.Combine(Path.GetTempPath(), "zennovik-start-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			CopyDirectory(FindDataFolder(), Path.Combine(folder, "Data"));
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "config"));
 			string oldDirectory = Environment.CurrentDirectory;
 			Environment.CurrentDirectory = folder;
-
-			IAppState reached = null;
-			Exception error = null;
-			var thread = new Thread(() =>
-			{
-				try
-				{
-					MethodInfo main = typeof(ZennoVikApp).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-					main.Invoke(null, new object[] { new string[0] });
-				}
-				catch (Exception ex)
-				{
-					error = ex;
-				}
-			});
-			thread.IsBackground = true;
+			AppDomain domain = AppDomain.CreateDomain("ZennoVik", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 			try
 			{
+				var run = (GameRun)domain.CreateInstanceAndUnwrap(typeof(GameRun).Assembly.FullName, typeof(GameRun).FullName);
+				string[] result = run.StartAndExitAtMainMenu(Path.Combine(folder, "config"));
+
+				Assert.Equal(new[] { "no error", "MainMenu", "rules loaded", "exited" }, result);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = oldDirectory;
+				AppDomain.Unload(domain);
+			}
+		}
+
+		public class GameRun : MarshalByRefObject
+		{
+			public string[] StartAndExitAtMainMenu(string configFolder)
+			{
+				// The user's config folder (settings, log) is read once, when the engine's Path type starts: point it here.
+				typeof(Halfling.IO.Path).GetProperty("ApplicationData").SetValue(null, (Halfling.IO.AbsolutePath)configFolder);
+				IAppState reached = null;
+				Exception error = null;
+				var thread = new Thread(() =>
+				{
+					try
+					{
+						MethodInfo main = typeof(ZennoVikApp).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+						main.Invoke(null, new object[] { new string[0] });
+					}
+					catch (Exception ex)
+					{
+						error = ex;
+					}
+				});
+				thread.IsBackground = true;
 				thread.Start();
 				DateTime deadline = DateTime.UtcNow.AddSeconds(60);
 				while (reached == null && thread.IsAlive && DateTime.UtcNow < deadline)
 				{
 					Thread.Sleep(100);
 					Director director = App.Director;
-					IAppState state = director?.PeekState();
+					IAppState state = director != null && director.StateCount > 0 ? director.PeekState() : null;
 					if (state is MainMenu)
 					{
 						reached = state;
@@ -65,15 +83,13 @@ namespace ZennoVik.Tests
 					}
 				}
 				bool exited = thread.Join(TimeSpan.FromSeconds(30));
-
-				Assert.Null(error);
-				Assert.IsType<MainMenu>(reached);
-				Assert.NotNull(ZennoVikApp.Rules);
-				Assert.True(exited, "the game kept running after Director.Exit()");
-			}
-			finally
-			{
-				Environment.CurrentDirectory = oldDirectory;
+				return new[]
+				{
+					error == null ? "no error" : error.ToString(),
+					reached == null ? "no main menu" : reached.GetType().Name,
+					ZennoVikApp.Rules != null ? "rules loaded" : "no rules",
+					exited ? "exited" : "the game kept running after Director.Exit()",
+				};
 			}
 		}
 

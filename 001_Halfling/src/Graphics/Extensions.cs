@@ -2,7 +2,7 @@ using System; using Halfling.Random;
 
 namespace Halfling.Graphics
 {
-	public static class Extensions 
+	public static partial class Extensions 
 	{
 		public static Color Color(this IRand rand)
 		{

@@ -1,3 +1,4 @@
+using Halfling.Random;
 using Halfling.Serialization;
 
 namespace Halfling.Particles.Updaters
@@ -13,6 +14,9 @@ namespace Halfling.Particles.Updaters
 
 		[Serialize(Optional = true)]
 		public bool UpdateAfterInit { get; set; }
+
+		/// <summary>The random source of the random-setting updaters; null means App.Rand.</summary>
+		public Rand Rand { get; set; }
 
 
 		public override string ToString()

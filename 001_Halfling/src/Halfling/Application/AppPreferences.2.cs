@@ -11,6 +11,7 @@ namespace Halfling.Application
     {
         #region Internal Fields
 
+        [Serial(Alias = "")]
         private Dictionary<string, object> _prefs;
 
         #endregion Internal Fields

@@ -22,6 +22,9 @@ namespace Halfling.Particles.Updaters
 		[Serialize(Optional = true)]
 		public Operator Operator { get; set; }
 
+		[Serialize(Optional = true)]
+		public FlexValue Value { get; set; }
+
 
 		protected unsafe override void UpdateParticles(ParticleSystemState state, float dt, int startIndex, int count)
 		{

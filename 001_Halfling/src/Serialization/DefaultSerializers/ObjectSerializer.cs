@@ -18,12 +18,12 @@ namespace Halfling.Serialization.DefaultSerializers
         {
             if (obj != null)
             {
-                writer.Write("Type", obj.GetType());
+                writer.Write("Type", (object)obj.GetType());
                 writer.Write("Value", obj, progressTracker: progressTracker);
             }
             else
             {
-                writer.Write("Type", typeof(NullType));
+                writer.Write("Type", (object)typeof(NullType));
             }
         }
 

@@ -16,6 +16,9 @@ namespace Halfling.Particles.Updaters
 		public ParticleDataID DataOut { get; set; }
 
 		[Serialize(Optional = true)]
+		public FlexRange Range { get; set; }
+
+		[Serialize(Optional = true)]
 		public bool Invert { get; set; }
 
 		protected override unsafe void UpdateParticles(ParticleSystemState state, float dt, int startIndex, int count)

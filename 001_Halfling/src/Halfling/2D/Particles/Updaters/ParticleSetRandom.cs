@@ -16,6 +16,9 @@ namespace Halfling.Particles.Updaters
         [Serialize(Optional = true)]
         public ParticleDataID DataOut { get; set; }
 
+        [Serialize(Optional = true)]
+        public FlexRange Range { get; set; }
+
         protected unsafe override void UpdateParticles(ParticleSystemState state, float dt, int startIndex, int count)
         {
             var r = Rand ?? App.Rand;
@@ -160,6 +163,9 @@ namespace Halfling.Particles.Updaters
     {
         [Serialize(Optional = true)]
         public ParticleDataID DataOut { get; set; }
+
+        [Serialize(Optional = true)]
+        public FlexValue Value { get; set; }
 
         protected unsafe override void UpdateParticles(ParticleSystemState state, float dt, int startIndex, int count)
         {

@@ -548,6 +548,14 @@ namespace Halfling.Random
         }
 
         /// <summary>
+        /// Generates a 2D point inside the circle (the name other versions of Rand give PointInCircle).
+        /// </summary>
+        public Vector2D PointInside(Circle circle)
+        {
+            return PointInCircle(circle);
+        }
+
+        /// <summary>
         /// Fills the specified byte array with random numbers.
         /// </summary>
         /// <remarks>
