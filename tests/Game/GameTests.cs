@@ -23,96 +23,19 @@ namespace ZennoVik.Tests
 		/// <summary>
 		/// Starts the game as `mono ZennoVik.exe` does (ZennoVikApp.Main on the headless platform, Data/ in the working
 		/// folder, settings and log in a config folder of its own) and waits for the Director to show the main menu.
-		/// The game runs in an application domain of its own, so that the engine's statics it sets stay out of the other tests.
 		/// </summary>
 		[Fact]
 		public void MainLoadsRulesAndShowsTheMainMenu()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "zennovik-start-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			CopyDirectory(FindDataFolder(), Path.Combine(folder, "Data"));
-			string oldDirectory = Environment.CurrentDirectory;
-			Environment.CurrentDirectory = folder;
-			AppDomain domain = AppDomain.CreateDomain("ZennoVik", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-			try
-			{
-				var run = (GameRun)domain.CreateInstanceAndUnwrap(typeof(GameRun).Assembly.FullName, typeof(GameRun).FullName);
-				string[] result = run.StartAndExitAtMainMenu(Path.Combine(folder, "config"));
+			string[] result = GameRunner.Run("", typeof(GameStartTests), nameof(SeeMainMenu));
 
-				Assert.Equal(new[] { "no error", "MainMenu", "rules loaded", "exited" }, result);
-			}
-			finally
-			{
-				Environment.CurrentDirectory = oldDirectory;
-				AppDomain.Unload(domain);
-			}
+			Assert.Equal(new[] { "MainMenu", "rules loaded", "exited" }, result);
 		}
 
-		public class GameRun : MarshalByRefObject
+		public static string[] SeeMainMenu(GameDriver game)
 		{
-			public string[] StartAndExitAtMainMenu(string configFolder)
-			{
-				// The user's config folder (settings, log) is read once, when the engine's Path type starts: point it here.
-				typeof(Halfling.IO.Path).GetProperty("ApplicationData").SetValue(null, (Halfling.IO.AbsolutePath)configFolder);
-				IAppState reached = null;
-				Exception error = null;
-				var thread = new Thread(() =>
-				{
-					try
-					{
-						MethodInfo main = typeof(ZennoVikApp).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-						main.Invoke(null, new object[] { new string[0] });
-					}
-					catch (Exception ex)
-					{
-						error = ex;
-					}
-				});
-				thread.IsBackground = true;
-				thread.Start();
-				DateTime deadline = DateTime.UtcNow.AddSeconds(60);
-				while (reached == null && thread.IsAlive && DateTime.UtcNow < deadline)
-				{
-					Thread.Sleep(100);
-					Director director = App.Director;
-					IAppState state = director != null && director.StateCount > 0 ? director.PeekState() : null;
-					if (state is MainMenu)
-					{
-						reached = state;
-						director.SynchronizationContext.Post(_ => director.Exit(), null);
-					}
-				}
-				bool exited = thread.Join(TimeSpan.FromSeconds(30));
-				return new[]
-				{
-					error == null ? "no error" : error.ToString(),
-					reached == null ? "no main menu" : reached.GetType().Name,
-					ZennoVikApp.Rules != null ? "rules loaded" : "no rules",
-					exited ? "exited" : "the game kept running after Director.Exit()",
-				};
-			}
-		}
-
-		private static string FindDataFolder()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (dir != null)
-			{
-				string data = Path.Combine(dir, "build", "ZennoVik", "Data");
-				if (File.Exists(Path.Combine(data, "rules.txt")))
-					return data;
-				dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-			}
-			throw new DirectoryNotFoundException("build/ZennoVik/Data not found above " + AppDomain.CurrentDomain.BaseDirectory);
-		}
-
-		private static void CopyDirectory(string from, string to)
-		{
-			Directory.CreateDirectory(to);
-			foreach (string file in Directory.GetFiles(from))
-				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-			foreach (string sub in Directory.GetDirectories(from))
-				CopyDirectory(sub, Path.Combine(to, Path.GetFileName(sub)));
+			MainMenu menu = game.WaitForState<MainMenu>();
+			return new[] { menu == null ? "no main menu" : menu.GetType().Name, ZennoVikApp.Rules != null ? "rules loaded" : "no rules" };
 		}
 	}
 
