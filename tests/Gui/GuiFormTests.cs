@@ -17,56 +17,6 @@ using Xunit;
 namespace Halfling.Tests.Gui
 {
 	/// <summary>
-	/// Drives the headless mouse and keyboard keys through the input manager's filter, which the Null devices read.
-	/// </summary>
-	internal class TestMouseAndKeys : BaseInputFilter
-	{
-		private IntVector2D _location, _prevLocation;
-		private bool _leftDown, _prevLeftDown;
-		private readonly HashSet<InputButtonID> _keys = new HashSet<InputButtonID>();
-		private readonly HashSet<InputButtonID> _prevKeys = new HashSet<InputButtonID>();
-
-		/// <summary>Sets the state the next poll reads; the state set before becomes the previous one.</summary>
-		public void Set(int x, int y, bool leftDown, params InputButtonID[] keysDown)
-		{
-			_prevLocation = _location;
-			_prevLeftDown = _leftDown;
-			_prevKeys.Clear();
-			_prevKeys.UnionWith(_keys);
-			_location = new IntVector2D(x, y);
-			_leftDown = leftDown;
-			_keys.Clear();
-			_keys.UnionWith(keysDown);
-		}
-
-		public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
-		{
-			isDown = id == InputButtonID.MouseLeft ? _leftDown : _keys.Contains(id);
-		}
-
-		public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
-		{
-			wasDown = id == InputButtonID.MouseLeft ? _prevLeftDown : _prevKeys.Contains(id);
-		}
-
-		public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value)
-		{
-			if (id == InputIntAxisID.CursorXLocation)
-				value = _location.X;
-			else if (id == InputIntAxisID.CursorYLocation)
-				value = _location.Y;
-		}
-
-		public override void FilterPrevValue(InputIntAxisID id, InputIntAxis axis, ref int prevValue)
-		{
-			if (id == InputIntAxisID.CursorXLocation)
-				prevValue = _prevLocation.X;
-			else if (id == InputIntAxisID.CursorYLocation)
-				prevValue = _prevLocation.Y;
-		}
-	}
-
-	/// <summary>
 	/// A form of the engine's own widgets in a GuiRoot run by the Director on the headless platform: Null window,
 	/// Null input devices and the Null graphics manager.
 	/// </summary>
@@ -74,7 +24,7 @@ namespace Halfling.Tests.Gui
 	{
 		// One input manager and default font for all, as in an app: the widget defaults keep the keyboard buttons and
 		// the font they were made with.
-		private static readonly TestMouseAndKeys _input = new TestMouseAndKeys();
+		private static readonly TestMouse _input = new TestMouse();
 		private static NullInputManager _inputManager;
 		private static DynamicFont _font;
 		private readonly NullGraphicsManager _graphics;

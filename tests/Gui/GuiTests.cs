@@ -45,6 +45,8 @@ namespace Halfling.Tests.Gui
 	{
 		private IntVector2D _location, _prevLocation;
 		private bool _leftDown, _prevLeftDown;
+		private readonly HashSet<InputButtonID> _keys = new HashSet<InputButtonID>();
+		private readonly HashSet<InputButtonID> _prevKeys = new HashSet<InputButtonID>();
 
 		public static TestMouse Install()
 		{
@@ -53,24 +55,27 @@ namespace Halfling.Tests.Gui
 			return mouse;
 		}
 
-		public void Set(int x, int y, bool leftDown)
+		/// <summary>Sets the state the next poll reads (mouse and keyboard keys held); the state set before becomes the previous one.</summary>
+		public void Set(int x, int y, bool leftDown, params InputButtonID[] keysDown)
 		{
 			_prevLocation = _location;
 			_prevLeftDown = _leftDown;
+			_prevKeys.Clear();
+			_prevKeys.UnionWith(_keys);
 			_location = new IntVector2D(x, y);
 			_leftDown = leftDown;
+			_keys.Clear();
+			_keys.UnionWith(keysDown);
 		}
 
 		public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
 		{
-			if (id == InputButtonID.MouseLeft)
-				isDown = _leftDown;
+			isDown = id == InputButtonID.MouseLeft ? _leftDown : _keys.Contains(id);
 		}
 
 		public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
 		{
-			if (id == InputButtonID.MouseLeft)
-				wasDown = _prevLeftDown;
+			wasDown = id == InputButtonID.MouseLeft ? _prevLeftDown : _prevKeys.Contains(id);
 		}
 
 		public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value)
