@@ -11,6 +11,7 @@ namespace Halfling.Network
     /// </summary>
     /// <typeparam name="TObject">Type of object that is serialized and deserialized.</typeparam>
     public partial class SerializedChannel<TObject> : IDisposable
+        where TObject : new()
     {
         #region Public Members
 
@@ -51,6 +52,15 @@ namespace Halfling.Network
         public IEnumerable<Connection> Connections
         {
             get { return InputChannel.Connections; }
+        }
+
+        /// <summary>
+        /// Gets the channel that the serialized messages are sent through and received from.
+        /// </summary>
+        public IChannel InputChannel
+        {
+            get;
+            private set;
         }
 
         #endregion
