@@ -64,8 +64,6 @@ namespace Halfling.Tests.Gui
 			App.Director = _director;
 
 			_gui = new GuiRoot();
-			// GuiRoot() sets the fill anchors after the root box is placed; Widget keeps the box's (zero) size then.
-			_gui.RootWidget.LocalRect = new Rect(0, 0, 800, 600);
 			_form = new SimpleBox { LocalRect = new Rect(50, 40, 400, 380) };
 			_gui.AddChild(_form);
 

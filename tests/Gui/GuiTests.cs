@@ -116,18 +116,23 @@ namespace Halfling.Tests.Gui
 			var root = MakeRoot(box, bounds);
 
 			box.Children.BorderPadding = new Borders(5);
-			var child = new Widget(null) { LocalRect = new Rect(10, 10, 100, 50) };
+			// anchored to the bottom-right corner, its rect is relative to it (as the game writes it)
+			var child = new Widget(null) { AnchorRect = new Rect(1, 1, 0, 0), LocalRect = new Rect(-110, -60, 100, 50) };
 			box.Children.Add(child);
-			child.AnchorRect = new Rect(1, 1, 0, 0); // keeps its distance to the bottom-right corner
 
 			Assert.Equal(new Rect(0, 0, 800, 600), box.ScreenRect);
-			Assert.Equal(new Rect(15, 15, 100, 50), child.ScreenRect);
+			Assert.Equal(new Rect(685, 535, 100, 50), child.ScreenRect);
 
 			bounds.ScreenRect = new Rect(0, 0, 1000, 700);
 
 			Assert.Equal(new Rect(0, 0, 1000, 700), box.ScreenRect);
-			Assert.Equal(new Rect(210, 110, 100, 50), child.LocalRect);
-			Assert.Equal(new Rect(215, 115, 100, 50), child.ScreenRect);
+			Assert.Equal(new Rect(-110, -60, 100, 50), child.LocalRect);
+			Assert.Equal(new Rect(885, 635, 100, 50), child.ScreenRect);
+
+			child.AnchorRect = new Rect(0.5f, 0.5f, 0, 0); // the anchors move, the rect goes with them
+			Assert.Equal(new Rect(390, 290, 100, 50), child.ScreenRect);
+			child.ScreenRect = new Rect(5, 5, 100, 50);
+			Assert.Equal(new Rect(-495, -345, 100, 50), child.LocalRect);
 		}
 
 		[Fact]
@@ -135,16 +140,16 @@ namespace Halfling.Tests.Gui
 		{
 			var parent = new TestBox();
 			var root = MakeRoot(parent, new SimpleRectProvider(new Rect(0, 0, 200, 100), null));
-			var child = new Widget(null) { LocalRect = new Rect(10, 10, 180, 80) };
+			var child = new Widget(null) { AnchorRect = Fill, LocalRect = new Rect(10, 10, -20, -20) };
 			parent.Children.Add(child);
-			child.AnchorRect = Fill;
+			Assert.Equal(new Rect(10, 10, 180, 80), child.ScreenRect);
 
 			root.BoundsProvider = new SimpleRectProvider(new Rect(0, 0, 300, 150), null);
-			Assert.Equal(new Rect(10, 10, 280, 130), child.LocalRect);
+			Assert.Equal(new Rect(10, 10, 280, 130), child.ScreenRect);
 
 			root.BoundsProvider = new SimpleRectProvider(new Rect(0, 0, 10, 10), null);
-			Assert.Equal(0, child.LocalRect.Width);
-			Assert.Equal(0, child.LocalRect.Height);
+			Assert.Equal(0, child.ScreenRect.Width);
+			Assert.Equal(0, child.ScreenRect.Height);
 		}
 
 		[Fact]

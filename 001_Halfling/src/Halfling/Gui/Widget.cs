@@ -60,8 +60,6 @@ namespace Halfling.Gui
 		private Rect p_localRect;
 		private Rect p_screenRect;
 		private Rect? p_anchorRect;
-		private Borders _anchorOffsets;
-		private bool _isUpdatingFromParent;
 
 		// last values reported, so that changes are raised exactly once
 		private bool _wasActive;
@@ -311,7 +309,7 @@ namespace Halfling.Gui
 			parent.FrameEvents.BeforeFrameInputDescendents += OnParentBeforeFrameInput;
 			parent.FrameEvents.AfterFrameInputDescendents += OnParentAfterFrameInput;
 
-			RefreshFromParentRect();
+			RefreshScreenRectFromLocal();
 			RefreshStatus();
 			ParentChanged?.Invoke(this, EventArgs.Empty);
 			Parented?.Invoke(this, EventArgs.Empty);
@@ -576,13 +574,13 @@ namespace Halfling.Gui
 
 		#region Rects
 
-		/// <summary>The rect relative to the parent's client rect.</summary>
+		/// <summary>The rect relative to the parent's client rect; when anchored, relative to the anchors (its edges are added to the anchors' edges).</summary>
 		public Rect LocalRect
 		{
 			get { return p_localRect; }
 			set
 			{
-				SetLocalRect(value, true);
+				SetLocalRect(value);
 			}
 		}
 
@@ -593,7 +591,8 @@ namespace Halfling.Gui
 			set
 			{
 				Vector2D parentLoc = GetParentScreenRect().Location;
-				LocalRect = new Rect(value.X - parentLoc.X, value.Y - parentLoc.Y, value.Width, value.Height);
+				Rect anchors = GetAnchors();
+				LocalRect = new Rect(value.X - parentLoc.X - anchors.X, value.Y - parentLoc.Y - anchors.Y, value.Width - anchors.Width, value.Height - anchors.Height);
 			}
 		}
 
@@ -670,8 +669,8 @@ namespace Halfling.Gui
 
 		/// <summary>
 		/// Anchors as fractions of the parent's client rect (X, Y = where the top-left edges stick, X+Width, Y+Height = where the
-		/// bottom-right edges stick). When set, the widget keeps its distances to those anchors as the parent resizes. Null
-		/// keeps the local rect fixed.
+		/// bottom-right edges stick). When set, <see cref="Rect"/> is relative to them, so the widget keeps its distances to
+		/// the anchors as the parent resizes or the anchors move. Null: the rect is relative to the parent's client rect.
 		/// </summary>
 		public Rect? AnchorRect
 		{
@@ -679,7 +678,7 @@ namespace Halfling.Gui
 			set
 			{
 				p_anchorRect = value;
-				RecalculateAnchorOffsets();
+				RefreshScreenRectFromLocal();
 			}
 		}
 
@@ -801,7 +800,7 @@ namespace Halfling.Gui
 			}
 		}
 
-		private void SetLocalRect(Rect value, bool updateAnchorOffsets)
+		private void SetLocalRect(Rect value)
 		{
 			if (float.IsNaN(value.X) || float.IsNaN(value.Y) || float.IsNaN(value.Width) || float.IsNaN(value.Height))
 			{
@@ -810,7 +809,6 @@ namespace Halfling.Gui
 
 			Rect old = p_localRect;
 			p_localRect = value;
-			if (updateAnchorOffsets) RecalculateAnchorOffsets();
 
 			// the screen rect first, so that LocalRectChanged handlers (a parent's culling) read the new one
 			RefreshScreenRectFromLocal();
@@ -826,55 +824,22 @@ namespace Halfling.Gui
 			return p_parent != null ? p_parent.RectProvider.ScreenRect : Rect.Zero;
 		}
 
-		private void RecalculateAnchorOffsets()
+		/// <summary>The anchors in the parent's client space (zero when not anchored).</summary>
+		private Rect GetAnchors()
 		{
-			if (p_anchorRect.HasValue && !_isUpdatingFromParent)
-			{
-				Rect anchors = GetAnchoredRect(p_anchorRect.Value, GetParentScreenRect().Size);
-				_anchorOffsets = new Borders(
-					p_localRect.X - anchors.X,
-					p_localRect.Y - anchors.Y,
-					(p_localRect.X + p_localRect.Width) - (anchors.X + anchors.Width),
-					(p_localRect.Y + p_localRect.Height) - (anchors.Y + anchors.Height));
-			}
-		}
-
-		private static Rect GetAnchoredRect(Rect anchorRect, Vector2D parentSize)
-		{
-			return new Rect(anchorRect.X * parentSize.X, anchorRect.Y * parentSize.Y, anchorRect.Width * parentSize.X, anchorRect.Height * parentSize.Y);
-		}
-
-		private void RefreshFromParentRect()
-		{
-			if (p_anchorRect.HasValue)
-			{
-				Rect anchors = GetAnchoredRect(p_anchorRect.Value, GetParentScreenRect().Size);
-				Rect r = Rect.FromEdges(
-					anchors.X + _anchorOffsets.Left,
-					anchors.Y + _anchorOffsets.Top,
-					anchors.X + anchors.Width + _anchorOffsets.Right,
-					anchors.Y + anchors.Height + _anchorOffsets.Bottom);
-				if (r.Width < 0) r.Width = 0;
-				if (r.Height < 0) r.Height = 0;
-
-				_isUpdatingFromParent = true;
-				try
-				{
-					SetLocalRect(r, false);
-				}
-				finally
-				{
-					_isUpdatingFromParent = false;
-				}
-			}
-
-			RefreshScreenRectFromLocal();
+			if (!p_anchorRect.HasValue)
+				return Rect.Zero;
+			Rect a = p_anchorRect.Value;
+			Vector2D parentSize = GetParentScreenRect().Size;
+			return new Rect(a.X * parentSize.X, a.Y * parentSize.Y, a.Width * parentSize.X, a.Height * parentSize.Y);
 		}
 
 		private void RefreshScreenRectFromLocal()
 		{
 			Vector2D parentLoc = GetParentScreenRect().Location;
-			Rect newRect = new Rect(p_localRect.X + parentLoc.X, p_localRect.Y + parentLoc.Y, p_localRect.Width, p_localRect.Height);
+			Rect anchors = GetAnchors();
+			Rect newRect = new Rect(p_localRect.X + parentLoc.X + anchors.X, p_localRect.Y + parentLoc.Y + anchors.Y,
+				Math.Max(p_localRect.Width + anchors.Width, 0), Math.Max(p_localRect.Height + anchors.Height, 0));
 			Rect old = p_screenRect;
 			if (newRect != old)
 			{
@@ -890,7 +855,7 @@ namespace Halfling.Gui
 
 		private void OnParentScreenRectChanged(object sender, RectEventArgs e)
 		{
-			RefreshFromParentRect();
+			RefreshScreenRectFromLocal();
 		}
 
 		private static float Div(float a, float b)

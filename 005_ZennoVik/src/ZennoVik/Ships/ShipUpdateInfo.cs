@@ -68,6 +68,8 @@ namespace ZennoVik.Ships
 		// Removals known only by data (the objects are made later, when the forward update is applied).
 		private readonly List<PartAddInfo> _pendingBlueprintPartRemovals = new List<PartAddInfo>();
 		private readonly List<DoorAddInfo> _pendingBlueprintDoorRemovals = new List<DoorAddInfo>();
+		private readonly List<PartAddInfo> _pendingPartRemovals = new List<PartAddInfo>();
+		private readonly List<DoorAddInfo> _pendingDoorRemovals = new List<DoorAddInfo>();
 
 		#endregion
 
@@ -97,6 +99,7 @@ namespace ZennoVik.Ships
 		public bool HasPhysicalModifications =>
 			_partsToAdd.Count > 0 || _partsToRemove.Count > 0 || _partsToRepair.Count > 0 ||
 			_doorsToAdd.Count > 0 || _doorsToRemove.Count > 0 ||
+			_pendingPartRemovals.Count > 0 || _pendingDoorRemovals.Count > 0 ||
 			_destroyedPartsToRemove.Count > 0 || _destroyedDoorsToRemove.Count > 0 ||
 			_crewToHireOrFire.Values.Any(v => v != 0);
 
@@ -169,6 +172,8 @@ namespace ZennoVik.Ships
 			_crewToHireOrFire.Clear();
 			_pendingBlueprintPartRemovals.Clear();
 			_pendingBlueprintDoorRemovals.Clear();
+			_pendingPartRemovals.Clear();
+			_pendingDoorRemovals.Clear();
 		}
 
 		#endregion
@@ -567,6 +572,11 @@ namespace ZennoVik.Ships
 			{
 				if (!d.Rules.IsHole) cost -= d.Rules.SaleRefund;
 			}
+			foreach (PartAddInfo p in _pendingPartRemovals) cost -= p.Rules.SaleRefund;
+			foreach (DoorAddInfo d in _pendingDoorRemovals)
+			{
+				if (!d.Rules.IsHole) cost -= d.Rules.SaleRefund;
+			}
 			foreach (var kv in _crewToHireOrFire)
 			{
 				if (kv.Value > 0) cost += kv.Value * kv.Key.Rules.Crew.CostPerCrewman;
@@ -593,7 +603,8 @@ namespace ZennoVik.Ships
 		#region Apply & Reverse
 
 		/// <summary>
-		/// The update that undoes this one's blueprint changes (physical building is not undone).
+		/// The update that undoes this one: its blueprint and physical additions and removals, and its crew hired or
+		/// fired (repairs are not undone).
 		/// </summary>
 		public ShipUpdateInfo Reverse()
 		{
@@ -618,6 +629,31 @@ namespace ZennoVik.Ships
 			foreach (DoorAddInfo add in _blueprintDoorsToAdd)
 			{
 				reverse._pendingBlueprintDoorRemovals.Add(add);
+			}
+			// Removals not yet resolved (this update was itself made by Reverse) come back as additions.
+			reverse._blueprintPartsToAdd.AddRange(_pendingBlueprintPartRemovals);
+			reverse._blueprintDoorsToAdd.AddRange(_pendingBlueprintDoorRemovals);
+
+			foreach (Part part in _partsToRemove)
+			{
+				if (part.Ship == null) continue;
+				reverse._partsToAdd.Add(new PartAddInfo
+				{
+					Ship = part.Ship, Rules = part.Rules, Location = part.Location, Rotation = part.Rotation,
+				});
+			}
+			foreach (Door door in _doorsToRemove)
+			{
+				if (door.Ship == null) continue;
+				reverse._doorsToAdd.Add(new DoorAddInfo { Ship = door.Ship, Rules = door.Rules, Location = door.Location });
+			}
+			reverse._pendingPartRemovals.AddRange(_partsToAdd);
+			reverse._pendingDoorRemovals.AddRange(_doorsToAdd);
+			reverse._partsToAdd.AddRange(_pendingPartRemovals);
+			reverse._doorsToAdd.AddRange(_pendingDoorRemovals);
+			foreach (var kv in _crewToHireOrFire)
+			{
+				if (kv.Value != 0) reverse._crewToHireOrFire[kv.Key] = -kv.Value;
 			}
 			return reverse;
 		}
@@ -647,6 +683,20 @@ namespace ZennoVik.Ships
 				BlueprintDoor bd = info.Ship.BlueprintDoors.GetExactDoor(info.Rules, info.Location);
 				if (bd != null && !_blueprintDoorsToRemove.Contains(bd)) _blueprintDoorsToRemove.Add(bd);
 			}
+			foreach (PartAddInfo info in _pendingPartRemovals)
+			{
+				Part part = info.Ship.Parts.GetExactPart(info.Rules, info.Location, info.Rotation);
+				if (part != null && !_partsToRemove.Contains(part)) _partsToRemove.Add(part);
+			}
+			foreach (DoorAddInfo info in _pendingDoorRemovals)
+			{
+				Door door = info.Ship.Doors.GetExactDoor(info.Rules, info.Location);
+				if (door != null && !_doorsToRemove.Contains(door)) _doorsToRemove.Add(door);
+			}
+			_pendingBlueprintPartRemovals.Clear();
+			_pendingBlueprintDoorRemovals.Clear();
+			_pendingPartRemovals.Clear();
+			_pendingDoorRemovals.Clear();
 
 			// Blueprints.
 			foreach (BlueprintDoor bd in _blueprintDoorsToRemove)
