@@ -3,6 +3,7 @@
 // taking a GameDriver and returning what it saw, which runs in the game's domain beside the game.
 #if ZENNOVIK_GAME
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -18,11 +19,21 @@ namespace ZennoVik.Tests
 		/// <paramref name="checkType"/>.<paramref name="checkMethod"/>(GameDriver), then tells the game to exit.
 		/// Returns the check's result, then "exited" or the game's error.
 		/// </summary>
-		public static string[] Run(string settings, Type checkType, string checkMethod)
+		/// <param name="configFiles">Files to put in the config folder before the start: path there (e.g. "ZennoVik/Saved Games/Test.savedgame") to the file to copy.</param>
+		public static string[] Run(string settings, Type checkType, string checkMethod, IDictionary<string, string> configFiles = null)
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "zennovik-test-" + Guid.NewGuid().ToString("N"));
 			CopyDirectory(FindDataFolder(), Path.Combine(folder, "Data"));
 			Directory.CreateDirectory(Path.Combine(folder, "config", "ZennoVik"));
+			if (configFiles != null)
+			{
+				foreach (KeyValuePair<string, string> file in configFiles)
+				{
+					string to = Path.Combine(folder, "config", file.Key);
+					Directory.CreateDirectory(Path.GetDirectoryName(to));
+					File.Copy(file.Value, to);
+				}
+			}
 			// The version check and bug reports go to this machine (a closed port) unless the test's settings say otherwise.
 			settings = settings ?? "";
 			if (!settings.Contains("VersionCheckUrl"))

@@ -102,6 +102,21 @@ namespace ZennoVik.Game {
 
         public GameRoot(GameModeManager gameModeManager) : this(gameModeManager, false, null) { }
 
+        /// <summary>Reads a saved game, in the order <see cref="WriteTo"/> wrote it.</summary>
+        public GameRoot(GenericSerialReader reader, ProgressTracker pt) : this(null, true, reader.Read<BackgroundKey>("BackgroundKey")) {
+            reader = reader.GetReaderWithCustomDeserializers(new LoadGameShipDeserializer(), new LoadGamePartDeserializer(), new LoadGameCrewmanDeserializer());
+            Clock.Time = reader.Read<Time>("ClockTime");
+            Paused = reader.Read<bool>("Paused");
+            ClockScale = reader.Read<float>("ClockScale");
+
+            Camera.ReadFrom(reader.GetReaderAtPath("Camera"));
+            Ships.ReadFrom(reader.GetReaderAtPath("Ships"));
+            Bullets.ReadFrom(reader.GetReaderAtPath("Bullets"));
+            PlayerState.ReadFrom(reader);
+
+            Mode = reader.Read<GameModeManager>("GameMode");
+        }
+
         private float p_clockScale = 1;
         private GameModeManager p_mode;
         private bool p_paused;

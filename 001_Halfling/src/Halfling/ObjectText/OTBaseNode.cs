@@ -227,10 +227,10 @@ namespace Halfling.ObjectText
 		/// <summary>Writes the node's value: its text without name and leading text.</summary>
 		internal abstract void WriteValue(StringBuilder sb);
 
-		/// <summary>Writes the node as it stands in its parent: name (in groups) and value.</summary>
+		/// <summary>Writes the node as it stands in its parent: name (in groups, or kept after removal from one) and value.</summary>
 		internal virtual void WriteDefinition(StringBuilder sb)
 		{
-			if (!IsListed && Parent != null)
+			if (!IsListed && RawName != null)
 			{
 				sb.Append(RawName);
 				WriteBetweenNameAndValue(sb);

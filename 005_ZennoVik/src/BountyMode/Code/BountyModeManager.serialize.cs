@@ -24,7 +24,7 @@ namespace ZennoVik.Game.BountyMode
 			base.WriteTo(writer, pt);
 
 			writer.GetWriterWithCustomSerializers(new SaveGameBountySerializer())
-				.Write("Bounties", _bounties);
+				.Write("Bounties", new System.Collections.Generic.List<Bounty>(_bounties)); // read back as a List<Bounty>
 		}
 	}
 }

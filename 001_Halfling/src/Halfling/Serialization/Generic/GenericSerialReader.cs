@@ -36,13 +36,14 @@ public abstract partial class GenericSerialReader
     public T ReflectiveRead<T>(T target, bool forceNoOption = false, ProgressTracker progressTracker = null)
     {
         object boxed = target;
-        ReflectiveRead(boxed, typeof(T), forceNoOption, progressTracker);
+        // The object's own type, as ReflectiveWrite writes it: a base class reading itself reads its subclass's fields too.
+        ReflectiveRead(boxed, boxed.GetType(), forceNoOption, progressTracker);
         return (T)boxed;
     }
     public T ReflectiveRead<T>(string path, T target, bool forceNoOption = false, ProgressTracker progressTracker = null)
     {
         object boxed = target;
-        ReflectiveReadFromPath(path, boxed, typeof(T), forceNoOption, progressTracker);
+        ReflectiveReadFromPath(path, boxed, boxed.GetType(), forceNoOption, progressTracker);
         return (T)boxed;
     }
     
