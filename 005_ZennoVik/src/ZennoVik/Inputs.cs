@@ -36,9 +36,9 @@ namespace ZennoVik
 		public static readonly InputButton IncreaseSpeed = SettingsFile.GetPrefs().NewButtonBinding("IncreaseSpeed", keyboardButtons: Keyboard.OemPeriod);
 		public static readonly InputButton DecreaseSpeed = SettingsFile.GetPrefs().NewButtonBinding("DecreaseSpeed", keyboardButtons: Keyboard.OemComma);
 
-		public static readonly InputButton DragSelectShips = SettingsFile.GetPrefs().NewButtonBinding("DragSelectShips", mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled && !Settings.RightClickDeselect);
+		public static readonly InputButton DragSelectShips = SettingsFile.GetPrefs().NewButtonBinding("DragSelectShips", mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton AppendShipSelection = SettingsFile.GetPrefs().NewButtonBinding("AppendShipSelection", keyboardButtons: Keyboard.LeftShift).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
-		public static readonly InputButton IssueCommand = SettingsFile.GetPrefs().NewButtonBinding("IssueCommand", keyboardButtons: Keyboard.Return, mouseButtons: MouseButtonType.RightButton).WithEnabledCondition(() => WorldMouseInputEnabled && Settings.RightClickDeselect);
+		public static readonly InputButton IssueCommand = SettingsFile.GetPrefs().NewButtonBinding("IssueCommand", keyboardButtons: Keyboard.Return, mouseButtons: MouseButtonType.RightButton).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton AdjustCommandWidget = SettingsFile.GetPrefs().NewButtonBinding("AdjustCommandWidget", keyboardButtons: Keyboard.LeftShift, mouseButtons: MouseButtonType.LeftButton).WithEnabledCondition(() => false);
 		public static readonly InputButton DeleteCommandWidget = SettingsFile.GetPrefs().NewButtonBinding("DeleteCommandWidget", keyboardButtons: Keyboard.Delete, mouseButtons: MouseButtonType.LeftButton).WithEnabledCondition(() => false);
 

@@ -38,7 +38,7 @@ namespace Halfling.Scripting
                         // When using GetEngine, only one engine can exist per language and the engine will be
                         // managed internally by DLR.
                         // Read more here: https://stackoverflow.com/questions/11256514/ironpython-the-runtime-doesnt-have-on-from-script-engines-the-language-is-al
-                        case ScriptLanguage.Python: engine = Python.CreateEngine(); break;
+                        case ScriptLanguage.Python: engine = Python.CreateEngine(new System.Collections.Generic.Dictionary<string, object> { ["PrivateBinding"] = true }); break;
                         default: throw new NotSupportedException($"Unknown ScriptLanguage '{language}'.");
                     }
                     // Load all assemblies so that you can use .NET functions + types from the .NET CoreLib

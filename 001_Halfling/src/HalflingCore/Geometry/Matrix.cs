@@ -341,6 +341,7 @@ namespace Halfling.Geometry
                 case Sector t: return Transform(t);
                 case Rect t: return Transform(t);
                 case RotRect t: return Transform(t);
+                case Polygon t: Matrix m = this; return new Polygon(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(t.Points, p => m.Transform(p))));
             }
             throw new NotSupportedException("Transform type not supported.");
         }

@@ -240,7 +240,7 @@ namespace ZennoVik.Game.Tutorials
 
         public void UpdateState(GameRoot game)
         {
-            if (State != TutorialPageState.Seen)
+            if (State != TutorialPageState.NotShown)
                 return;
 
             if (ShowCondition == null)

@@ -165,6 +165,9 @@ namespace Halfling.Gui.Components.Children
                     rect = curRect;
                     rect2 = remainderRect;
                     adjustedWidgetRect = GetWidgetDockedRect(ref rect, ref rect2, child.DockMode, child.ScreenRect);
+                    // A widget's size never goes below zero: ask for no less, or the loop would never settle.
+                    adjustedWidgetRect.Width = Math.Max(0f, adjustedWidgetRect.Width);
+                    adjustedWidgetRect.Height = Math.Max(0f, adjustedWidgetRect.Height);
 
                     child.ScreenRect = adjustedWidgetRect;
                 } while (child.ScreenRect != adjustedWidgetRect);

@@ -1,0 +1,291 @@
+// Tests of the tutorials GUI in a game, the developer tools' Python shell and the global screenshot and fullscreen
+// hotkeys, run as the player runs them (GameRunner). Keys go in through the input manager's InputFilter, frame by
+// frame, as the headless (Null) input devices report them; GUI buttons are clicked through their click controllers
+// (headless text measures nothing, so text-sized buttons have no width a mouse could hit).
+#if ZENNOVIK_GAME
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Halfling;
+using Halfling.Application;
+using Halfling.Developer;
+using Halfling.Geometry;
+using Halfling.Gui;
+using Halfling.Gui.Dialogs;
+using Halfling.Input;
+using Halfling.Logging;
+using Xunit;
+using ZennoVik.Game;
+using ZennoVik.Game.Tutorials;
+
+namespace ZennoVik.Tests
+{
+	/// <summary>Holds keys down on given frames (Director.FrameCount); WasDown reads the frame before.</summary>
+	internal class FrameInput : BaseInputFilter
+	{
+		private readonly Dictionary<int, HashSet<InputButtonID>> _held = new Dictionary<int, HashSet<InputButtonID>>();
+
+		public static FrameInput Install()
+		{
+			var input = new FrameInput();
+			App.Input.InputFilter = input;
+			return input;
+		}
+
+		/// <summary>Presses the keys on the next frame and lets them go on the one after (call on the game's thread).</summary>
+		public void Press(params Key[] keys)
+		{
+			_held[App.Director.FrameCount + 1] = new HashSet<InputButtonID>(keys.Select(k => k.ToInputButtonID()));
+		}
+
+		private bool Held(int frame, InputButtonID id) => _held.TryGetValue(frame, out var keys) && keys.Contains(id);
+
+		public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
+		{
+			isDown = Held(App.Director.FrameCount, id);
+		}
+
+		public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
+		{
+			wasDown = Held(App.Director.FrameCount - 1, id);
+		}
+	}
+
+	public class DevToolsTutorialsTests
+	{
+		#region Tutorials
+
+		/// <summary>
+		/// A new game with ShowTutorials on: the tutorials GUI shows the page without a ShowCondition ("welcome") at once.
+		/// Clicking its header opens it (Seen, the page the scripts see as open); its "Got It!" button asks once whether
+		/// to hide (the ShowHideTutorialMessage tip) and Enter (the dialog's Okay) hides it and turns the tip off.
+		/// </summary>
+		[Fact]
+		public void TutorialPagesShowOpenAndHideThroughTheirButtons()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(DevToolsTutorialsTests), nameof(UseTutorials));
+
+			Assert.Equal(new[]
+			{
+				"gui shown: welcome=NotSeen",
+				"opened: welcome=Seen, open page welcome",
+				"tip dialog",
+				"hidden: welcome=Hidden, tip off, gui pages: 0",
+				"exited",
+			}, result);
+		}
+
+		public static string[] UseTutorials(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			if (root == null)
+				return new[] { "no GameRoot" };
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			game.WaitFrames(3);
+			var seen = new List<string>();
+			seen.Add(game.OnGameThread(() => (root.Gui.TutorialGui.WidgetActive ? "gui shown: " : "gui hidden: ") + PageStates(root, "welcome")));
+
+			game.OnGameThread(() => { Find<TutorialButton>(root.Gui.TutorialGui).First(b => b.Page.ID == "welcome").ClickController.InvokeClicked(); return 0; });
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => "opened: " + PageStates(root, "welcome") + ", open page " + root.ScriptAccess.TutorialPageOpen));
+
+			game.OnGameThread(() => { Find<Button>(root.Gui.TutorialGui).First(b => b.Text == "Got It!").ClickController.InvokeClicked(); return 0; });
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => App.Director.PeekState() is TwoButtonDialog ? "tip dialog" : "no dialog: " + App.Director.PeekState()));
+
+			game.OnGameThread(() => { input.Press(Key.ViEnter); return 0; });
+			game.WaitFrames(4);
+			seen.Add(game.OnGameThread(() => "hidden: " + PageStates(root, "welcome") + (Settings.ShowHideTutorialMessage ? ", tip on" : ", tip off")
+				+ ", gui pages: " + Find<ToggledTutorialPage>(root.Gui.TutorialGui).Count()));
+			return seen.ToArray();
+		}
+
+		/// <summary>
+		/// The rules of the pages (rules.txt Game/Tutorials), with the tip already off and "welcome" hidden in the
+		/// settings file: a hidden page stays hidden in a new game; "building" waits for its ShowCondition
+		/// (game.ElapsedSeconds > 5) and then shows; its X button hides it at once (no tip); Reset Tutorials
+		/// (Settings.ResetTutorials) brings every page back and the tip on; ShowTutorials off hides the whole GUI.
+		/// </summary>
+		[Fact]
+		public void PagesFollowTheirConditionsAndTheTutorialSettings()
+		{
+			// The preferences as the game writes them to the settings file on exit.
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode\nPreferences = [\n"
+				+ "{ Key = ShowHideTutorialMessage  Value { Type = \"System.Boolean, mscorlib\"  Value = false } },\n"
+				+ "{ Key = Tutorial_welcome  Value { Type = \"ZennoVik.Game.Tutorials.TutorialPageState, ZennoVik\"  Value = Hidden } }\n]",
+				typeof(DevToolsTutorialsTests), nameof(FollowTutorialRules));
+
+			Assert.Equal(new[]
+			{
+				"start: welcome=Hidden, building=NotShown; gui pages: 0, hidden",
+				"after 5 s: welcome=Hidden, building=NotSeen; gui pages: 1, shown",
+				"X: no dialog; welcome=Hidden, building=Hidden; gui pages: 0, hidden",
+				"reset: welcome=NotSeen, building=NotSeen; gui pages: 2, shown; tip on",
+				"ShowTutorials off: gui hidden",
+				"exited",
+			}, result);
+		}
+
+		public static string[] FollowTutorialRules(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			if (root == null)
+				return new[] { "no GameRoot" };
+			game.WaitFrames(3);
+			var seen = new List<string>();
+			seen.Add(game.OnGameThread(() => "start: " + GuiState(root)));
+
+			DateTime deadline = DateTime.UtcNow.AddSeconds(40);
+			while (game.OnGameThread(() => root.ScriptAccess.ElapsedSeconds) <= 5 && DateTime.UtcNow < deadline)
+				game.WaitFrames(10);
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => "after 5 s: " + GuiState(root)));
+
+			game.OnGameThread(() => { Find<Button>(root.Gui.TutorialGui).First(b => b.Text == "X").ClickController.InvokeClicked(); return 0; });
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => "X: " + (App.Director.PeekState() is TwoButtonDialog ? "tip dialog; " : "no dialog; ") + GuiState(root)));
+
+			game.OnGameThread(() => { Settings.ResetTutorials(); return 0; });
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => "reset: " + GuiState(root) + (Settings.ShowHideTutorialMessage ? "; tip on" : "; tip off")));
+
+			game.OnGameThread(() => { Settings.ShowTutorials = false; return 0; });
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => "ShowTutorials off: gui " + (root.Gui.TutorialGui.WidgetActive ? "shown" : "hidden")));
+			return seen.ToArray();
+		}
+
+		#endregion
+
+		#region Developer tools
+
+		/// <summary>
+		/// The developer tools the game makes (ZennoVikApp.CreateDeveloperTools): Ctrl+` opens the console with its debug
+		/// menu bar (the App and Console menus), and a line
+		/// run through the shell (DeveloperTools.ExecuteCommand, what the console's Submit calls) sees the game's script
+		/// variables: `rules` is the loaded Rules, `assets` the Assets state and the atlas commands are there; a failed
+		/// line shows its error in the console's log.
+		/// </summary>
+		[Fact]
+		public void DeveloperShellRunsPythonAgainstTheGamesVariables()
+		{
+			string[] result = GameRunner.Run("", typeof(DevToolsTutorialsTests), nameof(UseDeveloperShell));
+
+			Assert.Equal(new[]
+			{
+				"console shown",
+				"debug menus: App, Console",
+				"> x = rules.Game.PhysicsUpdatesPerSecond * 2",
+				"> assert assets is swa.Assets and callable(build_crew_atlas)",
+				"> assert x == 0, 'x is %s' % x",
+				"x is 120.0",
+				"exited",
+			}, result);
+		}
+
+		public static string[] UseDeveloperShell(GameDriver game)
+		{
+			if (game.WaitForState<ZennoVik.Menus.MainMenu>() == null)
+				return new[] { "no main menu" };
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			game.OnGameThread(() => { input.Press(Key.ViControl, Key.ViTildeBacktick); return 0; });
+			game.WaitFrames(3);
+			var seen = new List<string>();
+			seen.Add(game.OnGameThread(() => App.Dev != null && App.Dev.IsShowing ? "console shown" : "console hidden"));
+			seen.Add(game.OnGameThread(() => "debug menus: " + string.Join(", ", Find<MenuCategory>((Widget)App.Dev.RootWidget).Select(m => m.Text).OrderBy(t => t))));
+			int start = game.OnGameThread(() => Logger.History.Count);
+			game.OnGameThread(() =>
+			{
+				App.Dev.ExecuteCommand("x = rules.Game.PhysicsUpdatesPerSecond * 2");
+				App.Dev.ExecuteCommand("assert assets is swa.Assets and callable(build_crew_atlas)");
+				App.Dev.ExecuteCommand("assert x == 0, 'x is %s' % x");
+				return 0;
+			});
+			// What the console shows: the log entries (input lines, then errors) after the time stamp.
+			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
+			return seen.ToArray();
+		}
+
+		#endregion
+
+		#region Hotkeys
+
+		/// <summary>
+		/// F11 (Inputs.TakeScreenshot) writes a PNG of the screen to the Screenshots folder and says so in a dialog;
+		/// Alt+Enter (Inputs.ToggleFullscreen) switches the window to full screen and back.
+		/// </summary>
+		[Fact]
+		public void ScreenshotAndFullscreenHotkeys()
+		{
+			string[] result = GameRunner.Run("", typeof(DevToolsTutorialsTests), nameof(PressHotkeys));
+
+			Assert.Equal(new[] { "1 png", "dialog: Screenshot saved to", "FullScreen", "back", "exited" }, result);
+		}
+
+		public static string[] PressHotkeys(GameDriver game)
+		{
+			if (game.WaitForState<ZennoVik.Menus.MainMenu>() == null)
+				return new[] { "no main menu" };
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			var seen = new List<string>();
+			game.OnGameThread(() => { input.Press(Key.ViF11); return 0; });
+			game.WaitFrames(4);
+			seen.Add(game.OnGameThread(() =>
+			{
+				string folder = (string)Paths.ScreenshotsFolder;
+				return (Directory.Exists(folder) ? Directory.GetFiles(folder, "*.png").Length : 0) + " png";
+			}));
+			seen.Add(game.OnGameThread(() => App.Director.PeekState() is OneButtonDialog dialog ? "dialog: " + string.Join(" ", dialog.MessageLabel.Text.Split(' ').Take(3)) : "no dialog"));
+
+			var before = game.OnGameThread(() => App.Window.WindowMode);
+			game.OnGameThread(() => { input.Press(Key.ViAlt, Key.ViEnter); return 0; });
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => App.Window.WindowMode.ToString()));
+			game.OnGameThread(() => { input.Press(Key.ViAlt, Key.ViEnter); return 0; });
+			game.WaitFrames(3);
+			seen.Add(game.OnGameThread(() => App.Window.WindowMode == before ? "back" : "still " + App.Window.WindowMode));
+			return seen.ToArray();
+		}
+
+		#endregion
+
+		#region Helpers
+
+		private static string GuiState(GameRoot root)
+		{
+			return PageStates(root, "welcome", "building") + "; gui pages: " + Find<ToggledTutorialPage>(root.Gui.TutorialGui).Count()
+				+ (root.Gui.TutorialGui.WidgetActive ? ", shown" : ", hidden");
+		}
+
+		private static string PageStates(GameRoot root, params string[] ids)
+		{
+			return string.Join(", ", root.Rules.Tutorials.TutorialPages.Where(p => ids.Contains(p.ID)).Select(p => p.ID + "=" + p.State));
+		}
+
+		/// <summary>The widget and all widgets under it (through every children component) of type T.</summary>
+		private static IEnumerable<T> Find<T>(Widget widget) where T : Widget
+		{
+			if (widget is T found)
+				yield return found;
+			foreach (object component in widget.Components)
+			{
+				if (component is IEnumerable children && !(component is Widget))
+				{
+					foreach (object child in children)
+					{
+						if (child is Widget childWidget)
+						{
+							foreach (T inner in Find<T>(childWidget))
+								yield return inner;
+						}
+					}
+				}
+			}
+		}
+
+		#endregion
+	}
+}
+#endif

@@ -1,0 +1,287 @@
+// Tests of the player's orders (move, attack), repairs and crew hire and fire in a bounty game, driven through the
+// game's own code: the player's mouse read by the game's frame input (a left click selects a ship, a right click gives
+// it an order), the repair toolbox's "repair all" handler, and the crew toolbox's +1, +MAX and -1 handlers.
+#if ZENNOVIK_GAME
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Halfling;
+using Halfling.Geometry;
+using Halfling.Input;
+using Xunit;
+using ZennoVik.Game;
+using ZennoVik.Ships;
+using ZennoVik.Ships.Commands;
+using ZennoVik.Ships.Parts;
+
+namespace ZennoVik.Tests
+{
+	public class OrdersRepairsCrewTests
+	{
+		/// <summary>
+		/// In a new bounty game the player selects their ship and right-clicks a point ahead of its thruster: the ship
+		/// gets a move order and flies toward the point. A right click on the pirate gives an attack order and the
+		/// cannons' shells damage it. A damaged part is repaired by "repair all" for its repair cost, and a crewman is
+		/// fired (-1) and hired back (+1) for CostPerCrewman.
+		/// </summary>
+		[Fact]
+		public void OrdersRepairsAndCrewWorkInABountyGame()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(PlayOrdersRepairsCrew));
+
+			Assert.Equal(new[]
+			{
+				"move: selected, MoveCommand, ship flew toward the point",
+				"attack: selected, AttackCommand, pirate damaged",
+				"repair: full health, paid the repair cost",
+				"fire: 3 crew, refund 0",
+				"hire: 4 crew, paid 10",
+				"exited",
+			}, result);
+		}
+
+		public static string[] PlayOrdersRepairsCrew(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			Ship pirate = root == null ? null : WaitForPirate(game, root);
+			if (pirate == null)
+				return new[] { "no bounty game" };
+			Ship ship = game.OnGameThread(() => root.Ships.LocalPlayerShips.First());
+			PlayerMouse mouse = PlayerMouse.Plug(game);
+			var seen = new List<string>();
+
+			// Select: a left click on the ship. Move: a right click on a point 20 ahead of the thruster's push.
+			mouse.Click(game, root, game.OnGameThread(() => ship.WorldCenter), false);
+			Vector2D goal = game.OnGameThread(() => ship.WorldCenter + ship.TransformVectorToWorld(ship.Thrusters.Thrusters[0].FullForce).Normalize() * 20);
+			float before = game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal));
+			string move = mouse.Click(game, root, goal, true, ship);
+			WaitSeconds(game, root, 2);
+			float after = game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal));
+			seen.Add($"move: {move}, " + (after < before - 3 ? "ship flew toward the point" : $"ship stayed ({before} -> {after})"));
+
+			// Attack: a right click on the pirate, brought within the cannons' range (40) so that the fight doesn't wait on its flight.
+			game.OnGameThread(() => pirate.WorldCenter = ship.WorldCenter + new Vector2D(15, 15));
+			int health = game.OnGameThread(() => pirate.Parts.Sum(p => p.Health));
+			string attack = mouse.Click(game, root, game.OnGameThread(() => pirate.WorldCenter), true, ship);
+			for (int i = 0; i < 400 && game.OnGameThread(() => pirate.Parts.Sum(p => p.Health)) == health; i++)
+				Thread.Sleep(50);
+			seen.Add($"attack: {attack}, " + (game.OnGameThread(() => pirate.Parts.Sum(p => p.Health)) < health ? "pirate damaged" : "pirate untouched"));
+
+			seen.AddRange(game.OnGameThread(() =>
+			{
+				var lines = new List<string>();
+				ship.Commands.ClearCommands();
+				Part hull = ship.Parts.First(p => p.Rules.IDString == "player.hull");
+				hull.Health = hull.Rules.MaxHealth / 2;
+				int money = root.PlayerState.Money;
+				int cost;
+				using (var sui = ShipUpdateInfo.Alloc())
+				{
+					// what the toolbox charges: damaged parts, and destroyed ones rebuilt, if the pirate hit back
+					root.Gui.ShipGui.RepairToolbox.GetType().GetMethod("GetShipUpdateInfo", BindingFlags.Instance | BindingFlags.NonPublic)
+						.Invoke(root.Gui.ShipGui.RepairToolbox, new object[] { sui });
+					cost = sui.GetTotalPhysicalCost();
+				}
+				Call(root.Gui.ShipGui.RepairToolbox, "OnRepairClicked");
+				lines.Add((ship.Parts.All(p => p.Health == p.Rules.MaxHealth) ? "repair: full health" : $"repair: hull health {hull.Health}") +
+					(money - root.PlayerState.Money == cost && cost >= 5 ? ", paid the repair cost" : $", paid {money - root.PlayerState.Money} of {cost}"));
+
+				money = root.PlayerState.Money;
+				Call(root.Gui.ShipGui.CrewToolbox, "OnRemoveOneClicked");
+				lines.Add($"fire: {ship.Crew.Count} crew, refund {root.PlayerState.Money - money}");
+				money = root.PlayerState.Money;
+				Call(root.Gui.ShipGui.CrewToolbox, "OnAddOneClicked");
+				lines.Add($"hire: {ship.Crew.Count} crew, paid {money - root.PlayerState.Money}");
+				return lines;
+			}));
+			return seen.ToArray();
+		}
+
+		/// <summary>
+		/// The rules these rest on. Crew: +1 and +MAX hire only into free beds and only with the money for
+		/// CostPerCrewman each (+MAX hires as many as both allow); -1 refunds FractionalFireRefund (0 here).
+		/// Repairs: "repair all" rebuilds a destroyed part for its cost and a ship at full health costs nothing more.
+		/// Orders: a right click on the player's own ship is a move there, on an enemy an attack, and the same attack
+		/// again is no new order; a move order flies the ship through its target point (the single thruster can't
+		/// brake, so the ship aims to let damping carry it there).
+		/// </summary>
+		[Fact]
+		public void RulesOfOrdersRepairsAndCrew()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(CheckRules));
+
+			Assert.Equal(new[]
+			{
+				"+1 with no free bed: refused",
+				"+MAX with no free bed: refused",
+				"-1 -1 then +MAX: 4 crew, paid 20",
+				"-1 then +1 with 5 money: refused, +MAX: refused",
+				"destroyed cannon: rebuilt, paid 200",
+				"repair at full health: paid 0",
+				"on own ship: selected, MoveCommand, on the pirate: selected, AttackCommand, again: selected, AttackCommand (the same)",
+				"move: passed within 1.5 of the point",
+				"exited",
+			}, result);
+		}
+
+		public static string[] CheckRules(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			Ship pirate = root == null ? null : WaitForPirate(game, root);
+			if (pirate == null)
+				return new[] { "no bounty game" };
+			Ship ship = game.OnGameThread(() => root.Ships.LocalPlayerShips.First());
+			var seen = new List<string>();
+			seen.AddRange(game.OnGameThread(() =>
+			{
+				var lines = new List<string>();
+				root.PlayerInput.SelectSingleShip(ship);
+				object crew = root.Gui.ShipGui.CrewToolbox;
+				Func<string, string, string> hire = (step, handler) =>
+				{
+					int count = ship.Crew.Count, money = root.PlayerState.Money;
+					Call(crew, handler);
+					return step + ": " + (ship.Crew.Count == count && root.PlayerState.Money == money ? "refused" : $"{ship.Crew.Count} crew, paid {money - root.PlayerState.Money}");
+				};
+				lines.Add(hire("+1 with no free bed", "OnAddOneClicked"));
+				lines.Add(hire("+MAX with no free bed", "OnAddMaxClicked"));
+				Call(crew, "OnRemoveOneClicked");
+				Call(crew, "OnRemoveOneClicked");
+				lines.Add(hire("-1 -1 then +MAX", "OnAddMaxClicked"));
+				Call(crew, "OnRemoveOneClicked");
+				int saved = root.PlayerState.Money;
+				root.PlayerState.Money = 5;
+				lines.Add(hire("-1 then +1 with 5 money", "OnAddOneClicked") + ", " + hire("+MAX", "OnAddMaxClicked"));
+				root.PlayerState.Money = saved;
+				Call(crew, "OnAddOneClicked");
+
+				object repairs = root.Gui.ShipGui.RepairToolbox;
+				Call(repairs, "OnRepairClicked");
+				Part cannon = ship.Parts.First(p => p.Rules.IDString == "player.cannon");
+				cannon.Health = 0;
+				int before = root.PlayerState.Money;
+				Call(repairs, "OnRepairClicked");
+				lines.Add($"destroyed cannon: {(ship.Parts.Count(p => p.Rules.IDString == "player.cannon") == 3 && ship.DestroyedParts.Count == 0 ? "rebuilt" : "not rebuilt")}, paid {before - root.PlayerState.Money}");
+				before = root.PlayerState.Money;
+				Call(repairs, "OnRepairClicked");
+				lines.Add($"repair at full health: paid {before - root.PlayerState.Money}");
+
+				return lines;
+			}));
+			PlayerMouse mouse = PlayerMouse.Plug(game);
+			mouse.Click(game, root, game.OnGameThread(() => ship.WorldCenter), false);
+			string own = mouse.Click(game, root, game.OnGameThread(() => ship.WorldCenter), true, ship);
+			string attack = mouse.Click(game, root, game.OnGameThread(() => pirate.WorldCenter), true, ship);
+			string again = mouse.Click(game, root, game.OnGameThread(() => pirate.WorldCenter), true, ship);
+			seen.Add($"on own ship: {own}, on the pirate: {attack}, again: {again}");
+
+			// The move, with the pirate gone so that nothing is in the way.
+			Vector2D goal = game.OnGameThread(() =>
+			{
+				root.Ships.Remove(pirate, true);
+				return ship.WorldCenter + ship.TransformVectorToWorld(ship.Thrusters.Thrusters[0].FullForce).Normalize() * 20;
+			});
+			mouse.Click(game, root, goal, true, ship);
+			float closest = float.MaxValue;
+			double end = game.OnGameThread(() => (double)root.Clock.Time) + 15;
+			while (game.OnGameThread(() => (double)root.Clock.Time) < end && closest > 1.5f)
+			{
+				closest = Math.Min(closest, game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal)));
+				Thread.Sleep(20);
+			}
+			seen.Add(closest <= 1.5f ? "move: passed within 1.5 of the point" : $"move: came no closer than {closest}");
+			return seen.ToArray();
+		}
+
+		#region Helpers
+
+		private static Ship WaitForPirate(GameDriver game, GameRoot root)
+		{
+			Ship pirate = null;
+			for (int i = 0; i < 100 && pirate == null; i++, Thread.Sleep(50))
+				pirate = game.OnGameThread(() => root.Ships.FirstOrDefault(s => s.Metadata.PlayerIndex == 1));
+			return pirate;
+		}
+
+		/// <summary>
+		/// The player's mouse on a machine that has none: the input manager's filter reports where it is and which of
+		/// its buttons are down, and the game's own frame input (selection, orders) reads it.
+		/// </summary>
+		private class PlayerMouse : BaseInputFilter
+		{
+			private IntVector2D _location;
+			private bool _down, _wasDown, _right;
+
+			public static PlayerMouse Plug(GameDriver game)
+			{
+				return game.OnGameThread(() => (PlayerMouse)(App.Input.InputFilter = new PlayerMouse()));
+			}
+
+			/// <summary>
+			/// Presses and releases a button over a world point, a few frames each. With a ship given, returns whether it
+			/// is selected and its current command (and whether it's the one it had before).
+			/// </summary>
+			public string Click(GameDriver game, GameRoot root, Vector2D worldPoint, bool right, Ship ship = null)
+			{
+				Command old = ship == null ? null : game.OnGameThread(() => ship.Commands.CurrentCommand);
+				game.OnGameThread(() => _location = (IntVector2D)root.Viewport.TransformScreenPointFromWorld(worldPoint));
+				foreach (bool[] state in new[] { new[] { false, false }, new[] { true, false }, new[] { true, true }, new[] { false, true }, new[] { false, false } })
+				{
+					game.OnGameThread(() => { _right = right; _down = state[0]; _wasDown = state[1]; return 0; });
+					game.WaitFrames(2);
+				}
+				if (ship == null)
+					return null;
+				return game.OnGameThread(() =>
+				{
+					Command now = ship.Commands.CurrentCommand;
+					return (ship.IsSelected ? "selected, " : "not selected, ") + (now == null ? "no command" : now.GetType().Name) +
+						(now != null && now == old ? " (the same)" : "");
+				});
+			}
+
+			public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
+			{
+				if (id == (_right ? InputButtonID.MouseRight : InputButtonID.MouseLeft))
+					isDown = _down;
+			}
+
+			public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
+			{
+				if (id == (_right ? InputButtonID.MouseRight : InputButtonID.MouseLeft))
+					wasDown = _wasDown;
+			}
+
+			protected override void FilterValueOrPrevValue(InputIntAxisID id, InputIntAxis axis, ref int value)
+			{
+				value = id == InputIntAxisID.CursorXLocation ? _location.X : _location.Y;
+			}
+		}
+
+		private static void WaitSeconds(GameDriver game, GameRoot root, double seconds)
+		{
+			double end = game.OnGameThread(() => (double)root.Clock.Time) + seconds;
+			for (int i = 0; i < 2000 && game.OnGameThread(() => (double)root.Clock.Time) < end; i++)
+				Thread.Sleep(10);
+		}
+
+		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>
+		private static void Call(object target, string handler)
+		{
+			MethodInfo m = target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
+			try
+			{
+				m.Invoke(target, new object[] { null, EventArgs.Empty });
+			}
+			catch (TargetInvocationException ex)
+			{
+				throw ex.InnerException;
+			}
+		}
+
+		#endregion
+	}
+}
+#endif
