@@ -10,7 +10,7 @@ namespace Halfling.Collections
 	/// With <c>withHashSet</c> the values of a key are kept hashed (quick Contains/Remove for keys with many values,
 	/// no order); otherwise in a list, in the order added.
 	/// </summary>
-	public class MultiDictionary<TKey, TValue>
+	public class MultiDictionary<TKey, TValue> : MultiDictionaryBase<TKey, TValue>
 	{
 		#region Fields
 
@@ -34,9 +34,17 @@ namespace Halfling.Collections
 		/// The values under <paramref name="key"/>: a live view (empty if the key has none). Removing through it
 		/// removes from the dictionary, and adding through it adds.
 		/// </summary>
-		public ICollection<TValue> this[TKey key]
+		public new ICollection<TValue> this[TKey key]
 		{
 			get { return new KeyView(this, key); }
+		}
+
+		/// <summary>
+		/// The number of keys.
+		/// </summary>
+		public override int Count
+		{
+			get { return _buckets.Count; }
 		}
 
 		#endregion
@@ -46,7 +54,7 @@ namespace Halfling.Collections
 		/// <summary>
 		/// Adds <paramref name="value"/> under <paramref name="key"/>.
 		/// </summary>
-		public void Add(TKey key, TValue value)
+		public override void Add(TKey key, TValue value)
 		{
 			ICollection<TValue> bucket;
 			if (!_buckets.TryGetValue(key, out bucket))
@@ -60,7 +68,7 @@ namespace Halfling.Collections
 		/// <summary>
 		/// Removes one <paramref name="value"/> from under <paramref name="key"/>; the key goes when its last value does.
 		/// </summary>
-		public bool Remove(TKey key, TValue value)
+		public override bool Remove(TKey key, TValue value)
 		{
 			ICollection<TValue> bucket;
 			if (!_buckets.TryGetValue(key, out bucket) || !bucket.Remove(value))
@@ -73,7 +81,7 @@ namespace Halfling.Collections
 		/// <summary>
 		/// Removes <paramref name="key"/> and all its values.
 		/// </summary>
-		public bool Remove(TKey key)
+		public override bool Remove(TKey key)
 		{
 			return _buckets.Remove(key);
 		}
@@ -81,9 +89,32 @@ namespace Halfling.Collections
 		/// <summary>
 		/// Whether <paramref name="key"/> has at least one value.
 		/// </summary>
-		public bool ContainsKey(TKey key)
+		public override bool ContainsKey(TKey key)
 		{
 			return _buckets.ContainsKey(key);
+		}
+
+		public override bool Contains(TKey key, TValue value)
+		{
+			ICollection<TValue> bucket;
+			return _buckets.TryGetValue(key, out bucket) && bucket.Contains(value);
+		}
+
+		public override void Clear()
+		{
+			_buckets.Clear();
+		}
+
+		protected override IEnumerator<TKey> EnumerateKeys()
+		{
+			return _buckets.Keys.GetEnumerator();
+		}
+
+		protected override bool TryEnumerateValuesForKey(TKey key, out IEnumerator<TValue> values)
+		{
+			ICollection<TValue> bucket;
+			values = _buckets.TryGetValue(key, out bucket) ? bucket.GetEnumerator() : null;
+			return bucket != null;
 		}
 
 		#endregion
@@ -137,8 +168,7 @@ namespace Halfling.Collections
 
 			public bool Contains(TValue item)
 			{
-				ICollection<TValue> b = Bucket;
-				return b != null && b.Contains(item);
+				return _owner.Contains(_key, item);
 			}
 
 			public void CopyTo(TValue[] array, int arrayIndex)
