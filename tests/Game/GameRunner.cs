@@ -110,7 +110,9 @@ namespace ZennoVik.Tests
 			}
 			catch (TargetInvocationException ex)
 			{
-				seen = new[] { ex.InnerException.ToString() };
+				// The innermost fault first, so that a failed assertion shows it.
+				Exception inner = ex.InnerException.GetBaseException();
+				seen = new[] { inner.GetType().Name + ": " + inner.Message + " " + inner.StackTrace, ex.InnerException.ToString() };
 			}
 			Director director = App.Director;
 			if (director != null && _thread.IsAlive)
@@ -123,7 +125,10 @@ namespace ZennoVik.Tests
 			return result;
 		}
 
-		/// <summary>Waits until the Director's top state is a <typeparamref name="T"/> (null if the game ended or 60 s passed).</summary>
+		/// <summary>
+		/// Waits until the Director's top state is a <typeparamref name="T"/> and has run a frame (null if the game ended or
+		/// 60 s passed).
+		/// </summary>
 		public T WaitForState<T>() where T : class, IAppState
 		{
 			DateTime deadline = DateTime.UtcNow.AddSeconds(60);
@@ -131,7 +136,10 @@ namespace ZennoVik.Tests
 			{
 				T state = OnGameThread(() => App.Director != null && App.Director.StateCount > 0 ? App.Director.PeekState() as T : null);
 				if (state != null)
+				{
+					WaitFrames(1);
 					return state;
+				}
 				Thread.Sleep(100);
 			}
 			return null;
