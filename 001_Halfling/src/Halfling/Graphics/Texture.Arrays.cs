@@ -13,6 +13,20 @@ namespace Halfling.Graphics
 	{
 		#region Array copies
 
+		/// <summary>
+		/// Throws unless <paramref name="fromRect"/> lies inside the source (of <paramref name="fromSize"/>) and the same
+		/// size at <paramref name="toLoc"/> inside the destination (of <paramref name="toSize"/>): the check of every copy.
+		/// </summary>
+		private static void CheckCopyRects(IntRect fromRect, IntVector2D fromSize, string fromName, IntVector2D toLoc, IntVector2D toSize, string toName)
+		{
+			if (fromRect.X < 0 || fromRect.Width < 0 || fromRect.Right > fromSize.X ||
+				fromRect.Y < 0 || fromRect.Height < 0 || fromRect.Bottom > fromSize.Y)
+				throw new ArgumentException("The from rectangle must be entirely inside the " + fromName + ".");
+			if (toLoc.X < 0 || toLoc.X + fromRect.Width > toSize.X ||
+				toLoc.Y < 0 || toLoc.Y + fromRect.Height > toSize.Y)
+				throw new ArgumentException("The to rectangle must be entirely inside the " + toName + ".");
+		}
+
 		/// <summary> Copies some pixel data from this texture to an array. </summary>
 		public void CopyTo(int fromMipLevel, IntRect fromRect, Fast2DArray<IntColor> toArray, IntVector2D toLoc)
 		{
@@ -21,13 +35,7 @@ namespace Halfling.Graphics
 			if (fromMipLevel < 0 || fromMipLevel >= MipLevels)
 				throw new ArgumentOutOfRangeException(nameof(fromMipLevel));
 
-			IntVector2D fromMipSize = GetActualMipLevelSize(fromMipLevel);
-			if (fromRect.X < 0 || fromRect.Width < 0 || fromRect.Right > fromMipSize.X ||
-				fromRect.Y < 0 || fromRect.Height < 0 || fromRect.Bottom > fromMipSize.Y)
-				throw new ArgumentException("The from rectangle must be entirely inside the Texture.");
-			if (toLoc.X < 0 || toLoc.X + fromRect.Width > toArray.Width ||
-				toLoc.Y < 0 || toLoc.Y + fromRect.Height > toArray.Height)
-				throw new ArgumentException("The to rectangle must be entirely inside the array.");
+			CheckCopyRects(fromRect, GetActualMipLevelSize(fromMipLevel), "Texture", toLoc, new IntVector2D(toArray.Width, toArray.Height), "array");
 
 			var handle = GCHandle.Alloc(toArray.InternalArray, GCHandleType.Pinned);
 			try
@@ -74,13 +82,7 @@ namespace Halfling.Graphics
 			if (toMipLevel < 0 || toMipLevel >= MipLevels)
 				throw new ArgumentOutOfRangeException(nameof(toMipLevel));
 
-			IntVector2D toMipSize = GetActualMipLevelSize(toMipLevel);
-			if (fromRect.X < 0 || fromRect.Width < 0 || fromRect.Right > fromArray.Width ||
-				fromRect.Y < 0 || fromRect.Height < 0 || fromRect.Bottom > fromArray.Height)
-				throw new ArgumentException("The from rectangle must be entirely inside the array.");
-			if (toLoc.X < 0 || toLoc.X + fromRect.Width > toMipSize.X ||
-				toLoc.Y < 0 || toLoc.Y + fromRect.Height > toMipSize.Y)
-				throw new ArgumentException("The to rectangle must be entirely inside the Texture.");
+			CheckCopyRects(fromRect, new IntVector2D(fromArray.Width, fromArray.Height), "array", toLoc, GetActualMipLevelSize(toMipLevel), "Texture");
 
 			var handle = GCHandle.Alloc(fromArray.InternalArray, GCHandleType.Pinned);
 			try

@@ -186,13 +186,7 @@ namespace Halfling.Graphics
             if (fromMipLevel < 0 || fromMipLevel >= MipLevels)
                 throw new ArgumentOutOfRangeException(nameof(fromMipLevel));
 
-            IntVector2D fromMipSize = GetActualMipLevelSize(fromMipLevel);
-            if (fromRect.X < 0 || fromRect.Width < 0 || fromRect.Right > fromMipSize.X ||
-                fromRect.Y < 0 || fromRect.Height < 0 || fromRect.Bottom > fromMipSize.Y)
-                throw new ArgumentException("The from rectangle must be entirely inside the Texture.");
-            if (toLoc.X < 0 || toLoc.X + fromRect.Width > toBmp.Width ||
-                toLoc.Y < 0 || toLoc.Y + fromRect.Height > toBmp.Height)
-                throw new ArgumentException("The to rectangle must be entirely inside the Bitmap.");
+            CheckCopyRects(fromRect, GetActualMipLevelSize(fromMipLevel), "Texture", toLoc, (IntVector2D)toBmp.Size, "Bitmap");
 
             // ImageLockMode.WriteOnly is preferred but ReadWrite can be used on bitmaps previously modified without lock.
             // Slight performance hit, but doesn't make sense to force the user to always lock new bitmaps before this call.
@@ -221,13 +215,7 @@ namespace Halfling.Graphics
             if (toMipLevel < 0 || toMipLevel >= MipLevels)
                 throw new ArgumentOutOfRangeException(nameof(toMipLevel));
 
-            IntVector2D toMipSize = GetActualMipLevelSize(toMipLevel);
-            if (fromRect.X < 0 || fromRect.Width < 0 || fromRect.Right > fromBmp.Width ||
-                fromRect.Y < 0 || fromRect.Height < 0 || fromRect.Bottom > fromBmp.Height)
-                throw new ArgumentException("The from rectangle must be entirely inside the Bitmap.");
-            if (toLoc.X < 0 || toLoc.X + fromRect.Width > toMipSize.X ||
-                toLoc.Y < 0 || toLoc.Y + fromRect.Height > toMipSize.Y)
-                throw new ArgumentException("The to rectangle must be entirely inside the Texture.");
+            CheckCopyRects(fromRect, (IntVector2D)fromBmp.Size, "Bitmap", toLoc, GetActualMipLevelSize(toMipLevel), "Texture");
 
             using (BitmapLock bmpLock = fromBmp.Lock(ImageLockMode.ReadOnly))
             {
