@@ -15,6 +15,8 @@ using Halfling.Gui.Components.Hierarchy;
 using Xunit;
 using ZennoVik.Menus;
 
+using static ZennoVik.Tests.GameWidgets;
+
 namespace ZennoVik.Tests
 {
 	public class MenuTests
@@ -198,38 +200,9 @@ namespace ZennoVik.Tests
 			});
 		}
 
-		/// <summary>Clicks the button with the given text in a GUI state (its click path, without the mouse).</summary>
-		private static void Click(IAppState state, string text)
-		{
-			FindButton(state, text).ClickController.InvokeClicked();
-		}
-
-		private static Button FindButton(IAppState state, string text)
-		{
-			Button button = Find<Button>(state).FirstOrDefault(b => b.Text == text);
-			if (button == null)
-				throw new InvalidOperationException("no button '" + text + "' in " + state.GetType().Name);
-			return button;
-		}
-
 		private static Button WindowCloseButton(IAppState state)
 		{
 			return Find<WindowBox>(state).First().CloseButton;
-		}
-
-		private static IEnumerable<T> Find<T>(IAppState state) where T : Widget
-		{
-			var root = (Widget)((IGuiRoot)state).RootWidget;
-			var stack = new Stack<Widget>();
-			stack.Push(root);
-			while (stack.Count > 0)
-			{
-				Widget widget = stack.Pop();
-				if (widget is T found)
-					yield return found;
-				foreach (Widget child in widget.GetChainedWidgets().Reverse())
-					stack.Push(child);
-			}
 		}
 
 		private static int FreePort()

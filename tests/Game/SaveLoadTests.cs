@@ -15,6 +15,8 @@ using ZennoVik.Menus;
 using ZennoVik.Ships;
 using ZennoVik.Ships.Blueprints;
 
+using static ZennoVik.Tests.GameWidgets;
+
 namespace ZennoVik.Tests
 {
 	public class SaveLoadTests
@@ -259,27 +261,6 @@ namespace ZennoVik.Tests
 			GameRoot loaded = game.WaitForState<GameRoot>();
 			seen.Add(loaded != null && loaded != root ? "loaded a new game" : "same game");
 			return seen.ToArray();
-		}
-
-		private static void Click(IAppState state, string text)
-		{
-			Find<Button>(state).First(b => b.Text == text).ClickController.InvokeClicked();
-		}
-
-		private static IEnumerable<T> Find<T>(IAppState state) where T : Widget
-		{
-			var stack = new Stack<Widget>();
-			stack.Push((Widget)((IGuiRoot)state).RootWidget);
-			while (stack.Count > 0)
-			{
-				Widget widget = stack.Pop();
-				if (widget is T found)
-					yield return found;
-				foreach (Widget child in widget.GetChainedWidgets().Reverse())
-					stack.Push(child);
-				if (widget is MenuCategory menu && menu.MenuBox != null)
-					stack.Push(menu.MenuBox);
-			}
 		}
 
 		private static bool SameItems<T>(T[] before, T[] after)
