@@ -14,6 +14,8 @@ using ZennoVik.Game.Gui;
 using ZennoVik.Game.SelectionStates;
 using ZennoVik.Ships;
 
+using static ZennoVik.Tests.GameWidgets;
+
 namespace ZennoVik.Tests
 {
 	public class CreativeModeTests
@@ -173,21 +175,6 @@ namespace ZennoVik.Tests
 		private static object Field(object target, string name)
 		{
 			return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-		}
-
-		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>
-		private static bool Call(object target, string handler)
-		{
-			MethodInfo m = target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
-			try
-			{
-				m.Invoke(target, new object[] { null, EventArgs.Empty });
-				return true;
-			}
-			catch (TargetInvocationException ex)
-			{
-				throw ex.InnerException;
-			}
 		}
 
 		#endregion

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Halfling.Application;
 using Halfling.Gui;
 using Halfling.Gui.Components.Hierarchy;
@@ -47,6 +48,21 @@ namespace ZennoVik.Tests
 		public static void Click(IAppState state, string text)
 		{
 			FindButton(state, text).ClickController.InvokeClicked();
+		}
+
+		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>
+		public static bool Call(object target, string handler)
+		{
+			MethodInfo m = target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
+			try
+			{
+				m.Invoke(target, new object[] { null, EventArgs.Empty });
+				return true;
+			}
+			catch (TargetInvocationException ex)
+			{
+				throw ex.InnerException;
+			}
 		}
 	}
 }

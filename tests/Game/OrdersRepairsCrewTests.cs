@@ -16,6 +16,8 @@ using ZennoVik.Ships;
 using ZennoVik.Ships.Commands;
 using ZennoVik.Ships.Parts;
 
+using static ZennoVik.Tests.GameWidgets;
+
 namespace ZennoVik.Tests
 {
 	public class OrdersRepairsCrewTests
@@ -265,20 +267,6 @@ namespace ZennoVik.Tests
 			double end = game.OnGameThread(() => (double)root.Clock.Time) + seconds;
 			for (int i = 0; i < 2000 && game.OnGameThread(() => (double)root.Clock.Time) < end; i++)
 				Thread.Sleep(10);
-		}
-
-		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>
-		private static void Call(object target, string handler)
-		{
-			MethodInfo m = target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
-			try
-			{
-				m.Invoke(target, new object[] { null, EventArgs.Empty });
-			}
-			catch (TargetInvocationException ex)
-			{
-				throw ex.InnerException;
-			}
 		}
 
 		#endregion
