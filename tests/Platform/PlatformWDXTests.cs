@@ -2,6 +2,7 @@
 // They compile when the test project references build/HalflingPlatformWDX and defines HALFLING_PLATFORM_WDX.
 #if HALFLING_PLATFORM_WDX
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Halfling.Geometry;
 using Halfling.Graphics;
@@ -47,11 +48,17 @@ namespace Halfling.Tests.Platform
 			return new ShaderReflectionVariable(new ShaderVariableDescription { Name = name }, new ShaderReflectionType(typeDesc));
 		}
 
+		/// <summary>
+		/// A float4 colour is typed as the graphics manager refreshes it (Float4), and the IDs the engine's Color property
+		/// and the game's allegiance colour set name those constants under that type.
+		/// </summary>
 		[Fact]
-		public void Float4IsColorOnlyWhenItsNameEndsInColor()
+		public void Float4ColorIsTypedAsTheGraphicsManagerRefreshesIt()
 		{
-			Assert.Equal(ShaderConstantType.Color, D3D11Shader.GetConstantType(Variable("_allegianceColor", ShaderVariableClass.Vector, ShaderVariableType.Float, 1, 4)));
-			Assert.Equal(ShaderConstantType.Vector4D, D3D11Shader.GetConstantType(Variable("_stencilTargetOffset", ShaderVariableClass.Vector, ShaderVariableType.Float, 1, 4)));
+			ShaderConstantType? type = D3D11Shader.GetConstantType(Variable("_allegianceColor", ShaderVariableClass.Vector, ShaderVariableType.Float, 1, 4));
+			Assert.Equal(ShaderConstantType.Float4, type);
+			Assert.Equal("_color", BuiltinShaderConstantIDs.Color.GetConstantName(type.Value));
+			Assert.Equal("_allegianceColor", ZennoVik.ShaderConstantIDs.AllegianceColor.GetConstantName(type.Value));
 		}
 
 		[Fact]
@@ -111,6 +118,20 @@ namespace Halfling.Tests.Platform
 			Assert.Equal(D3D11GraphicsManager.INDEX_BUFFER_COUNT / 6, info.IndexBufferPrimitives);
 			Assert.Equal(new[] { "POSITION", "COLOR", "TEXCOORD" }, Array.ConvertAll(info.InputElements, e => e.SemanticName));
 			Assert.Equal(Format.R32G32B32A32_Float, info.InputElements[1].Format);
+		}
+
+		/// <summary>
+		/// The game's ship-sprite and background quads have a layout: four vertices, every field an input element of
+		/// its own semantic.
+		/// </summary>
+		[Fact]
+		public void GameQuadsHaveLayouts()
+		{
+			foreach (PrimitiveInfo info in new[] { PrimitiveInfos<ZennoVik.Ships.Rendering.AtlasQuad>.Info, PrimitiveInfos<ZennoVik.Game.Backgrounds.BGQuad>.Info })
+			{
+				Assert.Equal(4, info.TotalVertexCount);
+				Assert.Equal(info.VertexType.GetFields().Length, info.InputElements.Select(e => e.SemanticName + e.SemanticIndex).Distinct().Count());
+			}
 		}
 
 		#endregion

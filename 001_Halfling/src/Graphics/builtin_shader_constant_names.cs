@@ -69,7 +69,7 @@ namespace Halfling
             static BuiltinShaderConstantIDs()
             {
                 Texture = ShaderConstantID.Allocate("_texture", ShaderConstantType.Texture);
-                Color = ShaderConstantID.Allocate("_color", ShaderConstantType.Color);
+                Color = ShaderConstantID.Allocate("_color", ShaderConstantType.Float4);
                 Transform = ShaderConstantID.Allocate("_transform", ShaderConstantType.Matrix);
                 ScreenSize = ShaderConstantID.Allocate("_screenSize", ShaderConstantType.Vector2D);
                 Time = ShaderConstantID.Allocate("_time", ShaderConstantType.Float);

@@ -11,7 +11,7 @@ namespace ZennoVik {
         public static readonly ShaderConstantID StencilTargetOffset = ShaderConstantID.Allocate("_stencilTargetOffset", ShaderConstantType.Vector3);
         public static readonly ShaderConstantID CamScale = ShaderConstantID.Allocate("_camScale", ShaderConstantType.Vector2);
         public static readonly ShaderConstantID InvShipRotMatrix = ShaderConstantID.Allocate("_invShipRotMatrix", ShaderConstantType.Matrix3x3);
-        public static readonly ShaderConstantID AllegianceColor = ShaderConstantID.Allocate("_allegianceColor", ShaderConstantType.Color);
+        public static readonly ShaderConstantID AllegianceColor = ShaderConstantID.Allocate("_allegianceColor", ShaderConstantType.Float4);
         public static readonly ShaderConstantID RandomWaveTimeOffset = ShaderConstantID.Allocate("_randomWaveTimeOffset", ShaderConstantType.Vector2);
         public static readonly ShaderConstantID RandomWaveUOffset = ShaderConstantID.Allocate("_randomWaveUOffset", ShaderConstantType.Vector2);
         public static readonly ShaderConstantID PowerLevel = ShaderConstantID.Allocate("_powerLevel", ShaderConstantType.Vector2);

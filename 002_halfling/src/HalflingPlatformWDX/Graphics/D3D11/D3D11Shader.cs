@@ -567,8 +567,8 @@ namespace Halfling.Graphics.D3D11
         /// <summary>
         /// Gets the Halfling constant type that a constant-buffer variable maps to, or null if the variable has a type
         /// that cannot be set through the graphics manager (arrays, structs, integer vectors, non-4x4 matrices).
-        /// A float4 whose name ends in "color" is a <see cref="ShaderConstantType.Color"/>, any other float4 a
-        /// <see cref="ShaderConstantType.Vector4D"/>.
+        /// Every float4, colors such as _color included, is a <see cref="ShaderConstantType.Vector4D"/> (Float4), the type
+        /// the graphics manager keeps and refreshes four-float constants under.
         /// </summary>
         internal static ShaderConstantType? GetConstantType(ShaderReflectionVariable shaderVariable)
         {
@@ -608,10 +608,7 @@ namespace Halfling.Graphics.D3D11
                         case 3:
                             return ShaderConstantType.Vector3D;
                         case 4:
-                            var name = shaderVariable.Description.Name;
-                            return name != null && name.EndsWith("color", StringComparison.OrdinalIgnoreCase)
-                                ? ShaderConstantType.Color
-                                : ShaderConstantType.Vector4D;
+                            return ShaderConstantType.Vector4D;
                         default:
                             return null;
                     }

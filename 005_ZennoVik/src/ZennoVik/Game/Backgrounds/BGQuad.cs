@@ -14,25 +14,33 @@ namespace ZennoVik.Game.Backgrounds
 	internal struct BGVert
 	{
 		/// <summary>Position; Z is the object's depth.</summary>
+		[VertexField(SemanticClass.Position)]
 		public Vector3D Location;
 
 		/// <summary>Center of the object, which it turns about.</summary>
+		[VertexField(SemanticClass.TexCoord, 1)]
 		public Vector2D Center;
 
+		[VertexField(SemanticClass.Color)]
 		public Color Color;
 
+		[VertexField(SemanticClass.TexCoord)]
 		public Vector2D TextureUV;
 
 		/// <summary>Radians per second.</summary>
+		[VertexField(SemanticClass.TexCoord, 2)]
 		public float RotSpeed;
 
 		/// <summary>Length of one twinkle cycle in seconds (0 for none).</summary>
+		[VertexField(SemanticClass.TexCoord, 3)]
 		public float TwinkleInterval;
 
 		/// <summary>Where in its cycle the object starts.</summary>
+		[VertexField(SemanticClass.TexCoord, 4)]
 		public float TwinkleOffset;
 
 		/// <summary>Color added at the peak of a twinkle.</summary>
+		[VertexField(SemanticClass.Color, 1)]
 		public Color TwinkleColor;
 	}
 
@@ -40,6 +48,7 @@ namespace ZennoVik.Game.Backgrounds
 	/// Four <see cref="BGVert"/>s drawing one background object.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 4)]
+	[CustomPrimitive(UnderlyingPrimitiveType.Triangle, 2, typeof(BGVert))]
 	internal struct BGQuad : ICustomPrimitive
 	{
 		#region Fields

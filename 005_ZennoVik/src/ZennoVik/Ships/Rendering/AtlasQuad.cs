@@ -11,6 +11,7 @@ namespace ZennoVik.Ships.Rendering
 	/// turned about the rect's center.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 4)]
+	[CustomPrimitive(UnderlyingPrimitiveType.Triangle, 2, typeof(AtlasVert))]
 	internal struct AtlasQuad : ICustomPrimitive, IEquatable<AtlasQuad>
 	{
 		#region Fields

@@ -16,32 +16,42 @@ namespace ZennoVik.Ships.Rendering
 		#region Fields
 
 		/// <summary>Position; Z carries the time the crew shader interpolates with.</summary>
+		[VertexField(SemanticClass.Position)]
 		public Vector3D Location;
 
+		[VertexField(SemanticClass.Color)]
 		public Color Color;
 
 		/// <summary>Texture coordinate of this corner in the atlas, for the first animation frame.</summary>
+		[VertexField(SemanticClass.TexCoord)]
 		public Vector2D AnimTextureUV;
 
 		/// <summary>Coordinate of this corner within the sprite (0 to 1), or an offset the crew shader lerps from.</summary>
+		[VertexField(SemanticClass.TexCoord, 1)]
 		public Vector2D SpriteUV;
 
 		/// <summary>Center of the drawn object and (Z) a rotation offset the crew shader lerps from.</summary>
+		[VertexField(SemanticClass.TexCoord, 2)]
 		public Vector3D Center;
 
 		/// <summary>Time the animation started.</summary>
+		[VertexField(SemanticClass.TexCoord, 3)]
 		public float AnimStartTime;
 
 		/// <summary>Time each animation frame shows.</summary>
+		[VertexField(SemanticClass.TexCoord, 4)]
 		public float AnimInterval;
 
 		/// <summary>Number of animation frames.</summary>
+		[VertexField(SemanticClass.TexCoord, 5)]
 		public float AnimFrameCount;
 
 		/// <summary>Horizontal texture offset from one frame to the next in the atlas.</summary>
+		[VertexField(SemanticClass.TexCoord, 6)]
 		public float AnimFrameUVOffset;
 
 		/// <summary>1 when the animation stops at its last frame, 0 when it loops.</summary>
+		[VertexField(SemanticClass.TexCoord, 7)]
 		public float AnimClamp;
 
 		#endregion
