@@ -378,7 +378,7 @@ namespace Halfling.Windows.D3D11
                     var displayModeDescription = new ModeDescription(outputWidth, outputHeight, Rational.Empty, DISPLAY_MODE_FORMAT);
 
                     output.GetClosestMatchingMode(null, displayModeDescription, out ModeDescription closestMatchMode);
-                    FullScreenMode = closestMatchMode.ToScreenMode();
+                    fullScreenMode = closestMatchMode.ToScreenMode();
                 }
             }
 
