@@ -214,14 +214,15 @@ namespace ZennoVik.Tests
 
 		/// <summary>
 		/// F11 (Inputs.TakeScreenshot) writes a PNG of the screen to the Screenshots folder and says so in a dialog;
-		/// Alt+Enter (Inputs.ToggleFullscreen) switches the window to full screen and back.
+		/// Alt+Enter (Inputs.ToggleFullscreen) switches the window to full screen and back, or to a borderless window and
+		/// back once the settings dialog has set Borderless Window.
 		/// </summary>
 		[Fact]
 		public void ScreenshotAndFullscreenHotkeys()
 		{
 			string[] result = GameRunner.Run("", typeof(DevToolsTutorialsTests), nameof(PressHotkeys));
 
-			Assert.Equal(new[] { "1 png", "dialog: Screenshot saved to", "FullScreen", "back", "exited" }, result);
+			Assert.Equal(new[] { "1 png", "dialog: Screenshot saved to", "FullScreen", "back", "borderless", "back", "borderless", "exited" }, result);
 		}
 
 		public static string[] PressHotkeys(GameDriver game)
@@ -246,6 +247,22 @@ namespace ZennoVik.Tests
 			game.OnGameThread(() => { input.Press(Key.ViAlt, Key.ViEnter); return 0; });
 			game.WaitFrames(3);
 			seen.Add(game.OnGameThread(() => App.Window.WindowMode == before ? "back" : "still " + App.Window.WindowMode));
+
+			// Borderless Window picked in the settings dialog: the hotkey toggles between it and a window.
+			game.OnGameThread(() => { GameWidgets.Click(App.Director.PeekState(), "Okay"); GameWidgets.Click(App.Director.PeekState(), "Settings"); return 0; });
+			var settings = game.WaitForState<ZennoVik.Menus.SettingsDialog>();
+			game.WaitFrames(2);
+			game.OnGameThread(() => { GameWidgets.Click(settings, "Resizable Window"); return 0; });
+			game.WaitFrames(2);
+			game.OnGameThread(() => { GameWidgets.Click(settings, "Borderless Window"); GameWidgets.Click(settings, "Okay"); return 0; });
+			for (int i = 0; i < 3; i++)
+			{
+				if (i > 0)
+					game.OnGameThread(() => { input.Press(Key.ViAlt, Key.ViEnter); return 0; });
+				game.WaitFrames(3);
+				seen.Add(game.OnGameThread(() => App.Window.WindowMode == Halfling.Windows.WindowMode.BorderlessWindow ? "borderless"
+					: App.Window.WindowMode == before ? "back" : App.Window.WindowMode.ToString()));
+			}
 			return seen.ToArray();
 		}
 

@@ -127,7 +127,8 @@ namespace ZennoVik
         {
             if (Inputs.ToggleFullscreen.WasPressed && App.Window != null)
             {
-                App.Window.WindowMode = App.Window.WindowMode == Halfling.Windows.WindowMode.FullScreen ? Halfling.Windows.WindowMode.Windowed : Halfling.Windows.WindowMode.FullScreen;
+                var fullScreen = Settings.PreferBorderlessWindowToggle ? Halfling.Windows.WindowMode.BorderlessWindow : Halfling.Windows.WindowMode.FullScreen;
+                App.Window.WindowMode = App.Window.WindowMode == fullScreen ? Halfling.Windows.WindowMode.Windowed : fullScreen;
             }
             if (Inputs.TakeScreenshot.WasPressed)
             {
