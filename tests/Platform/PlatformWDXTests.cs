@@ -109,12 +109,12 @@ namespace Halfling.Tests.Platform
 		}
 
 		[Fact]
-		public void QuadIsDrawnAsTwoTrianglesFannedFromItsFirstVertex()
+		public void QuadIsDrawnAsATwoTriangleStrip()
 		{
 			var info = new PrimitiveInfo(typeof(TestQuad));
 			Assert.Equal(PrimitiveTopology.TriangleList, info.UnderlyingTopology);
 			Assert.Equal(4, info.TotalVertexCount);
-			Assert.Equal(new ushort[] { 0, 1, 2, 0, 2, 3 }, info.IndexPattern);
+			Assert.Equal(new ushort[] { 0, 1, 2, 2, 1, 3 }, info.IndexPattern);
 			Assert.Equal(D3D11GraphicsManager.INDEX_BUFFER_COUNT / 6, info.IndexBufferPrimitives);
 			Assert.Equal(new[] { "POSITION", "COLOR", "TEXCOORD" }, Array.ConvertAll(info.InputElements, e => e.SemanticName));
 			Assert.Equal(Format.R32G32B32A32_Float, info.InputElements[1].Format);

@@ -126,8 +126,8 @@ namespace Halfling.Graphics.D3D11
 
 		/// <summary>
 		/// Makes the index pattern of a primitive of <paramref name="vertexCount"/> vertices drawn as <paramref name="count"/>
-		/// underlying primitives: separate ones when it has a vertex for every corner of each, otherwise a strip (lines)
-		/// or a fan around vertex 0 (triangles, e.g. a quad is 0 1 2 0 2 3).
+		/// underlying primitives: separate ones when it has a vertex for every corner of each, otherwise a strip (e.g. a
+		/// quad, whose corners run top-left, top-right, bottom-left, bottom-right, is 0 1 2 2 1 3).
 		/// </summary>
 		internal static ushort[] MakeIndexPattern(UnderlyingPrimitiveType underlyingType, int count, int vertexCount)
 		{
@@ -159,8 +159,8 @@ namespace Halfling.Graphics.D3D11
 					}
 					else
 					{
-						pattern[p * 3] = 0;
-						pattern[p * 3 + 1] = (ushort)(p + 1);
+						pattern[p * 3] = (ushort)(p % 2 == 0 ? p : p + 1);
+						pattern[p * 3 + 1] = (ushort)(p % 2 == 0 ? p + 1 : p);
 						pattern[p * 3 + 2] = (ushort)(p + 2);
 					}
 				}
