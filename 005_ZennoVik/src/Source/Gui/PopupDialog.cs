@@ -31,13 +31,9 @@ namespace ZennoVik.Menus
 
         private static void DrawTranslucentOverlay()
         {
-            Matrix prevProjTx = App.Graphics.ProjectionTransform;
-            Matrix prevViewTx = App.Graphics.ViewTransform;
-            Matrix prevWorldTx = App.Graphics.WorldTransform;
+            Matrix prevTx = App.Graphics.Transform;
 
-            App.Graphics.ProjectionTransform = Matrix.YFlip;
-            App.Graphics.ViewTransform = Matrix.Identity;
-            App.Graphics.WorldTransform = Matrix.Identity;
+            App.Graphics.Transform = Matrix.YFlip;
             App.Graphics.SetToMaterial(null);
 
             Quad dimmer = new Quad(
@@ -45,9 +41,7 @@ namespace ZennoVik.Menus
                 new Color(0, 0, 0, 0.5f));
             App.Graphics.Draw<Quad>(ref dimmer);
 
-            App.Graphics.ProjectionTransform = prevProjTx;
-            App.Graphics.ViewTransform = prevViewTx;
-            App.Graphics.WorldTransform = prevWorldTx;
+            App.Graphics.Transform = prevTx;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace ZennoVik.Game
 
         public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker)
         {
-            return new GameRoot(_messenger, _isServer, _mode, reader);
+            return new GameRoot(reader, progressTracker);
         }
     }
 }

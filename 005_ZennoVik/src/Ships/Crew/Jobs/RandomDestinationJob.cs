@@ -15,9 +15,9 @@ namespace ZennoVik.Ships.Crew.Jobs
 			get { return float.MinValue; }
 		}
 
-		public override bool DesiresCrew
+		public override int DesiredCrew
 		{
-			get { return Ship.Crew.Count > 0; }
+			get { return Ship.Crew.Count > 0 ? base.DesiredCrew : 0; }
 		}
 
 		private readonly List<Part> _tempPartsList = new List<Part>();
@@ -41,7 +41,7 @@ namespace ZennoVik.Ships.Crew.Jobs
 			return destinationPart.Rect;
 		}
 
-		public override IntRect GetSearchOrigin()
+		public override IntRect? GetSearchOrigin()
 		{
 			if (Ship.Crew.Count > 0)
 			{

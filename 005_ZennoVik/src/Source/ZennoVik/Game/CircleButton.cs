@@ -25,7 +25,7 @@ namespace ZennoVik.Game.Overlays
 {
     class CircleButton : Component
     {
-        readonly GameState _state;
+        readonly GameRoot _state;
         readonly DynamicFont _font;
 
         TextRenderer _tr;
@@ -81,7 +81,7 @@ namespace ZennoVik.Game.Overlays
 
         public EventHandler<EventArgs> Clicked;
 
-        public CircleButton(GameState state, DynamicFont font)
+        public CircleButton(GameRoot state, DynamicFont font)
         {
             if (state == null) throw new ArgumentNullException(nameof(state));
             if (font == null) throw new ArgumentNullException(nameof(font));
@@ -130,7 +130,7 @@ namespace ZennoVik.Game.Overlays
             if (!String.IsNullOrEmpty(Text))
             {
                 if (_tr == null)
-                    _tr = new TextRenderer(String.Empty, IntRect.Zero)
+                    _tr = new TextRenderer(String.Empty, IntRect.Zero, PerformanceMode.Dynamic)
                     {
                         Font = _font,
                         Clip = false,

@@ -26,6 +26,7 @@ namespace ZennoVik.Game
 		[Serial] public CameraRules Camera;
 		[Serial] public PlayerSlotRules[] PlayerSlots;
 		[Serial] public OverlayRules Overlays;
+		[Serial] public CircleButtonRules CircleButtons;
 		[Serial] public GameGuiRules GameGui;
 		[Serial] public TutorialRules Tutorials;
 	}

@@ -50,6 +50,11 @@ namespace ZennoVik.Ships.Generators.Stages.Structural {
 				default: throw new NotSupportedException(string.Format("Unknown BuildPointDirection '{0}'.", fromDir));
 			}
 		}
+		public static IEnumerable<Type> GetAllStructureModuleTypes() {
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (var type in asm.GetTypes().Where(t => !t.IsAbstract && t.IsSubclassOf(typeof(StructureModule))))
+					yield return type;
+		}
 		#endregion Methods
 		#region Helper Methods
 		public override string ToString() {
