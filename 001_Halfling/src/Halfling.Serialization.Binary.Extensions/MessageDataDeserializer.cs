@@ -33,13 +33,23 @@ namespace Halfling.Network
 		public object Read(BinarySerializer s, System.IO.BinaryReader reader, Type type, Halfling.Serialization.ProgressTracker progressTracker)
 		{
 			var length = reader.ReadVariableLengthUInt32();
-			var message = MessageData.GetRecycled(0);
+			var message = MessageData.Alloc(0);
 
 			var stream = message.GetStream(true);
 			stream.SetLength(length);
 			reader.Read(stream.GetBuffer(), 0, (int)length);
 
 			return message;
+		}
+
+		public object Read(Halfling.Serialization.ObjectBits.ObjectBitsSerializer s, Halfling.ObjectBits.OBNode node, Type type, Halfling.Serialization.ProgressTracker progressTracker)
+		{
+			return Read(null, node.GetDataReader(), type, progressTracker);
+		}
+
+		public object Read(Halfling.Serialization.ObjectText.ObjectTextSerializer s, Halfling.ObjectText.IOTNode node, Type type, Halfling.Serialization.ProgressTracker progressTracker)
+		{
+			throw new NotSupportedException("A MessageData has no ObjectText form.");
 		}
 		#endregion
 	}

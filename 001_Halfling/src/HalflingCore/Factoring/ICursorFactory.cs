@@ -2,7 +2,6 @@ using System.Drawing;
 
 using Halfling.Serialization.Generic;
 using Halfling.Serialization.ObjectText;
-using Halfling.Stream;
 using Halfling.Geometry;
 using Halfling.Graphics;
 

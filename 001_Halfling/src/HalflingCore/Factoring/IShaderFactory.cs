@@ -1,6 +1,5 @@
 using Halfling.Serialization.Generic;
 using Halfling.Serialization.ObjectText;
-using Halfling.Stream;
 using Halfling.Graphics;
 
 namespace Halfling.Factories

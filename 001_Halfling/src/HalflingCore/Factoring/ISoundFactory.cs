@@ -1,7 +1,6 @@
 using Halfling.Audio;
 using Halfling.Serialization.Generic;
 using Halfling.Serialization.ObjectText;
-using Halfling.Stream;
 
 namespace Halfling.Factories
 {

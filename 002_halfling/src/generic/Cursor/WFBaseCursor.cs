@@ -1,6 +1,6 @@
 using Halfling.Geometry;
 using Halfling.IO;
-using WFCursor = System.Windows.Forms.Cursor;
+using WinFormsCursor = System.Windows.Forms.Cursor;
 
 namespace Halfling.Windows
 {
@@ -13,7 +13,7 @@ namespace Halfling.Windows
         /// Gets a System.Windows.Forms.Cursor, that represents this cursor, at a particular scale.
         /// </summary>
         /// <param name="scale">The scale of the cursor.</param>
-        public abstract WFCursor GetSystemCursorForScale(float scale);
+        public abstract WinFormsCursor GetSystemCursorForScale(float scale);
         
         /// <summary>
         /// Initializes a new instance of the WFBaseCursor class.

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Halfling.Geometry;
+using Halfling.IO;
 using WinForms = System.Windows.Forms;
 
 namespace Halfling.Windows
