@@ -220,14 +220,14 @@ namespace ZennoVik.Tests
 
 		/// <summary>
 		/// The game menu's "Save Game" (a name typed in the save dialog) writes the saved game; its "Load Game" (confirmed,
-		/// then the game picked in the load dialog) replaces the game with the loaded one.
+		/// then the game picked in the load dialog) replaces the game with the loaded one, drawn on the same background.
 		/// </summary>
 		[Fact]
 		public void GameMenuSavesAndLoadsThroughTheDialog()
 		{
 			string[] result = GameRunner.Run("InitState = NewGameCreativeMode", typeof(SaveLoadTests), nameof(MenuSaveAndLoad));
 
-			Assert.Equal(new[] { "Save Game", "Menu Save.savedgame", "Load Game", "loaded a new game", "exited" }, result);
+			Assert.Equal(new[] { "Save Game", "Menu Save.savedgame", "Load Game", "loaded a new game", "same background", "exited" }, result);
 		}
 
 		public static string[] MenuSaveAndLoad(GameDriver game)
@@ -235,6 +235,7 @@ namespace ZennoVik.Tests
 			GameRoot root = game.WaitForState<GameRoot>();
 			string file = (string)(Paths.SavedGamesFolder / "Menu Save.savedgame");
 			var seen = new List<string>();
+			BackgroundKey background = game.OnGameThread(() => root.Rendering.Background.Key);
 			game.OnGameThread(() => Halfling.App.Director.PushState(new GameMenu(root)));
 			game.WaitForState<GameMenu>();
 			game.OnGameThread(() => { Click(Halfling.App.Director.PeekState(), "Save Game"); return 0; });
@@ -260,6 +261,7 @@ namespace ZennoVik.Tests
 			}));
 			GameRoot loaded = game.WaitForState<GameRoot>();
 			seen.Add(loaded != null && loaded != root ? "loaded a new game" : "same game");
+			seen.Add(game.OnGameThread(() => loaded.Rendering.Background.Key.Equals(background)) ? "same background" : "another background");
 			return seen.ToArray();
 		}
 
