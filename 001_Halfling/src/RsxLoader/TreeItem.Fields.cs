@@ -7,7 +7,8 @@ namespace Halfling.Gui
 		private static TreeItem p_default;
 	}
 
-	// State of TreeItem<TChild>, whose members are in TreeItem_1.cs.
+	// State of TreeItem<TChild>, whose members are in TreeItem_1.cs (which implements ISelectableWidget and ITextProvider
+	// explicitly, but whose declaration doesn't list them).
 	public partial class TreeItem<TChild> : ISelectableWidget, ITextProvider
 	{
 		/// <summary>The box at the top that holds the show toggle and the item.</summary>
