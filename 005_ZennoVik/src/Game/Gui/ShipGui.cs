@@ -188,7 +188,7 @@ namespace ZennoVik.Game.Gui
                 TweenToolButtonsRightOf(_buildBtn, modeToggleWidget.Width - _buildBtn.Width);
             };
 
-            this.BeforeFrameInput += OnUpdatingUIState;
+            gameGui.BeforeFrameInput += OnUpdatingUIState;
         }
 
         public bool CloseOpenToolboxes()
