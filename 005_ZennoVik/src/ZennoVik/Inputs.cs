@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
-using System.Xml.Serialization;
 using Halfling.Collections;
 using Halfling.Input;
 
@@ -75,12 +73,7 @@ namespace ZennoVik
 
 		static Inputs()
 		{
-			PlayAs = (from field in typeof (Inputs).GetFields(BindingFlags.Public | BindingFlags.Static)
-				let attribute = field.GetCustomAttribute<XmlIgnoreAttribute>()
-				where null == attribute
-					&& typeof (InputButton) == field.FieldType
-				orderby field.Name
-				select (InputButton)field.GetValue(null)).ToArray().ToCollection();
+			PlayAs = Enumerable.Range(0, 5).Select(k => (InputButton)SettingsFile.GetPrefs().NewButtonBinding("PlayAs" + k, keyboardButtons: new[] { Keyboard.LeftControl, Keyboard.LeftAlt, Keyboard.D0 + k })).ToArray().ToCollection();
 			PlayAs[0].IsDefault = true;
 		}
 

@@ -29,6 +29,7 @@ namespace Halfling.Input
 		public static Key F9 => Key.ViF9;
 		public static Key F11 => Key.ViF11;
 		public static Key B => Key.ViB;
+		public static Key D0 => Key.ViD0;
 		public static Key P => Key.ViP;
 		public static Key F => Key.ViF;
 		public static Key Q => Key.ViQ;
