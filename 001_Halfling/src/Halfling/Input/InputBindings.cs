@@ -109,8 +109,9 @@ namespace Halfling.Input
 	/// A named button bound to keys and mouse buttons, kept in the app preferences (and so in the settings file) under
 	/// "Input." + name. The keys are read as hotkeys: each non-modifier key ends one, with the modifiers before it
 	/// (Ctrl Y Ctrl Z = Ctrl+Y or Ctrl+Z); modifiers left at the end make one of their own. A hotkey with a main key
-	/// is down when its keys are and no other Shift, Control or Alt is. The binding is down when one of its hotkeys
-	/// or mouse buttons is, its enabled condition holds and none of its input buckets is scaled to 0.
+	/// is down when its keys are and no other Shift, Control or Alt is. Modifiers left at the end of a binding with
+	/// mouse buttons are held with them instead (Shift and right button = Shift+right click). The binding is down when
+	/// one of its hotkeys or mouse buttons is, its enabled condition holds and none of its input buckets is scaled to 0.
 	/// </summary>
 	public class InputButtonBinding : InputButton
 	{
@@ -132,6 +133,7 @@ namespace Halfling.Input
 		private Key[] _keys;
 		private MouseButtonType[] _mouseButtons;
 		private Key[][] _hotkeys;
+		private Key[] _mouseModifiers;
 		private Func<bool> _enabledCondition;
 		private bool _persistent = true;
 
@@ -225,6 +227,12 @@ namespace Halfling.Input
 			_keys = (Key[])keys.Clone();
 			_mouseButtons = (MouseButtonType[])mouseButtons.Clone();
 			_hotkeys = SplitHotkeys(_keys);
+			_mouseModifiers = new Key[0];
+			if (_mouseButtons.Length > 0 && _hotkeys.Length > 0 && IsModifier(_keys[_keys.Length - 1]))
+			{
+				_mouseModifiers = _hotkeys[_hotkeys.Length - 1];
+				_hotkeys = _hotkeys.Take(_hotkeys.Length - 1).ToArray();
+			}
 			if (save) Save();
 		}
 
@@ -253,7 +261,7 @@ namespace Halfling.Input
 				foreach (MouseButtonType button in _mouseButtons)
 				{
 					InputButton b = mouse[ToMouseButton(button)];
-					if (now ? b.IsDown : b.WasDown) return true;
+					if ((now ? b.IsDown : b.WasDown) && _mouseModifiers.All(k => kb != null && (now ? kb.KeyIsDown(k) : kb.KeyWasDown(k)))) return true;
 				}
 			}
 			return false;
