@@ -83,6 +83,7 @@ namespace ZennoVik.Game.CreativeMode
 			foreach (SavedShipLibrary library in ZennoVikApp.Assets.SavedShipsLibraries)
 				AddShipsToolbox(guiRoot, library);
 
+			AddRandomShipsToolbox(guiRoot);
 			AddDoodadsToolbox(guiRoot);
 
 			guiRoot.MenuBar.AddChild(new PlayAsMenu(Game));
