@@ -593,6 +593,8 @@ namespace ZennoVik.Game.Gui
 
 			MenuItem saveBtn = menuBtn.AddItem("Save Blueprints");
 			saveBtn.ToolTips.Text = "Save the ship's blueprints to a file so that they can be loaded later.";
+			saveBtn.ToolTips.InputDisabledText = "The ship's blueprints are empty or invalid and cannot be saved.";
+			_updatingUIState += () => saveBtn.WidgetInputEnabled = _game.PlayerInput.SingleSelectedShip.CanSaveBlueprints;
 			saveBtn.Clicked += async delegate
 			{
 				Ship ship = _game.PlayerInput.SingleSelectedShip;
