@@ -166,7 +166,8 @@ namespace ZennoVik.Tests
 		/// menu bar (the App and Console menus), and a line
 		/// run through the shell (DeveloperTools.ExecuteCommand, what the console's Submit calls) sees the game's script
 		/// variables: `rules` is the loaded Rules, `assets` the Assets state and the atlas commands are there; a failed
-		/// line shows its error in the console's log.
+		/// line shows its error in the console's log. A line typed and run with Enter empties the field, the arrows walk
+		/// its history.
 		/// </summary>
 		[Fact]
 		public void DeveloperShellRunsPythonAgainstTheGamesVariables()
@@ -181,6 +182,7 @@ namespace ZennoVik.Tests
 				"> assert assets is swa.Assets and callable(build_crew_atlas)",
 				"> assert x == 0, 'x is %s' % x",
 				"x is 120.0",
+				"Enter, Up, Up, Down: '' '2+2' '2+2' ''",
 				"exited",
 			}, result);
 		}
@@ -205,6 +207,19 @@ namespace ZennoVik.Tests
 			});
 			// What the console shows: the log entries (input lines, then errors) after the time stamp.
 			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
+
+			// A line typed in the console's field and run with Enter empties the field; Up, Up, Down walk its history.
+			TextEditField line = game.OnGameThread(() => Find<TextEditField>((Widget)App.Dev.RootWidget).First());
+			game.OnGameThread(() => { ((Halfling.Input.Null.NullInputManager)App.Input).TypeChars("2+2"); return 0; });
+			game.WaitFrames(3);
+			var lines = new List<string>();
+			foreach (Key key in new[] { Key.ViEnter, Key.ViUpArrow, Key.ViUpArrow, Key.ViDownArrow })
+			{
+				game.OnGameThread(() => { input.Press(key); return 0; });
+				game.WaitFrames(3);
+				lines.Add("'" + game.OnGameThread(() => line.Text) + "'");
+			}
+			seen.Add("Enter, Up, Up, Down: " + string.Join(" ", lines));
 			return seen.ToArray();
 		}
 

@@ -133,6 +133,34 @@ namespace ZennoVik.Tests
 		}
 
 		/// <summary>
+		/// The bug report's text field, focused when the dialog opens: a character typed and erased with Backspace leaves
+		/// the field empty and usable, and typing goes on.
+		/// </summary>
+		[Fact]
+		public void TextFieldTypedErasedAndTypedAgain()
+		{
+			string[] result = GameRunner.Run("", typeof(MenuTests), nameof(TypeEraseType));
+
+			Assert.Equal(new[] { "a", "", "b", "exited" }, result);
+		}
+
+		public static string[] TypeEraseType(GameDriver game)
+		{
+			game.WaitForState<MainMenu>();
+			Do(game, () => Click(App.Director.PeekState(), "Report a Bug"));
+			BugReportDialog report = game.WaitForState<BugReportDialog>();
+			TextEditField field = game.OnGameThread(() => Find<TextEditField>(report).Single(f => f.DockMode != DockMode.Bottom));
+			var seen = new List<string>();
+			foreach (string typed in new[] { "a", "\b", "b" })
+			{
+				Do(game, () => ((Halfling.Input.Null.NullInputManager)App.Input).TypeChars(typed));
+				game.WaitFrames(3);
+				seen.Add(game.OnGameThread(() => field.Text));
+			}
+			return seen.ToArray();
+		}
+
+		/// <summary>
 		/// A setting changed in the Settings dialog and confirmed with Okay is applied at once and written to
 		/// settings.txt when the game ends.
 		/// </summary>

@@ -589,6 +589,12 @@ namespace Halfling.Gui.Components.Graphics
                 throw new InvalidOperationException("Cannot get a caret rect when XmlFormatting is true.");
             if (!IsActive)
                 throw new InvalidOperationException("Cannot retrieve a caret location when the WidgetTextRenderer that is not active.");
+            if (Text.Length == 0)
+            {
+                // empty text has no characters: the caret stands at the top left of the padded rect, one font size high
+                Rect rect = Padding.ShrinkRect(RectProvider.ScreenRect);
+                return new Rect(rect.Left, rect.Top, 0, FontSize);
+            }
 
             var output = GetCharRect(caretLoc.Index);
             switch (caretLoc.Side)
