@@ -13,6 +13,7 @@ using Halfling.Application;
 using Halfling.Developer;
 using Halfling.Geometry;
 using Halfling.Gui;
+using Halfling.Gui.Components.Hierarchy;
 using Halfling.Gui.Dialogs;
 using Halfling.Input;
 using Halfling.Logging;
@@ -155,6 +156,39 @@ namespace ZennoVik.Tests
 			game.WaitFrames(3);
 			seen.Add(game.OnGameThread(() => "ShowTutorials off: gui " + (root.Gui.TutorialGui.WidgetActive ? "shown" : "hidden")));
 			return seen.ToArray();
+		}
+
+		/// <summary>
+		/// How to Play from the main menu: clicking the "Building" header opens its page; its picture entry lays the image
+		/// out on the left and the text (DockMode.Fill) in the room beside it.
+		/// </summary>
+		[Fact]
+		public void HowToPlayOpensThePageWithTextBesideItsImage()
+		{
+			string[] result = GameRunner.Run("", typeof(DevToolsTutorialsTests), nameof(OpenBuildingPage));
+
+			Assert.Equal(new[] { "open: Parts need crew and power to work.", "text right of image, as high: True", "exited" }, result);
+		}
+
+		public static string[] OpenBuildingPage(GameDriver game)
+		{
+			game.WaitForState<ZennoVik.Menus.MainMenu>();
+			game.OnGameThread(() => { GameWidgets.Click(App.Director.PeekState(), "How to Play"); return 0; });
+			IAppState dialog = game.WaitForState<TutorialsDialog>();
+			game.OnGameThread(() => { Find<TutorialButton>((Widget)((IGuiRoot)dialog).RootWidget).First(b => b.Page.ID == "building").ClickController.InvokeClicked(); return 0; });
+			game.WaitFrames(5);
+			return game.OnGameThread(() =>
+			{
+				TutorialPageBox page = Find<TutorialPageBox>((Widget)((IGuiRoot)dialog).RootWidget).Single(p => p.IsActive);
+				Label text = Find<Label>(page).Single(l => l.DockMode == DockMode.Fill);
+				Image image = Find<Image>(page).Single();
+				return new[]
+				{
+					"open: " + text.Text,
+					"text right of image, as high: " + (text.ScreenRect.Left >= image.ScreenRect.Right && text.ScreenRect.Width > 0
+						&& text.ScreenRect.Height == image.ScreenRect.Height),
+				};
+			});
 		}
 
 		#endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Halfling.Geometry;
 using Halfling.Gui.Components.Rects;
 
@@ -82,12 +83,12 @@ namespace Halfling.Gui.Components.Children
         protected override bool SuppressChildAutoWidth(Widget widget)
         {
             var dockMode = widget.DockMode;
-            return dockMode == DockMode.Top || dockMode == DockMode.Bottom;
+            return dockMode == DockMode.Top || dockMode == DockMode.Bottom || dockMode == DockMode.Fill;
         }
         protected override bool SuppressChildAutoHeight(Widget widget)
         {
             var dockMode = widget.DockMode;
-            return dockMode == DockMode.Left || dockMode == DockMode.Right;
+            return dockMode == DockMode.Left || dockMode == DockMode.Right || dockMode == DockMode.Fill;
         }
 
         private void OnClientSizeChanged(object sender, RectEventArgs e)
@@ -150,7 +151,8 @@ namespace Halfling.Gui.Components.Children
             Rect curRect = OffsetClientScreenRect;
             Rect remainderRect = curRect;
 
-            foreach (var child in this)
+            // Fill children last, in the room the others leave
+            foreach (var child in this.OrderBy(c => c.DockMode == DockMode.Fill))
             {
                 if (!child.IsRenderingEnabled)
                 {
@@ -247,6 +249,12 @@ namespace Halfling.Gui.Components.Children
                         curRect.Bottom -= height + WidgetPadding.Y;
                         remainderRect.Bottom = widgetRect.Top;
                         return widgetRect;
+                    }
+                case DockMode.Fill:
+                    {
+                        // laid out after its docked siblings: takes the room they left, and leaves none
+                        remainderRect.Left = remainderRect.Right;
+                        return curRect;
                     }
                 default:
                     throw new NotSupportedException($"Unknown widget DockMode '{dockMode}'.");
