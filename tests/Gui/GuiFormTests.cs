@@ -198,5 +198,33 @@ namespace Halfling.Tests.Gui
 			Assert.False(_items[1].IsSelected);
 			Assert.Equal(new[] { "beta+", "beta-", "gamma+" }, changes);
 		}
+
+		/// <summary>
+		/// Images sized as the build toolbox's buttons (50 x 50): Center draws a sprite at its own size in the middle,
+		/// ScaleDown draws a small one at its own size and shrinks a large one to fit, keeping its aspect.
+		/// </summary>
+		[Fact]
+		public void CenteredAndScaledDownSpritesDrawInTheirImages()
+		{
+			var sprites = new[]
+			{
+				new Halfling.Graphics.Sprite(null, Halfling.Graphics.Color.White, new Vector2D(20, 10), new Rect(0, 0, 1, 1)),
+				new Halfling.Graphics.Sprite(null, Halfling.Graphics.Color.White, new Vector2D(100, 50), new Rect(0, 0, 1, 1)),
+			};
+			var images = new[] { new Image(sprites[0]), new Image(sprites[0]), new Image(sprites[1]) };
+			images[0].Sprite.ScaleMode = SpriteScaleMode.Center;
+			images[1].Sprite.ScaleMode = SpriteScaleMode.ScaleDown;
+			images[2].Sprite.ScaleMode = SpriteScaleMode.ScaleDown;
+			for (int i = 0; i < images.Length; i++)
+			{
+				images[i].LocalRect = new Rect(320, 10 + i * 60, 50, 50);
+				_form.AddChild(images[i]);
+			}
+			Frame(0, 0, false);
+
+			Assert.Equal(new Rect(386, 71, 20, 10), images[0].Sprite.RenderedRect);
+			Assert.Equal(new Rect(386, 131, 20, 10), images[1].Sprite.RenderedRect);
+			Assert.Equal(new Rect(371, 183.5f, 50, 25), images[2].Sprite.RenderedRect);
+		}
 	}
 }

@@ -466,7 +466,12 @@ namespace Halfling.Gui.Components.Graphics
             switch (scaleMode)
             {
                 case SpriteScaleMode.None:
+                case SpriteScaleMode.Center:
                     return desiredSize;
+                case SpriteScaleMode.ScaleDown:
+                    if (desiredSize.X <= containerSize.X && desiredSize.Y <= containerSize.Y)
+                        return desiredSize;
+                    return GetActualSize(desiredSize, containerSize, SpriteScaleMode.FitMaintainAspect);
                 case SpriteScaleMode.StretchNoAspect:
                     return containerSize;
                 case SpriteScaleMode.FitMaintainAspect:
