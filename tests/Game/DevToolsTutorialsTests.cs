@@ -38,7 +38,14 @@ namespace ZennoVik.Tests
 		/// <summary>Presses the keys on the next frame and lets them go on the one after (call on the game's thread).</summary>
 		public void Press(params Key[] keys)
 		{
-			_held[App.Director.FrameCount + 1] = new HashSet<InputButtonID>(keys.Select(k => k.ToInputButtonID()));
+			Hold(1, keys);
+		}
+
+		/// <summary>Holds the keys down from the next frame for <paramref name="frames"/> frames (call on the game's thread).</summary>
+		public void Hold(int frames, params Key[] keys)
+		{
+			for (int i = 1; i <= frames; i++)
+				_held[App.Director.FrameCount + i] = new HashSet<InputButtonID>(keys.Select(k => k.ToInputButtonID()));
 		}
 
 		private bool Held(int frame, InputButtonID id) => _held.TryGetValue(frame, out var keys) && keys.Contains(id);

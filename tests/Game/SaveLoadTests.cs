@@ -4,10 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Halfling;
 using Halfling.Application;
 using Halfling.Gui;
 using Halfling.Gui.Components.Hierarchy;
 using Halfling.Gui.Dialogs;
+using Halfling.Input;
 using Xunit;
 using ZennoVik.Game;
 using ZennoVik.Game.Gui;
@@ -22,7 +24,8 @@ namespace ZennoVik.Tests
 	public class SaveLoadTests
 	{
 		/// <summary>
-		/// The build toolbox's "Save Blueprints" (named in the ship dialog) saves the selected ship's design; after its
+		/// The build toolbox's "Save Blueprints" (named in the ship dialog) saves the selected ship's design (saved again
+		/// under that name, it asks first, even with Enter still held from the ship dialog); after its
 		/// blueprints are cleared, "Load Blueprints" (the design picked from the saved ships) brings the same parts back.
 		/// </summary>
 		[Fact]
@@ -30,7 +33,7 @@ namespace ZennoVik.Tests
 		{
 			string[] result = GameRunner.Run("InitState = NewGameCreativeMode", typeof(SaveLoadTests), nameof(ToolboxSaveAndLoad));
 
-			Assert.Equal(new[] { "Save Blueprints", "Toolbox Ship.ship.png", "cleared", "Load Blueprints", "same parts", "same doors", "exited" }, result);
+			Assert.Equal(new[] { "Save Blueprints", "Toolbox Ship.ship.png", "Overwrite existing ship?", "cleared", "Load Blueprints", "same parts", "same doors", "exited" }, result);
 		}
 
 		public static string[] ToolboxSaveAndLoad(GameDriver game)
@@ -61,6 +64,19 @@ namespace ZennoVik.Tests
 			game.WaitForState<GameRoot>();
 			seen.Add("Save Blueprints");
 			seen.Add(File.Exists(file) ? Path.GetFileName(file) : "not saved");
+
+			// saved again under that name with Enter held down: the overwrite question waits for its own answer
+			game.OnGameThread(() => { Click(root.Gui, "Save Blueprints"); return 0; });
+			ShipDialog again = game.WaitForState<ShipDialog>();
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			game.OnGameThread(() => { Find<TextEditField>(again).Single().Text = "Toolbox Ship"; input.Hold(4, Key.ViEnter); return 0; });
+			game.WaitFrames(6);
+			seen.Add(game.OnGameThread(() => App.Director.PeekState() is TwoButtonDialog question ? question.MessageLabel.Text : "no question"));
+			// Escape cancels the question, then the ship dialog
+			game.OnGameThread(() => { input.Press(Key.ViEscape); return 0; });
+			game.WaitFrames(3);
+			game.OnGameThread(() => { input.Press(Key.ViEscape); return 0; });
+			game.WaitForState<GameRoot>();
 
 			seen.Add(game.OnGameThread(() =>
 			{

@@ -132,7 +132,12 @@ namespace Halfling.Gui.Components.Input
 
 		private void PollHotkeys()
 		{
-			_isHotkeyDown = (Hotkey != null && Hotkey.IsDown) || (SecondaryHotkey != null && SecondaryHotkey.IsDown);
+			// a hotkey presses the widget when it goes down while the widget takes input (not when it is still held
+			// from before), and holds it while it stays down
+			if (_isHotkeyDown)
+				_isHotkeyDown = (Hotkey != null && Hotkey.IsDown) || (SecondaryHotkey != null && SecondaryHotkey.IsDown);
+			else
+				_isHotkeyDown = (Hotkey != null && Hotkey.IsDown && !Hotkey.WasDown) || (SecondaryHotkey != null && SecondaryHotkey.IsDown && !SecondaryHotkey.WasDown);
 		}
 
 		#endregion
