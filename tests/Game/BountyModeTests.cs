@@ -1,12 +1,19 @@
 // Tests of a new game in standard (bounty) mode, started as the player starts it (settings InitState = NewGameBountyMode).
 #if ZENNOVIK_GAME
+using System;
 using System.Linq;
 using System.Threading;
+using Halfling.Geometry;
+using Halfling.Gui;
+using Halfling.Input;
 using Xunit;
 using ZennoVik.Game;
 using ZennoVik.Game.BountyMode;
+using ZennoVik.Game.SelectionStates;
 using ZennoVik.Ships;
 using ZennoVik.Ships.Parts;
+
+using static ZennoVik.Tests.GameWidgets;
 
 namespace ZennoVik.Tests
 {
@@ -42,6 +49,79 @@ namespace ZennoVik.Tests
 					root.Clock.Time > start ? "time advanced" : "time stood still",
 				};
 			});
+		}
+
+		/// <summary>
+		/// Designing the starting ship with the mouse and keys: a left click selects it, B opens the build toolbox and Tab
+		/// turns it to blueprints; a click on a part's icon picks it and a left click on the ship places it (X turns the
+		/// thruster first), the erase tool (right click) and a left click take the thruster off, Ctrl+Z puts it back and
+		/// Ctrl+Y takes it off again; Return (MAKE IT SO) builds the blueprints and hires crew for the new beds.
+		/// </summary>
+		[Fact]
+		public void TheStartingShipIsRedesignedWithTheMouseAndKeys()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(BountyModeTests), nameof(RedesignTheShip));
+
+			Assert.Equal(new[]
+			{
+				"B: toolbox open, blueprints",
+				"placed: thruster 2x1 hull corridor + door",
+				"erased: thruster gone | Ctrl+Z: back | Ctrl+Y: gone",
+				"MAKE IT SO: hull corridor door built, crew hired",
+				"exited",
+			}, result);
+		}
+
+		public static string[] RedesignTheShip(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			Ship ship = game.OnGameThread(() => root.Ships.LocalPlayerShips.First());
+			var parts = new System.Collections.Generic.HashSet<IntRect>();
+			int doors = 0, crew = 0;
+			IntRect right = default(IntRect), left = default(IntRect);
+			Action<Action> step = act => { game.OnGameThread(() => { act(); return 0; }); game.WaitFrames(4); };
+			Func<float, float, Vector2D> at = (x, y) => root.Viewport.TransformScreenPointFromWorld(ship.TransformPointToWorld(new Vector2D(x, y)));
+			Action<Func<ZennoVik.Game.Gui.ISelectionState, bool>> pick = tool => step(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => tool(root.Gui.GetSelectionState(w))).ClickController.InvokeClicked());
+			Func<string> blueprint = () => game.OnGameThread(() => string.Join(" ", ship.BlueprintParts.Where(p => !parts.Contains(p.Rect)).OrderBy(p => p.Rect.X).Select(p => p.Rules.IDString.Substring(7) + (p.Rect.Width > 1 ? " " + p.Rect.Width + "x" + p.Rect.Height : ""))));
+
+			step(() =>
+			{
+				parts.UnionWith(ship.Parts.Select(p => p.Rect)); doors = ship.BlueprintDoors.Count; crew = ship.Crew.Count;
+				right = ship.Parts.OrderBy(p => p.Rect.Right).Last().Rect;
+				left = ship.Parts.OrderBy(p => p.Rect.X).First().Rect;
+				input.Click(at(right.X + 0.5f, right.Y + 0.5f), InputButtonID.MouseLeft);
+			});
+			step(() => input.Press(Key.ViB));
+			step(() => input.Press(Key.ViTab));
+			var seen = new System.Collections.Generic.List<string>();
+			seen.Add(game.OnGameThread(() => "B: toolbox " + (root.Gui.ShipGui.BuildToolbox.IsActive ? "open" : "closed") + (root.Gui.ShipGui.BuildToolbox.IsEditingBlueprints ? ", blueprints" : "")));
+
+			pick(t => t is AddPartState p && p.Part.IDString == "player.hull");
+			step(() => input.Click(at(right.Right + 0.5f, right.Y + 0.5f), InputButtonID.MouseLeft));
+			pick(t => t is AddPartState p && p.Part.IDString == "player.corridor");
+			step(() => input.Click(at(right.Right + 1.5f, right.Y + 0.5f), InputButtonID.MouseLeft));
+			pick(t => t is AddDoorState);
+			step(() => input.Click(at(right.Right + 1f, right.Y + 0.5f), InputButtonID.MouseLeft));
+			step(() => Find<ListItem>(root.Gui.RootWidget).First(t => t.Text == "Propulsion").ClickController.InvokeClicked());
+			pick(t => t is AddPartState p && p.Part.IDString == "player.thruster");
+			step(() => input.Press(Key.ViX));
+			step(() => input.Click(at(left.X - 1f, left.Y + 0.5f), InputButtonID.MouseLeft));
+			seen.Add("placed: " + blueprint() + (game.OnGameThread(() => ship.BlueprintDoors.Count) > doors ? " + door" : ""));
+
+			step(() => input.Click(at(left.X - 1f, left.Y + 0.5f), InputButtonID.MouseRight));
+			step(() => input.Click(at(left.X - 1f, left.Y + 0.5f), InputButtonID.MouseLeft));
+			Func<string> thruster = () => blueprint().Contains("thruster") ? "back" : "gone";
+			string erased = "erased: thruster " + thruster();
+			step(() => input.Press(Key.ViControl, Key.ViZ));
+			erased += " | Ctrl+Z: " + thruster();
+			step(() => input.Press(Key.ViControl, Key.ViY));
+			seen.Add(erased + " | Ctrl+Y: " + thruster());
+
+			step(() => input.Press(Key.ViEnter));
+			seen.Add(game.OnGameThread(() => "MAKE IT SO: " + string.Join(" ", ship.Parts.Where(p => !parts.Contains(p.Rect)).OrderBy(p => p.Rect.X).Select(p => p.Rules.IDString.Substring(7))) +
+				(ship.Doors.Count > doors ? " door" : "") + " built, " + (ship.Crew.Count > crew ? "crew hired" : "no crew hired")));
+			return seen.ToArray();
 		}
 
 		/// <summary>

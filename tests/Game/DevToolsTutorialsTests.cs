@@ -23,10 +23,16 @@ using ZennoVik.Game.Tutorials;
 
 namespace ZennoVik.Tests
 {
-	/// <summary>Holds keys down on given frames (Director.FrameCount); WasDown reads the frame before.</summary>
+	/// <summary>
+	/// Holds keys and mouse buttons down on given frames (Director.FrameCount); WasDown reads the frame before. The
+	/// cursor stays where it was put.
+	/// </summary>
 	internal class FrameInput : BaseInputFilter
 	{
 		private readonly Dictionary<int, HashSet<InputButtonID>> _held = new Dictionary<int, HashSet<InputButtonID>>();
+
+		/// <summary>The cursor's place in pixels.</summary>
+		public Vector2D Cursor { get; set; }
 
 		public static FrameInput Install()
 		{
@@ -48,6 +54,16 @@ namespace ZennoVik.Tests
 				_held[App.Director.FrameCount + i] = new HashSet<InputButtonID>(keys.Select(k => k.ToInputButtonID()));
 		}
 
+		/// <summary>
+		/// Puts the cursor on a pixel and clicks a mouse button there with the keys held, on the frame after next (the
+		/// next one sees the cursor there first). Call on the game's thread.
+		/// </summary>
+		public void Click(Vector2D at, InputButtonID button, params Key[] keys)
+		{
+			Cursor = at;
+			_held[App.Director.FrameCount + 2] = new HashSet<InputButtonID>(keys.Select(k => k.ToInputButtonID())) { button };
+		}
+
 		private bool Held(int frame, InputButtonID id) => _held.TryGetValue(frame, out var keys) && keys.Contains(id);
 
 		public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
@@ -58,6 +74,11 @@ namespace ZennoVik.Tests
 		public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
 		{
 			wasDown = Held(App.Director.FrameCount - 1, id);
+		}
+
+		protected override void FilterValueOrPrevValue(InputIntAxisID id, InputIntAxis axis, ref int value)
+		{
+			value = (int)(id == InputIntAxisID.CursorXLocation ? Cursor.X : Cursor.Y);
 		}
 	}
 

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Halfling.Application;
+using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Gui.Components.Hierarchy;
 
@@ -48,6 +49,12 @@ namespace ZennoVik.Tests
 		public static void Click(IAppState state, string text)
 		{
 			FindButton(state, text).ClickController.InvokeClicked();
+		}
+
+		/// <summary>The pixel at the middle of a widget, for the mouse.</summary>
+		public static Vector2D Pixel(Widget widget)
+		{
+			return widget.ScreenRect.Center * widget.Root.UIScale;
 		}
 
 		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>

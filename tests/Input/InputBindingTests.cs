@@ -29,14 +29,17 @@ namespace Halfling.Tests.Input
 				return button;
 			}
 
-			/// <summary>Makes exactly these keys down (the ones down before become "was down").</summary>
-			public void Poll(params Key[] down)
+			/// <summary>Makes exactly these keys (and the mouse buttons) down (the ones down before become "was down").</summary>
+			public void Poll(params Key[] down) => Poll(new InputButtonID[0], down);
+
+			public void Poll(InputButtonID[] mouse, params Key[] down)
 			{
 				foreach (Key key in new[] { Key.ViShift, Key.ViControl, Key.ViAlt, Key.ViY, Key.ViZ, Key.ViEnter })
 				{
 					InputButton unused = Keyboard[key];
 				}
-				var ids = new HashSet<InputButtonID>();
+				InputButton l = Mouse[MouseButton.Left], r = Mouse[MouseButton.Right];
+				var ids = new HashSet<InputButtonID>(mouse);
 				foreach (Key key in down) ids.Add(key.ToInputButtonID());
 				foreach (var pair in _buttons) pair.Value.Update(ids.Contains(pair.Key));
 			}
@@ -65,6 +68,28 @@ namespace Halfling.Tests.Input
 			im.Poll(Key.ViZ);
 			Assert.False(undo.IsDown);
 			Assert.False(redo.IsDown);
+		}
+
+		[Fact]
+		public void ModifiersGivenWithAMouseButtonAreHeldWithItAndOtherKeysAreAlternatives()
+		{
+			var prefs = new AppPreferences();
+			var im = new PressableInputManager();
+			var suppress = new InputButtonBinding(prefs, "SuppressDeleteShipConfirmation", new[] { Keyboard.LeftShift }, new[] { MouseButtonType.RightButton }, () => im);
+			var place = new InputButtonBinding(prefs, "PlaceShip", new[] { Keyboard.Return }, new[] { MouseButtonType.LeftButton }, () => im);
+			InputButtonID[] right = { InputButtonID.MouseRight }, left = { InputButtonID.MouseLeft };
+
+			im.Poll(right);
+			Assert.False(suppress.IsDown);
+			im.Poll(Key.ViShift);
+			Assert.False(suppress.IsDown);
+			im.Poll(right, Key.ViShift);
+			Assert.True(suppress.WasPressed);
+
+			im.Poll(left);
+			Assert.True(place.WasPressed);
+			im.Poll(Key.ViEnter);
+			Assert.True(place.IsDown);
 		}
 
 		[Fact]
