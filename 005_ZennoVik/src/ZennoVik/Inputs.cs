@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
-using System.Xml.Serialization;
 using Halfling.Collections;
 using Halfling.Input;
 
@@ -42,18 +40,18 @@ namespace ZennoVik
 		public static readonly InputButton AdjustCommandWidget = SettingsFile.GetPrefs().NewButtonBinding("AdjustCommandWidget", keyboardButtons: Keyboard.LeftShift, mouseButtons: MouseButtonType.LeftButton).WithEnabledCondition(() => false);
 		public static readonly InputButton DeleteCommandWidget = SettingsFile.GetPrefs().NewButtonBinding("DeleteCommandWidget", keyboardButtons: Keyboard.Delete, mouseButtons: MouseButtonType.LeftButton).WithEnabledCondition(() => false);
 
-		public static readonly InputButton BuildOpen = SettingsFile.GetPrefs().NewButtonBinding("BuildOpen", mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
-		public static readonly InputButton BuildClose = SettingsFile.GetPrefs().NewButtonBinding("BuildClose", mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
+		public static readonly InputButton BuildOpen = SettingsFile.GetPrefs().NewButtonBinding("BuildOpen", keyboardButtons: Keyboard.B).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
+		public static readonly InputButton BuildClose = SettingsFile.GetPrefs().NewButtonBinding("BuildClose", keyboardButtons: Keyboard.Escape).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton PreferBlueprints = SettingsFile.GetPrefs().NewButtonBinding("PreferBlueprints", keyboardButtons: Keyboard.LeftAlt).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton ToggleBlueprints = SettingsFile.GetPrefs().NewButtonBinding("ToggleBlueprints", keyboardButtons: Keyboard.Tab).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
-		public static readonly InputButton Construct = SettingsFile.GetPrefs().NewButtonBinding("Construct", keyboardButtons: Keyboard.Return, mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
+		public static readonly InputButton Construct = SettingsFile.GetPrefs().NewButtonBinding("Construct", keyboardButtons: Keyboard.Return).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton RotateLeft = SettingsFile.GetPrefs().NewButtonBinding("RotateLeft", keyboardButtons: Keyboard.Z).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton RotateRight = SettingsFile.GetPrefs().NewButtonBinding("RotateRight", keyboardButtons: Keyboard.X).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton GrabPart = SettingsFile.GetPrefs().NewButtonBinding("GrabPart", keyboardButtons: Keyboard.LeftShift).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton DeleteGrabbedPart = SettingsFile.GetPrefs().NewButtonBinding("DeleteGrabbedPart", keyboardButtons: Keyboard.Delete).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton ErasePart = SettingsFile.GetPrefs().NewButtonBinding("ErasePart", mouseButtons: MouseButtonType.RightButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(()=> WorldMouseInputEnabled);
 		public static readonly InputButton Undo = SettingsFile.GetPrefs().NewButtonBinding("Undo", keyboardButtons: new[] { Keyboard.LeftControl, Keyboard.Z }).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(()=> WorldMouseInputEnabled);
-		public static readonly InputButton Redo = SettingsFile.GetPrefs().NewButtonBinding("Redo", keyboardButtons: new[] { Keyboard.LeftControl, Keyboard.Y, Keyboard.LeftControl, Keyboard.Z, Keyboard.LeftControl, Keyboard.LeftShift, Keyboard.Z }).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(()=> WorldMouseInputEnabled);
+		public static readonly InputButton Redo = SettingsFile.GetPrefs().NewButtonBinding("Redo", keyboardButtons: new[] { Keyboard.LeftControl, Keyboard.Y, Keyboard.LeftControl, Keyboard.LeftShift, Keyboard.Z }).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(()=> WorldMouseInputEnabled);
 		public static readonly InputButton EraseMode = SettingsFile.GetPrefs().NewButtonBinding("EraseMode", keyboardButtons: Keyboard.LeftAlt).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(()=> WorldMouseInputEnabled);
 		public static readonly InputButton GrabDontDelete = SettingsFile.GetPrefs().NewButtonBinding("GrabDontDelete", keyboardButtons: Keyboard.LeftControl).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton GrabDontClear = SettingsFile.GetPrefs().NewButtonBinding("GrabDontClear", keyboardButtons: Keyboard.LeftShift).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
@@ -75,12 +73,7 @@ namespace ZennoVik
 
 		static Inputs()
 		{
-			PlayAs = (from field in typeof (Inputs).GetFields(BindingFlags.Public | BindingFlags.Static)
-				let attribute = field.GetCustomAttribute<XmlIgnoreAttribute>()
-				where null == attribute
-					&& typeof (InputButton) == field.FieldType
-				orderby field.Name
-				select (InputButton)field.GetValue(null)).ToArray().ToCollection();
+			PlayAs = Enumerable.Range(0, 5).Select(k => (InputButton)SettingsFile.GetPrefs().NewButtonBinding("PlayAs" + k, keyboardButtons: new[] { Keyboard.LeftControl, Keyboard.LeftAlt, Keyboard.D0 + k })).ToArray().ToCollection();
 			PlayAs[0].IsDefault = true;
 		}
 
