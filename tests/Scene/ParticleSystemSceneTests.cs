@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Halfling.Application;
 using Halfling.Geometry;
+using Halfling.Graphics.Null;
 using Halfling.Particles;
+using Halfling.Particles.Renderers;
 using Halfling.Particles.Updaters;
 using Halfling.Scene.Dim2;
 using Halfling.Timing;
@@ -98,6 +100,54 @@ namespace Halfling.Tests.Scene
 			}
 
 			Assert.Equal(new[] { 2, 4, 4, 4, 4 }, component.CountAfterUpdate);
+		}
+
+		[Fact]
+		public unsafe void UvUpdatersPickEachParticlesSpriteAndFrameAndTheQuadRendererDrawsThem()
+		{
+			// A 64x32 sheet of 16x16 sprites, 4 a row; the animation's frames are its first 3 sprites at 4 frames/s.
+			var sprite = ParticleDataID.Allocate("uv test sprite");
+			var time = ParticleDataID.Allocate("uv test time");
+			var spriteUv = ParticleDataID.Allocate("uv test sprite rect");
+			var frameUv = ParticleDataID.Allocate("uv test frame rect");
+			var sheet = new IntVector2D(64, 32);
+			var size = new IntVector2D(16, 16);
+			App.Window = new NullWindow(WindowMode.ResizableWindow, IntVector2D.Zero, new IntVector2D(320, 200), ScreenMode.Default,
+				false, VSyncMode.Off, AntialiasMode.None, 0, 0, "uv test");
+			var gfx = new NullGraphicsManager(App.Window);
+			App.Graphics = gfx;
+			var def = new ParticleSystemDef { Renderer = new StandardParticleQuadRenderer { UvRectIn = spriteUv } };
+			def.Updaters.Add(new ParticleUvSprites { Enabled = true, SpriteIndexIn = sprite, UvRectOut = spriteUv, TextureSize = sheet,
+				SpriteSize = size, SpriteCount = 8, SpritesPerRow = 4 });
+			def.Updaters.Add(new ParticleUvAnimation { Enabled = true, TimeIn = time, UvRectOut = frameUv, Framerate = 4f, TextureSize = sheet,
+				FrameSize = size, FrameCount = 3, FramesPerRow = 4 });
+			var system = new ParticleSystem(gfx, def) { EnableEmission = false };
+			try
+			{
+				system.EmitOneShot(3, 0f);
+				var sprites = (int*)system.State.GetParticleData(sprite, ParticleDataType.Int);
+				var times = (float*)system.State.GetParticleData(time, ParticleDataType.Float);
+				(sprites[0], sprites[1], sprites[2]) = (0, 5, 9);
+				(times[0], times[1], times[2]) = (0.3f, 0.6f, 2f);
+				system.Update(0f);
+				system.Draw();
+
+				var spriteRects = (Rect*)system.State.GetParticleData(spriteUv, ParticleDataType.Vector4D);
+				Assert.Equal(new Rect(0f, 0f, 0.25f, 0.5f), spriteRects[0]);
+				Assert.Equal(new Rect(0.25f, 0.5f, 0.25f, 0.5f), spriteRects[1]);   // sprite 5: 2nd row, 2nd column
+				Assert.Equal(new Rect(0.25f, 0f, 0.25f, 0.5f), spriteRects[2]);     // 9 of 8 sprites wraps to sprite 1
+				var frameRects = (Rect*)system.State.GetParticleData(frameUv, ParticleDataType.Vector4D);
+				Assert.Equal(0.25f, frameRects[0].X);   // 0.3 s: frame 1
+				Assert.Equal(0.5f, frameRects[1].X);    // 0.6 s: frame 2
+				Assert.Equal(0.5f, frameRects[2].X);    // 2 s, not looping: stays on the last frame
+				Assert.Equal(1, gfx.DrawCallCount);
+			}
+			finally
+			{
+				system.Dispose();
+				App.Graphics = null;
+				App.Window = null;
+			}
 		}
 
 		[Theory]

@@ -134,8 +134,8 @@ namespace Halfling.Particles.Renderers
 				geo.ColorQuads,
 				geo.UvQuads,
 				geo.OffsetQuads,
-				destIndex: 0,
-				primCount: count
+				0,
+				count
 				);
 		}
 
@@ -241,7 +241,7 @@ namespace Halfling.Particles.Renderers
 			int requiredSize,
 			bool dynamicDiscard,
 			T initWith,
-			bool forceReInit = false ) where T : unmanaged
+			bool forceReInit = false ) where T : unmanaged, ICustomPrimitive
 		{
 			// Always allocate at least 32 items, also in the case where the
 			// required size is 0. We don't want a zero size graphics array and
@@ -292,14 +292,14 @@ namespace Halfling.Particles.Renderers
 				if ( dynamicDiscard )
 				{
 					const int GrowthFactor = 2; // is twice as fast as normal growth
-					ga.Resize( requiredSize * GrowthFactor, preserve: false );
+					ga.Resize( requiredSize * GrowthFactor, keepData: false );
 				}
 				else
 				{
 					// Grow the array, giving an opportunity for the original
 					// array size to be captured
 					int initIndex = ga.Size;
-					ga.Resize( requiredSize, preserve: true );
+					ga.Resize( requiredSize, keepData: true );
 
 					// We need to initialize new elements at the end of the array
 					// only if we *aren't* forcing an array wide re-init. If we
@@ -334,7 +334,7 @@ namespace Halfling.Particles.Renderers
 		#region Private Structures
 
 		[StructLayout( LayoutKind.Sequential )]
-		private struct ScaleQuad
+		private partial struct ScaleQuad
 		{
 			#region Public Fields
 
@@ -358,7 +358,7 @@ namespace Halfling.Particles.Renderers
 		}
 
 		[StructLayout( LayoutKind.Sequential )]
-		private struct RotQuad
+		private partial struct RotQuad
 		{
 			#region Public Fields
 
@@ -382,7 +382,7 @@ namespace Halfling.Particles.Renderers
 		}
 
 		[StructLayout( LayoutKind.Sequential )]
-		private struct ColorQuad
+		private partial struct ColorQuad
 		{
 			#region Public Fields
 
@@ -406,7 +406,7 @@ namespace Halfling.Particles.Renderers
 		}
 
 		[StructLayout( LayoutKind.Sequential )]
-		private struct UvQuad
+		private partial struct UvQuad
 		{
 			#region Public Fields
 

@@ -19,6 +19,11 @@ namespace HalflingCore.Properties
 		/// </summary>
 		internal static byte[] DefaultCircleShader => GetBytes("DefaultCircleShader.hlsl");
 
+		/// <summary>
+		/// Gets the text of the default particle shader (DefaultParticleShader.hlsl), which StandardParticleQuadRenderer draws with.
+		/// </summary>
+		internal static byte[] DefaultParticleShader => GetBytes("DefaultParticleShader.hlsl");
+
 		private static byte[] GetBytes(string fileName)
 		{
 			string name = "HalflingCore.Properties." + fileName;

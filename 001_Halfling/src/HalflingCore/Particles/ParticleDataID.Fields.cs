@@ -19,6 +19,9 @@ namespace Halfling.Particles
 		/// <summary>The ID the next new name gets (guarded by s_lockObj).</summary>
 		private static uint s_nextID;
 
+		/// <summary>The particle location, the data a renderer reads when none is named ("LOCATION_IN").</summary>
+		public static ParticleDataID LocationIn => Allocate("LOCATION_IN");
+
 		#endregion
 
 		private partial class ParticleDataIDComparer

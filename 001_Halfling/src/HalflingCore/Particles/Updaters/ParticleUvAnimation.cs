@@ -27,5 +27,18 @@ namespace Halfling.Particles.Updaters
 
 		[Serialize(Optional = true)]
 		public bool Looping { get; set; }
+
+		protected override unsafe void UpdateParticles(ParticleSystemState state, float dt, int startIndex, int count)
+		{
+			var timeIn = (float*) state.GetParticleData(TimeIn, ParticleDataType.Float) + startIndex;
+			var uvRectOut = (Rect*) state.GetParticleData(UvRectOut, ParticleDataType.Vector4D) + startIndex;
+
+			for (var i = 0; i < count; i++)
+			{
+				var frame = (int) (timeIn[i] * Framerate);
+				frame = Looping ? frame % FrameCount : Mathx.Min(frame, FrameCount - 1);
+				uvRectOut[i] = ParticleUvSprites.GetUvRect(frame, FramesPerRow, FrameSize, PixelOffset, TextureSize);
+			}
+		}
 	}
 }
