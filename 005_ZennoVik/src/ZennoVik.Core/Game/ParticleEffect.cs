@@ -3,6 +3,10 @@ using Halfling.Geometry;
 using Halfling.Particles.Dim2;
 using Halfling.Scene.Dim2;
 using System;
+using ZennoVik.Game.Effects;
+using ParticleSpawner = Halfling.Scene.Dim2.ParticleSpawner;
+using ParticleUpdater = Halfling.Scene.Dim2.ParticleUpdater;
+using ParticleRenderer = Halfling.Scene.Dim2.ParticleRenderer;
 
 namespace ZennoVik.Game
 {
@@ -16,7 +20,7 @@ namespace ZennoVik.Game
         public ParticleEffect(ParticleEffectRules rules, bool autoRemove)
             : this(rules.Effect.Spawner, rules.Effect.Updater, rules.Effect.Renderer, rules.Bucket, autoRemove) { }
 
-        public ParticleEffect(IParticleSpawner spawner, IParticleUpdater updater, IParticleRenderer renderer, ParticleBucket bucket, bool autoRemove) : base("Particle Effect")
+        public ParticleEffect(IParticleSpawner spawner, IParticleUpdater updater, IParticleRenderer renderer, EffectBucket bucket, bool autoRemove) : base("Particle Effect")
         {
             if (updater != null)
             {
@@ -33,7 +37,7 @@ namespace ZennoVik.Game
 
             if (renderer != null)
             {
-                Renderer = new ParticleRenderer(renderer, Updater) { UpdateBucket = 22, RenderBucket = RenderBuckets.Get(bucket) };
+                Renderer = new ParticleRenderer(renderer, Updater) { UpdateBucket = 22, RenderBucket = bucket.ToRenderBucket() };
                 Components.Add(Renderer);
             }
 

@@ -6,6 +6,7 @@ using Halfling.Serialization;
 using Halfling.Timing;
 using Microsoft.Xna.Framework;
 using ZennoVik.Game;
+using ZennoVik.Game.Effects;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -70,7 +71,7 @@ namespace ZennoVik.Ships.Parts.Graphics
             _effectNode =
                 new ZennoVik.Game.ParticleEffect(this, Rules.ParticleEffect.Effect.Updater, Rules.ParticleEffect.Effect.Renderer, Rules.ParticleEffect.Bucket, false)
                 {
-                    Parent = GameRoot
+                    Parent = Game
                 };
         }
 
@@ -81,11 +82,11 @@ namespace ZennoVik.Ships.Parts.Graphics
         }
 
         #region IParticleSpawner Implementation
-        public int SpawnParticles(List<Particle> particles, Wrapper<Time> accumulatedTime, IRand rand)
+        public int SpawnParticles(List<Particle> particles, Wrapper<Time> accumulatedTime, Rand rand)
         {
             float weightedScale = EffectFactor;
             
-            if (weightedScale < 0.025f || GameRoot == null)
+            if (weightedScale < 0.025f || Game == null)
             {
                 accumulatedTime.Value = 0;
                 return 0;
