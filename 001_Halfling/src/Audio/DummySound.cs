@@ -1,5 +1,6 @@
 namespace Halfling.Audio;
 
+using Halfling.IO;
 using Halfling.Timing;
 using System;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ internal class DummySound : Sound
     /// <remarks>
     /// For the <see cref="DummySound"/> implementation this always returns zero.
     /// </remarks>
-    public override int InstanceCount => 0;
+    public int InstanceCount => 0;
 
     /// <summary>
     /// An enumeration of the current instances of this sound playing.
@@ -25,7 +26,7 @@ internal class DummySound : Sound
     /// <remarks>
     /// For the <see cref="DummySound"/> implementation this enumeration is always empty.
     /// </remarks>
-    public override IEnumerable<SoundInstance> Instances
+    public IEnumerable<SoundInstance> Instances
     {
         get
         {
@@ -52,7 +53,7 @@ internal class DummySound : Sound
     /// If true, the specified sound stream is closed when this sound object is destructed.
     /// </param>
     internal DummySound(SoundStream stream, AbsolutePath filepath, bool ownsStream)
-        : base(filepath)
+        : base(new CreationParameters(filepath, StreamingMode.Simple))
     {
         if (filepath != null && !System.IO.File.Exists((string)(Path)filepath))
             throw new System.IO.FileNotFoundException(String.Format("Sound file '{0}' not found.", filepath));

@@ -61,6 +61,8 @@ namespace Halfling.Generation
 		[Serialize(Optional = true)]
 		public Range<float> ClampOutput { get; set; }
 
+		private static readonly Vector2D[] GRADIENTS;
+
 		static PerlinNoise2D()
 			{
 			// create normalized 2d points evenly spread around a unit circle

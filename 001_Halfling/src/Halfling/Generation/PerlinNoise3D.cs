@@ -67,6 +67,8 @@ namespace Halfling.Generation
 		[Serialize(Optional = true)]
 		public Range<float> ClampOutput { get; set; }
 
+		private static readonly Vector3D[] GRADIENTS;
+
 		static PerlinNoise3D()
 			{
 			GRADIENTS = new Vector3D[256];

@@ -636,7 +636,7 @@ namespace Halfling.Graphics {
             return result;
         }
 
-        public void Draw(Renderer ren) {
+        public void Draw(GraphicsManager ren) {
             if (ren == null) {
                 throw new ArgumentNullException(nameof(ren));
             }

@@ -420,5 +420,23 @@ namespace Halfling
 		{
 			return s_abs(a);
 		}
+
+		private static Func<T, T, float, T> s_lerp;
+
+		/// <summary>
+		/// Interpolates from <paramref name="a"/> to <paramref name="b"/> by <paramref name="t"/>: with T's own static
+		/// Lerp(T, T, float) (vectors, colors, angles, rects), else a + (b - a) * t worked out in double (numbers).
+		/// </summary>
+		public static T Lerp(T a, T b, float t)
+		{
+			if (s_lerp == null)
+			{
+				var method = typeof(T).GetMethod("Lerp", new[] { typeof(T), typeof(T), typeof(float) });
+				s_lerp = method != null && method.IsStatic && method.ReturnType == typeof(T)
+					? (Func<T, T, float, T>)Delegate.CreateDelegate(typeof(Func<T, T, float, T>), method)
+					: (x, y, f) => (T)Convert.ChangeType(Convert.ToDouble(x) + (Convert.ToDouble(y) - Convert.ToDouble(x)) * f, typeof(T));
+			}
+			return s_lerp(a, b, t);
+		}
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 
 namespace Halfling.Random {
-    public class SystemRand : BaseRand {
+    public class SystemRand : Rand {
         public SystemRand(System.Random random) {
             if(random == null) throw new ArgumentNullException("random");
 
@@ -16,6 +16,10 @@ namespace Halfling.Random {
 
         public override Int64 Int64() {
             return unchecked(((Int64)this.Int32() << 32) | (Int64)this.Int32());
+        }
+
+        public override UInt64 UInt64() {
+            return unchecked((UInt64)this.Int64());
         }
         
         private readonly System.Random _random;

@@ -1,4 +1,5 @@
 using Halfling.Graphics;
+using Halfling.Gui.Components.Input;
 
 namespace Halfling.Gui
 {

@@ -63,6 +63,9 @@ namespace Halfling.Scene.Dim2
 		/// </summary>
 		public BinarySerializer RpcSerializer { get; private set; }
 
+		/// <summary>The audio listeners active in the scene (an AudioListener adds itself when activated).</summary>
+		public List<AudioListener> AudioListeners { get; } = new List<AudioListener>();
+
 		/// <summary>Display names of render buckets, by bucket number.</summary>
 		public Dictionary<int, string> RenderBucketNames { get; } = new Dictionary<int, string>();
 

@@ -1,0 +1,19 @@
+using System.Text;
+
+namespace Halfling.Generation
+{
+	// The fields of the wrappers in Extensions (Extensions.cs).
+
+	public static partial class Extensions
+	{
+		private partial class StringWrapper
+		{
+			private readonly string _string;
+		}
+
+		private partial class StringBuilderWrapper
+		{
+			private readonly StringBuilder _sb;
+		}
+	}
+}
