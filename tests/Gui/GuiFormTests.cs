@@ -7,6 +7,7 @@ using Halfling.Graphics.Null;
 using Halfling.Graphics.Text;
 using Halfling.Gui;
 using Halfling.Gui.Components.Rects;
+using Halfling.Gui.Components.Selection;
 using Halfling.Input;
 using Halfling.Input.Null;
 using Halfling.Platforms;
@@ -197,6 +198,34 @@ namespace Halfling.Tests.Gui
 			Assert.Same(_items[2], _list.SelectedWidget);
 			Assert.False(_items[1].IsSelected);
 			Assert.Equal(new[] { "beta+", "beta-", "gamma+" }, changes);
+		}
+
+		/// <summary>
+		/// Tool buttons sharing a selection manager set up as the ship GUI's toolbox buttons (none or one selected, the
+		/// oldest deselected, a click on the selected one deselects it): clicking one tool, then another, leaves only the
+		/// second selected.
+		/// </summary>
+		[Fact]
+		public void ToolButtonsKeepOneSelectedDeselectingTheOldest()
+		{
+			var tools = new SelectionManager { MinSelected = 0, MaxSelected = 1, MaxSelectedMode = MaxSelectedMode.DeselectOldest };
+			var buttons = new ListItem[2];
+			for (int i = 0; i < buttons.Length; i++)
+			{
+				buttons[i] = new ListItem { LocalRect = new Rect(320, 10 + i * 40, 60, 30), Text = "tool " + i };
+				buttons[i].SelectionController.EnableDeselect = true;
+				buttons[i].SelectionController.SelectionManager = tools;
+				_form.AddChild(buttons[i]);
+			}
+			Frame(0, 0, false);
+
+			Click(buttons[0].ScreenRect.Center);
+			Click(buttons[1].ScreenRect.Center);
+			Assert.Equal(new Widget[] { buttons[1] }, tools);
+			Assert.False(buttons[0].IsSelected);
+
+			Click(buttons[1].ScreenRect.Center);
+			Assert.Empty(tools);
 		}
 
 		/// <summary>

@@ -230,6 +230,7 @@ namespace Halfling.Gui.Components.Selection
                         case MaxSelectedMode.DontSelect:
                             return false;
                         case MaxSelectedMode.DeselectPrevious:
+                        case MaxSelectedMode.DeselectOldest:
                             DeselectWidget(_queue[0]);
                             SelectWidget(widget);
                             return true;
