@@ -194,6 +194,37 @@ namespace ZennoVik.Tests
 			return seen.ToArray();
 		}
 
+		/// <summary>
+		/// The Settings dialog's master volume slider moved (its value set as its paddle sets it; the layout gives the
+		/// slider no width a mouse could hit) plays the volume tone while the mouse button is held and stops it after;
+		/// Okay keeps the new volume.
+		/// </summary>
+		[Fact]
+		public void VolumeSliderMovedIsKeptByOkay()
+		{
+			string[] result = GameRunner.Run("", typeof(MenuTests), nameof(MoveVolumeSlider));
+
+			Assert.Equal(new[] { "MasterVolume 0.5", "MainMenu", "exited" }, result);
+		}
+
+		public static string[] MoveVolumeSlider(GameDriver game)
+		{
+			game.WaitForState<MainMenu>();
+			Do(game, () => Click(App.Director.PeekState(), "Settings"));
+			SettingsDialog dialog = game.WaitForState<SettingsDialog>();
+			Do(game, () => Find<ListItem>(dialog).First(t => t.Text == "Audio").ClickController.InvokeClicked());
+			game.WaitFrames(3);
+			Do(game, () => Find<ScrollBar>(dialog).First(b => b.ToolTips?.Text?.Contains("all game sounds") == true).Value = 0.5f);
+			game.WaitFrames(3);
+			Do(game, () => Click(dialog, "Okay"));
+			game.WaitFrames(2);
+			return new[]
+			{
+				"MasterVolume " + game.OnGameThread(() => Settings.MasterVolume),
+				game.OnGameThread(() => App.Director.PeekState().GetType().Name),
+			};
+		}
+
 		#region Helpers
 
 		/// <summary>
