@@ -102,6 +102,33 @@ namespace ZennoVik.Tests
 		}
 
 		/// <summary>
+		/// In a new bounty game the player's crew take jobs (rules.txt Crew JobAssignmentRate; the starter ship's parts
+		/// have no crew stations or ammo, so the job is the idle one) and walk to the parts it sends them to.
+		/// </summary>
+		[Fact]
+		public void CrewTakeJobsAndWalkInABountyGame()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(WatchCrew));
+
+			Assert.Equal(new[] { "jobs: IdleJob, walked", "exited" }, result);
+		}
+
+		public static string[] WatchCrew(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			if (root == null)
+				return new[] { "no bounty game" };
+			Ship ship = game.OnGameThread(() => root.Ships.LocalPlayerShips.First());
+			Vector2D[] start = game.OnGameThread(() => ship.Crew.Select(c => c.Location).ToArray());
+			WaitSeconds(game, root, 3);
+			return game.OnGameThread(() => new[]
+			{
+				"jobs: " + string.Join(" ", ship.Crew.Select(c => c.Job?.GetType().Name ?? "none").Distinct()) +
+				(ship.Crew.Zip(start, (c, s) => c.Location.DistanceTo(s)).Sum() > 0 ? ", walked" : ", walked 0"),
+			});
+		}
+
+		/// <summary>
 		/// The rules these rest on. Crew: +1 and +MAX hire only into free beds and only with the money for
 		/// CostPerCrewman each (+MAX hires as many as both allow); -1 refunds FractionalFireRefund (0 here).
 		/// Repairs: "repair all" rebuilds a destroyed part for its cost and a ship at full health costs nothing more.
