@@ -46,8 +46,10 @@ namespace Halfling.Scripting
                         engine.Runtime.LoadAssembly(asm);
 
                     // Replace output stream to not use console
-                    engine.Runtime.IO.SetOutput(Stream.Null, Logger.CreateLogInputWriter(LogTypes.ScriptOutput));
-                    engine.Runtime.IO.SetErrorOutput(Stream.Null, Logger.CreateLogInputWriter(LogTypes.ScriptOutputError));
+                    var output = Logger.CreateLogInputWriter(LogTypes.ScriptOutput);
+                    var errorOutput = Logger.CreateLogInputWriter(LogTypes.ScriptOutputError);
+                    engine.Runtime.IO.SetOutput(new WriterStream(output), output);
+                    engine.Runtime.IO.SetErrorOutput(new WriterStream(errorOutput), errorOutput);
 
                     _enginesByLanguage.Add(language, engine);
                     lock (_languagesByEngine)
@@ -193,6 +195,26 @@ namespace Halfling.Scripting
                 default:
                     throw new NotSupportedException($"Could not detect script language from file extension '{extension}'.");
             }
+        }
+
+        /// <summary>The bytes IronPython writes to its output stream (print), handed on as text to a writer.</summary>
+        private class WriterStream : Stream
+        {
+            private readonly TextWriter _writer;
+
+            public WriterStream(TextWriter writer) { _writer = writer; }
+
+            public override bool CanRead => false;
+            public override bool CanSeek => false;
+            public override bool CanWrite => true;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+
+            public override void Write(byte[] buffer, int offset, int count) => _writer.Write(_writer.Encoding.GetString(buffer, offset, count));
+            public override void Flush() => _writer.Flush();
+            public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
         }
 
         #region Deserialization
