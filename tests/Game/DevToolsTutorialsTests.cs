@@ -166,7 +166,8 @@ namespace ZennoVik.Tests
 		/// menu bar (the App and Console menus), and a line
 		/// run through the shell (DeveloperTools.ExecuteCommand, what the console's Submit calls) sees the game's script
 		/// variables: `rules` is the loaded Rules, `assets` the Assets state and the atlas commands are there; a failed
-		/// line shows its error in the console's log.
+		/// line shows its error in the console's log, print its output; build_crew_atlas() writes the crew atlas to the
+		/// file the rules' CrewAtlasMaterial reads.
 		/// </summary>
 		[Fact]
 		public void DeveloperShellRunsPythonAgainstTheGamesVariables()
@@ -181,6 +182,10 @@ namespace ZennoVik.Tests
 				"> assert assets is swa.Assets and callable(build_crew_atlas)",
 				"> assert x == 0, 'x is %s' % x",
 				"x is 120.0",
+				"> print(1+2)",
+				"3",
+				"> build_crew_atlas()",
+				"Data/player_crew_atlas.png written",
 				"exited",
 			}, result);
 		}
@@ -201,10 +206,17 @@ namespace ZennoVik.Tests
 				App.Dev.ExecuteCommand("x = rules.Game.PhysicsUpdatesPerSecond * 2");
 				App.Dev.ExecuteCommand("assert assets is swa.Assets and callable(build_crew_atlas)");
 				App.Dev.ExecuteCommand("assert x == 0, 'x is %s' % x");
+				App.Dev.ExecuteCommand("print(1+2)");
 				return 0;
 			});
-			// What the console shows: the log entries (input lines, then errors) after the time stamp.
+			// What the console shows: the log entries (input lines, then errors and output) after the time stamp.
 			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
+			// An atlas command writes its atlas to the file its material's texture is read from.
+			DateTime written = File.GetLastWriteTimeUtc("Data/player_crew_atlas.png");
+			start = game.OnGameThread(() => Logger.History.Count);
+			game.OnGameThread(() => { App.Dev.ExecuteCommand("build_crew_atlas()"); return 0; });
+			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
+			seen.Add("Data/player_crew_atlas.png " + (File.GetLastWriteTimeUtc("Data/player_crew_atlas.png") > written ? "written" : "not written"));
 			return seen.ToArray();
 		}
 

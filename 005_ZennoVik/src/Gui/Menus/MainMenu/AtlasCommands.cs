@@ -79,20 +79,20 @@ namespace ZennoVik.Ships.Rendering
 
         static void BuildPartsAtlas(ShipRules shipRules, string layerName)
         {
-            BuildAtlas(shipRules.GetAtlasSprites(layerName), shipRules.RenderLayers[layerName].Material);
+            BuildAtlas(shipRules.GetAtlasSprites(layerName), shipRules.RenderLayers[layerName].Material, shipRules.ID + "_" + layerName);
         }
 
         static void BuildCrewAtlas(CrewRules crewRules)
         {
-            BuildAtlas(crewRules.GetAtlasSprites(), crewRules.CrewAtlasMaterial);
+            BuildAtlas(crewRules.GetAtlasSprites(), crewRules.CrewAtlasMaterial, crewRules.ShipRules.ID + "_crew");
         }
 
         static void BuildBlueprintsAtlas(ShipRules shipRules)
         {
-            BuildAtlas(shipRules.GetBlueprintsAtlasSprites(), shipRules.Blueprints.Material);
+            BuildAtlas(shipRules.GetBlueprintsAtlasSprites(), shipRules.Blueprints.Material, shipRules.ID + "_blueprints");
         }
 
-        static void BuildAtlas(IEnumerable<AtlasSprite> inputAtlasSprites, IMaterial outputMaterial)
+        static void BuildAtlas(IEnumerable<AtlasSprite> inputAtlasSprites, IMaterial outputMaterial, string name)
         {
             MultiDictionary<Bitmap, AtlasSprite> spriteDictionary = new MultiDictionary<Bitmap, AtlasSprite>();
 
@@ -123,7 +123,8 @@ namespace ZennoVik.Ships.Rendering
             if (totalBitmap == null)
                 throw new Exception("Could not build atlas -- maximum size too small.");
 
-            totalBitmap.Save(outputMaterial.Texture.CreateParams.FilePath);
+            // the file the material's texture is read from in the rules (Data/<ship rules ID>_<atlas>_atlas.png)
+            totalBitmap.Save((string)(Paths.DataFolder / (name + "_atlas.png")));
 
             // worked so save out final bitmap and images
             Texture oldTexture = outputMaterial.Texture;
