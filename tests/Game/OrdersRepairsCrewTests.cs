@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Threading;
 using Halfling;
 using Halfling.Geometry;
+using Halfling.Gui;
 using Halfling.Input;
 using Xunit;
 using ZennoVik.Game;
@@ -26,7 +27,8 @@ namespace ZennoVik.Tests
 		/// In a new bounty game the player selects their ship and right-clicks a point ahead of its thruster: the ship
 		/// gets a move order and flies toward the point. A right click on the pirate gives an attack order and the
 		/// cannons' shells damage it. A damaged part is repaired by "repair all" for its repair cost, and a crewman is
-		/// fired (-1) and hired back (+1) for CostPerCrewman.
+		/// fired (-1) and hired back (+1) for CostPerCrewman. Forget Destroyed Parts forgets a destroyed part on the
+		/// dialog's Okay only.
 		/// </summary>
 		[Fact]
 		public void OrdersRepairsAndCrewWorkInABountyGame()
@@ -40,6 +42,7 @@ namespace ZennoVik.Tests
 				"repair: full health, paid the repair cost",
 				"fire: 3 crew, refund 0",
 				"hire: 4 crew, paid 10",
+				"forget: Cancel: 1 destroyed, Okay: 0 destroyed",
 				"exited",
 			}, result);
 		}
@@ -98,6 +101,24 @@ namespace ZennoVik.Tests
 				lines.Add($"hire: {ship.Crew.Count} crew, paid {money - root.PlayerState.Money}");
 				return lines;
 			}));
+
+			// Forget Destroyed Parts (the toolbox's "..." menu) asks first: Cancel keeps the destroyed cannon, Okay forgets it.
+			game.OnGameThread(() => ship.Parts.First(p => p.Rules.IDString == "player.cannon").Health = 0);
+			var forget = new List<string>();
+			foreach (string answer in new[] { "Cancel", "Okay" })
+			{
+				game.OnGameThread(() =>
+				{
+					Find<MenuCategory>(root.Gui.ShipGui.RepairToolbox).First(m => m.Text == "...").ClickController.InvokeClicked();
+					Find<MenuItem>(root.Gui.ShipGui.RepairToolbox).First(m => m.Text == "Forget Destroyed Parts").ClickController.InvokeClicked();
+					return 0;
+				});
+				game.WaitFrames(2);
+				game.OnGameThread(() => { Click(App.Director.PeekState(), answer); return 0; });
+				game.WaitFrames(2);
+				forget.Add($"{answer}: {game.OnGameThread(() => ship.DestroyedParts.Count)} destroyed");
+			}
+			seen.Add("forget: " + string.Join(", ", forget));
 			return seen.ToArray();
 		}
 

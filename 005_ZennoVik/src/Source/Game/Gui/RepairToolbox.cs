@@ -376,7 +376,7 @@ namespace ZennoVik.Game.Gui {
             var response = await Halfling.Gui.Dialogs.TwoButtonDialog.Show(
                 "Are you sure you wish to forget about all of the destroyed parts? This is irreversible!"
             );
-            if (response == Halfling.Gui.Dialogs.TwoButtonDialog.DialogResponse.Option2) {
+            if (response == Halfling.Gui.Dialogs.TwoButtonDialog.DialogResponse.Okay) {
                 foreach (var ship in _game.PlayerInput.SelectedShips) {
                     ship.DestroyedDoors.Clear();
                     ship.DestroyedParts.Clear();
