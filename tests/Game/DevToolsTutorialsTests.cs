@@ -13,6 +13,7 @@ using Halfling.Application;
 using Halfling.Developer;
 using Halfling.Geometry;
 using Halfling.Gui;
+using Halfling.Gui.Components.Hierarchy;
 using Halfling.Gui.Dialogs;
 using Halfling.Input;
 using Halfling.Logging;
@@ -157,6 +158,39 @@ namespace ZennoVik.Tests
 			return seen.ToArray();
 		}
 
+		/// <summary>
+		/// How to Play from the main menu: clicking the "Building" header opens its page; its picture entry lays the image
+		/// out on the left and the text (DockMode.Fill) in the room beside it.
+		/// </summary>
+		[Fact]
+		public void HowToPlayOpensThePageWithTextBesideItsImage()
+		{
+			string[] result = GameRunner.Run("", typeof(DevToolsTutorialsTests), nameof(OpenBuildingPage));
+
+			Assert.Equal(new[] { "open: Parts need crew and power to work.", "text right of image, as high: True", "exited" }, result);
+		}
+
+		public static string[] OpenBuildingPage(GameDriver game)
+		{
+			game.WaitForState<ZennoVik.Menus.MainMenu>();
+			game.OnGameThread(() => { GameWidgets.Click(App.Director.PeekState(), "How to Play"); return 0; });
+			IAppState dialog = game.WaitForState<TutorialsDialog>();
+			game.OnGameThread(() => { Find<TutorialButton>((Widget)((IGuiRoot)dialog).RootWidget).First(b => b.Page.ID == "building").ClickController.InvokeClicked(); return 0; });
+			game.WaitFrames(5);
+			return game.OnGameThread(() =>
+			{
+				TutorialPageBox page = Find<TutorialPageBox>((Widget)((IGuiRoot)dialog).RootWidget).Single(p => p.IsActive);
+				Label text = Find<Label>(page).Single(l => l.DockMode == DockMode.Fill);
+				Image image = Find<Image>(page).Single();
+				return new[]
+				{
+					"open: " + text.Text,
+					"text right of image, as high: " + (text.ScreenRect.Left >= image.ScreenRect.Right && text.ScreenRect.Width > 0
+						&& text.ScreenRect.Height == image.ScreenRect.Height),
+				};
+			});
+		}
+
 		#endregion
 
 		#region Developer tools
@@ -166,8 +200,9 @@ namespace ZennoVik.Tests
 		/// menu bar (the App and Console menus), and a line
 		/// run through the shell (DeveloperTools.ExecuteCommand, what the console's Submit calls) sees the game's script
 		/// variables: `rules` is the loaded Rules, `assets` the Assets state and the atlas commands are there; a failed
-		/// line shows its error in the console's log, print its output; build_crew_atlas() writes the crew atlas to the
-		/// file the rules' CrewAtlasMaterial reads.
+		/// line shows its error in the console's log. A line typed and run with Enter empties the field, the arrows walk
+		/// its history; print shows its output there, and build_crew_atlas() writes the crew atlas to the file the rules'
+		/// CrewAtlasMaterial reads.
 		/// </summary>
 		[Fact]
 		public void DeveloperShellRunsPythonAgainstTheGamesVariables()
@@ -182,6 +217,7 @@ namespace ZennoVik.Tests
 				"> assert assets is swa.Assets and callable(build_crew_atlas)",
 				"> assert x == 0, 'x is %s' % x",
 				"x is 120.0",
+				"Enter, Up, Up, Down: '' '2+2' '2+2' ''",
 				"> print(1+2)",
 				"3",
 				"> build_crew_atlas()",
@@ -206,15 +242,33 @@ namespace ZennoVik.Tests
 				App.Dev.ExecuteCommand("x = rules.Game.PhysicsUpdatesPerSecond * 2");
 				App.Dev.ExecuteCommand("assert assets is swa.Assets and callable(build_crew_atlas)");
 				App.Dev.ExecuteCommand("assert x == 0, 'x is %s' % x");
-				App.Dev.ExecuteCommand("print(1+2)");
 				return 0;
 			});
-			// What the console shows: the log entries (input lines, then errors and output) after the time stamp.
+			// What the console shows: the log entries (input lines, then errors) after the time stamp.
 			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
-			// An atlas command writes its atlas to the file its material's texture is read from.
+
+			// A line typed in the console's field and run with Enter empties the field; Up, Up, Down walk its history.
+			TextEditField line = game.OnGameThread(() => Find<TextEditField>((Widget)App.Dev.RootWidget).First());
+			game.OnGameThread(() => { ((Halfling.Input.Null.NullInputManager)App.Input).TypeChars("2+2"); return 0; });
+			game.WaitFrames(3);
+			var lines = new List<string>();
+			foreach (Key key in new[] { Key.ViEnter, Key.ViUpArrow, Key.ViUpArrow, Key.ViDownArrow })
+			{
+				game.OnGameThread(() => { input.Press(key); return 0; });
+				game.WaitFrames(3);
+				lines.Add("'" + game.OnGameThread(() => line.Text) + "'");
+			}
+			seen.Add("Enter, Up, Up, Down: " + string.Join(" ", lines));
+
 			DateTime written = File.GetLastWriteTimeUtc("Data/player_crew_atlas.png");
 			start = game.OnGameThread(() => Logger.History.Count);
-			game.OnGameThread(() => { App.Dev.ExecuteCommand("build_crew_atlas()"); return 0; });
+			foreach (string command in new[] { "print(1+2)", "build_crew_atlas()" })
+			{
+				game.OnGameThread(() => { ((Halfling.Input.Null.NullInputManager)App.Input).TypeChars(command); return 0; });
+				game.WaitFrames(3);
+				game.OnGameThread(() => { input.Press(Key.ViEnter); return 0; });
+				game.WaitFrames(3);
+			}
 			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
 			seen.Add("Data/player_crew_atlas.png " + (File.GetLastWriteTimeUtc("Data/player_crew_atlas.png") > written ? "written" : "not written"));
 			return seen.ToArray();
