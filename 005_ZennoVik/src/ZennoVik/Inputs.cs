@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
-using System.Xml.Serialization;
 using Halfling.Collections;
 using Halfling.Input;
 
@@ -42,8 +40,8 @@ namespace ZennoVik
 		public static readonly InputButton AdjustCommandWidget = SettingsFile.GetPrefs().NewButtonBinding("AdjustCommandWidget", keyboardButtons: Keyboard.LeftShift, mouseButtons: MouseButtonType.LeftButton).WithEnabledCondition(() => false);
 		public static readonly InputButton DeleteCommandWidget = SettingsFile.GetPrefs().NewButtonBinding("DeleteCommandWidget", keyboardButtons: Keyboard.Delete, mouseButtons: MouseButtonType.LeftButton).WithEnabledCondition(() => false);
 
-		public static readonly InputButton BuildOpen = SettingsFile.GetPrefs().NewButtonBinding("BuildOpen", mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
-		public static readonly InputButton BuildClose = SettingsFile.GetPrefs().NewButtonBinding("BuildClose", mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
+		public static readonly InputButton BuildOpen = SettingsFile.GetPrefs().NewButtonBinding("BuildOpen", keyboardButtons: Keyboard.B).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
+		public static readonly InputButton BuildClose = SettingsFile.GetPrefs().NewButtonBinding("BuildClose", keyboardButtons: Keyboard.B).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton PreferBlueprints = SettingsFile.GetPrefs().NewButtonBinding("PreferBlueprints", keyboardButtons: Keyboard.LeftAlt).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton ToggleBlueprints = SettingsFile.GetPrefs().NewButtonBinding("ToggleBlueprints", keyboardButtons: Keyboard.Tab).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton Construct = SettingsFile.GetPrefs().NewButtonBinding("Construct", keyboardButtons: Keyboard.Return, mouseButtons: MouseButtonType.LeftButton).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
@@ -75,12 +73,7 @@ namespace ZennoVik
 
 		static Inputs()
 		{
-			PlayAs = (from field in typeof (Inputs).GetFields(BindingFlags.Public | BindingFlags.Static)
-				let attribute = field.GetCustomAttribute<XmlIgnoreAttribute>()
-				where null == attribute
-					&& typeof (InputButton) == field.FieldType
-				orderby field.Name
-				select (InputButton)field.GetValue(null)).ToArray().ToCollection();
+			PlayAs = Enumerable.Range(0, 5).Select(k => (InputButton)SettingsFile.GetPrefs().NewButtonBinding("PlayAs" + k, keyboardButtons: new[] { Keyboard.LeftControl, Keyboard.LeftAlt, Keyboard.D0 + k })).ToArray().ToCollection();
 			PlayAs[0].IsDefault = true;
 		}
 
