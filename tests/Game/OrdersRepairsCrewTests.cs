@@ -1,11 +1,11 @@
 // Tests of the player's orders (move, attack), repairs and crew hire and fire in a bounty game, driven through the
 // game's own code: the player's mouse read by the game's frame input (a left click selects a ship, a right click gives
-// it an order), the repair toolbox's "repair all" handler, and the crew toolbox's +1, +MAX and -1 handlers.
+// it an order), its keys (Q and E open the repair and crew toolboxes, W repairs all) and the toolboxes' buttons.
 #if ZENNOVIK_GAME
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Halfling;
 using Halfling.Geometry;
@@ -26,9 +26,9 @@ namespace ZennoVik.Tests
 		/// <summary>
 		/// In a new bounty game the player selects their ship and right-clicks a point ahead of its thruster: the ship
 		/// gets a move order and flies toward the point. A right click on the pirate gives an attack order and the
-		/// cannons' shells damage it. A damaged part is repaired by "repair all" for its repair cost, and a crewman is
-		/// fired (-1) and hired back (+1) for CostPerCrewman. Forget Destroyed Parts forgets a destroyed part on the
-		/// dialog's Okay only.
+		/// cannons' shells damage it. Q opens the repair toolbox, and its REPAIR ALL button and then its hotkey W repair
+		/// a damaged hull for the cost the button quotes; E opens the crew toolbox, whose -1 fires and +1 and +MAX hire
+		/// for CostPerCrewman each. Forget Destroyed Parts forgets a destroyed part on the dialog's Okay only.
 		/// </summary>
 		[Fact]
 		public void OrdersRepairsAndCrewWorkInABountyGame()
@@ -39,9 +39,13 @@ namespace ZennoVik.Tests
 			{
 				"move: selected, MoveCommand, ship flew toward the point",
 				"attack: selected, AttackCommand, pirate damaged",
-				"repair: full health, paid the repair cost",
-				"fire: 3 crew, refund 0",
-				"hire: 4 crew, paid 10",
+				"repair (REPAIR ALL): quoted 5, full health, paid 5",
+				"repair (W): quoted 5, full health, paid 5",
+				"E: crew toolbox open",
+				"-1: 3 crew, paid 0",
+				"-1: 2 crew, paid 0",
+				"+1: 3 crew, paid 10",
+				"+MAX: 4 crew, paid 10",
 				"forget: Cancel: 1 destroyed, Okay: 0 destroyed",
 				"exited",
 			}, result);
@@ -74,33 +78,41 @@ namespace ZennoVik.Tests
 				Thread.Sleep(50);
 			seen.Add($"attack: {attack}, " + (game.OnGameThread(() => pirate.Parts.Sum(p => p.Health)) < health ? "pirate damaged" : "pirate untouched"));
 
-			seen.AddRange(game.OnGameThread(() =>
+			// Repairs: Q opens the repair toolbox, whose REPAIR ALL button (the second time its hotkey W) repairs the
+			// damaged hull for the cost it quotes.
+			game.OnGameThread(() => { ship.Commands.ClearCommands(); return 0; });
+			FrameInput keys = game.OnGameThread(() => FrameInput.Install());
+			Action<Key> press = key =>
 			{
-				var lines = new List<string>();
-				ship.Commands.ClearCommands();
-				Part hull = ship.Parts.First(p => p.Rules.IDString == "player.hull");
-				hull.Health = hull.Rules.MaxHealth / 2;
-				int money = root.PlayerState.Money;
-				int cost;
-				using (var sui = ShipUpdateInfo.Alloc())
-				{
-					// what the toolbox charges: damaged parts, and destroyed ones rebuilt, if the pirate hit back
-					root.Gui.ShipGui.RepairToolbox.GetType().GetMethod("GetShipUpdateInfo", BindingFlags.Instance | BindingFlags.NonPublic)
-						.Invoke(root.Gui.ShipGui.RepairToolbox, new object[] { sui });
-					cost = sui.GetTotalPhysicalCost();
-				}
-				Call(root.Gui.ShipGui.RepairToolbox, "OnRepairClicked");
-				lines.Add((ship.Parts.All(p => p.Health == p.Rules.MaxHealth) ? "repair: full health" : $"repair: hull health {hull.Health}") +
-					(money - root.PlayerState.Money == cost && cost >= 5 ? ", paid the repair cost" : $", paid {money - root.PlayerState.Money} of {cost}"));
+				game.OnGameThread(() => { keys.Press(key); return 0; });
+				game.WaitFrames(3);
+			};
+			foreach (string how in new[] { "REPAIR ALL", "W" })
+			{
+				game.OnGameThread(() => { Part hull = ship.Parts.First(p => p.Rules.IDString == "player.hull"); return hull.Health = hull.Rules.MaxHealth / 2; });
+				press(Key.ViQ);
+				Button repairAll = game.OnGameThread(() => Labeled(root.Gui.ShipGui.RepairToolbox, "REPAIR ALL"));
+				int quoted = repairAll == null ? -1 : int.Parse(Regex.Match(game.OnGameThread(() => repairAll.Text), @"</s12>\D*(\d+)").Groups[1].Value);
+				int money = game.OnGameThread(() => root.PlayerState.Money);
+				if (how == "W")
+					press(Key.ViW);
+				else
+					game.OnGameThread(() => { repairAll?.ClickController.InvokeClicked(); return 0; });
+				game.WaitFrames(3);
+				seen.Add(game.OnGameThread(() => $"repair ({how}): " + (repairAll == null ? "no toolbox" : "quoted " + quoted) +
+					(ship.Parts.All(p => p.Health == p.Rules.MaxHealth) ? ", full health" : ", damaged") + $", paid {money - root.PlayerState.Money}"));
+			}
 
-				money = root.PlayerState.Money;
-				Call(root.Gui.ShipGui.CrewToolbox, "OnRemoveOneClicked");
-				lines.Add($"fire: {ship.Crew.Count} crew, refund {root.PlayerState.Money - money}");
-				money = root.PlayerState.Money;
-				Call(root.Gui.ShipGui.CrewToolbox, "OnAddOneClicked");
-				lines.Add($"hire: {ship.Crew.Count} crew, paid {money - root.PlayerState.Money}");
-				return lines;
-			}));
+			// Crew: E opens the crew toolbox, whose -1 fires a crewman and +1 and +MAX hire into the free beds.
+			press(Key.ViE);
+			seen.Add(game.OnGameThread(() => "E: crew toolbox " + (root.Gui.ShipGui.CrewToolbox.WidgetActive ? "open" : "closed")));
+			foreach (string button in new[] { "-1", "-1", "+1", "+MAX" })
+			{
+				int money = game.OnGameThread(() => root.PlayerState.Money);
+				game.OnGameThread(() => { Labeled(root.Gui.ShipGui.CrewToolbox, button).ClickController.InvokeClicked(); return 0; });
+				game.WaitFrames(2);
+				seen.Add(game.OnGameThread(() => $"{button}: {ship.Crew.Count} crew, paid {money - root.PlayerState.Money}"));
+			}
 
 			// Forget Destroyed Parts (the toolbox's "..." menu) asks first: Cancel keeps the destroyed cannon, Okay forgets it.
 			game.OnGameThread(() => ship.Parts.First(p => p.Rules.IDString == "player.cannon").Health = 0);
@@ -188,34 +200,35 @@ namespace ZennoVik.Tests
 			{
 				var lines = new List<string>();
 				root.PlayerInput.SelectSingleShip(ship);
-				object crew = root.Gui.ShipGui.CrewToolbox;
-				Func<string, string, string> hire = (step, handler) =>
+				Action<Widget, string> click = (toolbox, label) => Labeled(toolbox, label).ClickController.InvokeClicked();
+				Widget crew = root.Gui.ShipGui.CrewToolbox;
+				Func<string, string, string> hire = (step, button) =>
 				{
 					int count = ship.Crew.Count, money = root.PlayerState.Money;
-					Call(crew, handler);
+					click(crew, button);
 					return step + ": " + (ship.Crew.Count == count && root.PlayerState.Money == money ? "refused" : $"{ship.Crew.Count} crew, paid {money - root.PlayerState.Money}");
 				};
-				lines.Add(hire("+1 with no free bed", "OnAddOneClicked"));
-				lines.Add(hire("+MAX with no free bed", "OnAddMaxClicked"));
-				Call(crew, "OnRemoveOneClicked");
-				Call(crew, "OnRemoveOneClicked");
-				lines.Add(hire("-1 -1 then +MAX", "OnAddMaxClicked"));
-				Call(crew, "OnRemoveOneClicked");
+				lines.Add(hire("+1 with no free bed", "+1"));
+				lines.Add(hire("+MAX with no free bed", "+MAX"));
+				click(crew, "-1");
+				click(crew, "-1");
+				lines.Add(hire("-1 -1 then +MAX", "+MAX"));
+				click(crew, "-1");
 				int saved = root.PlayerState.Money;
 				root.PlayerState.Money = 5;
-				lines.Add(hire("-1 then +1 with 5 money", "OnAddOneClicked") + ", " + hire("+MAX", "OnAddMaxClicked"));
+				lines.Add(hire("-1 then +1 with 5 money", "+1") + ", " + hire("+MAX", "+MAX"));
 				root.PlayerState.Money = saved;
-				Call(crew, "OnAddOneClicked");
+				click(crew, "+1");
 
-				object repairs = root.Gui.ShipGui.RepairToolbox;
-				Call(repairs, "OnRepairClicked");
+				Widget repairs = root.Gui.ShipGui.RepairToolbox;
+				click(repairs, "REPAIR");
 				Part cannon = ship.Parts.First(p => p.Rules.IDString == "player.cannon");
 				cannon.Health = 0;
 				int before = root.PlayerState.Money;
-				Call(repairs, "OnRepairClicked");
+				click(repairs, "REPAIR");
 				lines.Add($"destroyed cannon: {(ship.Parts.Count(p => p.Rules.IDString == "player.cannon") == 3 && ship.DestroyedParts.Count == 0 ? "rebuilt" : "not rebuilt")}, paid {before - root.PlayerState.Money}");
 				before = root.PlayerState.Money;
-				Call(repairs, "OnRepairClicked");
+				click(repairs, "REPAIR");
 				lines.Add($"repair at full health: paid {before - root.PlayerState.Money}");
 
 				return lines;
@@ -246,6 +259,12 @@ namespace ZennoVik.Tests
 		}
 
 		#region Helpers
+
+		/// <summary>The button under a widget whose label (its text's first line, tags aside) is the given one; null if none.</summary>
+		private static Button Labeled(Widget widget, string label)
+		{
+			return Find<Button>(widget).FirstOrDefault(b => Regex.Replace(b.Text.Split('\n')[0], "<[^>]*>", "") == label);
+		}
 
 		private static Ship WaitForPirate(GameDriver game, GameRoot root)
 		{
