@@ -39,8 +39,8 @@ namespace ZennoVik.Tests
 			{
 				"move: selected, MoveCommand, ship flew toward the point",
 				"attack: selected, AttackCommand, pirate damaged",
-				"repair (REPAIR ALL): quoted 5, full health, paid 5",
-				"repair (W): quoted 5, full health, paid 5",
+				"repair (REPAIR ALL): full health, paid the quoted cost",
+				"repair (W): full health, paid the quoted cost",
 				"E: crew toolbox open",
 				"-1: 3 crew, paid 0",
 				"-1: 2 crew, paid 0",
@@ -99,8 +99,9 @@ namespace ZennoVik.Tests
 				else
 					game.OnGameThread(() => { repairAll?.ClickController.InvokeClicked(); return 0; });
 				game.WaitFrames(3);
-				seen.Add(game.OnGameThread(() => $"repair ({how}): " + (repairAll == null ? "no toolbox" : "quoted " + quoted) +
-					(ship.Parts.All(p => p.Health == p.Rules.MaxHealth) ? ", full health" : ", damaged") + $", paid {money - root.PlayerState.Money}"));
+				// the quote counts what the pirate destroyed or damaged too, if it hit back
+				seen.Add(game.OnGameThread(() => $"repair ({how}): " + (ship.Parts.All(p => p.Health == p.Rules.MaxHealth) ? "full health" : "damaged") +
+					(money - root.PlayerState.Money == quoted && quoted >= 5 ? ", paid the quoted cost" : $", paid {money - root.PlayerState.Money} of {quoted}")));
 			}
 
 			// Crew: E opens the crew toolbox, whose -1 fires a crewman and +1 and +MAX hire into the free beds.
