@@ -229,7 +229,8 @@ namespace ZennoVik.Tests
 		/// run through the shell (DeveloperTools.ExecuteCommand, what the console's Submit calls) sees the game's script
 		/// variables: `rules` is the loaded Rules, `assets` the Assets state and the atlas commands are there; a failed
 		/// line shows its error in the console's log. A line typed and run with Enter empties the field, the arrows walk
-		/// its history.
+		/// its history; print shows its output there, and build_crew_atlas() writes the crew atlas to the file the rules'
+		/// CrewAtlasMaterial reads.
 		/// </summary>
 		[Fact]
 		public void DeveloperShellRunsPythonAgainstTheGamesVariables()
@@ -245,6 +246,10 @@ namespace ZennoVik.Tests
 				"> assert x == 0, 'x is %s' % x",
 				"x is 120.0",
 				"Enter, Up, Up, Down: '' '2+2' '2+2' ''",
+				"> print(1+2)",
+				"3",
+				"> build_crew_atlas()",
+				"Data/player_crew_atlas.png written",
 				"exited",
 			}, result);
 		}
@@ -282,6 +287,18 @@ namespace ZennoVik.Tests
 				lines.Add("'" + game.OnGameThread(() => line.Text) + "'");
 			}
 			seen.Add("Enter, Up, Up, Down: " + string.Join(" ", lines));
+
+			DateTime written = File.GetLastWriteTimeUtc("Data/player_crew_atlas.png");
+			start = game.OnGameThread(() => Logger.History.Count);
+			foreach (string command in new[] { "print(1+2)", "build_crew_atlas()" })
+			{
+				game.OnGameThread(() => { ((Halfling.Input.Null.NullInputManager)App.Input).TypeChars(command); return 0; });
+				game.WaitFrames(3);
+				game.OnGameThread(() => { input.Press(Key.ViEnter); return 0; });
+				game.WaitFrames(3);
+			}
+			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
+			seen.Add("Data/player_crew_atlas.png " + (File.GetLastWriteTimeUtc("Data/player_crew_atlas.png") > written ? "written" : "not written"));
 			return seen.ToArray();
 		}
 
