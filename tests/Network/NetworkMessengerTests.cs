@@ -3,8 +3,11 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Collections.Generic;
 using System.Threading;
+using Halfling.Geometry;
 using Halfling.Network;
+using Halfling.Serialization.Binary;
 using Xunit;
 
 namespace Halfling.Tests.Network
@@ -79,6 +82,42 @@ namespace Halfling.Tests.Network
 			stray.Release();
 			a.SendMessages();
 			Assert.Throws<RoutingException<byte>>(() => b.ReceiveMessages());
+		}
+
+		public class Order
+		{
+			public int Count;
+			public string Name;
+			public TransmitMode Mode;
+			public List<int> Parts;
+			public MessengerID From;
+			public Matrix Transform;
+		}
+
+		[Fact]
+		public void SerializedChannelCarriesAnObjectThroughTheAppsBinarySerializer()
+		{
+			var a = new Messenger();
+			var b = new Messenger();
+			a.ConnectTo(b);
+			b.SendReceiveMessages();
+			var serializer = new BinarySerializer();
+			var sendSide = new SerializedChannel<Order>(new ChannelSplitter8(a.Multicaster, 0).OpenChannel(1), serializer);
+			var receiveSide = new SerializedChannel<Order>(new ChannelSplitter8(b.Multicaster, 0).OpenChannel(1), serializer);
+			var from = MessengerID.NewRandom();
+
+			sendSide.SendMessage(new Order { Count = 3, Name = "dock", Mode = TransmitMode.Unreliable, Parts = new List<int> { 4, 5 },
+				From = from, Transform = Matrix.Translation(1, 2, 3) });
+			a.SendMessages();
+			b.ReceiveMessages();
+
+			var order = receiveSide.DequeueMessage().Object;
+			Assert.Equal(3, order.Count);
+			Assert.Equal("dock", order.Name);
+			Assert.Equal(TransmitMode.Unreliable, order.Mode);
+			Assert.Equal(new[] { 4, 5 }, order.Parts);
+			Assert.Equal(from, order.From);
+			Assert.Equal(Matrix.Translation(1, 2, 3), order.Transform);
 		}
 
 		[Fact]

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading;
+using Halfling.Serialization.Base;
 using Halfling.Serialization.Generic;
 
 namespace Halfling.Serialization.Binary
@@ -72,12 +73,12 @@ namespace Halfling.Serialization.Binary
             //  and register them with the new serializer.
             if (registerDefaults)
             {
-                foreach (IBinarySerializer s in DefaultSerializerAttribute.GetDefaultSerializers<IBinarySerializer>())
+                foreach ((IBinarySerializer s, int _) in DefaultSerializerAttribute.GetDefaultSerializers<IBinarySerializer>())
                 {
                     RegisterCustomSerializer(s);
                 }
 
-                foreach (IBinaryDeserializer d in DefaultSerializerAttribute.GetDefaultSerializers<IBinaryDeserializer>())
+                foreach ((IBinaryDeserializer d, int _) in DefaultSerializerAttribute.GetDefaultSerializers<IBinaryDeserializer>())
                 {
                     RegisterCustomDeserializer(d);
                 }
@@ -255,6 +256,20 @@ namespace Halfling.Serialization.Binary
         }
 
         /// <summary>
+        /// Read the content of an existing object from a binary stream: with its own content reader, else its serializable members.
+        /// </summary>
+        /// <param name="reader">The binary stream.</param>
+        /// <param name="target">The object to fill with read-data.</param>
+        /// <param name="progressTracker">The progress tracker (or null).</param>
+        public void ReadContent(BinaryReader reader, object target, ProgressTracker progressTracker = null)
+        {
+            if (target is IBinaryContentDeserializable content)
+                content.ReadContentFrom(this, reader, progressTracker);
+            else
+                ReflectiveRead(reader, target, progressTracker);
+        }
+
+        /// <summary>
         /// Registers a custom serializer.
         /// </summary>
         /// <param name="s">The custom serializer.</param>
@@ -267,7 +282,7 @@ namespace Halfling.Serialization.Binary
                 SerializationInfo si = _serializationInfos[type];
                 if (si.CustomSerializer == null)
                 {
-                    if (s.CanWrite(type))
+                    if (((IBaseSerializer<BinarySerializer, BinaryWriter>)s).CanWrite(type))
                     {
                         si.CustomSerializer = s;
                     }
@@ -288,7 +303,7 @@ namespace Halfling.Serialization.Binary
                 DeserializationInfo di = _deserializationInfos[type];
                 if (di.CustomDeserializer == null)
                 {
-                    if (d.CanRead(type))
+                    if (((IBaseDeserializer<BinarySerializer, BinaryReader>)d).CanRead(type))
                     {
                         di.CustomDeserializer = d;
                     }
@@ -637,6 +652,12 @@ namespace Halfling.Serialization.Binary
                     result = Read(s, reader, di.DeserializeAsType, (ReadFlags)((int)flags & ~3), pt, 1.0f, null);
                 }
                 else if ((flags & ReadFlags.SkipSelfDeserializer) == 0 &&
+                         di.MarkedConstructor != null)
+                {
+                    object[] args = di.MarkedParameters.Select(p => p.ParameterType == typeof(BinaryReader) ? reader : p.ParameterType == typeof(ProgressTracker) ? (object)pt : s).ToArray();
+                    result = di.MarkedConstructor is ConstructorInfo ci ? ci.Invoke(args) : di.MarkedConstructor.Invoke(null, args);
+                }
+                else if ((flags & ReadFlags.SkipSelfDeserializer) == 0 &&
                          di.Constructor != null)
                 {
                     if (di.ConstructorParameterCount == 3)
@@ -653,6 +674,12 @@ namespace Halfling.Serialization.Binary
                          _genericSerializer.HasSelfDeserializer(type))
                 {
                     result = _genericSerializer.UseSelfDeserializer(new BinarySerialReader(reader, s), type, pt);
+                }
+                else if ((flags & ReadFlags.SkipSelfDeserializer) == 0 &&
+                         di.ImplementsContentDeserializable)
+                {
+                    result = di.ReflectiveDefaultConstructor?.Invoke(new object[0]) ?? FormatterServices.GetSafeUninitializedObject(type);
+                    ((IBinaryContentDeserializable)result).ReadContentFrom(s, reader, pt);
                 }
                 else if (di.CanReflectiveRead)
                 {
@@ -940,6 +967,13 @@ namespace Halfling.Serialization.Binary
 
             info.ConstructorParameterCount = info.Constructor?.GetParameters().Length ?? -1;
 
+            // A constructor or static method marked [BinaryConstructor] takes any of the serializer, the reader and the progress tracker.
+            info.MarkedConstructor = type.GetConstructors(BINDING_FLAGS).Cast<MethodBase>()
+                .Concat(type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+                .FirstOrDefault(m => Attribute.IsDefined(m, typeof(BinaryConstructorAttribute)));
+            info.MarkedParameters = info.MarkedConstructor?.GetParameters();
+            info.ImplementsContentDeserializable = typeof(IBinaryContentDeserializable).IsAssignableFrom(type);
+
             // Read if the type needs to be deserialized as another type.
             if (Attribute.IsDefined(type, typeof(DeserializeAsAttribute)))
             {
@@ -1088,12 +1122,12 @@ namespace Halfling.Serialization.Binary
 
         private IBinarySerializer GetCustomSerializer(Type type)
         {
-            return _customSerializers.FirstOrDefault(s => s.CanWrite(type));
+            return _customSerializers.FirstOrDefault(s => ((IBaseSerializer<BinarySerializer, BinaryWriter>)s).CanWrite(type));
         }
 
         private IBinaryDeserializer GetCustomDeserializer(Type type)
         {
-            return _customDeserializers.FirstOrDefault(d => d.CanRead(type));
+            return _customDeserializers.FirstOrDefault(d => ((IBaseDeserializer<BinarySerializer, BinaryReader>)d).CanRead(type));
         }
 
         private class SerializationInfo
@@ -1130,6 +1164,9 @@ namespace Halfling.Serialization.Binary
             public IBinaryDeserializer CustomDeserializer;
             public ConstructorInfo Constructor;
             public int ConstructorParameterCount;
+            public MethodBase MarkedConstructor;
+            public ParameterInfo[] MarkedParameters;
+            public bool ImplementsContentDeserializable;
 
             public Type DeserializeAsType;
             public bool IsPolymorphicBaseType;

@@ -28,13 +28,22 @@ namespace Halfling.Serialization.Binary {
         public override object Read(Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null) =>
             _serializer.Read(_reader, type, flags, progressTracker);
         /// <summary> Reads an object of the given type from the given path of the derived format. </summary>
-        public override object Read(string path, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null) => Read(type, flags, progressTracker);
+        public override object ReadFromPath(string path, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null) => Read(type, flags, progressTracker);
+        /// <summary> Reads the content of an existing object from the derived format. </summary>
+        public override void ReadContent(object target, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null) =>
+            _serializer.ReadContent(_reader, target, progressTracker);
+        /// <summary> Reads the content of an existing object from the given path of the derived format. </summary>
+        public override void ReadContentFromPath(string path, object target, Type type, ReadFlags flags = ReadFlags.None, ProgressTracker progressTracker = null) =>
+            ReadContent(target, type, flags, progressTracker);
         /// <summary> Reads an existing object from the derived format, reading from its serializable members as well as its base types. </summary>
-        public override T ReflectiveRead<T>(T target, bool forceNoOption = false, ProgressTracker progressTracker = null) =>
-            _serializer.ReflectiveRead<T>(_reader, target, progressTracker);
+        public override void ReflectiveRead(object target, Type type, bool forceNoOption = false, ProgressTracker progressTracker = null) =>
+            _serializer.ReflectiveRead(_reader, target, progressTracker);
         /// <summary> Reads an existing object from the given path of the derived format, reading from its serializable members as well as its base types. </summary>
-        public override T ReflectiveRead<T>(string path, T target, bool forceNoOption = false, ProgressTracker progressTracker = null) =>
-            ReflectiveRead(target, forceNoOption, progressTracker);
+        public override void ReflectiveReadFromPath(string path, object target, Type type, bool forceNoOption = false, ProgressTracker progressTracker = null) =>
+            ReflectiveRead(target, type, forceNoOption, progressTracker);
+
+        /// <summary> The binary stream read from. </summary>
+        public override object SourceKey => _reader;
 
 
         /// <summary> Returns the same reader, because reading <b>at a path</b> is the same as calling Read. </summary>
@@ -50,5 +59,8 @@ namespace Halfling.Serialization.Binary {
             var newSerializer = _serializer.GetSerializerWithCustomDeserializers(customDeserializers);
             return new BinarySerialReader(_reader, newSerializer);
         }
+        /// <summary> Binary streams read content with the object's own deserializers only. </summary>
+        public override GenericSerialReader GetReaderWithCustomContentDeserializers(params IGenericContentDeserializer[] customContentDeserializers) =>
+            throw new NotSupportedException("Binary streams do not take custom content deserializers.");
     }
 }

@@ -24,11 +24,14 @@ namespace Halfling.Serialization.Binary {
         public override void Write(object obj, Type type, WriteFlags flags = WriteFlags.None, ProgressTracker progressTracker = null) =>
             _serializer.Write(_writer, obj, type, flags, progressTracker);
         /// <summary> Writes an object in the derived format as the given type at the given path. </summary>
-        public override void Write(string path, object obj, Type type, WriteFlags flags = WriteFlags.None, ProgressTracker progressTracker = null) => Write(obj, type, flags, progressTracker);
+        public override void WriteToPath(string path, object obj, Type type, WriteFlags flags = WriteFlags.None, ProgressTracker progressTracker = null) => Write(obj, type, flags, progressTracker);
         /// <summary> Writes an object in the derived format, reading from its serializable members as well as its base types. </summary>
-        public override void ReflectiveWrite(object obj, ProgressTracker progressTracker = null) => _serializer.ReflectiveWrite(_writer, obj, progressTracker);
+        public override void ReflectiveWrite(object obj, Type type, ProgressTracker progressTracker = null) => _serializer.ReflectiveWrite(_writer, obj, progressTracker);
         /// <summary> Writes an object in the derived format at the given path, reading from its serializable members as well as its base types. </summary>
-        public override void ReflectiveWrite(string path, object obj, ProgressTracker progressTracker = null) => ReflectiveWrite(obj, progressTracker);
+        public override void ReflectiveWriteToPath(string path, object obj, Type type, ProgressTracker progressTracker = null) => ReflectiveWrite(obj, type, progressTracker);
+
+        /// <summary> The binary stream written to. </summary>
+        public override object DestKey => _writer;
 
 
         /// <summary> Returns the same writer, because writing <b>at a path</b> is the same as calling Write. </summary>
