@@ -9,7 +9,5 @@ namespace Halfling.ObjectText
 		Group Parent { get; }
 
 		string Name { get; set; }
-
-		bool HasHashTag { get; set; }
 	}
 }

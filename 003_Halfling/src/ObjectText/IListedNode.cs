@@ -2,6 +2,6 @@ namespace Halfling.ObjectText
 {
 	public interface IListedNode : INode
 	{
-		List Parent { get; }
+		OTListNode Parent { get; }
 	}
 }

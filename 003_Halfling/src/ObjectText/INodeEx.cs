@@ -2,6 +2,6 @@ namespace Halfling.ObjectText
 {
 	interface INodeEx : INode
 	{
-		void SetParent(Parent parent);
+		void SetParent(OTParentNode parent);
 	}
 }

@@ -3,7 +3,6 @@
 global using INode = Halfling.ObjectText.IOTNode;
 global using Group = Halfling.ObjectText.OTGroupNode;
 global using Field = Halfling.ObjectText.OTFieldNode;
-global using IGroupedNode = Halfling.ObjectText.IOTGroupedNode;
 global using ChildCollection = Halfling.ObjectText.OTGroupedChildren;
 global using ObjectTextFile = Halfling.ObjectText.OTFile;
 global using Formatters = Halfling.ObjectText.OTFormatters;

@@ -63,16 +63,14 @@ namespace Halfling.ObjectText
 	/// <summary>
 	/// A node held by a group, known by its name.
 	/// </summary>
-	public interface IOTGroupedNode : IOTNode
+	public interface IOTGroupedNode : IGroupedNode
 	{
-		new string Name { get; set; }
 	}
 
 	/// <summary>
 	/// A node held by a list, known by its index.
 	/// </summary>
-	public interface IOTListedNode : IOTNode
+	public interface IOTListedNode : IListedNode
 	{
-		int Index { get; }
 	}
 }

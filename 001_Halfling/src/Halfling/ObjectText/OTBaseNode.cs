@@ -7,7 +7,7 @@ namespace Halfling.ObjectText
 	/// <summary>
 	/// The common base of all ObjectText nodes: place in the tree, paths and text.
 	/// </summary>
-	public abstract class OTBaseNode : IOTNode
+	public abstract class OTBaseNode : IOTNode, INodeEx
 	{
 		private string _name;
 
@@ -24,6 +24,8 @@ namespace Halfling.ObjectText
 		{
 			Parent = parent;
 		}
+
+		void INodeEx.SetParent(OTParentNode parent) => SetParent(parent);
 
 		/// <summary>The node that took this one's place when it was replaced, if any.</summary>
 		internal OTBaseNode ReplacedBy { get; set; }
@@ -44,8 +46,12 @@ namespace Halfling.ObjectText
 					throw new ArgumentException($"\"{value}\" is not a valid ObjectText name.", nameof(value));
 				_name = value;
 				FileRoot?.MarkDirty();
+				NameChanged?.Invoke(this, EventArgs.Empty);
 			}
 		}
+
+		/// <summary>Raised when the node's name is set.</summary>
+		public event EventHandler<EventArgs> NameChanged;
 
 		internal string RawName => _name;
 

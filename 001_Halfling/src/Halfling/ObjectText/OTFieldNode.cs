@@ -20,6 +20,10 @@ namespace Halfling.ObjectText
 
 		private string _rawValue;
 
+		OTGroupNode IGroupedNode.Parent => Parent as OTGroupNode;
+
+		OTListNode IListedNode.Parent => Parent as OTListNode;
+
 		public OTFieldNode(string name, string rawValue)
 			: base(name)
 		{

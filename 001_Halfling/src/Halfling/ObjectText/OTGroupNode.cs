@@ -201,6 +201,8 @@ namespace Halfling.ObjectText
 	/// </summary>
 	public class OTGroupedGroupNode : OTGroupNode, IOTGroupedNode
 	{
+		OTGroupNode IGroupedNode.Parent => Parent as OTGroupNode;
+
 		public OTGroupedGroupNode(string name)
 			: base(name)
 		{ }
@@ -211,6 +213,8 @@ namespace Halfling.ObjectText
 	/// </summary>
 	public class OTListedGroupNode : OTGroupNode, IOTListedNode
 	{
+		OTListNode IListedNode.Parent => Parent as OTListNode;
+
 		public OTListedGroupNode()
 			: base(null)
 		{ }

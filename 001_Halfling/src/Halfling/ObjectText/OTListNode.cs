@@ -11,6 +11,10 @@ namespace Halfling.ObjectText
 	{
 		private readonly OTListedChildren _localChildren;
 
+		OTGroupNode IGroupedNode.Parent => Parent as OTGroupNode;
+
+		OTListNode IListedNode.Parent => Parent as OTListNode;
+
 		public OTListNode(string name)
 			: base(name)
 		{

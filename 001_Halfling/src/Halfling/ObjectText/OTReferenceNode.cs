@@ -13,6 +13,10 @@ namespace Halfling.ObjectText
 	{
 		private string _target;
 
+		OTGroupNode IGroupedNode.Parent => Parent as OTGroupNode;
+
+		OTListNode IListedNode.Parent => Parent as OTListNode;
+
 		public OTReferenceNode(string name, string target)
 			: base(name)
 		{

@@ -10,6 +10,10 @@ namespace Halfling.ObjectText
 	{
 		public const string Keyword = "null";
 
+		OTGroupNode IGroupedNode.Parent => Parent as OTGroupNode;
+
+		OTListNode IListedNode.Parent => Parent as OTListNode;
+
 		public OTVoidNode(string name)
 			: base(name)
 		{ }
