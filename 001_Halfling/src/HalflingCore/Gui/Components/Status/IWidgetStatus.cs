@@ -2,6 +2,10 @@ using System;
 
 namespace Halfling.Gui.Components.Status
 {
+	/// <summary>
+	/// The active / input / rendering state of a widget or of something that parents widgets.
+	/// "Self" values ignore the parent; the others are combined with the parent's.
+	/// </summary>
 	public interface IWidgetStatus
 	{
 		/// <summary>
@@ -14,24 +18,41 @@ namespace Halfling.Gui.Components.Status
 		/// </summary>
 		event EventHandler<EventArgs> Deactivated;
 
+		event EventHandler<EventArgs> SelfActivated;
+		event EventHandler<EventArgs> SelfDeactivated;
+
 		/// <summary>
 		/// Raised when the widget becomes input-enabled.
 		/// </summary>
-		event EventHandler<EventArgs> InputEnabled;
+		event EventHandler<EventArgs> InputActivated;
 
 		/// <summary>
 		/// Raised when the widget becomes input-disabled.
 		/// </summary>
-		event EventHandler<EventArgs> InputDisabled;
+		event EventHandler<EventArgs> InputDeactivated;
+
+		event EventHandler<EventArgs> SelfInputActivated;
+		event EventHandler<EventArgs> SelfInputDeactivated;
+
+		event EventHandler<EventArgs> RenderingActivated;
+		event EventHandler<EventArgs> RenderingDeactivated;
+		event EventHandler<EventArgs> SelfRenderingActivated;
+		event EventHandler<EventArgs> SelfRenderingDeactivated;
 
 		bool IsActive
 		{
 			get;
 		}
 
-		bool IsInputEnabled
+		bool SelfActive { get; }
+
+		bool IsInputActive
 		{
 			get;
 		}
+
+		bool SelfInputActive { get; }
+		bool IsRenderingActive { get; }
+		bool IsSelfRenderingActive { get; }
 	}
 }
