@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Halfling.Application;
+using Halfling.Developer.Editing;
 using Halfling.Geometry;
 using Halfling.Graphics.Null;
 using Halfling.Graphics.Text;
@@ -13,6 +15,7 @@ using Halfling.Platforms;
 using Halfling.Timing;
 using Halfling.Windows;
 using Xunit;
+using ZennoVik.Tests;
 
 namespace Halfling.Tests.Gui
 {
@@ -197,6 +200,49 @@ namespace Halfling.Tests.Gui
 			Assert.Same(_items[2], _list.SelectedWidget);
 			Assert.False(_items[1].IsSelected);
 			Assert.Equal(new[] { "beta+", "beta-", "gamma+" }, changes);
+		}
+
+		public enum Cargo { Ore, Ice, Fuel }
+
+		public class Crate
+		{
+			public int Count = 3;
+			public Cargo Load = Cargo.Ore;
+		}
+
+		[Fact]
+		public void DeveloperEditorWindowEditsAnIntAndAnEnumField()
+		{
+			var crate = new Crate();
+			var window = new EditorFactory().CreateEditorWindow(crate);
+			window.Location = new Vector2D(470, 40);
+			_gui.AddChild(window);
+			Frame(0, 0, false);
+
+			// the Int32 editor's field takes typed digits and sets the field once Enter gives up the focus (the editor
+			// rows have no text height headless, so the widgets are focused and clicked through their own controllers)
+			TextEditField countField = GameWidgets.Find<TextEditField>(window).Single(f => f.Text == "3");
+			Assert.True(countField.FocusController.RequestFocus());
+			Frame(0, 0, false, InputButtonID.ViKeyControl, InputButtonID.ViKeyA);
+			Type("42");
+			Frame(0, 0, false, InputButtonID.ViKeyEnter);
+			Frame(0, 0, false);
+			Assert.False(countField.FocusController.IsFocused);
+			Assert.Equal(42, crate.Count);
+
+			// the enum editor's drop list, with the default arrow texture, lists the names and sets the one clicked
+			// (the items get the height that CopySettingsFrom does not carry, as the list items above)
+			DropList loadList = GameWidgets.Find<DropList>(window).Single();
+			Assert.NotNull(loadList.ListHiddenNineSlice.CenterSprite.Texture);
+			loadList.ClickController.InvokeClicked();
+			Frame(0, 0, false);
+			foreach (SelectableButton item in loadList.ListBox.Children)
+				item.Height = 28;
+			Frame(0, 0, false);
+			var fuel = loadList.ListBox.Children.Cast<SelectableButton>().Single(b => b.Text == "Fuel");
+			Click(fuel.ScreenRect.Center);
+			Frame(0, 0, false);
+			Assert.Equal(Cargo.Fuel, crate.Load);
 		}
 	}
 }

@@ -160,7 +160,7 @@ namespace Halfling.Gui.Quick
                         if (gui.TryRetrieveWidget(WidgetTypes.NumberEditFieldType.Instance, out textWidget, modifiers))
                         {
                             if (textWidget.FocusController.IsFocused &&
-                                App.Keyboard.KeyWasPressed(Key.Enter))
+                                App.Keyboard.KeyWasPressed(Key.ViEnter))
                                 textWidget.FocusController.RelinquishFocus();
 
                             TNum parsed;
