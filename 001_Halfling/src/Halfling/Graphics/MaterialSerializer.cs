@@ -33,8 +33,8 @@ namespace Halfling.Graphics
                 {
                     foreach (var shaderConstant in material.ShaderConstants)
                     {
-                        if (material.Shader.DefinesConstant(shaderConstant.Key.First, shaderConstant.Key.Second))
-                            s.Write(group, shaderConstant.Key.First, shaderConstant.Value, WriteFlags.None, null);
+                        if (material.Shader.DefinesConstant(shaderConstant.Key.Item1, shaderConstant.Key.Item2))
+                            s.Write(group, shaderConstant.Key.Item1.GetConstantName(shaderConstant.Key.Item2), shaderConstant.Value, WriteFlags.None, null);
                     }
                 }
             }
@@ -46,7 +46,7 @@ namespace Halfling.Graphics
             {
                 s.Write(group, "Texture", material.Texture, typeof(Texture), WriteFlags.None, null);
             }
-            if (material.TargetBlendMode != BlendMode.Normal || group.Contains("TargetBlendMode"))
+            if (material.TargetBlendMode != TargetBlendMode.AlphaBlend || group.Contains("TargetBlendMode"))
             {
                 s.Write(group, "TargetBlendMode", material.TargetBlendMode, WriteFlags.None, null);
             }
