@@ -2,9 +2,10 @@
 """Writes build/out-of-build.txt: every .cs file of the parts that no project compiles, with the reason.
 A file whose every top-level type (namespace.Name`arity; the namespace compared without case, as the game's
 Zennovik/ZennoVik spellings) is declared by a compiled file is "other copy of" those types, naming the compiled
-files. Any other file takes its reason from build/tools/*_outreason.txt (path<TAB>reason); a file with neither
+files, unless those are all written after the first commit and the file has a reason of its own (a first-commit class
+that a rewrite replaces says why). Any other file takes its reason from build/tools/*_outreason.txt (path<TAB>reason); a file with neither
 stops the script, so that no file stands out without a reason."""
-import re, os, glob, sys
+import re, os, glob, sys, subprocess
 ROOT=os.path.abspath(os.path.join(os.path.dirname(__file__),'..','..')); os.chdir(ROOT)
 STRIP=re.compile(r'//[^\n]*|/\*.*?\*/|@"(?:[^"]|"")*"|\$?"(?:\\.|[^"\\\n])*"|\'(?:\\.|[^\'\\\n])+\'',re.S)
 TOK=re.compile(r'\bnamespace\s+([\w.]+)\s*([{;])|\b(?:class|struct|interface|enum|record)\s+(\w+)\s*(<[^>{};()]*>)?'
@@ -39,6 +40,8 @@ for f in sorted(built):
 	if f.endswith('.cs') and os.path.exists(f):
 		for t in types(f): where.setdefault(t.lower(),[]).append(f)
 extra=dict(l.rstrip('\n').split('\t',1) for f in glob.glob('build/tools/*_outreason.txt') for l in open(f) if '\t' in l)
+git=lambda *a: subprocess.run(['git']+list(a),cwd=ROOT,check=True,stdout=subprocess.PIPE,universal_newlines=True).stdout
+first=set(git('ls-tree','-r','--name-only',git('rev-list','--max-parents=0','HEAD').split()[-1]).splitlines())
 rows=[]; missing=[]
 for d in ['001_Halfling','002_halfling','003_Halfling','004_CosmoteerModUpgrader','005_ZennoVik']:
 	for r,ds,fs in os.walk(d):
@@ -47,7 +50,9 @@ for d in ['001_Halfling','002_halfling','003_Halfling','004_CosmoteerModUpgrader
 			p=os.path.join(r,f)
 			if p in built: continue
 			ts=types(p)
-			if ts and all(t.lower() in where for t in ts):
+			files=sorted({w for t in ts for w in where.get(t.lower(),[])})
+			if p in extra and not first.intersection(files): why=extra[p]
+			elif ts and all(t.lower() in where for t in ts):
 				names=sorted(set(ts)); files=sorted({w for t in ts for w in where[t.lower()]})
 				why='other copy of %s%s (built: %s%s)'%(', '.join(names[:3]),' ...' if len(names)>3 else '',
 					', '.join(files[:3]),' ...' if len(files)>3 else '')
