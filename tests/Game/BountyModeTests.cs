@@ -82,7 +82,7 @@ namespace ZennoVik.Tests
 			IntRect right = default(IntRect), left = default(IntRect);
 			Action<Action> step = act => { game.OnGameThread(() => { act(); return 0; }); game.WaitFrames(4); };
 			Func<float, float, Vector2D> at = (x, y) => root.Viewport.TransformScreenPointFromWorld(ship.TransformPointToWorld(new Vector2D(x, y)));
-			Action<Func<ZennoVik.Game.Gui.ISelectionState, bool>> pick = tool => step(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => tool(root.Gui.GetSelectionState(w))).ClickController.InvokeClicked());
+			Action<Func<ZennoVik.Game.Gui.ISelectionState, bool>> pick = tool => step(() => input.Click(Pixel(Find<ImageListItem>(root.Gui.RootWidget).First(w => tool(root.Gui.GetSelectionState(w)))), InputButtonID.MouseLeft));
 			Func<string> blueprint = () => game.OnGameThread(() => string.Join(" ", ship.BlueprintParts.Where(p => !parts.Contains(p.Rect)).OrderBy(p => p.Rect.X).Select(p => p.Rules.IDString.Substring(7) + (p.Rect.Width > 1 ? " " + p.Rect.Width + "x" + p.Rect.Height : ""))));
 
 			step(() =>
@@ -103,7 +103,7 @@ namespace ZennoVik.Tests
 			step(() => input.Click(at(right.Right + 1.5f, right.Y + 0.5f), InputButtonID.MouseLeft));
 			pick(t => t is AddDoorState);
 			step(() => input.Click(at(right.Right + 1f, right.Y + 0.5f), InputButtonID.MouseLeft));
-			step(() => Find<ListItem>(root.Gui.RootWidget).First(t => t.Text == "Propulsion").ClickController.InvokeClicked());
+			step(() => input.Click(Pixel(Find<ListItem>(root.Gui.RootWidget).First(t => t.Text == "Propulsion")), InputButtonID.MouseLeft));
 			pick(t => t is AddPartState p && p.Part.IDString == "player.thruster");
 			step(() => input.Press(Key.ViX));
 			step(() => input.Click(at(left.X - 1f, left.Y + 0.5f), InputButtonID.MouseLeft));

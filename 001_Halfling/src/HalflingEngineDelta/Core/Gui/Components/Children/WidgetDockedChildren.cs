@@ -88,7 +88,7 @@ namespace Halfling.Gui.Components.Children
         protected override bool SuppressChildAutoHeight(Widget widget)
         {
             var dockMode = widget.DockMode;
-            return dockMode == DockMode.Left || dockMode == DockMode.Right || dockMode == DockMode.Fill;
+            return dockMode == DockMode.Left || dockMode == DockMode.Right;
         }
 
         private void OnClientSizeChanged(object sender, RectEventArgs e)
@@ -233,6 +233,7 @@ namespace Halfling.Gui.Components.Children
                         return widgetRect;
                     }
                 case DockMode.Top:
+                case DockMode.Fill: // laid out after its docked siblings: stacks down the room they leave, as high as it is
                     {
                         var height = screenRect.Height;
                         var widgetRect = new Rect(curRect.Left, curRect.Top,
@@ -249,12 +250,6 @@ namespace Halfling.Gui.Components.Children
                         curRect.Bottom -= height + WidgetPadding.Y;
                         remainderRect.Bottom = widgetRect.Top;
                         return widgetRect;
-                    }
-                case DockMode.Fill:
-                    {
-                        // laid out after its docked siblings: takes the room they left, and leaves none
-                        remainderRect.Left = remainderRect.Right;
-                        return curRect;
                     }
                 default:
                     throw new NotSupportedException($"Unknown widget DockMode '{dockMode}'.");
