@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Halfling;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Input;
@@ -55,7 +56,8 @@ namespace ZennoVik.Tests
 		/// Designing the starting ship with the mouse and keys: a left click selects it, B opens the build toolbox and Tab
 		/// turns it to blueprints; a click on a part's icon picks it and a left click on the ship places it (X turns the
 		/// thruster first), the erase tool (right click) and a left click take the thruster off, Ctrl+Z puts it back and
-		/// Ctrl+Y takes it off again; Return (MAKE IT SO) builds the blueprints and hires crew for the new beds.
+		/// Ctrl+Y takes it off again; Return (MAKE IT SO) builds the blueprints and hires crew for the new beds. Escape puts
+		/// the part down (the grab tool again), a second Escape closes the toolbox (no game menu); B opens it and B closes it.
 		/// </summary>
 		[Fact]
 		public void TheStartingShipIsRedesignedWithTheMouseAndKeys()
@@ -68,6 +70,7 @@ namespace ZennoVik.Tests
 				"placed: thruster 2x1 hull corridor + door",
 				"erased: thruster gone | Ctrl+Z: back | Ctrl+Y: gone",
 				"MAKE IT SO: hull corridor door built, crew hired",
+				"Escape: open, GrabPartState | Escape: closed | B: open, GrabPartState | B: closed",
 				"exited",
 			}, result);
 		}
@@ -121,6 +124,15 @@ namespace ZennoVik.Tests
 			step(() => input.Press(Key.ViEnter));
 			seen.Add(game.OnGameThread(() => "MAKE IT SO: " + string.Join(" ", ship.Parts.Where(p => !parts.Contains(p.Rect)).OrderBy(p => p.Rect.X).Select(p => p.Rules.IDString.Substring(7))) +
 				(ship.Doors.Count > doors ? " door" : "") + " built, " + (ship.Crew.Count > crew ? "crew hired" : "no crew hired")));
+
+			Func<string> toolbox = () => game.OnGameThread(() => (root.Gui.ShipGui.BuildToolbox.IsActive ? "open, " + root.Gui.GetSelectionState()?.GetType().Name : "closed") + (App.Director.PeekState() is GameRoot ? "" : " + menu"));
+			string keys = "";
+			foreach (Key key in new[] { Key.ViEscape, Key.ViEscape, Key.ViB, Key.ViB })
+			{
+				step(() => input.Press(key));
+				keys += (keys == "" ? "" : " | ") + key.ToString().Substring(2) + ": " + toolbox();
+			}
+			seen.Add(keys);
 			return seen.ToArray();
 		}
 

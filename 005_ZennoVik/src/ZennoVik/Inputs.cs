@@ -41,7 +41,7 @@ namespace ZennoVik
 		public static readonly InputButton DeleteCommandWidget = SettingsFile.GetPrefs().NewButtonBinding("DeleteCommandWidget", keyboardButtons: Keyboard.Delete, mouseButtons: MouseButtonType.LeftButton).WithEnabledCondition(() => false);
 
 		public static readonly InputButton BuildOpen = SettingsFile.GetPrefs().NewButtonBinding("BuildOpen", keyboardButtons: Keyboard.B).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
-		public static readonly InputButton BuildClose = SettingsFile.GetPrefs().NewButtonBinding("BuildClose", keyboardButtons: Keyboard.Escape).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
+		public static readonly InputButton BuildClose = SettingsFile.GetPrefs().NewButtonBinding("BuildClose", keyboardButtons: Keyboard.B).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton PreferBlueprints = SettingsFile.GetPrefs().NewButtonBinding("PreferBlueprints", keyboardButtons: Keyboard.LeftAlt).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton ToggleBlueprints = SettingsFile.GetPrefs().NewButtonBinding("ToggleBlueprints", keyboardButtons: Keyboard.Tab).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);
 		public static readonly InputButton Construct = SettingsFile.GetPrefs().NewButtonBinding("Construct", keyboardButtons: Keyboard.Return).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(() => WorldMouseInputEnabled);

@@ -17,6 +17,7 @@ namespace Halfling.Gui.Components.Input
 		private bool _isMouseOver;
 		private bool _isPressedByMouse;
 		private bool _isHotkeyDown;
+		private bool _isHotkeyPressRead; // the hotkey went down in the frame the widget began to take input
 		private bool _isSubscribed;
 
 		#endregion
@@ -133,11 +134,18 @@ namespace Halfling.Gui.Components.Input
 		private void PollHotkeys()
 		{
 			// a hotkey presses the widget when it goes down while the widget takes input (not when it is still held
-			// from before), and holds it while it stays down
+			// from before, nor in the frame the widget began to take input: that press was read by what opened it), and
+			// holds it while it stays down
 			if (_isHotkeyDown)
 				_isHotkeyDown = (Hotkey != null && Hotkey.IsDown) || (SecondaryHotkey != null && SecondaryHotkey.IsDown);
 			else
-				_isHotkeyDown = (Hotkey != null && Hotkey.IsDown && !Hotkey.WasDown) || (SecondaryHotkey != null && SecondaryHotkey.IsDown && !SecondaryHotkey.WasDown);
+				_isHotkeyDown = !_isHotkeyPressRead && HotkeyWentDown();
+			_isHotkeyPressRead = false;
+		}
+
+		private bool HotkeyWentDown()
+		{
+			return (Hotkey != null && Hotkey.IsDown && !Hotkey.WasDown) || (SecondaryHotkey != null && SecondaryHotkey.IsDown && !SecondaryHotkey.WasDown);
 		}
 
 		#endregion
@@ -205,6 +213,8 @@ namespace Halfling.Gui.Components.Input
 				_isPressedByMouse = false;
 				_isHotkeyDown = false;
 			}
+			else
+				_isHotkeyPressRead = HotkeyWentDown();
 			RefreshInputState();
 		}
 
