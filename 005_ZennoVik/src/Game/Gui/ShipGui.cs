@@ -110,7 +110,7 @@ namespace ZennoVik.Game.Gui
             _repairBtn.Size = new Vector2D(50, 50);
             _repairBtn.SelectionController.EnableDeselect = true;
             _repairBtn.SelectionController.SelectionManager = _toolboxSelectionManager;
-            _repairBtn.ToolTips.Text = "<b>Repairs</b>\n\nRepair damage to your ships.\n\nHotkey: R";
+            _repairBtn.ToolTips.Text = "<b>Repairs</b>\n\nRepair damage to your ships.\n\nHotkey: Q";
             _repairBtn.InputStateController.Hotkey = Inputs.RepairOpenClose;
             _toolButtonsBox.AddChild(_repairBtn);
             gameGui.AddIndicatorBlocker(_repairBtn);
@@ -140,7 +140,7 @@ namespace ZennoVik.Game.Gui
             _crewBtn.Size = new Vector2D(50, 50);
             _crewBtn.SelectionController.EnableDeselect = true;
             _crewBtn.SelectionController.SelectionManager = _toolboxSelectionManager;
-            _crewBtn.ToolTips.Text = "<b>Crew</b>\n\nManage the crew complement of your ships.\n\nHotkey: W";
+            _crewBtn.ToolTips.Text = "<b>Crew</b>\n\nManage the crew complement of your ships.\n\nHotkey: E";
             _crewBtn.ToolTips.InputDisabledText = "Select a single ship.";
             _crewBtn.InputStateController.Hotkey = Inputs.CrewOpenClose;
             _toolButtonsBox.AddChild(_crewBtn);
