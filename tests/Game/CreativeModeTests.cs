@@ -5,7 +5,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
+using Halfling;
+using Halfling.Input;
+using ZennoVik.Game.CreativeMode.SelectionStates;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Xunit;
@@ -123,6 +127,71 @@ namespace ZennoVik.Tests
 				seen.Add(click("erase", Tool<RemovePartState>(root, s => true), new Vector2D(1.5f, 0.5f), true));
 				return seen.ToArray();
 			});
+		}
+
+		/// <summary>
+		/// Creative mode with the mouse and keys (ship:player index, * selected): the menu bar's "Saved Ships" opens its
+		/// toolbox, a click on a saved design and one in the world place it for Player 1 (index 0); "Random Ships" places a
+		/// generated ship the same way; Escape puts the tool down and a left click selects the first ship again. A right
+		/// click with it selected asks before removing it (Escape keeps it), Shift+right click removes it without asking;
+		/// Ctrl+Alt+2 plays as Player 2; "Doodads" places an asteroid (no player).
+		/// </summary>
+		[Fact]
+		public void ShipsAndAsteroidsArePlacedAndControlledWithTheMouseAndKeys()
+		{
+			string starter = Path.Combine(Path.GetDirectoryName(typeof(GameRunner).Assembly.Location), "..", "..", "..", "build", "ZennoVik", "Data", "Ships", "starter.ship.png");
+			string[] result = GameRunner.Run("InitState = NewGameCreativeMode", typeof(CreativeModeTests), nameof(PlaceAndControl),
+				new Dictionary<string, string> { { "ZennoVik/Saved Ships/Starter.ship.png", starter } });
+
+			Assert.Equal(new[]
+			{
+				"saved: Ship: Starter:0*",
+				"random: Ship: Starter:0 Ship: basic:0*",
+				"Escape, click: Ship: Starter:0* Ship: basic:0",
+				"right click: TwoButtonDialog, Escape: GameRoot Ship: Starter:0* Ship: basic:0",
+				"Shift+right click: GameRoot Ship: basic:0",
+				"Ctrl+Alt+2: Player 2",
+				"asteroid: Ship: basic:0 Ship: :-1",
+				"exited",
+			}, result);
+		}
+
+		public static string[] PlaceAndControl(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			var seen = new List<string>();
+			Action<Action> step = act => { game.OnGameThread(() => { act(); return 0; }); game.WaitFrames(4); };
+			Action<Func<Widget>> click = w => step(() => input.Click(Pixel(w()), InputButtonID.MouseLeft));
+			Func<string, Func<Widget>> button = text => () => Find<Button>(root.Gui.RootWidget).Where(b => b.IsRenderingActive).Cast<Widget>().Concat(Find<ListItem>(root.Gui.RootWidget)).First(b => b.IsRenderingActive && ((dynamic)b).Text == text);
+			Func<string> ships = () => game.OnGameThread(() => string.Join(" ", root.Ships.Select(s => s.Name + ":" + s.Metadata.PlayerIndex + (s.IsSelected ? "*" : "") + (s.Commands.CurrentCommand != null ? "(" + s.Commands.CurrentCommand.GetType().Name + ")" : ""))));
+			Func<string> top = () => game.OnGameThread(() => App.Director.PeekState().GetType().Name);
+
+			click(button("Saved Ships"));
+			click(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => w.IsRenderingActive && root.Gui.GetSelectionState(w)?.GetType() == typeof(PlaceShipState)));
+			step(() => input.Click(new Vector2D(450, 300), InputButtonID.MouseLeft));
+			seen.Add("saved: " + ships());
+			click(button("Random Ships"));
+			click(() => Find<ListItem>(root.Gui.RootWidget).First(w => w.IsRenderingActive && root.Gui.GetSelectionState(w) is PlaceGeneratedShipState));
+			step(() => input.Click(new Vector2D(700, 300), InputButtonID.MouseLeft));
+			seen.Add("random: " + ships());
+			Func<string, Vector2D> on = name => root.Viewport.TransformScreenPointFromWorld(root.Ships.First(s => s.Name.EndsWith(name)).WorldCenter);
+			step(() => input.Press(Key.ViEscape));
+			step(() => input.Click(on("Starter"), InputButtonID.MouseLeft));
+			seen.Add("Escape, click: " + ships());
+			step(() => input.Click(on("Starter"), InputButtonID.MouseRight));
+			string asked = top();
+			step(() => input.Press(Key.ViEscape));
+			seen.Add("right click: " + asked + ", Escape: " + top() + " " + ships());
+			step(() => input.Click(on("Starter"), InputButtonID.MouseRight, Key.ViShift));
+			seen.Add("Shift+right click: " + top() + " " + ships());
+			step(() => input.Press(Key.ViControl, Key.ViAlt, Key.ViD2));
+			seen.Add("Ctrl+Alt+2: Player " + (game.OnGameThread(() => root.PlayerState.LocalPlayerIndex) + 1));
+			click(button("Doodads"));
+			click(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => w.IsRenderingActive && root.Gui.GetSelectionState(w) is PlaceAsteroidState));
+			step(() => input.Click(new Vector2D(450, 300), InputButtonID.MouseLeft));
+			seen.Add("asteroid: " + ships());
+			return seen.ToArray();
 		}
 
 		#region Helpers

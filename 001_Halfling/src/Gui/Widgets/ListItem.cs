@@ -104,6 +104,7 @@ namespace Halfling.Gui
 				other,
 				delegate
 				{
+					this.Height = other.Height; // the default's item height (Widget.CopySettingsFrom copies no rect)
 					this.SelectedNineSlice.CopySettingsFrom(other.SelectedNineSlice);
 				});
 		}

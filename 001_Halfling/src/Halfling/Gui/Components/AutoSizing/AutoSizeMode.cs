@@ -20,7 +20,7 @@ namespace Halfling.Gui
 		Never = Disable,
 		Set = Disable,
 		External = Disable,
-		Strict = Disable,
+		Strict = Enable, // the game's menu bar and its buttons fit their contents
 		Auto = Enable,
 		Fit = Enable,
 		Full = Enable,
