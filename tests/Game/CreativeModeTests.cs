@@ -189,7 +189,7 @@ namespace ZennoVik.Tests
 			seen.Add("Ctrl+Alt+2: Player " + (game.OnGameThread(() => root.PlayerState.LocalPlayerIndex) + 1));
 			click(button("Doodads"));
 			click(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => w.IsRenderingActive && root.Gui.GetSelectionState(w) is PlaceAsteroidState));
-			step(() => input.Click(new Vector2D(450, 300), InputButtonID.MouseLeft));
+			step(() => input.Click(new Vector2D(420, 100), InputButtonID.MouseLeft));
 			seen.Add("asteroid: " + ships());
 			return seen.ToArray();
 		}
