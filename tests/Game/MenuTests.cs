@@ -12,6 +12,7 @@ using Halfling;
 using Halfling.Application;
 using Halfling.Gui;
 using Halfling.Gui.Components.Hierarchy;
+using Halfling.Input;
 using Xunit;
 using ZennoVik.Menus;
 
@@ -195,27 +196,27 @@ namespace ZennoVik.Tests
 		}
 
 		/// <summary>
-		/// The Settings dialog's master volume slider moved (its value set as its paddle sets it; the layout gives the
-		/// slider no width a mouse could hit) plays the volume tone while the mouse button is held and stops it after;
-		/// Okay keeps the new volume.
+		/// The Settings dialog's master volume slider, pressed with the mouse in its middle (its row gives it 65% of the
+		/// width), pages down from 1 and plays the volume tone; Okay keeps the new volume.
 		/// </summary>
 		[Fact]
 		public void VolumeSliderMovedIsKeptByOkay()
 		{
 			string[] result = GameRunner.Run("", typeof(MenuTests), nameof(MoveVolumeSlider));
 
-			Assert.Equal(new[] { "MasterVolume 0.5", "MainMenu", "exited" }, result);
+			Assert.Equal(new[] { "MasterVolume 0.9", "MainMenu", "exited" }, result);
 		}
 
 		public static string[] MoveVolumeSlider(GameDriver game)
 		{
 			game.WaitForState<MainMenu>();
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
 			Do(game, () => Click(App.Director.PeekState(), "Settings"));
 			SettingsDialog dialog = game.WaitForState<SettingsDialog>();
 			Do(game, () => Find<ListItem>(dialog).First(t => t.Text == "Audio").ClickController.InvokeClicked());
 			game.WaitFrames(3);
-			Do(game, () => Find<ScrollBar>(dialog).First(b => b.ToolTips?.Text?.Contains("all game sounds") == true).Value = 0.5f);
-			game.WaitFrames(3);
+			Do(game, () => input.Click(Pixel(Find<ScrollBar>(dialog).First(b => b.ToolTips?.Text?.Contains("all game sounds") == true)), InputButtonID.MouseLeft));
+			game.WaitFrames(4);
 			Do(game, () => Click(dialog, "Okay"));
 			game.WaitFrames(2);
 			return new[]

@@ -60,6 +60,7 @@ namespace Halfling.Gui
 		private Rect p_localRect;
 		private Rect p_screenRect;
 		private Rect? p_anchorRect;
+		private float? p_percentileX, p_percentileY, p_percentileWidth, p_percentileHeight;
 
 		// last values reported, so that changes are raised exactly once
 		private bool _wasActive;
@@ -309,7 +310,7 @@ namespace Halfling.Gui
 			parent.FrameEvents.BeforeFrameInputDescendents += OnParentBeforeFrameInput;
 			parent.FrameEvents.AfterFrameInputDescendents += OnParentAfterFrameInput;
 
-			RefreshScreenRectFromLocal();
+			ApplyPercentiles();
 			RefreshStatus();
 			ParentChanged?.Invoke(this, EventArgs.Empty);
 			Parented?.Invoke(this, EventArgs.Empty);
@@ -696,79 +697,75 @@ namespace Halfling.Gui
 			}
 		}
 
-		/// <summary>The rect as fractions of the parent's client rect.</summary>
+		/// <summary>
+		/// The rect the widget wants to be given during layout, in percents (0..100) of the parent's client rect. Each part
+		/// set is kept and applied to <see cref="LocalRect"/> when the widget is parented and each time the parent's client
+		/// rect changes (before the parent's layout reads the child's rect); a part not set reads the local rect's.
+		/// </summary>
 		public Rect PercentileRect
 		{
-			get
-			{
-				Vector2D p = GetParentScreenRect().Size;
-				return new Rect(Div(p_localRect.X, p.X), Div(p_localRect.Y, p.Y), Div(p_localRect.Width, p.X), Div(p_localRect.Height, p.Y));
-			}
-			set
-			{
-				Vector2D p = GetParentScreenRect().Size;
-				LocalRect = new Rect(value.X * p.X, value.Y * p.Y, value.Width * p.X, value.Height * p.Y);
-			}
+			get { return new Rect(PercentileX, PercentileY, PercentileWidth, PercentileHeight); }
+			set { SetPercentiles(value.X, value.Y, value.Width, value.Height); }
 		}
 
 		public Vector2D PercentileLocation
 		{
 			get { return PercentileRect.Location; }
-			set { Rect r = PercentileRect; PercentileRect = new Rect(value, r.Size); }
+			set { SetPercentiles(value.X, value.Y, p_percentileWidth, p_percentileHeight); }
 		}
 
 		public Vector2D PercentileSize
 		{
 			get { return PercentileRect.Size; }
-			set { Rect r = PercentileRect; PercentileRect = new Rect(r.Location, value); }
+			set { SetPercentiles(p_percentileX, p_percentileY, value.X, value.Y); }
 		}
 
 		public float PercentileX
 		{
-			get { return PercentileRect.X; }
-			set { Rect r = PercentileRect; r.X = value; PercentileRect = r; }
+			get { return p_percentileX ?? Div(p_localRect.X, GetParentScreenRect().Width) * 100; }
+			set { SetPercentiles(value, p_percentileY, p_percentileWidth, p_percentileHeight); }
 		}
 
 		public float PercentileY
 		{
-			get { return PercentileRect.Y; }
-			set { Rect r = PercentileRect; r.Y = value; PercentileRect = r; }
+			get { return p_percentileY ?? Div(p_localRect.Y, GetParentScreenRect().Height) * 100; }
+			set { SetPercentiles(p_percentileX, value, p_percentileWidth, p_percentileHeight); }
 		}
 
 		public float PercentileWidth
 		{
-			get { return PercentileRect.Width; }
-			set { Rect r = PercentileRect; r.Width = value; PercentileRect = r; }
+			get { return p_percentileWidth ?? Div(p_localRect.Width, GetParentScreenRect().Width) * 100; }
+			set { SetPercentiles(p_percentileX, p_percentileY, value, p_percentileHeight); }
 		}
 
 		public float PercentileHeight
 		{
-			get { return PercentileRect.Height; }
-			set { Rect r = PercentileRect; r.Height = value; PercentileRect = r; }
+			get { return p_percentileHeight ?? Div(p_localRect.Height, GetParentScreenRect().Height) * 100; }
+			set { SetPercentiles(p_percentileX, p_percentileY, p_percentileWidth, value); }
 		}
 
 		public float PercentileLeft
 		{
-			get { return PercentileRect.X; }
-			set { Rect r = PercentileRect; PercentileRect = Rect.FromEdges(value, r.Y, r.X + r.Width, r.Y + r.Height); }
+			get { return PercentileX; }
+			set { SetPercentiles(value, p_percentileY, PercentileRight - value, p_percentileHeight); }
 		}
 
 		public float PercentileTop
 		{
-			get { return PercentileRect.Y; }
-			set { Rect r = PercentileRect; PercentileRect = Rect.FromEdges(r.X, value, r.X + r.Width, r.Y + r.Height); }
+			get { return PercentileY; }
+			set { SetPercentiles(p_percentileX, value, p_percentileWidth, PercentileBottom - value); }
 		}
 
 		public float PercentileRight
 		{
-			get { Rect r = PercentileRect; return r.X + r.Width; }
-			set { Rect r = PercentileRect; PercentileRect = Rect.FromEdges(r.X, r.Y, value, r.Y + r.Height); }
+			get { return PercentileX + PercentileWidth; }
+			set { SetPercentiles(p_percentileX, p_percentileY, value - PercentileX, p_percentileHeight); }
 		}
 
 		public float PercentileBottom
 		{
-			get { Rect r = PercentileRect; return r.Y + r.Height; }
-			set { Rect r = PercentileRect; PercentileRect = Rect.FromEdges(r.X, r.Y, r.X + r.Width, value); }
+			get { return PercentileY + PercentileHeight; }
+			set { SetPercentiles(p_percentileX, p_percentileY, p_percentileWidth, value - PercentileY); }
 		}
 
 		/// <summary>True if the widget is drawn without a render transform.</summary>
@@ -855,7 +852,21 @@ namespace Halfling.Gui
 
 		private void OnParentScreenRectChanged(object sender, RectEventArgs e)
 		{
-			RefreshScreenRectFromLocal();
+			ApplyPercentiles();
+		}
+
+		private void SetPercentiles(float? x, float? y, float? width, float? height)
+		{
+			p_percentileX = x; p_percentileY = y; p_percentileWidth = width; p_percentileHeight = height;
+			ApplyPercentiles();
+		}
+
+		/// <summary>The percentile rect's set parts, in the parent's client rect as it is now; the other parts stay.</summary>
+		private void ApplyPercentiles()
+		{
+			Vector2D p = GetParentScreenRect().Size;
+			LocalRect = new Rect(p_percentileX * p.X / 100 ?? p_localRect.X, p_percentileY * p.Y / 100 ?? p_localRect.Y,
+				p_percentileWidth * p.X / 100 ?? p_localRect.Width, p_percentileHeight * p.Y / 100 ?? p_localRect.Height);
 		}
 
 		private static float Div(float a, float b)
@@ -989,6 +1000,7 @@ namespace Halfling.Gui
 				BlocksInput = other.BlocksInput;
 				DockMode = other.DockMode;
 				AnchorRect = other.AnchorRect;
+				SetPercentiles(other.p_percentileX, other.p_percentileY, other.p_percentileWidth, other.p_percentileHeight);
 				AutoSize.CopySettingsFrom(other.AutoSize);
 				RenderSettings.CopySettingsFrom(other.RenderSettings);
 				CopyTriggersFromPartial(other);
