@@ -64,7 +64,7 @@ namespace ZennoVik.Tests
 
 			Assert.Equal(new[]
 			{
-				"B: toolbox open, blueprints",
+				"B: toolbox open, blueprints, stat bars in a row",
 				"placed: thruster 2x1 hull corridor + door",
 				"erased: thruster gone | Ctrl+Z: back | Ctrl+Y: gone",
 				"MAKE IT SO: hull corridor door built, crew hired",
@@ -85,6 +85,8 @@ namespace ZennoVik.Tests
 			Action<Func<ZennoVik.Game.Gui.ISelectionState, bool>> pick = tool => step(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => tool(root.Gui.GetSelectionState(w))).ClickController.InvokeClicked());
 			Func<string> blueprint = () => game.OnGameThread(() => string.Join(" ", ship.BlueprintParts.Where(p => !parts.Contains(p.Rect)).OrderBy(p => p.Rect.X).Select(p => p.Rules.IDString.Substring(7) + (p.Rect.Width > 1 ? " " + p.Rect.Width + "x" + p.Rect.Height : ""))));
 
+			// the ship moved one ship's length to the left, so that the parts added on its right lie clear of the stat bars
+			step(() => ship.WorldCenter -= ship.TransformVectorToWorld(new Vector2D(ship.Parts.Max(p => p.Rect.Right) - ship.Parts.Min(p => p.Rect.X), 0)));
 			step(() =>
 			{
 				parts.UnionWith(ship.Parts.Select(p => p.Rect)); doors = ship.BlueprintDoors.Count; crew = ship.Crew.Count;
@@ -95,7 +97,8 @@ namespace ZennoVik.Tests
 			step(() => input.Press(Key.ViB));
 			step(() => input.Press(Key.ViTab));
 			var seen = new System.Collections.Generic.List<string>();
-			seen.Add(game.OnGameThread(() => "B: toolbox " + (root.Gui.ShipGui.BuildToolbox.IsActive ? "open" : "closed") + (root.Gui.ShipGui.BuildToolbox.IsEditingBlueprints ? ", blueprints" : "")));
+			seen.Add(game.OnGameThread(() => "B: toolbox " + (root.Gui.ShipGui.BuildToolbox.IsActive ? "open" : "closed") + (root.Gui.ShipGui.BuildToolbox.IsEditingBlueprints ? ", blueprints" : "")
+				+ ", stat bars " + string.Join(" ", Find<ZennoVik.Game.Gui.ShipStatBar>(root.Gui.RootWidget).Select(FillLayout).Distinct())));
 
 			pick(t => t is AddPartState p && p.Part.IDString == "player.hull");
 			step(() => input.Click(at(right.Right + 0.5f, right.Y + 0.5f), InputButtonID.MouseLeft));

@@ -57,6 +57,13 @@ namespace ZennoVik.Tests
 			return widget.ScreenRect.Center * widget.Root.UIScale;
 		}
 
+		/// <summary>How a widget's DockMode.Fill children lie, each to the next: "in a row", "in a column" or "overlapping".</summary>
+		public static string FillLayout(Widget parent)
+		{
+			Rect[] r = parent.GetChainedWidgets().Where(w => w.DockMode == DockMode.Fill).Select(w => w.ScreenRect).ToArray();
+			return string.Join(" ", r.Zip(r.Skip(1), (a, b) => a.Width > 0 && b.X >= a.Right ? "in a row" : a.Height > 0 && b.Y >= a.Bottom ? "in a column" : "overlapping").Distinct());
+		}
+
 		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>
 		public static bool Call(object target, string handler)
 		{

@@ -39,8 +39,8 @@ namespace ZennoVik.Tests
 			{
 				"move: selected, MoveCommand, ship flew toward the point",
 				"attack: selected, AttackCommand, pirate damaged",
-				"repair (REPAIR ALL): full health, paid the quoted cost",
-				"repair (W): full health, paid the quoted cost",
+				"repair (REPAIR ALL): full health, paid the quoted cost, labels in a column",
+				"repair (W): full health, paid the quoted cost, labels in a column",
 				"E: crew toolbox open",
 				"-1: 3 crew, paid 0",
 				"-1: 2 crew, paid 0",
@@ -94,6 +94,7 @@ namespace ZennoVik.Tests
 				Button repairAll = game.OnGameThread(() => Labeled(root.Gui.ShipGui.RepairToolbox, "REPAIR ALL"));
 				int quoted = repairAll == null ? -1 : int.Parse(Regex.Match(game.OnGameThread(() => repairAll.Text), @"</s12>\D*(\d+)").Groups[1].Value);
 				int money = game.OnGameThread(() => root.PlayerState.Money);
+				string labels = game.OnGameThread(() => FillLayout(Find<Label>(root.Gui.ShipGui.RepairToolbox).First(l => l.DockMode == DockMode.Fill).Parent.Widget));
 				if (how == "W")
 					press(Key.ViW);
 				else
@@ -101,7 +102,7 @@ namespace ZennoVik.Tests
 				game.WaitFrames(3);
 				// the quote counts what the pirate destroyed or damaged too, if it hit back
 				seen.Add(game.OnGameThread(() => $"repair ({how}): " + (ship.Parts.All(p => p.Health == p.Rules.MaxHealth) ? "full health" : "damaged") +
-					(money - root.PlayerState.Money == quoted && quoted >= 5 ? ", paid the quoted cost" : $", paid {money - root.PlayerState.Money} of {quoted}")));
+					(money - root.PlayerState.Money == quoted && quoted >= 5 ? ", paid the quoted cost" : $", paid {money - root.PlayerState.Money} of {quoted}") + ", labels " + labels));
 			}
 
 			// Crew: E opens the crew toolbox, whose -1 fires a crewman and +1 and +MAX hire into the free beds.

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Halfling.Geometry;
+using Halfling.Gui.Components.AutoSizing;
 using Halfling.Gui.Components.Rects;
 
 namespace Halfling.Gui.Components.Children
@@ -83,13 +84,17 @@ namespace Halfling.Gui.Components.Children
         protected override bool SuppressChildAutoWidth(Widget widget)
         {
             var dockMode = widget.DockMode;
-            return dockMode == DockMode.Top || dockMode == DockMode.Bottom || dockMode == DockMode.Fill;
+            return dockMode == DockMode.Top || dockMode == DockMode.Bottom || (dockMode == DockMode.Fill && !FillsLeftToRight);
         }
         protected override bool SuppressChildAutoHeight(Widget widget)
         {
             var dockMode = widget.DockMode;
-            return dockMode == DockMode.Left || dockMode == DockMode.Right || dockMode == DockMode.Fill;
+            return dockMode == DockMode.Left || dockMode == DockMode.Right || (dockMode == DockMode.Fill && FillsLeftToRight);
         }
+
+        // Fill children share the room the docked ones leave, one after another each with its own size across the flow:
+        // left to right when this widget takes its width (not its height) from its contents, else top to bottom.
+        private bool FillsLeftToRight => Widget != null && Widget.AutoSize.AutoWidthMode != AutoSizeMode.None && Widget.AutoSize.AutoHeightMode == AutoSizeMode.None;
 
         private void OnClientSizeChanged(object sender, RectEventArgs e)
         {
@@ -251,11 +256,7 @@ namespace Halfling.Gui.Components.Children
                         return widgetRect;
                     }
                 case DockMode.Fill:
-                    {
-                        // laid out after its docked siblings: takes the room they left, and leaves none
-                        remainderRect.Left = remainderRect.Right;
-                        return curRect;
-                    }
+                    return GetWidgetDockedRect(ref curRect, ref remainderRect, FillsLeftToRight ? DockMode.Left : DockMode.Top, screenRect);
                 default:
                     throw new NotSupportedException($"Unknown widget DockMode '{dockMode}'.");
             }
