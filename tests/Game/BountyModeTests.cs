@@ -53,7 +53,7 @@ namespace ZennoVik.Tests
 		}
 
 		/// <summary>
-		/// Designing the starting ship with the mouse and keys: a left click selects it, B opens the build toolbox and Tab
+		/// Designing the starting ship with the mouse and keys: a left click selects it, its Build button opens the build toolbox and Tab
 		/// turns it to blueprints; a click on a part's icon picks it and a left click on the ship places it (X turns the
 		/// thruster first), the erase tool (right click) and a left click take the thruster off, Ctrl+Z puts it back and
 		/// Ctrl+Y takes it off again; Return (MAKE IT SO) builds the blueprints and hires crew for the new beds. Escape puts
@@ -66,7 +66,7 @@ namespace ZennoVik.Tests
 
 			Assert.Equal(new[]
 			{
-				"B: toolbox open, blueprints",
+				"Build: toolbox open, blueprints",
 				"placed: thruster 2x1 hull corridor + door",
 				"erased: thruster gone | Ctrl+Z: back | Ctrl+Y: gone",
 				"MAKE IT SO: hull corridor door built, crew hired",
@@ -95,10 +95,10 @@ namespace ZennoVik.Tests
 				left = ship.Parts.OrderBy(p => p.Rect.X).First().Rect;
 				input.Click(at(right.X + 0.5f, right.Y + 0.5f), InputButtonID.MouseLeft);
 			});
-			step(() => input.Press(Key.ViB));
+			step(() => input.Click(Pixel(Find<ImageListItem>(root.Gui.RootWidget).First(w => w.ToolTips.Text.StartsWith("<b>Build</b>"))), InputButtonID.MouseLeft));
 			step(() => input.Press(Key.ViTab));
 			var seen = new System.Collections.Generic.List<string>();
-			seen.Add(game.OnGameThread(() => "B: toolbox " + (root.Gui.ShipGui.BuildToolbox.IsActive ? "open" : "closed") + (root.Gui.ShipGui.BuildToolbox.IsEditingBlueprints ? ", blueprints" : "")));
+			seen.Add(game.OnGameThread(() => "Build: toolbox " + (root.Gui.ShipGui.BuildToolbox.IsActive ? "open" : "closed") + (root.Gui.ShipGui.BuildToolbox.IsEditingBlueprints ? ", blueprints" : "")));
 
 			pick(t => t is AddPartState p && p.Part.IDString == "player.hull");
 			step(() => input.Click(at(right.Right + 0.5f, right.Y + 0.5f), InputButtonID.MouseLeft));

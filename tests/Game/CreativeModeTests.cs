@@ -133,8 +133,8 @@ namespace ZennoVik.Tests
 		/// Creative mode with the mouse and keys (ship:player index, * selected): the menu bar's "Saved Ships" opens its
 		/// toolbox, a click on a saved design and one in the world place it for Player 1 (index 0); "Random Ships" places a
 		/// generated ship the same way; Escape puts the tool down and a left click selects the first ship again. A right
-		/// click with it selected asks before removing it (Escape keeps it), Shift+right click removes it without asking;
-		/// Ctrl+Alt+2 plays as Player 2; "Doodads" places an asteroid (no player).
+		/// click in the world orders it there (Player 1 still controls it); Delete asks before removing it (Escape keeps
+		/// it), Shift+Delete removes it without asking; Ctrl+Alt+2 plays as Player 2; "Doodads" places an asteroid (no player).
 		/// </summary>
 		[Fact]
 		public void ShipsAndAsteroidsArePlacedAndControlledWithTheMouseAndKeys()
@@ -148,8 +148,9 @@ namespace ZennoVik.Tests
 				"saved: Ship: Starter:0*",
 				"random: Ship: Starter:0 Ship: basic:0*",
 				"Escape, click: Ship: Starter:0* Ship: basic:0",
-				"right click: TwoButtonDialog, Escape: GameRoot Ship: Starter:0* Ship: basic:0",
-				"Shift+right click: GameRoot Ship: basic:0",
+				"right click: GameRoot Ship: Starter:0*(MoveCommand) Ship: basic:0",
+				"Delete: TwoButtonDialog, Escape: GameRoot Ship: Starter:0*(MoveCommand) Ship: basic:0",
+				"Shift+Delete: GameRoot Ship: basic:0",
 				"Ctrl+Alt+2: Player 2",
 				"asteroid: Ship: basic:0 Ship: :-1",
 				"exited",
@@ -179,12 +180,14 @@ namespace ZennoVik.Tests
 			step(() => input.Press(Key.ViEscape));
 			step(() => input.Click(on("Starter"), InputButtonID.MouseLeft));
 			seen.Add("Escape, click: " + ships());
-			step(() => input.Click(on("Starter"), InputButtonID.MouseRight));
+			step(() => input.Click(on("Starter") + new Vector2D(0, 150), InputButtonID.MouseRight));
+			seen.Add("right click: " + top() + " " + ships());
+			step(() => input.Press(Key.ViDelete));
 			string asked = top();
 			step(() => input.Press(Key.ViEscape));
-			seen.Add("right click: " + asked + ", Escape: " + top() + " " + ships());
-			step(() => input.Click(on("Starter"), InputButtonID.MouseRight, Key.ViShift));
-			seen.Add("Shift+right click: " + top() + " " + ships());
+			seen.Add("Delete: " + asked + ", Escape: " + top() + " " + ships());
+			step(() => input.Press(Key.ViShift, Key.ViDelete));
+			seen.Add("Shift+Delete: " + top() + " " + ships());
 			step(() => input.Press(Key.ViControl, Key.ViAlt, Key.ViD2));
 			seen.Add("Ctrl+Alt+2: Player " + (game.OnGameThread(() => root.PlayerState.LocalPlayerIndex) + 1));
 			click(button("Doodads"));

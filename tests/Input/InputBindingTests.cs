@@ -75,19 +75,17 @@ namespace Halfling.Tests.Input
 		{
 			var prefs = new AppPreferences();
 			var im = new PressableInputManager();
-			var suppress = new InputButtonBinding(prefs, "SuppressDeleteShipConfirmation", new[] { Keyboard.LeftShift }, new[] { MouseButtonType.RightButton }, () => im);
+			var suppress = new InputButtonBinding(prefs, "SuppressSelfDestructConfirmation", new[] { Keyboard.LeftShift }, new[] { MouseButtonType.LeftButton }, () => im);
 			var place = new InputButtonBinding(prefs, "PlaceShip", new[] { Keyboard.Return }, new[] { MouseButtonType.LeftButton }, () => im);
-			InputButtonID[] right = { InputButtonID.MouseRight }, left = { InputButtonID.MouseLeft };
-
-			im.Poll(right);
-			Assert.False(suppress.IsDown);
-			im.Poll(Key.ViShift);
-			Assert.False(suppress.IsDown);
-			im.Poll(right, Key.ViShift);
-			Assert.True(suppress.WasPressed);
+			InputButtonID[] left = { InputButtonID.MouseLeft };
 
 			im.Poll(left);
+			Assert.False(suppress.IsDown);
 			Assert.True(place.WasPressed);
+			im.Poll(Key.ViShift);
+			Assert.False(suppress.IsDown);
+			im.Poll(left, Key.ViShift);
+			Assert.True(suppress.WasPressed);
 			im.Poll(Key.ViEnter);
 			Assert.True(place.IsDown);
 		}

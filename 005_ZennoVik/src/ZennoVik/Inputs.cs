@@ -62,8 +62,8 @@ namespace ZennoVik
 		public static readonly InputButton FiveAtATime = SettingsFile.GetPrefs().NewButtonBinding("FiveAtATime", keyboardButtons: Keyboard.LeftShift).AddInputScaling(InputBuckets.ViewController).WithEnabledCondition(()=> WorldMouseInputEnabled);
 
 		public static readonly InputButton PlaceShip = SettingsFile.GetPrefs().NewButtonBinding("PlaceShip", keyboardButtons: Keyboard.Return, mouseButtons: MouseButtonType.LeftButton);
-		public static readonly InputButton DeleteShip = SettingsFile.GetPrefs().NewButtonBinding("DeleteShip", keyboardButtons: Keyboard.Delete, mouseButtons: MouseButtonType.RightButton);
-		public static readonly InputButton SuppressDeleteShipConfirmation = SettingsFile.GetPrefs().NewButtonBinding("SuppressDeleteShipConfirmation", keyboardButtons: Keyboard.LeftShift, mouseButtons: MouseButtonType.RightButton);
+		public static readonly InputButton DeleteShip = SettingsFile.GetPrefs().NewButtonBinding("DeleteShip", keyboardButtons: new[] { Keyboard.Delete, Keyboard.LeftShift, Keyboard.Delete });
+		public static readonly InputButton SuppressDeleteShipConfirmation = SettingsFile.GetPrefs().NewButtonBinding("SuppressDeleteShipConfirmation", keyboardButtons: Keyboard.LeftShift);
 		public static readonly InputButton Randomize = SettingsFile.GetPrefs().NewButtonBinding("Randomize", keyboardButtons: Keyboard.Right);
 
 		public static readonly ReadOnlyCollection<InputButton> PlayAs;
