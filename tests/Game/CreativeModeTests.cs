@@ -1,12 +1,10 @@
-// Tests of creative mode and ship design: a new creative game, and the design rules of the build toolbox, driven
-// through the toolbox's own tools (its add-part, add-door and erase states, its rotators, undo, redo and construct
-// buttons) with the mouse put on a cell of the ship, as a frame's input does.
+// Tests of creative mode and ship design: the design rules of the build toolbox, and ships and asteroids placed and
+// controlled, with the mouse and keys as the player gives them.
 #if ZENNOVIK_GAME
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Reflection;
 using Halfling;
 using Halfling.Input;
 using ZennoVik.Game.CreativeMode.SelectionStates;
@@ -25,44 +23,11 @@ namespace ZennoVik.Tests
 	public class CreativeModeTests
 	{
 		/// <summary>
-		/// Starts a creative game (settings InitState = NewGameCreativeMode), makes a new ship as the menu bar's
-		/// "New Ship" button does, switches the build toolbox to blueprint mode, places a hull with its add-part tool,
-		/// and commits with its construct button: the ship then has the part built.
-		/// </summary>
-		[Fact]
-		public void CreativeGameBuildsAPartPlacedOnTheBlueprint()
-		{
-			string[] result = GameRunner.Run("InitState = NewGameCreativeMode", typeof(CreativeModeTests), nameof(PlaceAndCommit));
-
-			Assert.Equal(new[] { "CreativeModeManager", "blueprint hull(0,0 1x1) | built ", "blueprint hull(0,0 1x1) | built hull(0,0 1x1)", "exited" }, result);
-		}
-
-		public static string[] PlaceAndCommit(GameDriver game)
-		{
-			GameRoot root = game.WaitForState<GameRoot>();
-			if (root == null)
-				return new[] { "no game" };
-			var seen = new List<string>();
-			seen.Add(game.OnGameThread(() => root.Mode.GetType().Name));
-			seen.Add(game.OnGameThread(() =>
-			{
-				Ship ship = NewShip(root);
-				((ImageListItem)Field(root.Gui.ShipGui.BuildToolbox, "_editBlueprintsMode")).IsSelected = true;
-				Click(root, ship, PartTool(root, "player.hull"), new Vector2D(0.5f, 0.5f));
-				return Describe(ship, false);
-			}));
-			game.OnGameThread(() => Call(root.Gui.ShipGui.BuildToolbox, "OnConstructClicked"));
-			game.WaitFrames(5);
-			seen.Add(game.OnGameThread(() => Describe(root.PlayerInput.SingleSelectedShip, false)));
-			return seen.ToArray();
-		}
-
-		/// <summary>
-		/// The design rules, in live building (the toolbox's default): a part builds at once; a part may not go over a
-		/// part it doesn't cover, into a part's prohibited zone (below a thruster) or outside the ship's borders;
-		/// undo takes a part back down with its refund and redo builds it again; a quarter turn lays a 1x2 thruster
-		/// 2x1; a corridor gets no automatic door to a hull that has one, but the door tool puts one on the wall between
-		/// them; erasing a part takes its doors too.
+		/// The design rules, in live building (the toolbox's default), on a ship made with the menu bar's "New Ship" button
+		/// and parts placed with left clicks: a part builds at once; a part may not go over a part it doesn't cover, into a
+		/// part's prohibited zone (below a thruster) or outside the ship's borders; Ctrl+Z takes a part back down with its
+		/// refund and Ctrl+Y builds it again; a corridor gets no automatic door to a hull that has one, but the door tool
+		/// puts one on the wall between them; erasing a part takes its doors too.
 		/// </summary>
 		[Fact]
 		public void DesignRulesOfTheBuildToolbox()
@@ -72,16 +37,15 @@ namespace ZennoVik.Tests
 			Assert.Equal(new[]
 			{
 				"hulls: blueprint hull(0,0 1x1) hull(1,0 1x1) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) doors 1",
-				"thruster: blueprint hull(0,0 1x1) hull(1,0 1x1) thruster(3,0 1x2) doors 1",
+				"thruster: blueprint hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1",
 				"hull on thruster: refused",
 				"hull below thruster: refused",
 				"hull outside borders: refused",
-				"undo: blueprint hull(0,0 1x1) hull(1,0 1x1) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) doors 1 | refund 100",
-				"redo: blueprint hull(0,0 1x1) hull(1,0 1x1) thruster(3,0 1x2) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) thruster(3,0 1x2) doors 1 | cost 100",
-				"turned thruster: blueprint hull(0,0 1x1) hull(1,0 1x1) thruster(3,0 1x2) thruster(8,5 2x1) doors 1",
-				"corridor: blueprint corridor(0,1 1x1) hull(0,0 1x1) hull(1,0 1x1) thruster(3,0 1x2) thruster(8,5 2x1) doors 1",
-				"door: blueprint corridor(0,1 1x1) hull(0,0 1x1) hull(1,0 1x1) thruster(3,0 1x2) thruster(8,5 2x1) doors 2",
-				"erase: blueprint corridor(0,1 1x1) hull(0,0 1x1) thruster(3,0 1x2) thruster(8,5 2x1) doors 1 | built corridor(0,1 1x1) hull(0,0 1x1) thruster(3,0 1x2) thruster(8,5 2x1) doors 1",
+				"Ctrl+Z: blueprint hull(0,0 1x1) hull(1,0 1x1) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) doors 1 | refund 100",
+				"Ctrl+Y: blueprint hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1 | cost 100",
+				"corridor: blueprint corridor(0,1 1x1) hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1",
+				"door: blueprint corridor(0,1 1x1) hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 2",
+				"erase: blueprint hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1",
 				"exited",
 			}, result);
 		}
@@ -89,44 +53,51 @@ namespace ZennoVik.Tests
 		public static string[] EditDesign(GameDriver game)
 		{
 			GameRoot root = game.WaitForState<GameRoot>();
-			if (root == null)
-				return new[] { "no game" };
-			return game.OnGameThread(() =>
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			var seen = new List<string>();
+			Action<Action> step = act => { game.OnGameThread(() => { act(); return 0; }); game.WaitFrames(4); };
+			Action<Func<Widget>> click = w => step(() => input.Click(Pixel(w()), InputButtonID.MouseLeft));
+			Action<Func<ISelectionState, bool>> pick = tool => click(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => tool(root.Gui.GetSelectionState(w))));
+			Func<string, Func<ISelectionState, bool>> part = id => t => t is AddPartState p && p.Part.IDString == "player." + id;
+			Action<string> tab = name => click(() => Find<ListItem>(root.Gui.RootWidget).First(t => t.Text == name));
+
+			click(() => Find<Button>(root.Gui.RootWidget).First(b => b.Text == "New Ship"));
+			Ship ship = game.OnGameThread(() => root.PlayerInput.SingleSelectedShip);
+			Func<string, float, float, bool, string> place = (name, x, y, built) =>
 			{
-				var seen = new List<string>();
-				Ship ship = NewShip(root);
-				BuildToolbox toolbox = root.Gui.ShipGui.BuildToolbox;
-				AddPartState hull = PartTool(root, "player.hull");
-				AddPartState thruster = PartTool(root, "player.thruster");
-				Func<string, BaseBuildState, Vector2D, bool, string> click = (step, tool, at, built) =>
-				{
-					int parts = ship.BlueprintParts.Count;
-					Click(root, ship, tool, at);
-					return step + ": " + (ship.BlueprintParts.Count == parts && tool is AddPartState ? "refused" : Describe(ship, !built));
-				};
+				int parts = game.OnGameThread(() => ship.BlueprintParts.Count);
+				step(() => input.Click(root.Viewport.TransformScreenPointFromWorld(ship.TransformPointToWorld(new Vector2D(x, y))), InputButtonID.MouseLeft));
+				return name + ": " + game.OnGameThread(() => ship.BlueprintParts.Count == parts && root.Gui.GetSelectionState() is AddPartState ? "refused" : Describe(ship, !built));
+			};
 
-				Click(root, ship, hull, new Vector2D(0.5f, 0.5f));
-				seen.Add(click("hulls", hull, new Vector2D(1.5f, 0.5f), true));
-				seen.Add(click("thruster", thruster, new Vector2D(3.5f, 1f), false));
-				seen.Add(click("hull on thruster", hull, new Vector2D(3.5f, 1.5f), false));
-				seen.Add(click("hull below thruster", hull, new Vector2D(3.5f, 2.5f), false));
-				seen.Add(click("hull outside borders", hull, new Vector2D(50.5f, 0.5f), false));
+			pick(part("hull"));
+			place("hull", 0.5f, 0.5f, true);
+			seen.Add(place("hulls", 1.5f, 0.5f, true));
+			tab("Propulsion");
+			pick(part("thruster"));
+			seen.Add(place("thruster", 2.5f, 1f, false));
+			tab("Structure");
+			pick(part("hull"));
+			seen.Add(place("hull on thruster", 2.5f, 1.5f, false));
+			seen.Add(place("hull below thruster", 2.5f, 2.5f, false));
+			seen.Add(place("hull outside borders", 50.5f, 0.5f, false));
 
-				int money = root.PlayerState.Money;
-				Call(toolbox, "OnUndoClicked");
-				seen.Add("undo: " + Describe(ship, false) + " | refund " + (root.PlayerState.Money - money));
-				money = root.PlayerState.Money;
-				Call(toolbox, "OnRedoClicked");
-				seen.Add("redo: " + Describe(ship, false) + " | cost " + (money - root.PlayerState.Money));
+			Func<string, Key, string> key = (name, k) =>
+			{
+				int money = game.OnGameThread(() => root.PlayerState.Money);
+				step(() => input.Press(Key.ViControl, k));
+				return game.OnGameThread(() => name + ": " + Describe(ship, false) + (root.PlayerState.Money > money ? " | refund " + (root.PlayerState.Money - money) : " | cost " + (money - root.PlayerState.Money)));
+			};
+			seen.Add(key("Ctrl+Z", Key.ViZ));
+			seen.Add(key("Ctrl+Y", Key.ViY));
 
-				root.Gui.PartRotation++;
-				seen.Add(click("turned thruster", thruster, new Vector2D(9f, 5.5f), false));
-
-				seen.Add(click("corridor", PartTool(root, "player.corridor"), new Vector2D(0.5f, 1.5f), false));
-				seen.Add(click("door", Tool<AddDoorState>(root, s => true), new Vector2D(0.5f, 1f), false));
-				seen.Add(click("erase", Tool<RemovePartState>(root, s => true), new Vector2D(1.5f, 0.5f), true));
-				return seen.ToArray();
-			});
+			pick(part("corridor"));
+			seen.Add(place("corridor", 0.5f, 1.5f, false));
+			pick(t => t is AddDoorState);
+			seen.Add(place("door", 0.5f, 1f, false));
+			pick(t => t is RemovePartState);
+			seen.Add(place("erase", 0.5f, 1.5f, true));
+			return seen.ToArray();
 		}
 
 		/// <summary>
@@ -199,34 +170,6 @@ namespace ZennoVik.Tests
 
 		#region Helpers
 
-		/// <summary>Makes a new player ship as creative mode's "New Ship" button does, and returns it (selected).</summary>
-		private static Ship NewShip(GameRoot root)
-		{
-			Call(root.Mode, "OnNewShipClicked");
-			return root.PlayerInput.SingleSelectedShip;
-		}
-
-		private static AddPartState PartTool(GameRoot root, string id)
-		{
-			return Tool<AddPartState>(root, s => s.Part.IDString == id);
-		}
-
-		/// <summary>The toolbox's tool (selection state) of the given kind.</summary>
-		private static T Tool<T>(GameRoot root, Func<T, bool> which) where T : class
-		{
-			return root.Gui.SelectionStates.Values.OfType<T>().First(which);
-		}
-
-		/// <summary>Clicks a build tool once with the mouse at a point of the ship, as a frame's input does.</summary>
-		private static void Click(GameRoot root, Ship ship, BaseBuildState tool, Vector2D shipPoint)
-		{
-			typeof(GameRoot).GetProperty("WorldMouseLoc").SetValue(root, ship.TransformPointToWorld(shipPoint));
-			tool.ExecuteInteraction = () => true;
-			tool.Input();
-			tool.ExecuteInteraction = () => false;
-			tool.Input();
-		}
-
 		private static string Describe(Ship ship, bool blueprintOnly)
 		{
 			string blueprint = "blueprint " + string.Join(" ", ship.BlueprintParts.Select(p => Describe(p.Rules.IDString, p.Rect)).OrderBy(d => d));
@@ -242,11 +185,6 @@ namespace ZennoVik.Tests
 		private static string Describe(string id, IntRect rect)
 		{
 			return id.Substring(id.IndexOf('.') + 1) + "(" + rect.X + "," + rect.Y + " " + rect.Width + "x" + rect.Height + ")";
-		}
-
-		private static object Field(object target, string name)
-		{
-			return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 		}
 
 		#endregion

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Halfling.Application;
 using Halfling.Geometry;
 using Halfling.Gui;
@@ -55,21 +54,6 @@ namespace ZennoVik.Tests
 		public static Vector2D Pixel(Widget widget)
 		{
 			return widget.ScreenRect.Center * widget.Root.UIScale;
-		}
-
-		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>
-		public static bool Call(object target, string handler)
-		{
-			MethodInfo m = target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
-			try
-			{
-				m.Invoke(target, new object[] { null, EventArgs.Empty });
-				return true;
-			}
-			catch (TargetInvocationException ex)
-			{
-				throw ex.InnerException;
-			}
 		}
 	}
 }
