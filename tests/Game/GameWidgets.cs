@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Halfling.Application;
 using Halfling.Geometry;
 using Halfling.Gui;
@@ -62,21 +61,6 @@ namespace ZennoVik.Tests
 		{
 			Rect[] r = parent.GetChainedWidgets().Where(w => w.DockMode == DockMode.Fill).Select(w => w.ScreenRect).ToArray();
 			return string.Join(" ", r.Zip(r.Skip(1), (a, b) => a.Width > 0 && b.X >= a.Right ? "in a row" : a.Height > 0 && b.Y >= a.Bottom ? "in a column" : "overlapping").Distinct());
-		}
-
-		/// <summary>Calls a private handler of the game (a button's Clicked handler) as the button does.</summary>
-		public static bool Call(object target, string handler)
-		{
-			MethodInfo m = target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
-			try
-			{
-				m.Invoke(target, new object[] { null, EventArgs.Empty });
-				return true;
-			}
-			catch (TargetInvocationException ex)
-			{
-				throw ex.InnerException;
-			}
 		}
 	}
 }
