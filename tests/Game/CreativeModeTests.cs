@@ -163,7 +163,8 @@ namespace ZennoVik.Tests
 			seen.Add("Ctrl+Alt+2: Player " + (game.OnGameThread(() => root.PlayerState.LocalPlayerIndex) + 1));
 			click(button("Doodads"));
 			click(() => Find<ImageListItem>(root.Gui.RootWidget).First(w => w.IsRenderingActive && root.Gui.GetSelectionState(w) is PlaceAsteroidState));
-			step(() => input.Click(new Vector2D(420, 100), InputButtonID.MouseLeft));
+			// the asteroid (the view zoomed out to fit it) goes in the corner of the world beside the toolbox farthest from the random ship
+			step(() => { Vector2D s = on("basic"); input.Click(new Vector2D(s.X > 570 ? 370 : 770, s.Y > 300 ? 40 : 560), InputButtonID.MouseLeft); });
 			seen.Add("asteroid: " + ships());
 			return seen.ToArray();
 		}
