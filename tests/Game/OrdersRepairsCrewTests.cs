@@ -15,7 +15,10 @@ using Xunit;
 using ZennoVik.Game;
 using ZennoVik.Ships;
 using ZennoVik.Ships.Commands;
+using ZennoVik.Ships.Crew;
+using ZennoVik.Ships.Crew.Jobs;
 using ZennoVik.Ships.Parts;
+using ZennoVik.Ships.Parts.Crew;
 
 using static ZennoVik.Tests.GameWidgets;
 
@@ -137,15 +140,25 @@ namespace ZennoVik.Tests
 		}
 
 		/// <summary>
-		/// In a new bounty game the player's crew take jobs (rules.txt Crew JobAssignmentRate; the starter ship's parts
-		/// have no crew stations or ammo, so the job is the idle one) and walk to the parts it sends them to.
+		/// In a new bounty game the player's crew take jobs (rules.txt Crew JobAssignmentRate) and walk to the parts they
+		/// send them to. The crew start at the cannons' stations; E and the crew toolbox's -1 fire them all (an unstaffed
+		/// cannon is not operational and may not fire) and +MAX hires new crew in the corridors, who take the cannons'
+		/// PartCrewJobs, walk there (through the starter ship's doors) and staff them. The generated pirate's crew staff its
+		/// cannons too.
 		/// </summary>
 		[Fact]
 		public void CrewTakeJobsAndWalkInABountyGame()
 		{
 			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(WatchCrew));
 
-			Assert.Equal(new[] { "jobs: IdleJob, walked", "exited" }, result);
+			Assert.Equal(new[]
+			{
+				"fired all: 0 of 3 cannons operational",
+				"jobs: IdleJob PartCrewJob, walked",
+				"cannons: 3 of 3 staffed by a crewman on its PartCrewJob who walked there from a corridor, 3 operational",
+				"pirate: every cannon staffed",
+				"exited",
+			}, result);
 		}
 
 		public static string[] WatchCrew(GameDriver game)
@@ -154,13 +167,29 @@ namespace ZennoVik.Tests
 			if (root == null)
 				return new[] { "no bounty game" };
 			Ship ship = game.OnGameThread(() => root.Ships.LocalPlayerShips.First());
-			Vector2D[] start = game.OnGameThread(() => ship.Crew.Select(c => c.Location).ToArray());
-			WaitSeconds(game, root, 3);
-			return game.OnGameThread(() => new[]
+			Part[] cannons = game.OnGameThread(() => ship.Parts.Where(p => p.Rules.IDString == "player.cannon").ToArray());
+			FrameInput keys = game.OnGameThread(() => FrameInput.Install());
+			game.OnGameThread(() => { keys.Press(Key.ViE); return 0; });
+			game.WaitFrames(3);
+			var seen = new List<string>();
+			foreach (string button in new[] { "-1", "-1", "-1", "-1", "+MAX" })
 			{
-				"jobs: " + string.Join(" ", ship.Crew.Select(c => c.Job?.GetType().Name ?? "none").Distinct()) +
-				(ship.Crew.Zip(start, (c, s) => c.Location.DistanceTo(s)).Sum() > 0 ? ", walked" : ", walked 0"),
-			});
+				if (button == "+MAX")
+					seen.Add(game.OnGameThread(() => $"fired all: {cannons.Count(c => c.IsOperational)} of {cannons.Length} cannons operational"));
+				game.OnGameThread(() => { Labeled(root.Gui.ShipGui.CrewToolbox, button).ClickController.InvokeClicked(); return 0; });
+				game.WaitFrames(2);
+			}
+			Dictionary<Crewman, Vector2D> start = game.OnGameThread(() => ship.Crew.ToDictionary(c => c, c => c.Location));
+			WaitSeconds(game, root, 4);
+			seen.AddRange(game.OnGameThread(() => new[]
+			{
+				"jobs: " + string.Join(" ", ship.Crew.Select(c => c.Job?.GetType().Name ?? "none").Distinct().OrderBy(n => n)) +
+				(ship.Crew.Sum(c => c.Location.DistanceTo(start[c])) > 0 ? ", walked" : ", walked 0"),
+				$"cannons: {cannons.Count(c => ((PartCrewJob)c.GetComponent<PartCrew>().GetJobs().First()).ArrivedCrew.Any(m => m.CurrentPart == c && ship.Parts[Ship.GetCellFromShipLoc(start[m]), PartRectType.Normal].Rules.IDString == "player.corridor"))}" +
+				$" of {cannons.Length} staffed by a crewman on its PartCrewJob who walked there from a corridor, {cannons.Count(c => c.IsOperational)} operational",
+				"pirate: " + (root.Ships.Where(x => x.Metadata.PlayerIndex == 1).SelectMany(x => x.Parts).Where(p => p.Rules.IDString == "player.cannon").All(p => p.IsOperational) ? "every cannon staffed" : "a cannon unstaffed"),
+			}));
+			return seen.ToArray();
 		}
 
 		/// <summary>
