@@ -35,7 +35,7 @@ namespace ZennoVik.Tests
 		{
 			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(PlayOrdersRepairsCrew));
 
-			Assert.Equal(new[]
+			AssertSeen(new[]
 			{
 				"move: selected, MoveCommand, ship flew toward the point",
 				"attack: selected, AttackCommand, pirate damaged",
@@ -145,7 +145,7 @@ namespace ZennoVik.Tests
 		{
 			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(WatchCrew));
 
-			Assert.Equal(new[] { "jobs: IdleJob, walked", "exited" }, result);
+			AssertSeen(new[] { "jobs: IdleJob, walked", "exited" }, result);
 		}
 
 		public static string[] WatchCrew(GameDriver game)
@@ -176,7 +176,7 @@ namespace ZennoVik.Tests
 		{
 			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(CheckRules));
 
-			Assert.Equal(new[]
+			AssertSeen(new[]
 			{
 				"+1 with no free bed: refused",
 				"+MAX with no free bed: refused",
@@ -249,18 +249,31 @@ namespace ZennoVik.Tests
 				return ship.WorldCenter + ship.TransformVectorToWorld(ship.Thrusters.Thrusters[0].FullForce).Normalize() * 20;
 			});
 			mouse.Click(game, root, goal, true, ship);
+			// The ship coasts there on damping, slower and slower (~11 s after a cut-off at ~2.9 units/s, ~14 s at ~2.5):
+			// wait until it passes within 1.5 or has stopped getting closer for 2 s, counting the physics' own steps.
 			float closest = float.MaxValue;
-			double end = game.OnGameThread(() => (double)root.Clock.Time) + 15;
-			while (game.OnGameThread(() => (double)root.Clock.Time) < end && closest > 1.5f)
+			int step = game.OnGameThread(() => root.FixedUpdater.FixedUpdateCount), stepsPerSecond = (int)ZennoVikApp.Rules.Game.PhysicsUpdatesPerSecond;
+			for (int closestAt = step, now = step; closest > 1.5f && now < step + 60 * stepsPerSecond && now < closestAt + 2 * stepsPerSecond; Thread.Sleep(20))
 			{
-				closest = Math.Min(closest, game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal)));
-				Thread.Sleep(20);
+				float distance = game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal));
+				now = game.OnGameThread(() => root.FixedUpdater.FixedUpdateCount);
+				if (distance < closest - 0.01f)
+				{
+					closest = distance;
+					closestAt = now;
+				}
 			}
 			seen.Add(closest <= 1.5f ? "move: passed within 1.5 of the point" : $"move: came no closer than {closest}");
 			return seen.ToArray();
 		}
 
 		#region Helpers
+
+		/// <summary>Assert.Equal, but a failure shows all that was seen: Assert.Equal cuts long items (a game's stack trace) short.</summary>
+		private static void AssertSeen(string[] expected, string[] result)
+		{
+			Assert.True(expected.SequenceEqual(result), "expected:\n" + string.Join("\n", expected) + "\nseen:\n" + string.Join("\n", result));
+		}
 
 		/// <summary>The button under a widget whose label (its text's first line, tags aside) is the given one; null if none.</summary>
 		private static Button Labeled(Widget widget, string label)
