@@ -225,6 +225,7 @@ namespace ZennoVik.Ships
         
         public void Dispose()
         {
+            Commands.ClearCommands();
             Renderer.Dispose();
             BlueprintRenderer.Dispose();
         }
