@@ -81,6 +81,10 @@ namespace ZennoVik.Tests
 				Thread.Sleep(50);
 			seen.Add($"attack: {attack}, " + (game.OnGameThread(() => pirate.Parts.Sum(p => p.Health)) < health ? "pirate damaged" : "pirate untouched"));
 
+			// The pirate leaves (no AI, no orders, far out of range) and its shells land, so that nothing damages the ship after the checks below.
+			game.OnGameThread(() => { pirate.AI = null; pirate.Commands.ClearCommands(); return pirate.WorldCenter = ship.WorldCenter + new Vector2D(1000, 1000); });
+			WaitSeconds(game, root, 1);
+
 			// Repairs: Q opens the repair toolbox, whose REPAIR ALL button (the second time its hotkey W) repairs the
 			// damaged hull for the cost it quotes.
 			game.OnGameThread(() => { ship.Commands.ClearCommands(); return 0; });
@@ -103,7 +107,7 @@ namespace ZennoVik.Tests
 				else
 					game.OnGameThread(() => { repairAll?.ClickController.InvokeClicked(); return 0; });
 				game.WaitFrames(3);
-				// the quote counts what the pirate destroyed or damaged too, if it hit back
+				// the quote counts what the pirate destroyed or damaged too
 				seen.Add(game.OnGameThread(() => $"repair ({how}): " + (ship.Parts.All(p => p.Health == p.Rules.MaxHealth) ? "full health" : "damaged") +
 					(money - root.PlayerState.Money == quoted && quoted >= 5 ? ", paid the quoted cost" : $", paid {money - root.PlayerState.Money} of {quoted}") + ", labels " + labels));
 			}
