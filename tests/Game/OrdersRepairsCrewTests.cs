@@ -61,14 +61,14 @@ namespace ZennoVik.Tests
 			if (pirate == null)
 				return new[] { "no bounty game" };
 			Ship ship = game.OnGameThread(() => root.Ships.LocalPlayerShips.First());
-			PlayerMouse mouse = PlayerMouse.Plug(game);
+			FrameInput keys = game.OnGameThread(() => FrameInput.Install());
 			var seen = new List<string>();
 
 			// Select: a left click on the ship. Move: a right click on a point 20 ahead of the thruster's push.
-			mouse.Click(game, root, game.OnGameThread(() => ship.WorldCenter), false);
+			ClickWorld(game, root, keys, game.OnGameThread(() => ship.WorldCenter), false);
 			Vector2D goal = game.OnGameThread(() => ship.WorldCenter + ship.TransformVectorToWorld(ship.Thrusters.Thrusters[0].FullForce).Normalize() * 20);
 			float before = game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal));
-			string move = mouse.Click(game, root, goal, true, ship);
+			string move = ClickWorld(game, root, keys, goal, true, ship);
 			WaitSeconds(game, root, 2);
 			float after = game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal));
 			seen.Add($"move: {move}, " + (after < before - 3 ? "ship flew toward the point" : $"ship stayed ({before} -> {after})"));
@@ -76,7 +76,7 @@ namespace ZennoVik.Tests
 			// Attack: a right click on the pirate, brought within the cannons' range (40) so that the fight doesn't wait on its flight.
 			game.OnGameThread(() => pirate.WorldCenter = ship.WorldCenter + new Vector2D(15, 15));
 			int health = game.OnGameThread(() => pirate.Parts.Sum(p => p.Health));
-			string attack = mouse.Click(game, root, game.OnGameThread(() => pirate.WorldCenter), true, ship);
+			string attack = ClickWorld(game, root, keys, game.OnGameThread(() => pirate.WorldCenter), true, ship);
 			for (int i = 0; i < 400 && game.OnGameThread(() => pirate.Parts.Sum(p => p.Health)) == health; i++)
 				Thread.Sleep(50);
 			seen.Add($"attack: {attack}, " + (game.OnGameThread(() => pirate.Parts.Sum(p => p.Health)) < health ? "pirate damaged" : "pirate untouched"));
@@ -88,7 +88,6 @@ namespace ZennoVik.Tests
 			// Repairs: Q opens the repair toolbox, whose REPAIR ALL button (the second time its hotkey W) repairs the
 			// damaged hull for the cost it quotes.
 			game.OnGameThread(() => { ship.Commands.ClearCommands(); return 0; });
-			FrameInput keys = game.OnGameThread(() => FrameInput.Install());
 			Action<Key> press = key =>
 			{
 				game.OnGameThread(() => { keys.Press(key); return 0; });
@@ -268,11 +267,11 @@ namespace ZennoVik.Tests
 
 				return lines;
 			}));
-			PlayerMouse mouse = PlayerMouse.Plug(game);
-			mouse.Click(game, root, game.OnGameThread(() => ship.WorldCenter), false);
-			string own = mouse.Click(game, root, game.OnGameThread(() => ship.WorldCenter), true, ship);
-			string attack = mouse.Click(game, root, game.OnGameThread(() => pirate.WorldCenter), true, ship);
-			string again = mouse.Click(game, root, game.OnGameThread(() => pirate.WorldCenter), true, ship);
+			FrameInput keys = game.OnGameThread(() => FrameInput.Install());
+			ClickWorld(game, root, keys, game.OnGameThread(() => ship.WorldCenter), false);
+			string own = ClickWorld(game, root, keys, game.OnGameThread(() => ship.WorldCenter), true, ship);
+			string attack = ClickWorld(game, root, keys, game.OnGameThread(() => pirate.WorldCenter), true, ship);
+			string again = ClickWorld(game, root, keys, game.OnGameThread(() => pirate.WorldCenter), true, ship);
 			seen.Add($"on own ship: {own}, on the pirate: {attack}, again: {again}");
 
 			// The move, with the pirate gone so that nothing is in the way.
@@ -281,7 +280,7 @@ namespace ZennoVik.Tests
 				root.Ships.Remove(pirate, true);
 				return ship.WorldCenter + ship.TransformVectorToWorld(ship.Thrusters.Thrusters[0].FullForce).Normalize() * 20;
 			});
-			mouse.Click(game, root, goal, true, ship);
+			ClickWorld(game, root, keys, goal, true, ship);
 			// The ship coasts there on damping, slower and slower (~11 s after a cut-off at ~2.9 units/s, ~14 s at ~2.5):
 			// wait until it passes within 1.5 or has stopped getting closer for 2 s, counting the physics' own steps.
 			float closest = float.MaxValue;
@@ -323,58 +322,23 @@ namespace ZennoVik.Tests
 		}
 
 		/// <summary>
-		/// The player's mouse on a machine that has none: the input manager's filter reports where it is and which of
-		/// its buttons are down, and the game's own frame input (selection, orders) reads it.
+		/// Clicks a button of the player's mouse over a world point (through the input manager's filter, which the game's
+		/// own frame input reads). With a ship given, returns whether it is selected and its current command (and whether
+		/// it's the one it had before).
 		/// </summary>
-		private class PlayerMouse : BaseInputFilter
+		private static string ClickWorld(GameDriver game, GameRoot root, FrameInput input, Vector2D worldPoint, bool right, Ship ship = null)
 		{
-			private IntVector2D _location;
-			private bool _down, _wasDown, _right;
-
-			public static PlayerMouse Plug(GameDriver game)
+			Command old = ship == null ? null : game.OnGameThread(() => ship.Commands.CurrentCommand);
+			game.OnGameThread(() => { input.Click(root.Viewport.TransformScreenPointFromWorld(worldPoint), right ? InputButtonID.MouseRight : InputButtonID.MouseLeft); return 0; });
+			game.WaitFrames(6);
+			if (ship == null)
+				return null;
+			return game.OnGameThread(() =>
 			{
-				return game.OnGameThread(() => (PlayerMouse)(App.Input.InputFilter = new PlayerMouse()));
-			}
-
-			/// <summary>
-			/// Presses and releases a button over a world point, a few frames each. With a ship given, returns whether it
-			/// is selected and its current command (and whether it's the one it had before).
-			/// </summary>
-			public string Click(GameDriver game, GameRoot root, Vector2D worldPoint, bool right, Ship ship = null)
-			{
-				Command old = ship == null ? null : game.OnGameThread(() => ship.Commands.CurrentCommand);
-				game.OnGameThread(() => _location = (IntVector2D)root.Viewport.TransformScreenPointFromWorld(worldPoint));
-				foreach (bool[] state in new[] { new[] { false, false }, new[] { true, false }, new[] { true, true }, new[] { false, true }, new[] { false, false } })
-				{
-					game.OnGameThread(() => { _right = right; _down = state[0]; _wasDown = state[1]; return 0; });
-					game.WaitFrames(2);
-				}
-				if (ship == null)
-					return null;
-				return game.OnGameThread(() =>
-				{
-					Command now = ship.Commands.CurrentCommand;
-					return (ship.IsSelected ? "selected, " : "not selected, ") + (now == null ? "no command" : now.GetType().Name) +
-						(now != null && now == old ? " (the same)" : "");
-				});
-			}
-
-			public override void FilterIsDown(InputButtonID id, InputButton btn, ref bool isDown)
-			{
-				if (id == (_right ? InputButtonID.MouseRight : InputButtonID.MouseLeft))
-					isDown = _down;
-			}
-
-			public override void FilterWasDown(InputButtonID id, InputButton btn, ref bool wasDown)
-			{
-				if (id == (_right ? InputButtonID.MouseRight : InputButtonID.MouseLeft))
-					wasDown = _wasDown;
-			}
-
-			protected override void FilterValueOrPrevValue(InputIntAxisID id, InputIntAxis axis, ref int value)
-			{
-				value = id == InputIntAxisID.CursorXLocation ? _location.X : _location.Y;
-			}
+				Command now = ship.Commands.CurrentCommand;
+				return (ship.IsSelected ? "selected, " : "not selected, ") + (now == null ? "no command" : now.GetType().Name) +
+					(now != null && now == old ? " (the same)" : "");
+			});
 		}
 
 		private static void WaitSeconds(GameDriver game, GameRoot root, double seconds)
