@@ -67,6 +67,8 @@ namespace ZennoVik.Tests
 			// Select: a left click on the ship. Move: a right click on a point 20 ahead of the thruster's push.
 			ClickWorld(game, root, keys, game.OnGameThread(() => ship.WorldCenter), false);
 			Vector2D goal = game.OnGameThread(() => ship.WorldCenter + ship.TransformVectorToWorld(ship.Thrusters.Thrusters[0].FullForce).Normalize() * 20);
+			// the pirate (it comes in 20-30 away) is put on the other side, so that the right click on the point is no attack
+			game.OnGameThread(() => pirate.WorldCenter = ship.WorldCenter * 2 - goal);
 			float before = game.OnGameThread(() => ship.WorldCenter.DistanceTo(goal));
 			string move = ClickWorld(game, root, keys, goal, true, ship);
 			WaitSeconds(game, root, 2);
@@ -268,6 +270,8 @@ namespace ZennoVik.Tests
 				return lines;
 			}));
 			FrameInput keys = game.OnGameThread(() => FrameInput.Install());
+			// the pirate (it comes in 20-30 away, maybe off the screen) is brought into view beside the ship, as in the test above
+			game.OnGameThread(() => pirate.WorldCenter = ship.WorldCenter + new Vector2D(15, 15));
 			ClickWorld(game, root, keys, game.OnGameThread(() => ship.WorldCenter), false);
 			string own = ClickWorld(game, root, keys, game.OnGameThread(() => ship.WorldCenter), true, ship);
 			string attack = ClickWorld(game, root, keys, game.OnGameThread(() => pirate.WorldCenter), true, ship);
