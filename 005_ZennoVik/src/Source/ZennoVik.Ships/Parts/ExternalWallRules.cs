@@ -14,8 +14,9 @@ namespace ZennoVik.Ships.Parts {
 
 		public UnambiguousBlendSprite GetUnambiguousSprite(byte sitCode) {
 			if(_unambiguousSprites == null) {
-				_unambiguousSprites = new Dictionary<byte, UnambiguousBlendSprite>();
-				AmbiguousBlendSprite.CreateUnambiguousSprites(AmbiguousSprites, _unambiguousSprites);
+				var unambiguousSprites = new Dictionary<byte, UnambiguousBlendSprite>();
+				AmbiguousBlendSprite.CreateUnambiguousSprites(AmbiguousSprites, unambiguousSprites);
+				_unambiguousSprites = unambiguousSprites;
 			}
 			
 			return _unambiguousSprites[sitCode];

@@ -21,8 +21,9 @@ namespace ZennoVik.Ships.Parts.Graphics
 		{
 			if (_unambiguousSprites == null)
 			{
-				_unambiguousSprites = new Dictionary<byte, UnambiguousBlendSprite>();
-				AmbiguousBlendSprite.CreateUnambiguousSprites(AmbiguousSprites, _unambiguousSprites);
+				Dictionary<byte, UnambiguousBlendSprite> unambiguousSprites = new Dictionary<byte, UnambiguousBlendSprite>();
+				AmbiguousBlendSprite.CreateUnambiguousSprites(AmbiguousSprites, unambiguousSprites);
+				_unambiguousSprites = unambiguousSprites;
 			}
 			return _unambiguousSprites[sitCode];
 		}
