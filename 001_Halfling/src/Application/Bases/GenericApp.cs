@@ -762,7 +762,7 @@ namespace Halfling.Application.Bases
         /// <returns>Arrow cursor.</returns>
         protected virtual Cursor CreateDefaultCursor()
         {
-            return _cursorFactory.Create(Resources.CursorArrow, new IntVector2D(0, 0));
+            return _cursorFactory?.Create(Resources.CursorArrow, new IntVector2D(0, 0));
         }
 
         /// <summary>
