@@ -112,8 +112,7 @@ public class Effect : IEffect, System.IEquatable<Effect>
     {
         return
             (object)effect != null &&
-            Sound != null &&
-            Sound == effect.Sound &&
+            ((object)Sound == null ? (object)effect.Sound == null : Sound == effect.Sound) &&
             Volume == effect.Volume &&
             Speed == effect.Speed &&
             Loop == effect.Loop;
