@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -65,6 +66,7 @@ namespace Halfling.Performance
         /// </summary>
         public void Dispose(bool immediate, bool wait)
         {
+            if (_disposed) return;
             _disposed = true;
 
             //Cancel all tasks
@@ -163,7 +165,10 @@ namespace Halfling.Performance
                 if (IsAborting) return; //Task was canceled
 
                 if (!_queue.TryDequeue(out var next))
+                {
+                    if (IsAborting) return; //Task was canceled
                     throw new Exception("Internal error: Worker thread resumed but did not dequeue a task.");
+                }
 
                 try
                 {
@@ -182,6 +187,14 @@ namespace Halfling.Performance
                 catch (ThreadAbortException)
                 {
                     next.Item2?.SetCanceled(); //The task was canceled, this is OK.
+                }
+                catch (TargetInvocationException e) when (e.InnerException is TaskCanceledException)
+                {
+                    next.Item2?.SetCanceled(); //The task was canceled, this is OK.
+                }
+                catch (TargetInvocationException e) when (e.InnerException != null)
+                {
+                    next.Item2?.SetException(e.InnerException); //The task failed, send the exception back.
                 }
                 catch(Exception e)
                 {
