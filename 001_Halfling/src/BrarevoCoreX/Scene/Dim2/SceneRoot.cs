@@ -688,16 +688,19 @@ namespace Halfling.Scene.Dim2
             if (!_readStateCallbacks.TryGetValue(senderID, out var readers))
                 return;
             var reader = e.Message.Data.GetReader(setToBeginning: true);
-            foreach (var (objectIndex, readCb) in readers)
+            while (reader.BaseStream.Position < reader.BaseStream.Length)
             {
                 int rmtObjectIndex = reader.ReadInt32();
-                if (rmtObjectIndex != objectIndex)
-                    throw new InvalidOperationException($"Expected ObjectIndex {objectIndex} but received ObjectIndex {rmtObjectIndex}.");
 
                 int rmtBytes = reader.ReadInt32();
                 long remainingBytes = reader.BaseStream.Length - reader.BaseStream.Position;
                 if (rmtBytes < 0 || rmtBytes > remainingBytes)
                     throw new InvalidOperationException($"Expected between 0 and {remainingBytes} bytes of state but received a length of {rmtBytes} bytes.");
+                if (!readers.TryGetValue(rmtObjectIndex, out var readCb))
+                {
+                    reader.BaseStream.Position += rmtBytes;
+                    continue;
+                }
                 using (var stateMsg = MessageData.Alloc(reader.BaseStream, rmtBytes))
                 {
                     readCb(stateMsg.GetReader(setToBeginning: true));
