@@ -930,11 +930,17 @@ namespace Halfling.Geometry
 		{
 			if (line.IsVertical)
 			{
+				if (line.Point1.X < Math.Min(Left, Right) || line.Point1.X > Math.Max(Left, Right))
+					return null;
+
 				return new Segment(new Vector2D(line.Point1.X, Top), new Vector2D(line.Point1.X, Bottom));
 			}
 
 			if (line.IsHorizontal)
 			{
+				if (line.Point1.Y < Math.Min(Top, Bottom) || line.Point1.Y > Math.Max(Top, Bottom))
+					return null;
+
 				return new Segment(new Vector2D(Left, line.Point1.Y), new Vector2D(Right, line.Point1.Y));
 			}
 
