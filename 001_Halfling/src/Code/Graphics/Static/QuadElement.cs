@@ -246,6 +246,7 @@ namespace Halfling.Graphics.Static
             protected override void OnRemoveGeometry(int index)
             {
                 _quads.RemoveAt(index);
+                _needsApply = true;
             }
 
             protected override void DisposeGeometry()
