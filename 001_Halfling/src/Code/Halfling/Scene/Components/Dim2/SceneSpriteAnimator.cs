@@ -161,7 +161,7 @@ namespace Halfling.Scene.Dim2.Sprites
 
         protected override SceneComponent GetClone(IDictionary<Object, Object> clones)
         {
-            return new SceneSpriteAnimator((IAnimatedSprite)this, (SceneSpriteRenderer)Target.Clone(clones))
+            return new SceneSpriteAnimator((IAnimatedSprite)this, (SceneSpriteRenderer)Target?.Clone(clones))
             {
                 FrameTime = this.FrameTime,
                 Running = this.Running,
