@@ -103,6 +103,7 @@ namespace Halfling.Generation
 				frequency *= 2;
 				seed = GetHash(seed);
 				}
+			if (ClampOutput.Min == 0 && ClampOutput.Max == 0) return result * OutputScale;
 			return (result * OutputScale).Clamp(ClampOutput.Min, ClampOutput.Max);
 			}
 

@@ -113,6 +113,9 @@ namespace Halfling.Generation
 			}
 						
 			// Everything clampf'd.
+			if (ClampOutput.Min == 0 && ClampOutput.Max == 0) {
+				return final * OutputScale;
+			}
 			return Mathx.Clamp (final * OutputScale, ClampOutput.Min, ClampOutput.Max);
 		}
 		
@@ -154,12 +157,12 @@ namespace Halfling.Generation
 		{
 			// Take x into valid repeat range
 			if (repeatX != 0) {
-				x = x % repeatX;
+				x = ((x % repeatX) + repeatX) % repeatX;
 			}
 			
 			// Take y into valid repeat range
 			if (repeatY != 0) {
-				y = y % repeatY;
+				y = ((y % repeatY) + repeatY) % repeatY;
 			}
 			
 			// Get hash of the resulting position -> map table
