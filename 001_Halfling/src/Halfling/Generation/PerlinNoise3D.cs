@@ -118,6 +118,7 @@ namespace Halfling.Generation
 				frequency *= 2;
 				seed = GetHash(seed);
 				}
+			if (ClampOutput.Min == 0 && ClampOutput.Max == 0) return result * OutputScale;
 			return (result * OutputScale).Clamp(ClampOutput.Min, ClampOutput.Max);
 			}
 
@@ -149,8 +150,8 @@ namespace Halfling.Generation
 			int repeatY1;
 			if (repeatY != 0)
 				{
-				repeatY0 = y0 % repeatY;
-				repeatY1 = y1 % repeatY;
+				repeatY0 = ((y0 % repeatY) + repeatY) % repeatY;
+				repeatY1 = ((y1 % repeatY) + repeatY) % repeatY;
 				}
 			else
 				{
@@ -162,8 +163,8 @@ namespace Halfling.Generation
 			int repeatZ1;
 			if (repeatZ != 0)
 				{
-				repeatZ0 = z0 % repeatZ;
-				repeatZ1 = z1 % repeatZ;
+				repeatZ0 = ((z0 % repeatZ) + repeatZ) % repeatZ;
+				repeatZ1 = ((z1 % repeatZ) + repeatZ) % repeatZ;
 				}
 			else
 				{

@@ -126,7 +126,7 @@ namespace Halfling.Generation
 			}
 			
 			// Everything clampf'd.
-			return Mathx.Clamp (final * OutputScale, ClampOutput.Min, ClampOutput.Max);
+			return (ClampOutput.Min == 0 && ClampOutput.Max == 0) ? final * OutputScale : Mathx.Clamp (final * OutputScale, ClampOutput.Min, ClampOutput.Max);
 		}
 		
 		[MethodImpl (MethodImplOptions.AggressiveInlining)]
@@ -177,17 +177,17 @@ namespace Halfling.Generation
 		{
 			// Take x into valid repeat range
 			if (repeatX != 0) {
-				x = x % repeatX;
+				x = ((x % repeatX) + repeatX) % repeatX;
 			}
 			
 			// Take y into valid repeat range
 			if (repeatY != 0) {
-				y = y % repeatY;
+				y = ((y % repeatY) + repeatY) % repeatY;
 			}
 			
 			// Take z into valid repeat range
 			if (repeatZ != 0) {
-				z = z % repeatZ;
+				z = ((z % repeatZ) + repeatZ) % repeatZ;
 			}
 			
 			// Get hash of the resulting position -> map table
