@@ -56,7 +56,7 @@ namespace Halfling.Serialization.DefaultSerializers
             var kvKeyProperty = kvType.GetProperty("Key");
             var kvValueProperty = kvType.GetProperty("Value");
             IEnumerable e = (IEnumerable)obj;
-            int count = (int)type.GetProperty("Count").GetValue(obj);
+            int count = (int)(type.GetProperty("Count") ?? typeof(ICollection<>).MakeGenericType(kvType).GetProperty("Count")).GetValue(obj);
 
             using (progressTracker?.BeginSubOperation(count))
             {
