@@ -139,12 +139,19 @@ namespace Halfling.Collections
             else if(second == null)
                 throw new ArgumentNullException("second");
 
+            int nullCount = 0;
             Dictionary<T, int> firstCount = null;
             firstCount = new Dictionary<T, int>(comparer ?? EqualityComparer<T>.Default);
 
             foreach(T item in first)
             {
                 int curCount;
+
+                if(item == null)
+                {
+                    nullCount++;
+                    continue;
+                }
 
                 if(firstCount.TryGetValue(item, out curCount))
                     firstCount[item] = curCount + 1;
@@ -156,13 +163,19 @@ namespace Halfling.Collections
             {
                 int curCount;
 
+                if(item == null)
+                {
+                    nullCount--;
+                    continue;
+                }
+
                 if(firstCount.TryGetValue(item, out curCount))
                     firstCount[item] = curCount - 1;
                 else
                     return false;
             }
 
-            return firstCount.Values.All(count => count == 0);
+            return nullCount == 0 && firstCount.Values.All(count => count == 0);
         }
     }
 }
