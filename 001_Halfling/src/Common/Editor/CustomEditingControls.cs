@@ -161,7 +161,7 @@ namespace Halfling.Developer.Editing.CustomEditors
 
         public object OnEditorGui(QuickGui gui, EditorFactory ef, Type type, MemberInfo member, object curValue, string curPath, EditorFlags flags)
         {
-            return gui.EnumDropList(type, curValue);
+            return gui.EnumDropList(type, curValue, EditorHelpers.ReadOnly(flags));
         }
     }
 
