@@ -53,7 +53,10 @@ namespace Halfling.Scene.Dim2
             public void Update(SceneRoot root)
             {
                 if (Instance.IsStopped)
+                {
                     _source._instances.Remove(this);
+                    root.Updateables.Remove(WRAPPER_UPDATE_BUCKET, this);
+                }
                 else
                     UpdateVolume();
             }
@@ -229,7 +232,7 @@ namespace Halfling.Scene.Dim2
         [Invokable]
         public SoundInstance Play()
         {
-            var newInstance = App.Squawker.Play(Sound, Volume * GetCurListenerVolume(), Speed, Loop);
+            var newInstance = App.Squawker.Play(Sound, !IsActive ? 0f : Positional ? Volume * GetCurListenerVolume() : Volume, Speed, Loop);
             var newWrapper = new SoundInstanceWrapper(this, newInstance);
             _instances.Add(newWrapper);
             if (IsActive)
