@@ -51,11 +51,11 @@ public partial struct Angle: IGenericSerializable, IObjectTextSerializable, IEqu
 
         var value = (string)s.Read(node, typeof(string));
         if (value.EndsWith("d")) {
-            this = FromDegrees(float.Parse(value.Substring(0, value.Length-1)));
+            this = FromDegrees(float.Parse(value.Substring(0, value.Length-1), CultureInfo.InvariantCulture));
         } else if (value.EndsWith("r")) {
-            this = (Angle)float.Parse(value.Substring(0, value.Length-1));
+            this = (Angle)float.Parse(value.Substring(0, value.Length-1), CultureInfo.InvariantCulture);
         } else {
-            this = (Angle)float.Parse(value);
+            this = (Angle)float.Parse(value, CultureInfo.InvariantCulture);
         }//if
 
     }//Angle
@@ -137,7 +137,7 @@ public partial struct Angle: IGenericSerializable, IObjectTextSerializable, IEqu
         if(s == null)
             throw new ArgumentNullException(nameof(s));//if
         var deg = this.ToDegrees();
-        s.Write(node, $"{deg}d");
+        s.Write(node, $"{deg.ToString(CultureInfo.InvariantCulture)}d");
     }//IObjectTextSerializable.WriteTo
 
     #endregion
