@@ -56,7 +56,7 @@ namespace Halfling.Graphics.Atlasing {
             IntRect rect;
 
             if( _imageRects.TryGetValue(key, out rect) ) {
-                uvRect = Texture.GetUVRect((Rect)rect);
+                uvRect = Texture.GetUVRect(((Rect)rect).Inflate(-EdgeBleedProtection, -EdgeBleedProtection));
                 return true;
             }
 

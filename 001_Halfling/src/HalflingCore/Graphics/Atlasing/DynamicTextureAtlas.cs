@@ -249,6 +249,7 @@ namespace Halfling.Graphics.Atlasing
             {
                 throw new ArgumentNullException(nameof(sourceImages));
             }
+            var existingKeys = new HashSet<TKey>(sourceImages.Keys.Where(_imageRects.ContainsKey));
             bool result = AtlasUtil.AddAtlasRects(sourceImages.Select(s => new KeyValuePair<TKey, IntVector2D>(s.Key, s.Value.SourceSize)), 
                 false,
                 Padding,
@@ -257,7 +258,7 @@ namespace Halfling.Graphics.Atlasing
                 out _);
             foreach ((TKey key, Texture sourceImage) in sourceImages)
             {
-                if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+                if (!existingKeys.Contains(key) && _imageRects.TryGetValue(key, out IntRect destRect))
                 {
                     CopyImage(sourceImage, destRect.Location);
                 }
@@ -294,7 +295,7 @@ namespace Halfling.Graphics.Atlasing
                 _availableRects, 
                 _imageRects, 
                 out _);
-            if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+            if (result && _imageRects.TryGetValue(key, out IntRect destRect))
             {
                 CopyImage(sourceImage, sourceRect, destRect.Location);
             }
@@ -356,6 +357,7 @@ namespace Halfling.Graphics.Atlasing
             {
                 throw new ArgumentNullException(nameof(sourceImages));
             }
+            var existingKeys = new HashSet<TKey>(sourceImages.Keys.Where(_imageRects.ContainsKey));
             bool result = AtlasUtil.AddAtlasRects(sourceImages.Select(s => new KeyValuePair<TKey, IntVector2D>(s.Key, s.Value.Item2.Size)), 
                 false,
                 Padding,
@@ -364,7 +366,7 @@ namespace Halfling.Graphics.Atlasing
                 out _);
             foreach ((TKey key, (Bitmap sourceImage, IntRect sourceRect)) in sourceImages)
             {
-                if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+                if (!existingKeys.Contains(key) && _imageRects.TryGetValue(key, out IntRect destRect))
                 {
                     CopyImage(sourceImage, sourceRect, destRect.Location);
                 }
@@ -392,6 +394,7 @@ namespace Halfling.Graphics.Atlasing
             {
                 throw new ArgumentNullException(nameof(sourceImages));
             }
+            var existingKeys = new HashSet<TKey>(sourceImages.Keys.Where(_imageRects.ContainsKey));
             bool result = AtlasUtil.AddAtlasRects(
                 sourceImages.Select((s) => new KeyValuePair<TKey, IntVector2D>(s.Key, (IntVector2D)s.Value.Size)),
                 false,
@@ -401,7 +404,7 @@ namespace Halfling.Graphics.Atlasing
                 out _);
             foreach ((TKey key, Bitmap sourceImage) in sourceImages)
             {
-                if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+                if (!existingKeys.Contains(key) && _imageRects.TryGetValue(key, out IntRect destRect))
                 {
                     CopyImage(sourceImage, destRect.Location);
                 }
@@ -438,7 +441,7 @@ namespace Halfling.Graphics.Atlasing
                 _availableRects, 
                 _imageRects, 
                 out _);
-            if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+            if (result && _imageRects.TryGetValue(key, out IntRect destRect))
             {
                 CopyImage(sourceImage, sourceRect, destRect.Location);
             }
@@ -500,6 +503,7 @@ namespace Halfling.Graphics.Atlasing
             {
                 throw new ArgumentNullException(nameof(sourceImages));
             }
+            var existingKeys = new HashSet<TKey>(sourceImages.Keys.Where(_imageRects.ContainsKey));
             bool result = AtlasUtil.AddAtlasRects(sourceImages.Select(s => new KeyValuePair<TKey, IntVector2D>(s.Key, s.Value.Item2.Size)), 
                 false,
                 Padding,
@@ -508,7 +512,7 @@ namespace Halfling.Graphics.Atlasing
                 out _);
             foreach ((TKey key, (Fast2DArray<IntColor> sourceImage, IntRect sourceRect)) in sourceImages)
             {
-                if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+                if (!existingKeys.Contains(key) && _imageRects.TryGetValue(key, out IntRect destRect))
                 {
                     CopyImage(sourceImage, sourceRect, destRect.Location);
                 }
@@ -536,6 +540,7 @@ namespace Halfling.Graphics.Atlasing
             {
                 throw new ArgumentNullException(nameof(sourceImages));
             }
+            var existingKeys = new HashSet<TKey>(sourceImages.Keys.Where(_imageRects.ContainsKey));
             bool result = AtlasUtil.AddAtlasRects(
                 sourceImages.Select(s => new KeyValuePair<TKey, IntVector2D>(s.Key, new IntVector2D(s.Value.Width, s.Value.Height))),
                 false,
@@ -545,7 +550,7 @@ namespace Halfling.Graphics.Atlasing
                 out _);
             foreach ((TKey key, Fast2DArray<IntColor> sourceImage) in sourceImages)
             {
-                if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+                if (!existingKeys.Contains(key) && _imageRects.TryGetValue(key, out IntRect destRect))
                 {
                     CopyImage(sourceImage, destRect.Location);
                 }
