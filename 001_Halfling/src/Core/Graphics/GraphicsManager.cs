@@ -839,6 +839,7 @@ namespace Halfling.Graphics
 
       clipper.Location = factor * clipper.Location - Vector2D.One;
       clipper.Size = factor * clipper.Size;
+      clipper.Location = new Vector2D(clipper.Location.X, -(clipper.Location.Y + clipper.Size.Y));
 
       var inverseTransform = Transform.Invert();
       return inverseTransform.TransformRect(clipper);
