@@ -411,31 +411,35 @@ namespace Halfling.Geometry.Containers.Dim2
                     // Split the search to see if it's all in one child.
                     if (_isVertical)
                     {
-                        if (!_tester.SearchIsBelow(search, _leftOrTopNode.Rect.Bottom) &&
-                            _leftOrTopNode.IsWithin(search, cells))
+                        if (_tester.SearchIsBelow(search, _leftOrTopNode.Rect.Bottom)
+                            ? (cells ? _leftOrTopNode.TrueCount : _leftOrTopNode.FalseCount) > 0
+                            : !_leftOrTopNode.IsWithin(search, cells))
                         {
-                            return true;
+                            return false;
                         }
-                        if (!_tester.SearchIsAbove(search, _rightOrBottomNode.Rect.Top) &&
-                            _rightOrBottomNode.IsWithin(search, cells))
+                        if (_tester.SearchIsAbove(search, _rightOrBottomNode.Rect.Top)
+                            ? (cells ? _rightOrBottomNode.TrueCount : _rightOrBottomNode.FalseCount) > 0
+                            : !_rightOrBottomNode.IsWithin(search, cells))
                         {
-                            return true;
+                            return false;
                         }
-                        return false;
+                        return true;
                     }
                     else
                     {
-                        if (!_tester.SearchIsRightOf(search, _leftOrTopNode.Rect.Right) &&
-                            _leftOrTopNode.IsWithin(search, cells))
+                        if (_tester.SearchIsRightOf(search, _leftOrTopNode.Rect.Right)
+                            ? (cells ? _leftOrTopNode.TrueCount : _leftOrTopNode.FalseCount) > 0
+                            : !_leftOrTopNode.IsWithin(search, cells))
                         {
-                            return true;
+                            return false;
                         }
-                        if (!_tester.SearchIsLeftOf(search, _rightOrBottomNode.Rect.Left) &&
-                            _rightOrBottomNode.IsWithin(search, cells))
+                        if (_tester.SearchIsLeftOf(search, _rightOrBottomNode.Rect.Left)
+                            ? (cells ? _rightOrBottomNode.TrueCount : _rightOrBottomNode.FalseCount) > 0
+                            : !_rightOrBottomNode.IsWithin(search, cells))
                         {
-                            return true;
+                            return false;
                         }
-                        return false;
+                        return true;
                     }
                 }
             }

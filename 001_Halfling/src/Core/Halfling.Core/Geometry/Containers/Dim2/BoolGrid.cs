@@ -325,29 +325,37 @@ namespace Halfling.Geometry.Containers.Dim2
 					{
 						if (!_tester.SearchIsBelow(search, _leftOrTopNode.Rect.Bottom))
 						{
-							if (_leftOrTopNode.IsWithin(search, cells))
-								return true;
+							if (!_leftOrTopNode.IsWithin(search, cells))
+								return false;
 						}
+						else if (cells ? _leftOrTopNode.TrueCount != 0 : _leftOrTopNode.FalseCount != 0)
+							return false;
 						if (!_tester.SearchIsAbove(search, _rightOrBottomNode.Rect.Top))
 						{
-							if (_rightOrBottomNode.IsWithin(search, cells))
-								return true;
+							if (!_rightOrBottomNode.IsWithin(search, cells))
+								return false;
 						}
-						return false;
+						else if (cells ? _rightOrBottomNode.TrueCount != 0 : _rightOrBottomNode.FalseCount != 0)
+							return false;
+						return true;
 					}
 					else
 					{
 						if (!_tester.SearchIsRightOf(search, _leftOrTopNode.Rect.Right))
 						{
-							if (_leftOrTopNode.IsWithin(search, cells))
-								return true;
+							if (!_leftOrTopNode.IsWithin(search, cells))
+								return false;
 						}
+						else if (cells ? _leftOrTopNode.TrueCount != 0 : _leftOrTopNode.FalseCount != 0)
+							return false;
 						if (!_tester.SearchIsLeftOf(search, _rightOrBottomNode.Rect.Left))
 						{
-							if (_rightOrBottomNode.IsWithin(search, cells))
-								return true;
+							if (!_rightOrBottomNode.IsWithin(search, cells))
+								return false;
 						}
-						return false;
+						else if (cells ? _rightOrBottomNode.TrueCount != 0 : _rightOrBottomNode.FalseCount != 0)
+							return false;
+						return true;
 					}
 				}
 			}
@@ -502,13 +510,13 @@ namespace Halfling.Geometry.Containers.Dim2
 					{
 						IEnumerable<IntVector2D> retVal = Enumerable.Empty<IntVector2D>();
 						float realSplit = GetVertical(split);
-						if (!_tester.SearchIsAbove(search, realSplit))
+						if (!_tester.SearchIsBelow(search, realSplit))
 						{
 							var topRegion = IntRect.FromEdges(region.Left, region.Top, region.Right, split);
 							var topRect = Geometry.Rect.FromEdges(rect.Left, rect.Top, rect.Right, realSplit);
 							retVal = retVal.Union(GetAllWithin(search, topRegion, topRect));
 						}
-						if (!_tester.SearchIsBelow(search, realSplit))
+						if (!_tester.SearchIsAbove(search, realSplit))
 						{
 							var bottomRegion = IntRect.FromEdges(region.Left, split, region.Right, region.Bottom);
 							var bottomRect = Geometry.Rect.FromEdges(rect.Left, realSplit, rect.Right, rect.Bottom);
