@@ -23,6 +23,9 @@ namespace Halfling.Collections
 			set
 			{
 
+				if (value == null)
+					throw new ArgumentNullException(nameof(value));
+
 				if (_forward.TryGetValue(key, out TValue originalValue))
 				{
 
@@ -150,6 +153,9 @@ namespace Halfling.Collections
 
 		public void Add(TKey key, TValue value)
 		{
+
+			if (value == null)
+				throw new ArgumentNullException(nameof(value));
 
 			_forward.Add(key, value);
 
