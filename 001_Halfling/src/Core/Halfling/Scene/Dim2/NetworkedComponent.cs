@@ -48,7 +48,7 @@ namespace Halfling.Scene.Dim2 {
                     p_ownerID = value;
 
                     RpcManager.OwnerID = value;
-                    if (RootNode != null) {
+                    if (RootNode != null && IsActive && NetworkingEnabled) {
                         ReChannel();
                     }//if
                 }//if
@@ -61,7 +61,7 @@ namespace Halfling.Scene.Dim2 {
             set {
                 if (p_objectIndex != value) {
                     p_objectIndex = value;
-                    if (p_objectIndex.HasValue && RootNode != null) {
+                    if (p_objectIndex.HasValue && RootNode != null && IsActive && NetworkingEnabled) {
                         ReChannel();
                     }//if
                 }
