@@ -181,8 +181,8 @@ namespace Halfling.IO
 		/// </returns>
 		public Path GetRelativePathTo(Path path)
 		{
-			Uri pathUri = new Uri(this);
-			Uri pathUri2 = new Uri(path);
+			Uri pathUri = new Uri(System.IO.Path.GetFullPath(_path));
+			Uri pathUri2 = new Uri(System.IO.Path.GetFullPath(path._path));
 			string relUri = pathUri.MakeRelativeUri(pathUri2).ToString();
 			relUri = Uri.UnescapeDataString(relUri);
 			relUri = relUri.Replace('/', DirectorySeparatorChar);
