@@ -232,8 +232,8 @@ namespace Halfling.Performance
 
                 for (int y = 0; y < height; y++)
                 {
-                    int sourceOffset = (sourceY + y) * sourceArray._width;
-                    int destOffset = (destY + y) * this._width;
+                    int sourceOffset = (sourceY + y) * sourceArray._width + sourceX;
+                    int destOffset = (destY + y) * this._width + destX;
                     int lenBytes = width * sizeof(T);
                     Unsafe.CopyBlock(_array + destOffset, sourceArray._array + sourceOffset, (uint)lenBytes);
                 }
