@@ -27,7 +27,7 @@ namespace Halfling.Serialization.DefaultSerializers {
 
 		// ObjectText
 		public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker) {
-			Field.Replace(node, ((sbyte) obj).ToString(CultureInfo.CurrentCulture));
+			Field.Replace(node, ((sbyte) obj).ToString(CultureInfo.InvariantCulture));
 		}
 
 		public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker) {
