@@ -617,11 +617,9 @@ namespace Halfling.Performance
 
         void IGenericContentDeserializable.ReadContentFrom(GenericSerialReader reader, ProgressTracker progressTracker)
         {
-            T[,] slowArray = new T[_width, _height];
-            reader.ReadContent(slowArray, ReadFlags.None, progressTracker);
-
-            //Use copy so we don't need to loop and can boost perf when reading arrays
-            Array.Copy(slowArray, _array, slowArray.Length);
+            //Read the array as WriteTo wrote it (height by width) and copy it into our internal array
+            T[,] slowArray = reader.Read<T[,]>(ReadFlags.None, progressTracker);
+            CopyFrom(slowArray, false);
         }
     }
 }
