@@ -736,11 +736,10 @@ namespace Halfling.Performance
 
         void IGenericContentDeserializable.ReadContentFrom(GenericSerialReader reader, ProgressTracker progressTracker)
         {
-            T[,,] slowArray = new T[_width, _height, _depth];
-            reader.ReadContent(slowArray, ReadFlags.None, progressTracker);
+            T[,,] slowArray = reader.Read<T[,,]>(ReadFlags.None, progressTracker);
 
-            //Use copy so we don't need to loop and can boost perf when reading arrays
-            Array.Copy(slowArray, _array, slowArray.Length);
+            //Copy the read contents into our internal array in the written order
+            CopyFrom(slowArray, false);
         }
     }
 }
