@@ -484,6 +484,7 @@ namespace Halfling.Graphics
                      !tex.CreateParams.PreMultiplyByAlpha &&
                      tex.SampleMode == TextureSampleMode.Linear &&
                      tex.UVMode == TextureUVMode.Clamp &&
+                     tex.PerformanceMode == PerformanceMode.Immutable &&
                      mipLevels == 0))
                 {
                     if (filePath == "")
