@@ -135,13 +135,18 @@ namespace Halfling.Scene.Dim2
             }
             set
             {
+                bool changed;
                 lock (this)
                 {
-                    if (value != this.p_location)
+                    changed = value != this.p_location;
+                    if (changed)
                     {
                         this.p_location = value;
-                        this.DoLocalTransformChanged();
                     }
+                }
+                if (changed)
+                {
+                    this.DoLocalTransformChanged();
                 }
             }
         }
@@ -189,13 +194,18 @@ namespace Halfling.Scene.Dim2
             }
             set
             {
+                bool changed;
                 lock (this)
                 {
-                    if (value != this.p_rotation)
+                    changed = value != this.p_rotation;
+                    if (changed)
                     {
                         this.p_rotation = value;
-                        this.DoLocalTransformChanged();
                     }
+                }
+                if (changed)
+                {
+                    this.DoLocalTransformChanged();
                 }
             }
         }
@@ -231,13 +241,18 @@ namespace Halfling.Scene.Dim2
             }
             set
             {
+                bool changed;
                 lock (this)
                 {
-                    if (value != this.p_scale)
+                    changed = value != this.p_scale;
+                    if (changed)
                     {
                         this.p_scale = value;
-                        this.DoLocalTransformChanged();
                     }
+                }
+                if (changed)
+                {
+                    this.DoLocalTransformChanged();
                 }
             }
         }
@@ -890,12 +905,15 @@ namespace Halfling.Scene.Dim2
         /// <param name="offset">An angle by which to offset the rotation of this node.</param>
         public void LookAt(Node node, Angle offset = default(Angle))
         {
+            Vector2D targetLocation;
+            Vector2D location;
             lock (this)
             {
-                Vector2D targetLocation = node.GetLocation(this.Parent ?? EMPTY_NODE);
+                targetLocation = node.GetLocation(this.Parent ?? EMPTY_NODE);
 
-                this.Rotation = this.Location.DirectionTo(targetLocation) + offset;
+                location = this.Location;
             }
+            this.Rotation = location.DirectionTo(targetLocation) + offset;
         }
 
         /// <summary>
@@ -1531,9 +1549,9 @@ namespace Halfling.Scene.Dim2
             {
                 this._hasCachedLocalTransform = false;
                 this._hasCachedInverseLocalTransform = false;
-                this.LocalTransformChanged?.Invoke(this, EventArgs.Empty);
-                this.DoWorldTransformChanged();
             }
+            this.LocalTransformChanged?.Invoke(this, EventArgs.Empty);
+            this.DoWorldTransformChanged();
         }
 
         /// <summary>
@@ -1541,6 +1559,7 @@ namespace Halfling.Scene.Dim2
         /// </summary>
         private void DoWorldTransformChanged()
         {
+            EventHandler<EventArgs> handler;
             lock (this)
             {
                 if (this._hasCachedWorldTransform)
@@ -1553,8 +1572,9 @@ namespace Halfling.Scene.Dim2
                     }
                 }
 
-                this._worldTransformChangedEvent?.Invoke(this, EventArgs.Empty);
+                handler = this._worldTransformChangedEvent;
             }
+            handler?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
