@@ -221,6 +221,7 @@ namespace Halfling.Factories {
 				}
 			}
 
+			if(filename == null) { return null; }
 			return Create((string)(Path)filename, vertexEntryPoint, pixEntryPoint);
 		}
 		#endregion
