@@ -312,7 +312,7 @@ namespace Halfling.Graphics
                 // If default Texture settings...
                 if (tex == null || ((Color)tex.CreateParams.ColorKey == Color.Zero && !tex.CreateParams.FixTransparentColors &&
                     !tex.CreateParams.PreMultiplyByAlpha && tex.SampleMode == TextureSampleMode.Linear &&
-                    tex.UVMode == TextureUVMode.Clamp && mipLevels == 0))
+                    tex.UVMode == TextureUVMode.Clamp && mipLevels == 0 && tex.PerformanceMode == PerformanceMode.Immutable))
                 {
                     // If empty, just write empty String.
                     if (filepath == "") { s.Write(node, ""); return; }
