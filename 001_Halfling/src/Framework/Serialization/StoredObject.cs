@@ -114,6 +114,7 @@ namespace Halfling.Serialization
                     {
                         storedObjectsArray.Remove(deadObject);
                     }
+                    deadList.Clear();
 
                     return found;
                 }
