@@ -70,7 +70,7 @@ namespace Halfling.Graphics
 
 			var byteCount = (uint)(itemSize * count);
 
-			Unsafe.CopyBlock(dest.ToPointer(), src.ToPointer(), byteCount);
+			Buffer.MemoryCopy(src.ToPointer(), dest.ToPointer(), byteCount, byteCount);
 		}
 
 		public void CopyTo(T[] array)
