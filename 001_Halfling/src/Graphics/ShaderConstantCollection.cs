@@ -90,7 +90,8 @@ namespace Halfling.Graphics
                 Vector4DConstants.ConstantModified += value;
                 MatrixConstants.ConstantModified += value;
                 TextureConstants.ConstantModified += value;
-                // Currently no colors
+                ColorConstants.ConstantModified += value;
+                // Includes colors
             }
             remove
             {
@@ -102,7 +103,8 @@ namespace Halfling.Graphics
                 Vector4DConstants.ConstantModified -= value;
                 MatrixConstants.ConstantModified -= value;
                 TextureConstants.ConstantModified -= value;
-                // Currently no colors
+                ColorConstants.ConstantModified -= value;
+                // Includes colors
             }
         }
 
