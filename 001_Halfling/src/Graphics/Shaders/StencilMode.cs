@@ -77,6 +77,7 @@ namespace Halfling.Graphics
 		/// <summary>
 		/// Gets/Sets the StencilComparison to use with stencil-buffer testing.
 		/// </summary>
+		[Serial(Optional = true)]
 		public StencilComparison Comparison
 		{
 			get { return (StencilComparison)(byte)((_mode & MODE_COMPARISON_MASK) >> MODE_COMPARISON_OFFSET); }
@@ -92,6 +93,7 @@ namespace Halfling.Graphics
 		/// <summary>
 		/// Gets/Sets the StencilModification operator to perform on the stencil buffer.
 		/// </summary>
+		[Serial(Optional = true)]
 		public StencilModification Modification
 		{
 			get { return (StencilModification)(byte)((_mode & MODE_MODIFICATION_MASK) >> MODE_MODIFICATION_OFFSET); }
