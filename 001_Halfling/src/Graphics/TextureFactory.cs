@@ -170,6 +170,7 @@ namespace Halfling.Graphics {
 					!texture.CreateParams.PreMultiplyByAlpha &&
 					texture.SampleMode == TextureSampleMode.Linear &&
 					texture.UVMode == TextureUVMode.Clamp &&
+					texture.PerformanceMode == PerformanceMode.Immutable &&
 					mipLevels == 0);
 				if (onlyPath) {
 					if (path == "")
