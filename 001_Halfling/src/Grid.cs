@@ -96,6 +96,7 @@ namespace Halfling.Gui
 					curChild.PositionChanged -= OnArrangeForced;
 					curChild.VisibleChanged -= OnArrangeForced;
 					InvokeChildRemoved(curChild, col, row);
+					_needArrange = true;
 					_children[col][row] = null;
 				}
 				if (value != null)
@@ -581,7 +582,8 @@ namespace Halfling.Gui
 			{
 				for (int row = 0; row < this.RowCount; row++)
 				{
-					yield return this[col, row];
+					if (this[col, row] != null)
+						yield return this[col, row];
 				}
 			}
 			yield return _sbh;
@@ -747,7 +749,7 @@ namespace Halfling.Gui
 				child.OutOfView(scale);
 			}
 
-			if (UseStencil && (DrawFlags & DrawFlags.Center) != 0)
+			if (UseStencil)
 			{
 				App.Renderer.StencilWritingEnabled = stencilWriting;
 				App.Renderer.StencilTestingEnabled = true;
