@@ -231,7 +231,7 @@ namespace Halfling.Gui
         {
             if (callback == null) throw new ArgumentNullException("callback");
 
-            _preDrawCallbacks.Enqueue(new CallbackWrapper<GuiRootCallback>(callback, callOrder));
+            EnqueueCallback(_preDrawCallbacks, new CallbackWrapper<GuiRootCallback>(callback, callOrder));
         }
 
         /// <summary>Adds a callback to be called the next time Input() is called.</summary>
@@ -241,7 +241,7 @@ namespace Halfling.Gui
         {
             if (callback == null) throw new ArgumentNullException("callback");
 
-            _preInputCallbacks.Enqueue(new CallbackWrapper<GuiRootCallback>(callback, callOrder));
+            EnqueueCallback(_preInputCallbacks, new CallbackWrapper<GuiRootCallback>(callback, callOrder));
         }
 
         /// <summary>Adds a callback to be called the next time Input() or Drawing() is called.</summary>
@@ -251,7 +251,7 @@ namespace Halfling.Gui
         {
             if (callback == null) throw new ArgumentNullException("callback");
 
-            _preInputOrDrawCallbacks.Enqueue(new CallbackWrapper<GuiRootCallback>(callback, callOrder));
+            EnqueueCallback(_preInputOrDrawCallbacks, new CallbackWrapper<GuiRootCallback>(callback, callOrder));
         }
 
 
@@ -478,21 +478,39 @@ namespace Halfling.Gui
 
 
         // === Private Methods ===
+        /// <summary>Queues a callback. One added by a running callback with the same or an earlier call order waits for the next pass.</summary>
+        private void EnqueueCallback(MinQueue<CallbackWrapper<GuiRootCallback>> queue, CallbackWrapper<GuiRootCallback> wrapper)
+        {
+            if (_runningCallOrder.HasValue && wrapper.CallOrder <= _runningCallOrder.Value)
+                _deferredCallbacks.Add(new KeyValuePair<MinQueue<CallbackWrapper<GuiRootCallback>>, CallbackWrapper<GuiRootCallback>>(queue, wrapper));
+            else
+                queue.Enqueue(wrapper);
+        }
+
         /// <summary>Calls and removes all callbacks from both queues, in order of their call order.</summary>
         private void ProcessCallbacks(MinQueue<CallbackWrapper<GuiRootCallback>> queue1, MinQueue<CallbackWrapper<GuiRootCallback>> queue2)
         {
-            while (queue1.Count > 0 || queue2.Count > 0)
+            try
             {
-                if (queue1.Count > 0 && (queue2.Count == 0 || queue1.Peek().CallOrder <= queue2.Peek().CallOrder))
+                while (queue1.Count > 0 || queue2.Count > 0)
                 {
-                    queue1.Dequeue().Callback(this);
-                }
-                else
-                {
-                    queue2.Dequeue().Callback(this);
+                    var queue = queue1.Count > 0 && (queue2.Count == 0 || queue1.Peek().CallOrder <= queue2.Peek().CallOrder) ? queue1 : queue2;
+                    _runningCallOrder = queue.Peek().CallOrder;
+                    queue.Dequeue().Callback(this);
                 }
             }
+            finally
+            {
+                _runningCallOrder = null;
+                foreach (var deferred in _deferredCallbacks)
+                    deferred.Key.Enqueue(deferred.Value);
+                _deferredCallbacks.Clear();
+            }
         }
+
+        private int? _runningCallOrder;
+        private readonly List<KeyValuePair<MinQueue<CallbackWrapper<GuiRootCallback>>, CallbackWrapper<GuiRootCallback>>> _deferredCallbacks =
+            new List<KeyValuePair<MinQueue<CallbackWrapper<GuiRootCallback>>, CallbackWrapper<GuiRootCallback>>>();
 
 
         // === Nested Types ===
