@@ -299,7 +299,8 @@ namespace Halfling.Gui
             }
             _dropTargetsCopy.Clear();
 
-            suppressInput = RootWidget.OnMouseInParent(suppressInput) || suppressInput;
+            if (RootWidget != null)
+                suppressInput = RootWidget.OnMouseInParent(suppressInput) || suppressInput;
 
             Reacted = suppressInput;
             AfterFrameInput?.Invoke(this, EventArgs.Empty);
