@@ -22,6 +22,7 @@ namespace Halfling.Gui.Quick.Components
 		private WidgetLayoutChildren<Widget> p_children;
 		private WidgetDockedChildren<Widget> p_dockedChildren;
 		private readonly QuickGuiImpl _quickGui;
+		private bool _declaredBeforeDraw;
 
 		#endregion
 
@@ -101,6 +102,7 @@ namespace Halfling.Gui.Quick.Components
 
 		protected override void OnComponentActivated()
 		{
+			this._declaredBeforeDraw = false;
 			this.Widget.BeforeFrameInput += this.OnBeforeInput;
 			this.Widget.BeforeFrameDraw += this.OnBeforeFrameDraw;
 		}
@@ -114,7 +116,7 @@ namespace Halfling.Gui.Quick.Components
 		private void OnBeforeInput(object sender, EventArgs e)
 		{
 			//	The declaration phase needs to happen before we check for input.
-			this.Widget.BeforeFrameDraw -= this.OnBeforeFrameDraw;
+			this._declaredBeforeDraw = true;
 			this._quickGui.DoDeclarations();
 			this.Widget.Root.OutputRetrievable += this.OnOutputRetrievable;
 		}
@@ -122,8 +124,9 @@ namespace Halfling.Gui.Quick.Components
 		private void OnBeforeFrameDraw(object sender, EventArgs e)
 		{
 			//	But if we don't get input for some reason, still do it before the next render
-			this.Widget.BeforeFrameDraw -= this.OnBeforeFrameDraw;
-			this._quickGui.DoDeclarations();
+			if (!this._declaredBeforeDraw)
+				this._quickGui.DoDeclarations();
+			this._declaredBeforeDraw = false;
 		}
 
 		private void OnOutputRetrievable(object sender, EventArgs e)
