@@ -186,7 +186,7 @@ namespace Halfling.Serialization.ObjectBits
                 // Fallback to base serializer
                 else if (_baseSerializer != null)
                 {
-                    _baseSerializer.Write(s, node, obj, type, flags | WriteFlags.DontSetObjectSaver, pt, 1.0f, null);
+                    _baseSerializer.Write(s, node, obj, type, flags | WriteFlags.DontSetObjectSaver | WriteFlags.DontTrackMultipleReferences, pt, 1.0f, null);
                 }
 
                 // Self serializers
