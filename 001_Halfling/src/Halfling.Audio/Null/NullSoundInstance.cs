@@ -126,7 +126,7 @@ namespace Halfling.Audio.Null
 				if (Paused || IsStopped)
 					return;
 
-				Position += Speed * _audioGroup.TotalSpeed * dt;
+				p_position += Speed * _audioGroup.TotalSpeed * dt;
 				if (Position > Sound.Duration)
 				{
 					if (Loop)
@@ -135,7 +135,7 @@ namespace Halfling.Audio.Null
 					}
 					else
 					{
-						Position = Sound.Duration;
+						p_position = Sound.Duration;
 						InvokePositionCallbacks(_prevPosition, Time.MaxValue);
 						Stop();
 					}
