@@ -58,7 +58,7 @@ namespace Halfling.Audio
 					Position = Position + offset;
 					break;
 				case SeekOrigin.End:
-					Position = Length - offset;
+					Position = Length + offset;
 					break;
 				default:
 					throw new NotSupportedException(String.Format("Unknown {0} '{1}'.", nameof(SeekOrigin), origin));
