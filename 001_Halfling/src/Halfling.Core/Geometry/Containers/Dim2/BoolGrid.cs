@@ -166,6 +166,7 @@ namespace Halfling.Geometry.Containers.Dim2 {
                 _leftOrTopNode = null;
                 _rightOrBottomNode = null;
                 _tester = tester;
+                _isVertical = region.Height > region.Width;
 
                 // set the cache
                 if (value) {
@@ -384,29 +385,37 @@ namespace Halfling.Geometry.Containers.Dim2 {
                 }
 
                 if (_isVertical) {
-                    if (!_tester.SearchIsBelow(search, _leftOrTopNode.Rect.Bottom)) {
-                        if (_leftOrTopNode.IsWithin(search, cells)) {
-                            return true;
+                    if (_tester.SearchIsBelow(search, _leftOrTopNode.Rect.Bottom)) {
+                        if ((cells ? _leftOrTopNode.TrueCount : _leftOrTopNode.FalseCount) > 0) {
+                            return false;
                         }
+                    } else if (!_leftOrTopNode.IsWithin(search, cells)) {
+                        return false;
                     }
-                    if (!_tester.SearchIsAbove(search, _rightOrBottomNode.Rect.Top)) {
-                        if (_rightOrBottomNode.IsWithin(search, cells)) {
-                            return true;
+                    if (_tester.SearchIsAbove(search, _rightOrBottomNode.Rect.Top)) {
+                        if ((cells ? _rightOrBottomNode.TrueCount : _rightOrBottomNode.FalseCount) > 0) {
+                            return false;
                         }
+                    } else if (!_rightOrBottomNode.IsWithin(search, cells)) {
+                        return false;
                     }
+                    return true;
+                }
+                if (_tester.SearchIsRightOf(search, _leftOrTopNode.Rect.Right)) {
+                    if ((cells ? _leftOrTopNode.TrueCount : _leftOrTopNode.FalseCount) > 0) {
+                        return false;
+                    }
+                } else if (!_leftOrTopNode.IsWithin(search, cells)) {
                     return false;
                 }
-                if (!_tester.SearchIsRightOf(search, _leftOrTopNode.Rect.Right)) {
-                    if (_leftOrTopNode.IsWithin(search, cells)) {
-                        return true;
+                if (_tester.SearchIsLeftOf(search, _rightOrBottomNode.Rect.Left)) {
+                    if ((cells ? _rightOrBottomNode.TrueCount : _rightOrBottomNode.FalseCount) > 0) {
+                        return false;
                     }
+                } else if (!_rightOrBottomNode.IsWithin(search, cells)) {
+                    return false;
                 }
-                if (!_tester.SearchIsLeftOf(search, _rightOrBottomNode.Rect.Left)) {
-                    if (_rightOrBottomNode.IsWithin(search, cells)) {
-                        return true;
-                    }
-                }
-                return false;
+                return true;
             }
 
 
@@ -568,12 +577,12 @@ namespace Halfling.Geometry.Containers.Dim2 {
                 if (isSplitVertically) {
                     var results = Collections.EmptyEnumerable<IntVector2D>.Instance;
                     var worldValue = GetVertical(split);
-                    if (!_tester.SearchIsAbove(search, worldValue)) {
+                    if (!_tester.SearchIsBelow(search, worldValue)) {
                         var newRegion = IntRect.FromEdges(region.Left, region.Top, region.Right, split);
                         var newRect = Geometry.Rect.FromEdges(rect.Left, rect.Top, rect.Right, worldValue);
                         results = System.Linq.Enumerable.Union(results, GetAllWithin(search, newRegion, newRect));
                     }
-                    if (!_tester.SearchIsBelow(search, worldValue)) {
+                    if (!_tester.SearchIsAbove(search, worldValue)) {
                         var newRegion = IntRect.FromEdges(region.Left, split, region.Right, region.Bottom);
                         var newRect = Geometry.Rect.FromEdges(rect.Left, worldValue, rect.Right, rect.Bottom);
                         results = System.Linq.Enumerable.Union(results, GetAllWithin(search, newRegion, newRect));
