@@ -46,6 +46,8 @@ namespace Halfling.Scene.Dim2.Collision
 
 				if (value != p_collisionLayer)
 				{
+					if (RootNode != null)
+						RemoveFromCollidables();
 					p_collisionLayer = value;
 					SetNeedsReAddCollidable();
 				}
