@@ -762,7 +762,7 @@ namespace Halfling.Scene.Dim2
 		protected virtual void OnReceiveState(object sender, MessageReceivedEventArgs e)
 		{
 			var senderID = e.Message.SenderID.Value;
-			var callbacks = _readStateCallbacks[senderID];
+			if (!_readStateCallbacks.TryGetValue(senderID, out var callbacks)) { return; }
 			var reader = e.Message.Data.GetReader(isLocal: true);
 			foreach (var callback in callbacks.Values)
 			{
