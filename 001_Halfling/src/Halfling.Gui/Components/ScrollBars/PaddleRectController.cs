@@ -374,6 +374,8 @@ namespace Halfling.Gui.Components.ScrollBars
                 case PaddleSizeMode.DynamicValue:
                     // If there is a padding on the max value, we want to include that for the total value range.
                     float total = ValueProvider.MaxValue - ValueProvider.MinValue + PaddleValueSize;
+                    if (total == 0)
+                        return MinPaddlePixelSize;
                     return Math.Max(parentWidth * PaddleValueSize / total, MinPaddlePixelSize);
                 default:
                     throw new InvalidOperationException(string.Format("Unknown PaddleSizeMode '{0}'.", PaddleSizeMode));
