@@ -60,19 +60,22 @@ namespace Halfling.Audio
 
 		public sealed override Task UntilStopped()
 		{
-			if (IsStopped)
+			lock (_lockObj)
 			{
-				var source = new TaskCompletionSource<object>();
-				source.SetResult(null);
-				return source.Task;
-			}
+				if (IsStopped)
+				{
+					var source = new TaskCompletionSource<object>();
+					source.SetResult(null);
+					return source.Task;
+				}
 
-			if (_stoppedTasks == null)
-			{
-				_stoppedTasks = new CountingIntTaskManager<object>();
-			}
+				if (_stoppedTasks == null)
+				{
+					_stoppedTasks = new CountingIntTaskManager<object>();
+				}
 
-			return _stoppedTasks.CreateTask();
+				return _stoppedTasks.CreateTask();
+			}
 		}
 
 		public sealed override void AddPositionCallback(Time pos, EventHandler<EventArgs> callback,
