@@ -90,7 +90,7 @@ namespace Halfling.Audio
 			{
 			case SeekOrigin.Begin: Position = offset; break;
 			case SeekOrigin.Current: Position = Position + offset; break;
-			case SeekOrigin.End: Position = Length - offset; break;
+			case SeekOrigin.End: Position = Length + offset; break;
 			default: throw new NotSupportedException($"Unknown {nameof(SeekOrigin)} '{origin}'.");
 			}
 			return Position;
