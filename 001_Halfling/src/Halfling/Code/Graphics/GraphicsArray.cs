@@ -73,7 +73,7 @@ namespace Halfling.Graphics
 			var thisPtr = GetUnsafeTempPointer(true);
 			var otherPtr = array.GetUnsafeTempPointer(false);
 
-			Unsafe.CopyBlock(otherPtr + arrayIndex, thisPtr + index, (uint)(sizeof(T) * count));
+			Buffer.MemoryCopy(thisPtr + index, otherPtr + arrayIndex, (long)sizeof(T) * count, (long)sizeof(T) * count);
 		}
 
 		public void CopyTo(T[] array)
