@@ -31,7 +31,7 @@ namespace Halfling.Collections
 			{
 			if (dict == null) throw new ArgumentNullException("dict");
 			TValue otherValue;
-			return dict.TryGetValue(key, out otherValue) && otherValue.Equals(value);
+			return dict.TryGetValue(key, out otherValue) && EqualityComparer<TValue>.Default.Equals(otherValue, value);
 			}
 
 		/// <summary>
