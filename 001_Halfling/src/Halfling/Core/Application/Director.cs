@@ -34,6 +34,8 @@ namespace Halfling.Application {
                 AppState = state;
                 PopTaskMode = popTaskMode;
             }
+
+            public bool EnteredStack;
         }
 
         /// <summary>
@@ -440,6 +442,8 @@ namespace Halfling.Application {
             stateWrapper.AppState.Popped();
             if (stateWrapper.PopTaskMode == PopTaskMode.Immediate) {
                 stateWrapper.CompletionSource.SetResult(null);
+            } else if (!stateWrapper.EnteredStack) {
+                stateWrapper.CompletionSource.SetResult(null);
             }
             return stateWrapper.AppState;
         }
@@ -605,6 +609,8 @@ namespace Halfling.Application {
             this._stateChanged = true;
             stateWrapper.AppState.Popped();
             if (stateWrapper.PopTaskMode == PopTaskMode.Immediate) {
+                stateWrapper.CompletionSource.SetResult(null);
+            } else if (!stateWrapper.EnteredStack) {
                 stateWrapper.CompletionSource.SetResult(null);
             }
             return stateWrapper.AppState;
@@ -797,6 +803,7 @@ namespace Halfling.Application {
                 }
 
                 foreach (StateWrapper stw in createdStates) {
+                    stw.EnteredStack = true;
                     stw.AppState.PushedDelayed();
                 }
 
