@@ -119,7 +119,7 @@ namespace Halfling.Developer.Editing {
 			
 			QuickGuiCallback editorGui = gui => {
 				gui.LayoutAlgorithm = LayoutAlgorithms.StretchTopToBottom;
-				this.OnEditorGui(gui, type, null, obj, "ROOT", EditorFlags.ReadOnly, false, false);
+				this.OnEditorGui(gui, type, null, obj, "ROOT", EditorFlags.None, false, false);
 			};
 
 			var result = new QuickWindowBox(editorGui, copySettingsFrom ?? QuickWindowBox.Default) {
