@@ -174,12 +174,13 @@ namespace Halfling.Events
 				{
 				lock (_subscribers)
 					{
+					bool wasEmpty = _subscribers.Count == 0;
 					//Purge when the list is full, or if it would cause double the dead-inactive items.
 					if (_subscribers.Count == _subscribers.Capacity || (_subscribers.Count + 1) > (_countAfterLastPurge * 2))
 						Purge();
 					_subscribers.Add(eventHandler);
 					// Subscribe if adding first handler.
-					if (_subscribers.Count == 1)
+					if (wasEmpty)
 						_eventInfo.AddMethod.Invoke(_source, new object[] { _handler });
 					}
 				}
