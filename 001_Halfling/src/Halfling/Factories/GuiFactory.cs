@@ -133,7 +133,7 @@ namespace Halfling.Factories
 			         && !type.IsGenericTypeDefinition
 			         && type.GetGenericTypeDefinition() == typeof(DropButton<>))
 			{
-				var constructor = type.GetConstructor(new Type[]{typeof(Graphics.Renderer), typeof(DropButton.DropButtonSettings)});
+				var constructor = type.GetConstructor(new Type[]{typeof(DropButton.DropButtonSettings)});
 				if (constructor == null)
 				{
 					throw new Exception("Internal error: Could not find constructor.");
@@ -149,7 +149,7 @@ namespace Halfling.Factories
 			         && !type.IsGenericTypeDefinition
 			         && type.GetGenericTypeDefinition() == typeof(ListDropper<,>))
 			{
-				var constructor = type.GetConstructor(new Type[]{typeof(Graphics.Renderer), typeof(DropButton.DropButtonSettings)});
+				var constructor = type.GetConstructor(new Type[]{typeof(DropButton.DropButtonSettings)});
 				if (constructor == null)
 				{
 					throw new Exception("Internal error: Could not find constructor.");
@@ -181,7 +181,7 @@ namespace Halfling.Factories
 			         && !type.IsGenericTypeDefinition
 			         && type.GetGenericTypeDefinition() == typeof(Box<>))
 			{
-				var constructor = type.GetConstructor(new Type[]{typeof(Graphics.Renderer), typeof(Box.BoxSettings)});
+				var constructor = type.GetConstructor(new Type[]{typeof(Box.BoxSettings)});
 				if (constructor == null)
 				{
 					throw new Exception("Internal error: Could not find constructor.");
@@ -197,7 +197,7 @@ namespace Halfling.Factories
 			         && !type.IsGenericTypeDefinition
 			         && type.GetGenericTypeDefinition() == typeof(ListBox<>))
 			{
-				var constructor = type.GetConstructor(new Type[]{typeof(Graphics.Renderer), typeof(Box.BoxSettings)});
+				var constructor = type.GetConstructor(new Type[]{typeof(Box.BoxSettings)});
 				if (constructor == null)
 				{
 					throw new Exception("Internal error: Could not find constructor.");
@@ -209,7 +209,7 @@ namespace Halfling.Factories
 			         && !type.IsGenericTypeDefinition
 			         && type.GetGenericTypeDefinition() == typeof(DataBox<>))
 			{
-				var constructor = type.GetConstructor(new Type[]{typeof(Graphics.Renderer), typeof(Box.BoxSettings)});
+				var constructor = type.GetConstructor(new Type[]{typeof(Box.BoxSettings)});
 				if (constructor == null)
 				{
 					throw new Exception("Internal error: Could not find constructor.");
@@ -225,7 +225,7 @@ namespace Halfling.Factories
 			         && !type.IsGenericTypeDefinition
 			         && type.GetGenericTypeDefinition() == typeof(Grid<>))
 			{
-				var constructor = type.GetConstructor(new Type[]{typeof(Graphics.Renderer), typeof(Grid.GridSettings)});
+				var constructor = type.GetConstructor(new Type[]{typeof(Grid.GridSettings)});
 				if (constructor == null)
 				{
 					throw new Exception("Internal error: Could not find constructor.");
