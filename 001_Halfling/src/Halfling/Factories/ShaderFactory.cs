@@ -267,7 +267,7 @@ namespace Halfling.Factories
 				return Create(filename, vertexEntryPoint, pixEntryPoint);
 			}
 			else
-				return Create(filename);
+				return null;
 		}
 		object IObjectTextDeserializer.Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker)
 		{
@@ -313,6 +313,8 @@ namespace Halfling.Factories
 			}
 			
 			// Load shader
+			if (filepath == null)
+				return null;
 			return Create((string)(Path)filepath, vertexEntryPoint, pixelEntryPoint);
 		}
 	}
