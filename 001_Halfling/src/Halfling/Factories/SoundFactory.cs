@@ -170,7 +170,7 @@ namespace Halfling.Factories
 
             if (file != "")
             {
-                return Create((string)reader.Read<AbsolutePath>());
+                return Create((string)new AbsolutePath(file));
             }
             return Create("");
         }
