@@ -72,6 +72,7 @@ namespace Halfling.Generation
 				frequency *= 2;
 				seed = GetHash(seed);
 				}
+			if (ClampOutput.Min == 0 && ClampOutput.Max == 0) return result * OutputScale;
 			return (result * OutputScale).Clamp(ClampOutput.Min, ClampOutput.Max);
 			}
 
@@ -86,8 +87,8 @@ namespace Halfling.Generation
 			int repeatX1;
 			if (repeat != 0)
 				{
-				repeatX0 = x0 % repeat;
-				repeatX1 = x1 % repeat;
+				repeatX0 = ((x0 % repeat) + repeat) % repeat;
+				repeatX1 = ((x1 % repeat) + repeat) % repeat;
 				}
 			else
 				{
