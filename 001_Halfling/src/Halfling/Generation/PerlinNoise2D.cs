@@ -120,8 +120,8 @@ namespace Halfling.Generation
 			int repeatX1;
 			if (repeatX != 0)
 				{
-				repeatX0 = x0 % repeatX;
-				repeatX1 = x1 % repeatX;
+				repeatX0 = ((x0 % repeatX) + repeatX) % repeatX;
+				repeatX1 = ((x1 % repeatX) + repeatX) % repeatX;
 				}
 			else
 				{
@@ -133,8 +133,8 @@ namespace Halfling.Generation
 			int repeatY1;
 			if (repeatY != 0)
 				{
-				repeatY0 = y0 % repeatY;
-				repeatY1 = y1 % repeatY;
+				repeatY0 = ((y0 % repeatY) + repeatY) % repeatY;
+				repeatY1 = ((y1 % repeatY) + repeatY) % repeatY;
 				}
 			else
 				{
