@@ -137,8 +137,8 @@ namespace Halfling.Generation
 			int repeatX1;
 			if (repeatX != 0)
 				{
-				repeatX0 = x0 % repeatX;
-				repeatX1 = x1 % repeatX;
+				repeatX0 = ((x0 % repeatX) + repeatX) % repeatX;
+				repeatX1 = ((x1 % repeatX) + repeatX) % repeatX;
 				}
 			else
 				{
