@@ -213,7 +213,7 @@ namespace Halfling.Geometry {
 		/// </summary>
 		[MethodImpl( MethodImplOptions.AggressiveInlining )]
 		public static Matrix View3D( Vector3D rotation, Vector3D translation ) {
-			return Rotation( -rotation ) * Translation( -translation );
+			return RotationX( -rotation.X ) * RotationY( -rotation.Y ) * RotationZ( -rotation.Z ) * Translation( -translation );
 		}
 
 		/// <summary>
