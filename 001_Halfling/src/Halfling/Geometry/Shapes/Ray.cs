@@ -253,16 +253,40 @@ namespace Halfling.Geometry
 			if (s is Vector2D point)
 				return Contains(point) ? (IShape)point : null;
 			if (s is Segment segment)
-				return FindIntersection(segment);
+				return CoincidesWith(segment) ? FindOverlap(segment.Point1, segment.Point2) : FindIntersection(segment);
 			if (s is Ray ray)
-				return FindIntersection(ray);
+			{
+				if (!CoincidesWith(ray))
+					return FindIntersection(ray);
+				if (Vector2D.DotProduct(Direction, ray.Direction) > 0f)
+					return Contains(ray.Point1) ? ray : this;
+				return FindOverlap(Point1, ray.Point1);
+			}
 			if (s is Line line)
-				return FindIntersection(line);
+				return CoincidesWith(line) ? (IShape)this : FindIntersection(line);
 			if (s is Circle circle)
 				return circle.FindIntersection(this);
 			if (s is Rect rect)
 				return rect.FindIntersection(this);
 			throw new NotSupportedException("FindIntersection type not supported.");
+		}
+
+		/// <summary>
+		/// The part of the ray between two points on its line, at least one of them on the ray.
+		/// </summary>
+		private IShape FindOverlap(Vector2D a, Vector2D b)
+		{
+			if (Project(a) > Project(b))
+			{
+				Vector2D tmp = a;
+				a = b;
+				b = tmp;
+			}
+			if (!IsAhead(a))
+				a = Point1;
+			if (a == b)
+				return a;
+			return new Segment(a, b);
 		}
 
 		/// <summary>
