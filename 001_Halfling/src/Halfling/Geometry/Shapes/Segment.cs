@@ -176,8 +176,7 @@ namespace Halfling.Geometry
     {
       var hash = 17;
 
-      hash = hash * 23 + Point1.GetHashCode();
-      hash = hash * 23 + Point2.GetHashCode();
+      hash = hash * 23 + (Point1.GetHashCode() + Point2.GetHashCode());
 
       return hash;
     }
@@ -540,15 +539,20 @@ namespace Halfling.Geometry
       }
       else if (s is Segment)
       {
+        if (CoincidesWith((Segment)s))
+        {
+          IShape part = new Ray(Point1, Point2).FindIntersection(s);
+          return part == null ? null : new Ray(Point2, Point1).FindIntersection(part);
+        }
         return FindIntersection((Segment)s);
       }
       else if (s is Ray)
       {
-        return FindIntersection((Ray)s);
+        return CoincidesWith((Ray)s) ? ((Ray)s).FindIntersection((IShape)this) : FindIntersection((Ray)s);
       }
       else if (s is Line)
       {
-        return FindIntersection((Line)s);
+        return CoincidesWith((Line)s) ? (IShape)this : FindIntersection((Line)s);
       }
       else if (s is Circle)
       {
