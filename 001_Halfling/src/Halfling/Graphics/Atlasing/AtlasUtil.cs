@@ -12,7 +12,7 @@ namespace Halfling.Graphics.Atlasing
 		{
 			var availableRects = new LinkedList<IntRect>();
 
-			availableRects.AddLast(new IntRect(new IntVector2D(padding, padding), maxSize));
+			availableRects.AddLast(new IntRect(new IntVector2D(padding, padding), new IntVector2D(maxSize.X - padding, maxSize.Y - padding)));
 
 			return AddAtlasRects(sizes, powerOf2, padding, availableRects, resultRects, out resultSize);
 		}
