@@ -50,7 +50,7 @@ namespace Halfling.Graphics.Atlasing
 		{
 			if (_imageRects.TryGetValue(key, out var rect))
 			{
-				uvRect = Texture.GetUVRect((Rect) rect);
+				uvRect = Texture.GetUVRect(((Rect) rect).Inflate(-EdgeBleedProtection, -EdgeBleedProtection));
 				return true;
 			}
 			else
