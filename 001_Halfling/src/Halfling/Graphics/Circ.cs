@@ -643,7 +643,7 @@ namespace Halfling.Graphics {
 
             if (InnerRadius == 0) {
                 var tri = new Tri();
-                tri.V1 = new Vert(Center, Color, UVRect.BottomLeft);
+                tri.V1 = new Vert(new Vector3D(Center, Z), Color, UVRect.BottomLeft);
 
                 float lastAngle = 0;
                 MakeVert(out tri.V2, lastAngle);
