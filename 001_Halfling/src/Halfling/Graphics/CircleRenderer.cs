@@ -36,6 +36,7 @@ namespace Halfling.Graphics
             get { return p_innerVertexColor; }
             set { if (value != p_innerVertexColor) { p_innerVertexColor = value; _needsRecomputeQuads = true; } }
         }
+        [Serial(Optional = true)]
         public Graphics.Color OuterVertexColor
         {
             get { return p_outerVertexColor; }
@@ -199,7 +200,14 @@ namespace Halfling.Graphics
 
             if (Color != GetDefaultColor(group) || group.Contains("Color"))
                 s.Write(group, "Color", Color);
-            if (VertexColor != Graphics.Color.White || group.Contains("VertexColor"))
+            if (InnerVertexColor != OuterVertexColor)
+            {
+                if (group.Contains("VertexColor"))
+                    group["VertexColor"].Parent.LocalChildren.Remove(group["VertexColor"]);
+                s.Write(group, "InnerVertexColor", InnerVertexColor);
+                s.Write(group, "OuterVertexColor", OuterVertexColor);
+            }
+            else if (VertexColor != Graphics.Color.White || group.Contains("VertexColor"))
                 s.Write(group, "VertexColor", VertexColor);
 
             if (group.Contains("UVRect"))
