@@ -10,7 +10,7 @@ namespace Halfling.Graphics
     /// <summary>
     /// Contains information about a constant in a shader.
     /// </summary>
-    public abstract class ShaderConstant
+    public abstract partial class ShaderConstant
     {
         /// <summary>
         /// Gets the associated <see cref="Shader"/>.
