@@ -250,7 +250,7 @@ namespace Halfling.Graphics.Text
             for (int p = 0; p < PassCount; p++)
             {
                 // draw back rect
-                if (backColor.A > 0)
+                if (p == 0 && backColor.A > 0)
                 {
                     gfx.SetToMaterial(null);
 
@@ -626,6 +626,7 @@ namespace Halfling.Graphics.Text
 
             int width = MeasureCharWidth(bmp, GlyphPadding.Zero);
 
+            graphics.Dispose();
             bmp.Dispose();
 
             return width;
