@@ -52,9 +52,9 @@ namespace Halfling.Graphics.Text
             else if (nodeAsGroup.Contains("GenericType"))
             {
                 // load generic font family
-                var type = s.Read<GenericFontFamilies>(nodeAsGroup["GenericType"], ReadFlags.None);
+                var genericType = s.Read<GenericFontFamilies>(nodeAsGroup["GenericType"], ReadFlags.None);
 
-                var family = new FontFamily(type);
+                var family = new FontFamily(genericType);
 
                 font = new DynamicFont(family, leaveFamilyUndisposed: false, _gfx);
             }
