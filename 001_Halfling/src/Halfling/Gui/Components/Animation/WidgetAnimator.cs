@@ -96,6 +96,7 @@ namespace Halfling.Gui.Components.Animation
             var index = _activeInfluencers.FindIndex((ii) => ii.Influencer == influencer);
             if (index >= 0)
             {
+                var removed = _activeInfluencers[index];
                 _activeInfluencers.RemoveAt(index);
 
                 if (_activeInfluencers.Count == 0 &&
@@ -105,6 +106,7 @@ namespace Halfling.Gui.Components.Animation
                 {
                     DeactivateAnimation();
                 }
+                removed.CompletionSource.TrySetResult(null);
                 return true;
             }
             return false;
