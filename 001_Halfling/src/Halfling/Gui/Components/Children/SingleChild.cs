@@ -323,6 +323,10 @@ namespace Halfling.Gui.Components.Children
             p_child.Status.RenderingDeactivated += OnChildRenderingActivatedOrDeactivated;
             ChildSet?.Invoke(this, new ChildEventArgs<TChild>(p_child));
           }
+          else
+          {
+            InvalidateDesiredSizes();
+          }
         }
       }
     }
