@@ -270,6 +270,8 @@ namespace Halfling.Gui.Components.Children
 
                     // Update fields
                     p_child = value;
+                    InvalidateDesiredWidth();
+                    InvalidateDesiredHeight();
 
                     // Set new child
                     if (p_child != null)
