@@ -92,6 +92,12 @@ namespace Halfling.Gui.Components.DataBinding
 			{
 				if (index < 0 || index >= _items.Count)
 					throw new ArgumentOutOfRangeException(nameof(index));
+				if (_indices != null)
+				{
+					int existing;
+					if (_indices.TryGetValue(value, out existing) && existing != index)
+						throw new ArgumentException("The item is already in the list; a list that tracks indices holds each item once.");
+				}
 				var args = new DataRangeEventArgs(index, 1);
 				DataRangeUpdating?.Invoke(this, args);
 				if (_indices != null)
