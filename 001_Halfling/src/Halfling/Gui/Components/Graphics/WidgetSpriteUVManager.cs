@@ -91,7 +91,7 @@ namespace Halfling.Gui.Components.Graphics
                 if (value != p_enabled)
                 {
                     p_enabled = value;
-                    if (Sprite != null)
+                    if (Enabled && Sprite != null)
                         RefreshUVs();
                 }
             }
