@@ -95,10 +95,14 @@ namespace Halfling.Gui.Components.Graphics
 						oldOffset = p_offsetProvider.Value;
 					}
 					p_offsetProvider = value;
-					if (p_offsetProvider != null && IsActive)
+					if (IsActive)
 					{
-						WeakEventHandler.Subscribe<IValueProvider<Vector2D>, ValueChangedEventArgs<Vector2D>>(p_offsetProvider, nameof(IValueProvider<Vector2D>.ValueChanged), OnScreenRectOrOffsetOrUIScaleChanged, false);
-						Vector2D newOffset = p_offsetProvider.Value;
+						Vector2D newOffset = Vector2D.Zero;
+						if (p_offsetProvider != null)
+						{
+							WeakEventHandler.Subscribe<IValueProvider<Vector2D>, ValueChangedEventArgs<Vector2D>>(p_offsetProvider, nameof(IValueProvider<Vector2D>.ValueChanged), OnScreenRectOrOffsetOrUIScaleChanged, false);
+							newOffset = p_offsetProvider.Value;
+						}
 						if (!Extensions.Equals(oldOffset, newOffset))
 							OnScreenRectOrOffsetOrUIScaleChanged(null, null);
 					}
