@@ -173,7 +173,9 @@ namespace Halfling.Gui.Components.Input
 			if (now >= _nextRepeatTime)
 			{
 				_nextRepeatTime = now + HoldRepeatInterval;
+				_lastClickTime = double.NegativeInfinity;
 				InvokeClicked();
+				_lastClickTime = double.NegativeInfinity;
 			}
 		}
 
