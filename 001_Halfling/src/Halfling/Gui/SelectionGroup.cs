@@ -201,10 +201,11 @@ namespace Halfling.Gui
 		public void SetSelected(IEnumerable<T> objs)
 		{
 			List<T> oldSelected = new List<T>(_selected);
-			_selected.Clear();
-			_selected.AddRange(objs);
-			if (_selected.Any(obj => !Contains(obj)))
+			List<T> newSelected = new List<T>(objs);
+			if (newSelected.Any(obj => !Contains(obj)))
 				throw new InvalidOperationException("An object in the specified collection does not belong to the specified SelectionGroup.");
+			_selected.Clear();
+			_selected.AddRange(newSelected);
 			InvokeSelectedObjectsChanged(oldSelected, _selected, PropertyChangedSource.API);
 		}
 
