@@ -196,7 +196,8 @@ namespace Halfling.Gui
             var selectableChild = e.Child as ISelectableWidget;
             if (selectableChild != null)
             {
-                Item.SelectionController.SelectionManager.DeselectWidget(e.Child);
+                if (Item.SelectionController.SelectionManager != null)
+                    Item.SelectionController.SelectionManager.DeselectWidget(e.Child);
                 selectableChild.SelectionManager = null;
             }
 
