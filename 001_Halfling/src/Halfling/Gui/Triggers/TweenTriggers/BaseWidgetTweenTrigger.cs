@@ -23,7 +23,10 @@ namespace Halfling.Gui.Triggers.TweenTriggers
 					throw new InvalidOperationException("The tween was already stopped.");
 
 				if (_needReAddInfluencers)
+				{
 					_trigger._addInfluencers(_trigger.Widget, WeightFunc);
+					_needReAddInfluencers = false;
+				}
 
 				if (_trigger.FullIn)
 				{
@@ -59,7 +62,10 @@ namespace Halfling.Gui.Triggers.TweenTriggers
 					throw new InvalidOperationException("The tween was either not stopped or already restarted.");
 
 				if (_needReAddInfluencers)
+				{
 					_trigger._addInfluencers(_trigger.Widget, WeightFunc);
+					_needReAddInfluencers = false;
+				}
 
 				Time time = _trigger.Clock.Time;
 				Time stopTime = _stopTime.Value;
