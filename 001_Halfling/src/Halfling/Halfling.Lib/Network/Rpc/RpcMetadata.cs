@@ -268,8 +268,7 @@ namespace Halfling.Network.Rpc
 		void IBaseSerializable<BinarySerializer, BinaryWriter>.WriteTo(
 			BinarySerializer s, BinaryWriter writer, ProgressTracker progressTracker)
 		{
-			writer.Write((byte)this.Mode);
-			writer.Write(this.MessengerID);
+			this.WriteTo(writer);
 		}
 		/// <summary>Writes the object to ObjectBits.</summary>
 		void IBaseSerializable<ObjectBitsSerializer, Halfling.ObjectBits.OBNode>.WriteTo(
