@@ -133,11 +133,14 @@ namespace Halfling.Application.Bases
                 _objectTextSerializer.RegisterCustomSerializer(_window.Cursors);
                 _objectTextSerializer.RegisterCustomDeserializer(_window.Cursors);
 
-                _objectTextSerializer.RegisterCustomSerializer(_graphics.Textures);
-                _objectTextSerializer.RegisterCustomDeserializer(_graphics.Textures);
+                if (_graphics != null)
+                {
+                    _objectTextSerializer.RegisterCustomSerializer(_graphics.Textures);
+                    _objectTextSerializer.RegisterCustomDeserializer(_graphics.Textures);
 
-                _objectTextSerializer.RegisterCustomSerializer(_graphics.Shaders);
-                _objectTextSerializer.RegisterCustomDeserializer(_graphics.Shaders);
+                    _objectTextSerializer.RegisterCustomSerializer(_graphics.Shaders);
+                    _objectTextSerializer.RegisterCustomDeserializer(_graphics.Shaders);
+                }
                 
                 _objectTextSerializer.RegisterCustomSerializer(_audio.Sounds);
                 _objectTextSerializer.RegisterCustomDeserializer(_audio.Sounds);
