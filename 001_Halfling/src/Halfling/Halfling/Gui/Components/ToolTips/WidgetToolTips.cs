@@ -147,6 +147,7 @@ namespace Halfling.Gui.Components.ToolTips
         {
             widget.InputActivated += OnInputActivatedOrDeactivated;
             widget.InputDeactivated += OnInputActivatedOrDeactivated;
+            RefreshProvidedText();
         }
 
         /// <summary>Called when the Component is detached from a Widget.</summary>
