@@ -867,7 +867,12 @@ namespace Halfling.Geometry
 				WZ = arr[3, 2];
 				WW = arr[3, 3];
 			}
-			else s.ReflectiveRead(source, this);
+			else
+			{
+				object boxed = this;
+				s.ReflectiveRead(source, boxed);
+				this = (Matrix)boxed;
+			}
 		}
 		
 		void IBaseContentDeserializable<BinarySerializer, BinaryReader>.ReadContentFrom(BinarySerializer s, BinaryReader source, ProgressTracker progressTracker)
