@@ -570,6 +570,10 @@ namespace Halfling.IO
 
                 return new MemoryStream(ReadBytesFrom(_stream, fi.RawLength));
             }
+            else if (fi.RawLength == 0)
+            {
+                return new MemoryStream();
+            }
             else
             {
                 return _mmf.CreateViewStream(_startOfFiles + fi.OffsetAfterIndex, fi.RawLength, MemoryMappedFileAccess.Read);
