@@ -133,14 +133,16 @@ namespace Halfling.Logging {
                if ( _sb.Length > 0 ) {
                   var text = DateTime.Now.ToString( CultureInfo.InvariantCulture ) + "  |  " + _sb;
                   _sb.Clear();
-                  foreach ( var (writer, logTypes) in _outputWriters ) {
-                     if ( ( logTypes & _logType ) != 0 ) {
-                        writer.Write( text );
-                        writer.Flush();
+                  lock ( _outputWriters ) {
+                     foreach ( var (writer, logTypes) in _outputWriters ) {
+                        if ( ( logTypes & _logType ) != 0 ) {
+                           writer.Write( text );
+                           writer.Flush();
+                           }
                         }
+                     System.Diagnostics.Debug.Write( text );
+                     _addToHistory( text, _logType );
                      }
-                  System.Diagnostics.Debug.Write( text );
-                  _addToHistory( text, _logType );
                   }
                }
             }
