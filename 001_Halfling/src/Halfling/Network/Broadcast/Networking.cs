@@ -249,7 +249,7 @@ namespace Halfling.Network {
 
       _inBuf.Position = 0;
 
-      Flush(_outBuf.Length < _idealMessageLength, (_totalBytesSent - _totalBytesSentConfirmed) == 0);
+      Flush(_outBuf.Length < _idealMessageLength, length > 0 && (_totalBytesSent - _totalBytesSentConfirmed) == 0);
     }
 
     #endregion
@@ -413,6 +413,8 @@ namespace Halfling.Network {
     /// <see cref="SplitChannel{TTag}"/>s.
     /// </summary>
     public void Close() {
+      if (_closed) return;
+
       _baseChannel.MessageReceived -= OnMessageReceived;
 
       CloseAllChannels();
@@ -563,6 +565,7 @@ namespace Halfling.Network {
 
       var objectID = _aliases.Read(dataReader, e.Message.SenderID.Value);
 
+      lock (_channels) {
       if (_channels.TryGetValue(objectID, out var ch)) {
         var data = MessageData.Alloc(dataStream, (Int32)(dataStream.Length - dataStream.Position));
         var message = Message.Alloc(data, e.Message.SenderID, e.Message.SenderIPEP, e.Message.SourceChannel,
@@ -574,6 +577,7 @@ namespace Halfling.Network {
       }
       else if (ThrowIfChannelNotOpen) {
         throw new RoutingException<ObjectID>(objectID);
+      }
       }
     }
 
@@ -1350,6 +1354,8 @@ namespace Halfling.Network {
     /// <see cref="SplitChannel{TTag}"/>s.
     /// </summary>
     public void Close() {
+      if (_closed) return;
+
       _baseChannel.MessageReceived -= OnMessageReceived;
       _baseChannel.Closed -= OnBaseChannelClosed;
 
@@ -1486,6 +1492,7 @@ namespace Halfling.Network {
 
       var id = ReadIdentifier(dataReader, e.Message);
 
+      lock (_channels) {
       if (_channels.TryGetValue(id, out var ch)) {
         var data = MessageData.Alloc(dataStream, (Int32)(dataStream.Length - dataStream.Position));
         var message = Message.Alloc(data, e.Message.SenderID, e.Message.SenderIPEP, e.Message.SourceChannel, e.Message.Mode, e.Message.StreamIndex);
@@ -1497,6 +1504,7 @@ namespace Halfling.Network {
       }
       else if (ThrowIfChannelNotOpen) {
         throw new RoutingException<TIdentifier>(id);
+      }
       }
     }
 
