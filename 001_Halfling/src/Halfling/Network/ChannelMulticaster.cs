@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 namespace Halfling.Network {
-    public class ChannelMulticaster : IChannel, IDisposable {
+    public partial class ChannelMulticaster : IChannel, IDisposable {
         public event EventHandler<MessageReceivedEventArgs> MessageReceived;
         public event EventHandler<EventArgs> MessageEnqueued;
         public event EventHandler<EventArgs> MessageDequeued;
