@@ -91,6 +91,9 @@ namespace Halfling.Network
 		/// </summary>
 		public void Close()
 		{
+			if (_closed)
+				return;
+
 			_baseChannel.MessageReceived -= OnMessageReceived;
 			CloseAllChannels();
 			_closed = true;
@@ -231,7 +234,10 @@ namespace Halfling.Network
 			BinaryReader reader = e.Message.Data.GetReader(false);
 			ObjectID objectID = _aliases.Read(reader, e.Message.ConnectionID.Value);
 			InternalSplitObjectChannel channel;
-			if (_channels.TryGetValue(objectID, out channel))
+			bool found;
+			lock (_channels)
+				found = _channels.TryGetValue(objectID, out channel);
+			if (found)
 			{
 				MessageData userData = MessageData.GetRecycled(stream, (int)(stream.Length - stream.Position));
 				Message message = Message.GetRecycled(userData, e.Message.ConnectionID, e.Message.SenderIPEP, e.Message.SenderID, e.Message.SourceChannel, e.Message.Mode);
