@@ -91,6 +91,9 @@ namespace Halfling.Network
 		/// </summary>
 		public void Close()
 		{
+			if (_closed)
+				return;
+
 			_baseChannel.MessageReceived -= OnMessageReceived;
 			CloseAllChannels();
 			_closed = true;
