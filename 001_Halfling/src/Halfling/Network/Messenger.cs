@@ -88,7 +88,7 @@ namespace Halfling.Network
             HandlePendingConnections();
             HandlePendingDisconnections();
 
-            foreach (InternalLocalConnection con in _connections.Values)
+            foreach (InternalLocalConnection con in new List<InternalLocalConnection>(_connections.Values))
                 con.ReceiveMessages();
 
             SubclassReceiveMessages();
