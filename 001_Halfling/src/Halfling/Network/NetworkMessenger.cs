@@ -2131,6 +2131,7 @@ namespace Halfling.Network
             if (data.Length > maxLength)
             {
                 SplitAndEnqueueMessage(type, data, sessionIPID, streamIndex, maxLength);
+                data.Release();
                 return;
             }
 
