@@ -138,6 +138,10 @@ namespace Halfling.Network
 					case SocketError.OperationAborted:
 						return;
 
+					case SocketError.MessageSize:
+						// Datagrams larger than the receive buffer are dropped.
+						break;
+
 					case SocketError.NetworkReset:
 					case SocketError.ConnectionReset:
 						// "If there is nothing listening on the remote host:port, it will respond with ICMP Port Unreachable and windows will release the socket."
