@@ -50,7 +50,7 @@ namespace Halfling.Network.Rpc
                 if ((accessibility & RpcAccessibility.Server) != 0 && senderID != manager.Messenger.UniqueID
                     || (accessibility & RpcAccessibility.Clients) != 0
                     || ((accessibility & RpcAccessibility.Owner) != 0 && ((manager.OwnerID == null && senderID != manager.Messenger.UniqueID) || senderID == manager.OwnerID))
-                    || ((accessibility & RpcAccessibility.Slaves) != 0 && (manager.OwnerID == null || senderID == manager.OwnerID)))
+                    || ((accessibility & RpcAccessibility.Slaves) != 0 && (manager.OwnerID == null || senderID != manager.OwnerID)))
                 {
                     return true;
                 }
