@@ -181,7 +181,7 @@ namespace Halfling.ObjectText
 		public static OTGroupNode Replace(IOTNode node, string[] keepChildren, string[] keepBases)
 		{
 			var group = node as OTGroupNode;
-			if (group == null || group is OTFile)
+			if (group == null)
 				return group ?? Replace(node);
 
 			foreach (OTBaseNode child in group.Local.ToList())
@@ -189,8 +189,8 @@ namespace Halfling.ObjectText
 				if (keepChildren == null || Array.IndexOf(keepChildren, child.RawName) < 0)
 					group.RemoveLocal(child);
 			}
-			if (group.Bases.RemoveAll(b => keepBases == null || Array.IndexOf(keepBases, b) < 0) > 0 && group.Bases.Count == 0)
-				group.InheritText = "";
+			if (group.Bases.RemoveAll(b => keepBases == null || Array.IndexOf(keepBases, b) < 0) > 0)
+				group.InheritText = group.Bases.Count == 0 ? "" : " : " + string.Join(", ", group.Bases);
 			group.FileRoot?.MarkDirty();
 			return group;
 		}
