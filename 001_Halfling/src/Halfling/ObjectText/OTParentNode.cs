@@ -129,7 +129,17 @@ namespace Halfling.ObjectText
 			string leading = node.Leading;
 			Local.RemoveAt(index);
 			node.SetParent(null);
-			IReadOnlyList<OTBaseNode> nodes = InsertText(index, text, leading);
+			IReadOnlyList<OTBaseNode> nodes;
+			try
+			{
+				nodes = InsertText(index, text, leading);
+			}
+			catch
+			{
+				Local.Insert(index, node);
+				node.SetParent(this);
+				throw;
+			}
 			if (nodes.Count > 0)
 				node.ReplacedBy = nodes[0];
 			return nodes;
