@@ -477,6 +477,12 @@ namespace Halfling.Pathfinding
                 _heap[i].HeapIndex = i;
                 _heap[_heapCount] = null; // just to keep things tidy
 
+                while (i > 0 && i < _heapCount && OpenNode.CompareLessThan(_heap[i], _heap[(i - 1) / 2]))
+                {
+                    SwapNodes(ref _heap[i], ref _heap[(i - 1) / 2]);
+                    i = (i - 1) / 2;
+                }
+
                 while (true)
                 {
                     // moves the highest-priority child up as the parent (if there is one) so long as it
