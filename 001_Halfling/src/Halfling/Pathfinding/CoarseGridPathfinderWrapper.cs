@@ -87,8 +87,8 @@ namespace Halfling.Pathfinding
 			IntVector2D endLocal = new IntVector2D(end.X - endCell.X * _coarseCellSize.X, end.Y - endCell.Y * _coarseCellSize.Y);
 			ushort startComponentIndex = startRegion.LocalFloodGrid[startLocal.X, startLocal.Y];
 			ushort endComponentIndex = endRegion.LocalFloodGrid[endLocal.X, endLocal.Y];
-			CoarseNode nodeA = startRegion.Nodes[startComponentIndex];
-			CoarseNode nodeB = endRegion.Nodes[endComponentIndex];
+			if (!startRegion.Nodes.TryGetValue(startComponentIndex, out CoarseNode nodeA) || !endRegion.Nodes.TryGetValue(endComponentIndex, out CoarseNode nodeB))
+				return null;
 			IPath<CoarseNode> coarsePath = _coarsePathfinder.FindShortestPath(nodeA, nodeB, int.MaxValue);
 
 			return coarsePath != null ? new Path(this, start, end, coarsePath) : null;
@@ -124,8 +124,8 @@ namespace Halfling.Pathfinding
 			IntVector2D endLocal = new IntVector2D(end.X - endCell.X * _coarseCellSize.X, end.Y - endCell.Y * _coarseCellSize.Y);
 			ushort startComponentIndex = startRegion.LocalFloodGrid[startLocal.X, startLocal.Y];
 			ushort endComponentIndex = endRegion.LocalFloodGrid[endLocal.X, endLocal.Y];
-			CoarseNode nodeA = startRegion.Nodes[startComponentIndex];
-			CoarseNode nodeB = endRegion.Nodes[endComponentIndex];
+			if (!startRegion.Nodes.TryGetValue(startComponentIndex, out CoarseNode nodeA) || !endRegion.Nodes.TryGetValue(endComponentIndex, out CoarseNode nodeB))
+				return null;
 			return _coarsePathfinder.FindShortestDistance(nodeA, nodeB, int.MaxValue);
 		}
 
