@@ -858,9 +858,9 @@ namespace Halfling.Performance
         /// <param name="reader">The reader to read from.</param>
         void IGenericContentDeserializable.ReadContentFrom(GenericSerialReader reader, ProgressTracker progressTracker)
         {
-            T[,,] temp = new T[_width, _height, _depth];
+            T[,,] temp = new T[_depth, _height, _width];
             reader.ReadContent(temp, ReadFlags.None, progressTracker);
-            Array.Copy(temp, _array, temp.Length);
+            CopyFrom(temp, false);
         }
     }
 }
