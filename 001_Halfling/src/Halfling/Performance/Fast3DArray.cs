@@ -515,9 +515,9 @@ namespace Halfling.Performance {
 		}
 
 		void IGenericContentDeserializable.ReadContentFrom(GenericSerialReader reader, ProgressTracker progressTracker) {
-			T[,,] temp = new T[this._width, this._height, this._depth];
+			T[,,] temp = new T[this._depth, this._height, this._width];
 			reader.ReadContent(temp, ReadFlags.None, progressTracker);
-			Array.Copy(temp, this._array, temp.Length);
+			CopyFrom(temp, false);
 		}
 	}
 }
