@@ -201,7 +201,7 @@ namespace Halfling.Performance
                 {
                     if (queuedTask.CompletionSource != null)
                     {
-                        queuedTask.CompletionSource.SetException(e);
+                        queuedTask.CompletionSource.SetException(e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e);
                     }
                 }
 
