@@ -203,12 +203,14 @@ namespace Halfling.Performance
             if ( sourceX < 0 || sourceY < 0 || sourceX + width > sourceArray._width || sourceY + height > sourceArray._height )
                 throw new ArgumentException( "Source coordinates are out of bounds." );
 
-            for ( int y = 0; y < height; ++y )
+            for ( int i = 0; i < height; ++i )
             {
+                // copy bottom-up when copying downwards within the same array so source rows are read before being overwritten
+                int y = ( sourceArray == this && destY > sourceY ) ? height - 1 - i : i;
                 int curRow = ( sourceY + y ) * sourceArray._width + sourceX;
                 int curRow2 = ( destY + y ) * _width + destX;
                 int rowSize = width * sizeof( T );
-                Unsafe.CopyBlock( _array + curRow2, sourceArray._array + curRow, (uint) rowSize );
+                Buffer.MemoryCopy( sourceArray._array + curRow, _array + curRow2, rowSize, rowSize );
             }
         }
 
