@@ -61,6 +61,8 @@ namespace Halfling.Scene.Dim2
 				if (value != p_collisionLayer)
 				{
 					p_collisionLayer = value;
+					if (IsActive)
+						RemoveFromCollidables();
 					SetNeedsReAddCollidable();
 				}
 			}
@@ -103,7 +105,7 @@ namespace Halfling.Scene.Dim2
 		void OnTransformOrShapeChanged(object sender, EventArgs e)
 		{
 			RemoveFromCollidables();
-			Node.TransformShapeToWorld(Shape);
+			_transformedShape = (IBounded2DShape)Node.TransformShapeToWorld(Shape);
 			SetNeedsReAddCollidable();
 		}
 
@@ -132,7 +134,7 @@ namespace Halfling.Scene.Dim2
 		private void AddToCollidables()
 		{
 			if (_transformedShape != null)
-				RootNode.Collidables.Add(this, _transformedShape, 0);
+				RootNode.Collidables.Add(this, _transformedShape, CollisionLayer);
 		}
 		private void RemoveFromCollidables()
 		{
