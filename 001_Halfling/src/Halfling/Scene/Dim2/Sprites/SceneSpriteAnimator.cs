@@ -149,7 +149,7 @@ namespace Halfling.Scene.Dim2.Sprites
 
 		protected override SceneComponent GetClone(IDictionary<object, object> clones)
 		{
-			return new SceneSpriteAnimator((IAnimatedSprite)this, (SceneSpriteRenderer)Target.Clone(clones))
+			return new SceneSpriteAnimator((IAnimatedSprite)this, (SceneSpriteRenderer)Target?.Clone(clones))
 			{
 				FrameTime = FrameTime,
 				Running = Running,
