@@ -227,7 +227,7 @@ namespace Halfling.Scene.Dim2
 
 		protected override Component GetClone(IDictionary<object, object> clones)
 		{
-			return new SpriteAnimator(this, (SpriteRenderer)Target.Clone(clones))
+			return new SpriteAnimator(this, Target == null ? null : (SpriteRenderer)Target.Clone(clones))
 			{
 				FrameTime = FrameTime,
 				Running = Running,
