@@ -166,7 +166,7 @@ namespace Halfling.Scene {
 				}
 
 				protected override SceneComponent GetClone(IDictionary<object, object> clones) {
-					return new SceneSpriteAnimator((IAnimatedSprite)this, (SceneSpriteRenderer)Target.Clone(clones)) {
+					return new SceneSpriteAnimator((IAnimatedSprite)this, (SceneSpriteRenderer)Target?.Clone(clones)) {
 						FrameTime = FrameTime,
 						Running = Running,
 						UnparentWhenFinished = UnparentWhenFinished
