@@ -120,7 +120,7 @@ namespace Halfling.Scripting
                     return code;
                 }
             }
-            return engine.CreateScriptSourceFromFile(filepath).Compile();
+            return CreateScriptFromString(File.ReadAllText(filepath), language, SourceCodeKind.File);
         }
         public CompiledCode LoadScriptFromFile(string filepath, out ScriptLanguage language, bool cache = true)
         {
