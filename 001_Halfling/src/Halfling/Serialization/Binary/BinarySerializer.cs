@@ -383,7 +383,10 @@ namespace Halfling.Serialization.Binary
             BinarySerializer b = new BinarySerializer(this, null);
             foreach (IBinarySerializer s in customDeserializers)
             {
-                b.RegisterCustomSerializer(s);
+                if (s is IBinaryDeserializer d)
+                {
+                    b.RegisterCustomDeserializer(d);
+                }
             }
 
             return b;
