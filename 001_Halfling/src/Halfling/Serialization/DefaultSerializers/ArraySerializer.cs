@@ -104,6 +104,11 @@ public class ArraySerializer : IBinarySerializer, IObjectTextSerializer, IBinary
         }
 
         GetArrayRankSizes(listNode, 0, rank, dimensions);
+        for (int i = 0; i < rank; ++i)
+        {
+            if (dimensions[i] == -1)
+                dimensions[i] = 0;
+        }
         Array arr = Array.CreateInstance(type.GetElementType(), dimensions);
         FillArrayRanks(arr, type.GetElementType(), s, listNode, [], rank, progressTracker);
         
