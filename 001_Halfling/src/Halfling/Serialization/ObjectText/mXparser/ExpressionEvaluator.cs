@@ -37,12 +37,12 @@ namespace Halfling.Serialization.ObjectText
             }
 
             var modified = DegreeRegex.Replace(input,
-                match => (double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) / 360 * (Math.PI * 2))
+                match => (double.Parse(match.Groups["num"].Value, CultureInfo.InvariantCulture) / 360 * (Math.PI * 2))
                     .ToString("R", CultureInfo.InvariantCulture));
 
             var unaryModified = UnaryExpressionRegex.Replace(modified, match =>
             {
-                var num = match.Groups[1].Value;
+                var num = match.Groups[2].Value;
                 var suffixMatch = SuffixRegex.Match(num);
 
                 double multiplier;
