@@ -549,7 +549,8 @@ public class DeveloperTools : GuiRoot {
 	* with @ref Logger log messages.
 	*/
 	public void Print(string text) {
-		_debugPrintText.AppendLine(text);
+		lock(_debugPrintText)
+			_debugPrintText.AppendLine(text);
 	}
 
 	void OnMenuBarGui(QuickGui gui) {
@@ -626,9 +627,14 @@ public class DeveloperTools : GuiRoot {
 				_debugDrawActions.Enqueue(expiredQueue.Dequeue());
 		}
 
+		string printText;
+		lock(_debugPrintText) {
+			printText = _debugPrintText.ToString();
+			_debugPrintText.Clear();
+		}
 		DynamicFont.Default.DrawText(
 			App.Graphics,
-			_debugPrintText.ToString(),
+			printText,
 			Vector2D.Zero,
 			Color.Red,
 			Color.Black,
@@ -637,7 +643,6 @@ public class DeveloperTools : GuiRoot {
 			0.0f,
 			true
 		);
-		_debugPrintText.Clear();
 		
 		base.Draw(drawParent);
 	}
