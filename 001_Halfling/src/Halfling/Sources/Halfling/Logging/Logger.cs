@@ -111,10 +111,13 @@ namespace Halfling.Logging
 
 			private void AddLogEntry(string text, LogTypes logType)
 			{
-				CullOldestLogEntries(1);
-				e_dataRangeAdding?.Invoke(this, new DataRangeEventArgs(_logs.Count, 1));
-				_logs.Add(new LogEntry(text, logType));
-				e_dataRangeAdded?.Invoke(this, new DataRangeEventArgs(_logs.Count - 1, 1));
+				lock (_logs)
+				{
+					CullOldestLogEntries(1);
+					e_dataRangeAdding?.Invoke(this, new DataRangeEventArgs(_logs.Count, 1));
+					_logs.Add(new LogEntry(text, logType));
+					e_dataRangeAdded?.Invoke(this, new DataRangeEventArgs(_logs.Count - 1, 1));
+				}
 			}
 
 			private void CullOldestLogEntries(int willBeAdded = 0)
