@@ -259,7 +259,7 @@ namespace Halfling.Timing
         /// <returns></returns>
         public static Time Parse( string s )
         {
-            return float.Parse( s );
+            return double.Parse( s );
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace Halfling.Timing
         /// <returns></returns>
         public static Time Parse( string s, NumberStyles style )
         {
-            return float.Parse( s, style );
+            return double.Parse( s, style );
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace Halfling.Timing
         /// <returns></returns>
         public static Time Parse( string s, IFormatProvider provider )
         {
-            return float.Parse( s, provider );
+            return double.Parse( s, provider );
         }
         
         /// <summary>
@@ -293,7 +293,7 @@ namespace Halfling.Timing
         /// <returns></returns>
         public static Time Parse( string s, NumberStyles style, IFormatProvider provider )
         {
-            return float.Parse( s, style, provider );
+            return double.Parse( s, style, provider );
         }
 
         /// <summary>
@@ -304,8 +304,8 @@ namespace Halfling.Timing
         /// <returns></returns>
         public static bool TryParse( string s, out Time result )
         {
-            float timeInterval;
-            bool success = float.TryParse( s, out timeInterval );
+            double timeInterval;
+            bool success = double.TryParse( s, out timeInterval );
             result = timeInterval;
             return success;
         }
@@ -320,8 +320,8 @@ namespace Halfling.Timing
         /// <returns></returns>        
         public static bool TryParse( string s, NumberStyles style, IFormatProvider provider, out Time result )
         {
-            float timeInterval;
-            bool success = float.TryParse( s, style, provider, out timeInterval );
+            double timeInterval;
+            bool success = double.TryParse( s, style, provider, out timeInterval );
             result = timeInterval;
             return success;
         }
