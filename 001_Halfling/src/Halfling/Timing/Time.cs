@@ -131,34 +131,34 @@ namespace Halfling.Timing
 
 		public static Time Parse( string s )
 		{
-			return float.Parse( s );
+			return double.Parse( s );
 		}
 
 		public static Time Parse( string s, System.Globalization.NumberStyles style )
 		{
-			return float.Parse( s, style );
+			return double.Parse( s, style );
 		}
 
 		public static Time Parse( string s, IFormatProvider provider )
 		{
-			return float.Parse( s, provider );
+			return double.Parse( s, provider );
 		}
 
 		public static Time Parse( string s, System.Globalization.NumberStyles style, IFormatProvider provider )
 		{
-			return float.Parse( s, style, provider );
+			return double.Parse( s, style, provider );
 		}
 
 		public static bool TryParse( string s, out Time result )
 		{
-			bool r = float.TryParse( s, out var f );
+			bool r = double.TryParse( s, out var f );
 			result = f;
 			return r;
 		}
 
 		public static bool TryParse( string s, System.Globalization.NumberStyles style, IFormatProvider provider, out Time result )
 		{
-			bool r = float.TryParse( s, style, provider, out var f );
+			bool r = double.TryParse( s, style, provider, out var f );
 			result = f;
 			return r;
 		}
