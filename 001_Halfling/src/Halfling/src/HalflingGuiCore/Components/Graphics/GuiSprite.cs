@@ -285,6 +285,9 @@ namespace Halfling.Gui.Components.Graphics
             if (VertexColor != Color.White || group.Contains(nameof(VertexColor)))
                 s.WriteToPath(group, nameof(VertexColor), VertexColor);
 
+            if (Bleed != Borders.Zero || group.Contains(nameof(Bleed)))
+                s.WriteToPath(group, nameof(Bleed), Bleed);
+
             if (group.Contains(nameof(UVRect)))
                 s.WriteToPath(group, nameof(UVRect), UVRect);
             else if (Texture != null)
