@@ -80,7 +80,7 @@ namespace Halfling.Random
                 chance -= _objects[i].Weight;
             }
 
-            throw new Exception("Internal error: chance not found.");
+            return _objects[_objects.Count - 1];
         }
 
         public override IEnumerator<WeightedObject<T>> GetEnumerator()
