@@ -14,17 +14,24 @@ namespace Halfling.Pooling
             };
         }
 
+        private bool recycled;
+
         private TempMemoryStream()
         {
         }
 
         public static TempMemoryStream Alloc()
         {
-            return ObjectPool<TempMemoryStream>.Alloc();
+            TempMemoryStream obj = ObjectPool<TempMemoryStream>.Alloc();
+            obj.recycled = false;
+            return obj;
         }
 
         public void Dispose()
         {
+            if (recycled)
+                return;
+            recycled = true;
             ObjectPool<TempMemoryStream>.Recycle(this);
         }
 
