@@ -209,7 +209,7 @@ namespace Halfling.IO
         public void AddPackedFile(string filepathInPackfile, byte[] data, bool compressed = false,
                                   string encryptionPassword = null)
         {
-            AddPackedFile(filepathInPackfile, data, 0, filepathInPackfile.Length, compressed,
+            AddPackedFile(filepathInPackfile, data, 0, data?.Length ?? 0, compressed,
                           encryptionPassword);
         }
 
@@ -230,6 +230,10 @@ namespace Halfling.IO
                 throw new ArgumentNullException(nameof(filepathInPackfile));
             if (data == null)
                 throw new ArgumentNullException(nameof(data));
+
+            byte[] slice = new byte[length];
+            Array.Copy(data, offset, slice, 0, length);
+            data = slice;
 
             if (compressed) {
                 // Compress the data
@@ -301,7 +305,11 @@ namespace Halfling.IO
             if (directory == null)
                 throw new ArgumentNullException(nameof(directory));
 
+            string root = System.IO.Path.GetFullPath(directory).TrimEnd('/', '\\') + System.IO.Path.DirectorySeparatorChar;
             foreach (string filepath in _toc.Keys) {
+                string target = System.IO.Path.GetFullPath(System.IO.Path.Combine(directory, filepath));
+                if (!target.StartsWith(root, StringComparison.Ordinal))
+                    throw new InvalidDataException($"Packed file path '{filepath}' lies outside the target directory.");
                 Path fi = new Path(directory, filepath);
                 ExtractPackedFile(filepath, fi, decryptionPassword);
             }
