@@ -61,7 +61,7 @@ namespace Halfling.Audio
 			{
 				var shortBuf = (short*)(rawBuf + offset);
 				for (int i = 0; i < sampleCount; ++i)
-					shortBuf[i] = Mathx.Clamp((short)(_floatBuf[i] * short.MaxValue), short.MinValue, short.MaxValue);
+					shortBuf[i] = (short)Math.Max(short.MinValue, Math.Min(short.MaxValue, _floatBuf[i] * short.MaxValue));
 			}		
 			
 			return sampleCount * BytesPerSample;
