@@ -10,7 +10,7 @@ namespace Halfling.Collections
     /// A multidictionary mapping buckets (integer identifiers) to lists containing
     /// any number of values.
     /// </summary>
-    public class BucketList<T> : MultiDictionaryBase<int, T>
+    public partial class BucketList<T> : MultiDictionaryBase<int, T>
     {
         private List<int> _sortedBucketKeys;
         private Dictionary<int, TempList<T>> _bucketsByKey;
