@@ -222,7 +222,11 @@ namespace Halfling.Gui.Components.Children
                 base.InvalidateDesiredHeight();
         }
 
-        protected override void InvalidateContentsBounds() { }
+        protected override void InvalidateContentsBounds()
+        {
+            if (LayoutAlgorithm == null)
+                base.InvalidateContentsBounds();
+        }
 
         protected override Vector2D CalculateDesiredSizes()
         {
