@@ -72,7 +72,7 @@ namespace Halfling.Developer.Editing
 
 				preGuiCllback?.Invoke(gui);
 
-				OnEditorGui(gui, type, null, obj, "ROOT", EditorFlags.ReadOnly);
+				OnEditorGui(gui, type, null, obj, "ROOT", EditorFlags.None);
 
 				postGuiCallback?.Invoke(gui);
 			}, copySettingsFrom ?? QuickWindowBox.Default)
