@@ -192,6 +192,7 @@ namespace Halfling.Events
 			public void AddSubscriber(Subscriber<TEventArgs> eventHandler)
 			{
 				lock (_subscribers) {
+					bool wasEmpty = _subscribers.Count == 0;
 					// We want to avoid resizing the list which happens if we are at capacity, or if we are more than twice than the last time we purged.
 					if (_subscribers.Count == _subscribers.Capacity || (_subscribers.Count + 1) > (_countAfterLastPurge * 2)) {
 						Purge();
@@ -199,7 +200,7 @@ namespace Halfling.Events
 
 					_subscribers.Add(eventHandler);
 
-					if (_subscribers.Count == 1) {
+					if (wasEmpty) {
 						_eventInfo.AddMethod.Invoke(_source, new[] { (Delegate)_handler });
 					}
 				}
