@@ -58,9 +58,11 @@ public class WidgetAnimator : WidgetComponent
         int idx = _activeInfluencers.FindIndex(ii => ii.Influencer == influencer);
         if (idx >= 0)
         {
+            InfluencerInfo removed = _activeInfluencers[idx];
             _activeInfluencers.RemoveAt(idx);
             if (_activeInfluencers.Count == 0 && Widget != null && Widget.IsRenderingActive && SelfActive)
                 DeactivateAnimation();
+            removed.CompletionSource.TrySetResult(null);
             return true;
         }
 
