@@ -547,7 +547,7 @@ namespace Halfling.Factories
                 if (grp.Contains("File"))
                 {
                     var filename_s = s.Read<string>(grp["File"]);
-                    if (filename_s != null)
+                    if (filename_s != "")
                         path = s.Read<AbsolutePath>(grp["File"]);
                 }
                 if (grp.Contains("StreamingMode"))
