@@ -353,7 +353,7 @@ namespace Halfling.Geometry
 							|| intersection.Value.Point1.DistanceSquaredTo(ray.Point2) <= intersection.Value.Point1.DistanceSquaredTo(ray.Point1)) {
 							return new Segment(ray.Point1, intersection.Value.Point1);
 						} else {
-							return new Segment(ray.Point2, intersection.Value.Point2);
+							return new Segment(ray.Point1, intersection.Value.Point2);
 						}
 					} else {
 						return intersection;
