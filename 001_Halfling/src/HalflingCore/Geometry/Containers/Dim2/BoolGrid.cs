@@ -394,11 +394,11 @@ namespace Halfling.Geometry.Containers.Dim2
             {
                 if (cells && TrueCount == 0)
                 {
-                    return true;
+                    return false;
                 }
                 if (!cells && FalseCount == 0)
                 {
-                    return true;
+                    return false;
                 }
 
                 if (_value.HasValue)
