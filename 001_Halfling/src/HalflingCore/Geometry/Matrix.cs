@@ -950,7 +950,7 @@ namespace Halfling.Geometry
         public static Matrix View3D(Vector3D rotation, Vector3D translation)
         {
             return
-                Rotation(-rotation) *
+                RotationX(-rotation.X) * RotationY(-rotation.Y) * RotationZ(-rotation.Z) *
                 Translation(-translation);
         }
 
