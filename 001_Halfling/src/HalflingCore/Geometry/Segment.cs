@@ -132,8 +132,7 @@ namespace Halfling.Geometry
 		public override int GetHashCode()
 		{
 			int hash = 17;
-			hash = hash * 23 + Point1.GetHashCode();
-			hash = hash * 23 + Point2.GetHashCode();
+			hash = hash * 23 + (Point1.GetHashCode() ^ Point2.GetHashCode());
 			return hash;
 		}
 
