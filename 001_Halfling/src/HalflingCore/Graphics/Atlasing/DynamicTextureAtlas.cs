@@ -151,7 +151,7 @@ namespace Halfling.Graphics.Atlasing
                 _availableRects, 
                 _imageRects, 
                 out _);
-            if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+            if (result && _imageRects.TryGetValue(key, out IntRect destRect))
             {
                 CopyImage(sourceImage, sourceRect, destRect.Location);
             }
@@ -186,7 +186,7 @@ namespace Halfling.Graphics.Atlasing
                 _availableRects,
                 _imageRects,
                 out _);
-            if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+            if (result && _imageRects.TryGetValue(key, out IntRect destRect))
             {
                 CopyImage(sourceImage, destRect.Location);
             }
@@ -213,6 +213,7 @@ namespace Halfling.Graphics.Atlasing
             {
                 throw new ArgumentNullException(nameof(sourceImages));
             }
+            var existingKeys = new HashSet<TKey>(sourceImages.Keys.Where(_imageRects.ContainsKey));
             bool result = AtlasUtil.AddAtlasRects(sourceImages.Select(s => new KeyValuePair<TKey, IntVector2D>(s.Key, s.Value.Item2.Size)), 
                 false, 
                 Padding,
@@ -221,7 +222,7 @@ namespace Halfling.Graphics.Atlasing
                 out _);
             foreach((TKey key, (Texture sourceImage, IntRect sourceRect)) in sourceImages)
             {
-                if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+                if (!existingKeys.Contains(key) && _imageRects.TryGetValue(key, out IntRect destRect))
                 {
                     CopyImage(sourceImage, sourceRect, destRect.Location);
                 }
@@ -330,7 +331,7 @@ namespace Halfling.Graphics.Atlasing
                 _availableRects,
                 _imageRects,
                 out _);
-            if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+            if (result && _imageRects.TryGetValue(key, out IntRect destRect))
             {
                 CopyImage(sourceImage, destRect.Location);
             }
@@ -476,7 +477,7 @@ namespace Halfling.Graphics.Atlasing
                 _availableRects,
                 _imageRects,
                 out _);
-            if (_imageRects.TryGetValue(key, out IntRect destRect)) //should always be true
+            if (result && _imageRects.TryGetValue(key, out IntRect destRect))
             {
                 CopyImage(sourceImage, destRect.Location);
             }
