@@ -927,13 +927,13 @@ namespace Halfling.Graphics
 
 		#region IGraphicsFactory Members
 		Texture ITextureFactory.Create(string filename, TextureSampleMode sampleMode, TextureUVMode uvMode, int mipLevels, IntColor colorKey, bool fixTransparentColors, bool preMultiplyByAlpha) {
-			return CreateTexture(filename, sampleMode, uvMode, mipLevels, colorKey, fixTransparentColors, false);
+			return CreateTexture(filename, sampleMode, uvMode, mipLevels, colorKey, fixTransparentColors, preMultiplyByAlpha);
 		}
 		Texture ITextureFactory.Create(Bitmap bmp, TextureSampleMode sampleMode, TextureUVMode uvMode, int mipLevels, IntColor colorKey, bool fixTransparentColors, bool preMultiplyByAlpha) {
-			return CreateTexture(bmp, sampleMode, uvMode, mipLevels, colorKey, fixTransparentColors, false);
+			return CreateTexture(bmp, sampleMode, uvMode, mipLevels, colorKey, fixTransparentColors, preMultiplyByAlpha);
 		}
 		Texture ITextureFactory.Create(Fast2DArray<IntColor> array, TextureSampleMode sampleMode, TextureUVMode uvMode, int mipLevels, IntColor colorKey, bool fixTransparentColors, bool preMultiplyByAlpha) {
-			return CreateTexture(array, sampleMode, uvMode, mipLevels, colorKey, fixTransparentColors, false);
+			return CreateTexture(array, sampleMode, uvMode, mipLevels, colorKey, fixTransparentColors, preMultiplyByAlpha);
 		}
 		Texture ITextureFactory.Create(IntVector2D size, TextureSampleMode sampleMode, TextureUVMode uvMode, int mipLevels) {
 			return CreateTexture(size, sampleMode, uvMode, mipLevels);
