@@ -1069,6 +1069,7 @@ namespace Halfling.Graphics
 			Vector2D topLeft = 2.0f / wsize;
 			clip.Location = topLeft * clip.Location - Vector2D.One;
 			clip.Size = topLeft * clip.Size;
+			clip.Location = new Vector2D( clip.Location.X, -clip.Location.Y - clip.Size.Y );
 			Matrix inv = Transform;
 			inv = inv.Invert();
 			Vector2D tl = inv.Transform( (Vector2D)clip.TopLeftCorner, true );
