@@ -71,6 +71,8 @@ namespace Halfling.Gui.Components.Graphics
 					if( !Extensions.Equals( oldValue, newValue ) )
 						OnScreenRectOrOffsetOrUIScaleChanged( null, null );
 				}
+				else if( IsActive && oldValue != null )
+					OnScreenRectOrOffsetOrUIScaleChanged( null, null );
 			}
 		}
 
