@@ -186,6 +186,7 @@ namespace Halfling.Gui.Components.ToolTips
 		{
 			widget.InputActivated += OnInputActivatedOrDeactivated;
 			widget.InputDeactivated += OnInputActivatedOrDeactivated;
+			RefreshProvidedText();
 		}
 
 		/// <inheritdoc/>
