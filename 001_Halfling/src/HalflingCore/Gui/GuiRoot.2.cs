@@ -512,7 +512,10 @@ namespace Halfling.Gui
             }
             _dropTargetsCopy.Clear();
 
-            mouseInChild = RootWidget.OnMouseInParent(mouseInChild) || mouseInChild;
+            if (RootWidget != null)
+            {
+                mouseInChild = RootWidget.OnMouseInParent(mouseInChild) || mouseInChild;
+            }
             Reacted = mouseInChild;
 
             AfterFrameInput?.Invoke(this, EventArgs.Empty);
