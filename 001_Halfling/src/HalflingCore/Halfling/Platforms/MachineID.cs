@@ -84,8 +84,9 @@ namespace Halfling.Platforms
 			if (str.Length != 32)
 				throw new ParseException("Expected string to be exactly 32 characters.");
 
-			ulong id1 = ulong.Parse(str.Substring(0, 16), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-			ulong id2 = ulong.Parse(str.Substring(16, 16), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+			if (!ulong.TryParse(str.Substring(0, 16), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong id1) ||
+			    !ulong.TryParse(str.Substring(16, 16), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong id2))
+				throw new ParseException("Expected string to contain only hexadecimal characters.");
 			return new MachineID(id1, id2);
 		}
 
