@@ -94,7 +94,7 @@ namespace Halfling.Particles {
 					_d[(int)pd.Type][(uint)pd.ID] = null;
 					return true;
 				} else {
-					_d[(int)pd.Type][(uint)pd.ID]!.UsedFlag = !_usedFlag;
+					_d[(int)pd.Type][(uint)pd.ID]!.UsedFlag = _usedFlag;
 					return false;
 				}
 			});
