@@ -285,6 +285,8 @@ namespace Halfling.Particles.Updaters
             {
                 case ParticleDataType.Float:
                     return left.FloatValue == right.FloatValue;
+                case ParticleDataType.Angle:
+                    return left.AngleValue.Equals(right.AngleValue);
                 case ParticleDataType.Vector2D:
                     return left.Vector2DValue == right.Vector2DValue;
                 case ParticleDataType.Vector3D:
