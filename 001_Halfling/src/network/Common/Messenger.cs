@@ -176,7 +176,7 @@ namespace Halfling.Network
 			HandlePendingDisconnections();
 
 			// update receive events for local connections
-			foreach (InternalLocalConnection conn in _connections.Values)
+			foreach (InternalLocalConnection conn in _connections.Values.ToList())
 			{
 				conn.ReceiveMessages();
 			}
