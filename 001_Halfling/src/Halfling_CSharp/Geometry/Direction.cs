@@ -70,17 +70,17 @@ namespace Halfling.Geometry
             string text = (string)s.Read(node, typeof(string));
             if (text.EndsWith("d"))
             {
-                var f = float.Parse(text.Substring(0, text.Length - 1));
+                var f = float.Parse(text.Substring(0, text.Length - 1), CultureInfo.InvariantCulture);
                 this = FromDegrees(f);
             }
             else if(text.EndsWith("r"))
             {
-                var f = float.Parse(text.Substring(0, text.Length - 1));
+                var f = float.Parse(text.Substring(0, text.Length - 1), CultureInfo.InvariantCulture);
                 this = (Direction)f;
             }
             else
             {
-                var f = float.Parse(text);
+                var f = float.Parse(text, CultureInfo.InvariantCulture);
                 this = (Direction)f;
             }            
         }
@@ -222,7 +222,7 @@ namespace Halfling.Geometry
             float am = this.ToDegrees();
             s.Write(
                 node,
-                am + "d");
+                am.ToString(CultureInfo.InvariantCulture) + "d");
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
