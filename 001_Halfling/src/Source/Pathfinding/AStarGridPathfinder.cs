@@ -782,6 +782,12 @@ namespace Halfling.Pathfinding
 
                 this._heap[this._heapCount] = null;
 
+                while (i > 0 && i < this._heapCount && OpenNode.CompareLessThan(this._heap[i], this._heap[(i - 1) / 2]))
+                {
+                    SwapNodes(ref this._heap[i], ref this._heap[(i - 1) / 2]);
+                    i = (i - 1) / 2;
+                }
+
                 int index;
 
                 while (true)
