@@ -30,7 +30,7 @@ namespace Halfling.Graphics.Atlasing
             out IntVector2D resultSize)
         {
             var list = new LinkedList<IntRect>();
-            list.AddLast(new IntRect(new IntVector2D(padding, padding), maxSize));
+            list.AddLast(new IntRect(new IntVector2D(padding, padding), new IntVector2D(maxSize.X - padding, maxSize.Y - padding)));
             return AddAtlasRects(sizes, powerOf2, padding, list, resultRects, out resultSize);
         }
 
