@@ -87,16 +87,19 @@ namespace Halfling.Audio
 		/// </summary>
 		public sealed override Task UntilStopped()
 		{
-			if (IsStopped)
+			lock (_lockObj)
 			{
-				TaskCompletionSource<object> completionSrc = new TaskCompletionSource<object>();
-				completionSrc.SetResult(null);
-				return completionSrc.Task;
-			}
+				if (IsStopped)
+				{
+					TaskCompletionSource<object> completionSrc = new TaskCompletionSource<object>();
+					completionSrc.SetResult(null);
+					return completionSrc.Task;
+				}
 
-			if (_stoppedTasks == null)
-				_stoppedTasks = new CountingIntTaskManager<object>();
-			return _stoppedTasks.CreateTask();
+				if (_stoppedTasks == null)
+					_stoppedTasks = new CountingIntTaskManager<object>();
+				return _stoppedTasks.CreateTask();
+			}
 		}
 
 		public sealed override void AddPositionCallback(Halfling.Timing.Time pos, EventHandler<EventArgs> callback, bool fireOnce = false)
