@@ -438,7 +438,7 @@ namespace Halfling.Geometry
                     if (Contains(ray.Point1))
                     {
                         float lSq = ray.Point1.DistanceSquaredTo(ray.Point2);
-                        return i.Value.Point1.DistanceSquaredTo(ray.Point2) <= lSq || i.Value.Point1.DistanceSquaredTo(ray.Point2) <= i.Value.Point1.DistanceSquaredTo(ray.Point1) ? new Segment(ray.Point1, i.Value.Point1) : new Segment(ray.Point2, i.Value.Point2);
+                        return i.Value.Point1.DistanceSquaredTo(ray.Point2) <= lSq || i.Value.Point1.DistanceSquaredTo(ray.Point2) <= i.Value.Point1.DistanceSquaredTo(ray.Point1) ? new Segment(ray.Point1, i.Value.Point1) : new Segment(ray.Point1, i.Value.Point2);
                     }
                     return i;
                 }
