@@ -125,8 +125,8 @@ namespace Halfling.Pathfinding
       var endLoc = new IntVector2D(end.X - coarseEnd.X * _coarseCellSize.X, end.Y - coarseEnd.Y * _coarseCellSize.Y);
       var startId = startRegion.LocalFloodGrid[startLoc.X, startLoc.Y];
       var endId = endRegion.LocalFloodGrid[endLoc.X, endLoc.Y];
-      var coarseStartNode = startRegion.Nodes[startId];
-      var coarseEndNode = endRegion.Nodes[endId];
+      if (!startRegion.Nodes.TryGetValue(startId, out var coarseStartNode) || !endRegion.Nodes.TryGetValue(endId, out var coarseEndNode))
+        return null;
       var coarsePath = _coarsePathfinder.FindShortestPath(coarseStartNode, coarseEndNode, int.MaxValue);
       if (coarsePath == null)
         return null;
@@ -168,8 +168,8 @@ namespace Halfling.Pathfinding
       var endLoc = new IntVector2D(end.X - coarseEnd.X * _coarseCellSize.X, end.Y - coarseEnd.Y * _coarseCellSize.Y);
       var startId = startRegion.LocalFloodGrid[startLoc.X, startLoc.Y];
       var endId = endRegion.LocalFloodGrid[endLoc.X, endLoc.Y];
-      var coarseStartNode = startRegion.Nodes[startId];
-      var coarseEndNode = endRegion.Nodes[endId];
+      if (!startRegion.Nodes.TryGetValue(startId, out var coarseStartNode) || !endRegion.Nodes.TryGetValue(endId, out var coarseEndNode))
+        return null;
 
       //
       // Return estimate of distance
