@@ -122,6 +122,7 @@ namespace Halfling.Network
             break;
           case SocketError.OperationAborted:
             return;
+          case SocketError.MessageSize:
           case SocketError.NetworkReset:
           case SocketError.ConnectionReset:
             break;
