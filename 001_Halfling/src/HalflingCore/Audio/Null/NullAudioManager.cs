@@ -115,7 +115,7 @@ namespace Halfling.Audio.Null
 				{
 					if (Paused || IsStopped) return;
 
-					Position += (Time)(Speed * _audioGroup.TotalSpeed * (float)dt);
+					p_position += (Time)(Speed * _audioGroup.TotalSpeed * (float)dt);
 
 					if (Position > Sound.Duration)
 					{
@@ -125,7 +125,7 @@ namespace Halfling.Audio.Null
 						}
 						else
 						{
-							Position = Sound.Duration;
+							p_position = Sound.Duration;
 							InvokePositionCallbacks(_prevPosition, Time.MaxValue);
 							Stop();
 						}
