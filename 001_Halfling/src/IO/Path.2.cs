@@ -145,8 +145,8 @@ namespace Halfling.IO
 
 		public Path GetRelativePathTo(Path path)
 		{
-			Uri uriStart = new Uri(this);
-			Uri uriInput = new Uri(path);
+			Uri uriStart = new Uri(global::System.IO.Path.GetFullPath(_path));
+			Uri uriInput = new Uri(global::System.IO.Path.GetFullPath(path._path));
 			string result = uriStart.MakeRelativeUri(uriInput).ToString();
 			result = Uri.UnescapeDataString(result);
 			result = result.Replace('/', DirectorySeparatorChar);
