@@ -64,6 +64,11 @@ namespace Halfling.Gui.Components.Children
 					p_child.Status.RenderingDeactivated += OnChildRenderingActivatedOrDeactivated;
 					ChildSet?.Invoke(this, new ChildEventArgs<TChild>(p_child));
 				}
+				else
+				{
+					InvalidateDesiredWidth();
+					InvalidateDesiredHeight();
+				}
 			}
 		}
 
