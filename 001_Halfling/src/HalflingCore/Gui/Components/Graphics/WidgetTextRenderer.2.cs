@@ -101,6 +101,7 @@ namespace Halfling.Gui.Components.Graphics
                     var newOffset = p_offsetProvider.Value;
                     if (!oldOffset.Equals(newOffset)) OnScreenRectOrOffsetOrUIScaleChanged();
                 }
+                else if (IsActive && oldOffset != null) OnScreenRectOrOffsetOrUIScaleChanged();
             }
         }
         private System.EventHandler<ValueChangedEventArgs<Vector2D>>
