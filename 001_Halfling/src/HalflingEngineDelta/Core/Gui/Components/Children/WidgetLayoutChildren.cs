@@ -203,6 +203,7 @@ namespace Halfling.Gui.Components.Children
         }
         protected override void InvalidateContentsBounds()
         {
+            if (LayoutAlgorithm == null) base.InvalidateContentsBounds();
         }
         protected override Vector2D CalculateDesiredSizes()
         {
