@@ -154,7 +154,7 @@ namespace Halfling.Gui
             ISelectableWidget widget = e.Child as ISelectableWidget;
             if (widget != null)
             {
-                Item.SelectionController.SelectionManager.DeselectWidget(e.Child);
+                if (Item.SelectionController.SelectionManager != null) { Item.SelectionController.SelectionManager.DeselectWidget(e.Child); }
                 widget.SelectionManager = null;
             }
 
