@@ -61,6 +61,8 @@ namespace Halfling.Events
       {
         lock (_subscribers)
         {
+          bool wasEmpty = _subscribers.Count == 0;
+
           // purge if too many objects were created
           // since the last purge or if there is no room left
           if (_subscribers.Count == _subscribers.Capacity ||
@@ -72,7 +74,7 @@ namespace Halfling.Events
           _subscribers.Add(eventHandler);
 
           // if this is the only subscriber, subscribe to the original event
-          if (_subscribers.Count == 1)
+          if (wasEmpty)
           {
             _eventInfo.AddMethod.Invoke(_source, new object[] { _handler });
           }
