@@ -55,6 +55,8 @@ namespace Halfling.Scene.Dim2
 
                 if (value != p_collisionLayer)
                 {
+                    if (RootNode != null)
+                        RemoveFromCollidables();
                     p_collisionLayer = value;
                     SetNeedsReAddCollidable();
                 }
@@ -185,7 +187,7 @@ namespace Halfling.Scene.Dim2
         {
             if (_transformedShape != null)
             {
-                RootNode.Collidables.Add(this, _transformedShape, 0);
+                RootNode.Collidables.Add(this, _transformedShape, CollisionLayer);
             }
         }
 
