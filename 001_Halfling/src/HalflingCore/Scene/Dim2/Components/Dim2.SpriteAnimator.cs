@@ -259,7 +259,7 @@ namespace Halfling.Scene.Dim2
         /// </summary>
         protected override Component GetClone(IDictionary<object, object> clones)
         {
-            return new SpriteAnimator(this, (SpriteRenderer)Target.Clone(clones))
+            return new SpriteAnimator(this, (SpriteRenderer)Target?.Clone(clones))
             {
                 // current state
                 FrameTime = FrameTime,
