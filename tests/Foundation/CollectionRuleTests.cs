@@ -56,6 +56,18 @@ namespace Halfling.Tests.Foundation
 		}
 
 		[Fact]
+		public void RectangularCopyBetweenUnmanagedArraysKeepsTheXOffsets()
+		{
+			using (var source = new UnmanagedFast2DArray<int>(new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, false))
+			using (var dest = new UnmanagedFast2DArray<int>(new int[2, 3], false))
+			{
+				dest.CopyFrom(source, 1, 0, 1, 1, 2, 1);
+
+				Assert.Equal(new[,] { { 0, 0, 0 }, { 0, 2, 3 } }, dest.ToSlowArray(false));
+			}
+		}
+
+		[Fact]
 		public void FindIndexInASubrangeReportsTheIndexInTheWholeList()
 		{
 			IList<int> list = new List<int> { 4, 9, 4, 9, 4 };

@@ -46,5 +46,22 @@ namespace Halfling.Tests.Foundation
 			}
 			Assert.InRange(common, 850, 950);
 		}
+
+		private class TopRand : Rand
+		{
+			public override ulong UInt64() => ulong.MaxValue;
+			public override float Single() => 1f;
+		}
+
+		[Fact]
+		public void RouletteWheelDrawAtTheTopOfARoundedTotalPicksTheLastObject()
+		{
+			// 0.1f + 0.2f rounds above the weights it sums, so a draw of the whole total outruns the last weight.
+			var wheel = new RouletteWheel<string>();
+			wheel.Add("a", 0.1f);
+			wheel.Add("b", 0.2f);
+
+			Assert.Equal("b", wheel.PickRandom(new TopRand()).Object);
+		}
 	}
 }

@@ -67,6 +67,16 @@ namespace Halfling.Tests.Gui
 		}
 
 		[Fact]
+		public void RemovingAnInfluencerCompletesItsTask()
+		{
+			var influencer = new ColorInfluencer(Color.TransparentWhite, () => 1f);
+			Task done = _widget.Animator.AddActiveInfluencer(influencer);
+
+			Assert.True(_widget.Animator.RemoveActiveInfluencer(influencer));
+			Assert.True(done.IsCompleted);
+		}
+
+		[Fact]
 		public void InactiveAnimatorStopsAnimatingUntilActivatedAgain()
 		{
 			float? weight = 1f;
@@ -83,6 +93,23 @@ namespace Halfling.Tests.Gui
 			_widget.Animator.ComponentActive = true;
 			_gui.Draw();
 			Assert.Equal(0.5f, _widget.RenderSettings.ColorScale.A, 3);
+		}
+
+		[Fact]
+		public void ACallbackThatAddsItselfAgainWaitsForTheNextDrawWhileALaterOneRunsInThisDraw()
+		{
+			int runs = 0, later = 0;
+			GuiRootCallback animate = null;
+			animate = r =>
+			{
+				if (++runs < 100) r.AddOneTimePreDrawCallback(animate, 500);
+				r.AddOneTimePreDrawCallback(_ => later++, 700);
+			};
+			_gui.AddOneTimePreDrawCallback(animate, 500);
+
+			_gui.Draw();
+			Assert.Equal(1, runs);
+			Assert.Equal(1, later);
 		}
 	}
 }

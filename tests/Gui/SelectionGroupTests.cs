@@ -49,5 +49,17 @@ namespace Halfling.Tests.Gui
 			Assert.Null(a.SettableSelector);
 			Assert.Empty(group.SelectedObjects);
 		}
+
+		[Fact]
+		public void ATreeItemOutsideATreeBoxLetsAChildGo()
+		{
+			// no selection manager is given to a tree item until a tree box takes it
+			var parent = new TreeItem(null);
+			var child = new TreeItem(null);
+			parent.Children.Add(child);
+
+			Assert.True(parent.Children.Remove(child));
+			Assert.Empty(parent.Children);
+		}
 	}
 }

@@ -176,5 +176,53 @@ namespace Halfling.Tests.Network
 				server.ShutdownNetworking(immediate: true).Wait(1000);
 			}
 		}
+
+		[Fact]
+		public void AHandlerMayCloseItsConnectionWhileMessagesAreReceived()
+		{
+			var a = new Messenger();
+			var b = new Messenger();
+			a.ConnectTo(b);
+			b.SendReceiveMessages();
+			Connection toA = b[a.UniqueID];
+			toA.MessageReceived += (s, e) => toA.Close();
+
+			var data = MessageData.Alloc();
+			a[b.UniqueID].SendMessage(data);
+			data.Release();
+			a.SendMessages();
+			b.ReceiveMessages();
+
+			Assert.False(b.IsConnectedTo(a.UniqueID));
+		}
+
+		[Fact]
+		public void ChannelStreamsDoNotAcknowledgeAcknowledgements()
+		{
+			var a = new Messenger();
+			var b = new Messenger();
+			a.ConnectTo(b);
+			b.SendReceiveMessages();
+			var channelA = new ChannelSplitter8(a.Multicaster, 0).OpenChannel(1);
+			var channelB = new ChannelSplitter8(b.Multicaster, 0).OpenChannel(1);
+			var streamA = new ChannelStream(channelA);
+			var streamB = new ChannelStream(channelB);
+			int toA = 0, toB = 0;
+			channelA.MessageReceived += (s, e) => toA++;
+			channelB.MessageReceived += (s, e) => toB++;
+
+			streamA.WriteByte(7);
+			streamA.Flush();
+			for (int i = 0; i < 10; i++)
+			{
+				a.SendReceiveMessages();
+				b.SendReceiveMessages();
+			}
+
+			Assert.Equal(7, streamB.ReadByte());
+			Assert.Equal(1, streamA.BytesSentConfirmed);
+			Assert.Equal(1, toB);
+			Assert.Equal(1, toA);
+		}
 	}
 }

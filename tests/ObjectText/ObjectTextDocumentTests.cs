@@ -146,5 +146,18 @@ namespace Halfling.Tests.ObjectText
 			Assert.Equal("Part\n{\n\tB2 = [{\n\t\tX = 1\n\t}, &0]\n\tD = &B2\n\tC = [a, b, c]\n}\n", file.GetText());
 			Assert.True(file.IsDirty);
 		}
+
+		[Fact]
+		public void ReplacingAChildWithBrokenTextKeepsTheChild()
+		{
+			var file = new OTFile(Write("keep.txt", "Part\n{\n\tA = 1\n\tB = 2\n}\n"));
+			var part = (OTGroupNode)file["Part"];
+			part.LocalChildren.TryGetNode("A", out IOTGroupedNode a);
+
+			Assert.Throws<OTException>(() => part.LocalChildren.Replace(a, "A = {"));
+
+			Assert.Equal(new[] { "A", "B" }, part.LocalChildren.Select(c => c.Name).ToArray());
+			Assert.Equal("Part\n{\n\tA = 1\n\tB = 2\n}\n", file.GetText());
+		}
 	}
 }

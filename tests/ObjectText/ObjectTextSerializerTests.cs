@@ -148,5 +148,15 @@ namespace Halfling.Tests.ObjectText
 			Assert.Contains("ID = \"new id\"", File.ReadAllText(_path));
 			Assert.Contains("IDs = [x, y]", File.ReadAllText(_path));
 		}
+
+		[Fact]
+		public void AnEmptyTwoRankArrayReadsBackEmpty()
+		{
+			var file = OTFile.FromText("Grid = []\n", _path);
+
+			var grid = s_ots.ReadFromPath<int[,]>(file, "Grid");
+
+			Assert.Empty(grid);
+		}
 	}
 }

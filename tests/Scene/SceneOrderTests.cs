@@ -5,6 +5,7 @@ using Halfling.Scene.Dim2;
 using Halfling.Windows;
 using Halfling.Windows.Null;
 using Xunit;
+using Halfling.Graphics;
 
 namespace Halfling.Tests.Scene
 {
@@ -82,6 +83,17 @@ namespace Halfling.Tests.Scene
 			c.ComponentActive = false;
 			root.Update();
 			Assert.Equal(new[] { "update a", "update b" }, log);
+		}
+
+		[Fact]
+		public void ANodeWithAnAnimatorThatHasNoTargetYetCanBeCloned()
+		{
+			var node = new Node("explosion");
+			node.Components.Add(new SpriteAnimator(new ISprite[] { new Sprite() }, 0.1f));
+
+			Node clone = node.Clone();
+
+			Assert.Null(Assert.IsType<SpriteAnimator>(Assert.Single(clone.Components)).Target);
 		}
 	}
 }

@@ -237,7 +237,7 @@ namespace Halfling.Graphics.Text
 			for (int pass = 0; pass < PassCount; pass++)
 			{
 				//Draw the background rects first if a background color is specified
-				if (backColor.A > 0)
+				if (pass == 0 && backColor.A > 0)
 				{
 					gfx.SetToMaterial(null);
 
