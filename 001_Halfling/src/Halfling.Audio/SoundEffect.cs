@@ -38,7 +38,7 @@ namespace Halfling.Audio
 
 		public bool Equals(SoundEffect soundEffect)
 		{
-			return !ReferenceEquals(soundEffect, null) && Sound != null && ReferenceEquals(Sound, soundEffect.Sound) && VolumeRange == soundEffect.VolumeRange && SpeedRange == soundEffect.SpeedRange;
+			return !ReferenceEquals(soundEffect, null) && ReferenceEquals(Sound, soundEffect.Sound) && VolumeRange == soundEffect.VolumeRange && SpeedRange == soundEffect.SpeedRange;
 		}
 
 		public override int GetHashCode()
