@@ -55,6 +55,8 @@ namespace Halfling.Application
 			public PopTaskMode PopTaskMode { get; private set; }
 
 			public bool Updated { get; set; }
+
+			public bool EnteredStack { get; set; }
 		}
 
 		/// <summary>Raised when the debug text is being gathered for drawing.</summary>
@@ -336,7 +338,7 @@ namespace Halfling.Application
 		    _stateChanged = true;
 			wrapper.AppState.Popped();
 
-		    if (wrapper.PopTaskMode == PopTaskMode.Immediate)
+		    if (wrapper.PopTaskMode == PopTaskMode.Immediate || !wrapper.EnteredStack)
 		    {
 		        wrapper.CompletionSource.SetResult(null);
 		    }
@@ -453,7 +455,7 @@ namespace Halfling.Application
 			_stateChanged = true;
 			wrapper.AppState.Popped();
 
-			if (wrapper.PopTaskMode == PopTaskMode.Immediate)
+			if (wrapper.PopTaskMode == PopTaskMode.Immediate || !wrapper.EnteredStack)
 			{
 				wrapper.CompletionSource.SetResult(null);
 			}
@@ -869,6 +871,7 @@ namespace Halfling.Application
 
 				foreach (var sw in pushedWrappers)
 				{
+				    sw.EnteredStack = true;
 				    sw.AppState.PushedDelayed();
 				}
 
