@@ -191,7 +191,7 @@ namespace Halfling.Audio
 				if (otGroup.Contains("File"))
 				{
 					string path = s.Read<string>(otGroup["File"]);
-					if (path != null)
+					if (path != "")
 					{
 						file = s.Read<AbsolutePath>(otGroup["File"]);
 					}
