@@ -22,7 +22,7 @@ namespace Halfling.Serialization.DefaultSerializers
         {
             Type[] typeArgs = type.GetGenericArguments();
             Type keyValuePairType = typeof(KeyValuePair<,>).MakeGenericType(typeArgs);
-            int count = (int)type.GetProperty("Count").GetValue(obj, null);
+            int count = (int)(type.GetProperty("Count") ?? typeof(ICollection<>).MakeGenericType(keyValuePairType).GetProperty("Count")).GetValue(obj, null);
             Array items = Array.CreateInstance(keyValuePairType, count);
             IEnumerable enumerable = (IEnumerable)obj;
             int i = 0;

@@ -67,7 +67,7 @@ namespace Halfling.Serialization.DefaultSerializers
             PropertyInfo valProp = pairType.GetProperty("Value");
 
             IEnumerable pairs = (IEnumerable)obj;
-            int count = (int)type.GetProperty("Count").GetValue(obj, null);
+            int count = (int)(type.GetProperty("Count") ?? typeof(ICollection<>).MakeGenericType(pairType).GetProperty("Count")).GetValue(obj, null);
             using (progressTracker?.BeginSubOperation(count))
             {
                 foreach (object pair in pairs)
