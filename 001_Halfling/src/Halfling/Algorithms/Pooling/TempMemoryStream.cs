@@ -18,6 +18,8 @@ namespace Halfling.Pooling
 					obj.SetLength(0);
 				};
 		}
+		private bool _recycled;
+
 		private TempMemoryStream() { }
 
 		/// <summary>
@@ -26,7 +28,9 @@ namespace Halfling.Pooling
 		/// <returns></returns>
 		public static TempMemoryStream Alloc()
 		{
-			return ObjectPool<TempMemoryStream>.Alloc();
+			TempMemoryStream stream = ObjectPool<TempMemoryStream>.Alloc();
+			stream._recycled = false;
+			return stream;
 		}
 
 		/// <summary>
@@ -34,6 +38,8 @@ namespace Halfling.Pooling
 		/// </summary>
 		public void Dispose()
 		{
+			if (_recycled) return;
+			_recycled = true;
 			ObjectPool<TempMemoryStream>.Recycle(this);
 		}
 
