@@ -77,7 +77,7 @@ namespace Halfling.IO
 					Position += offset;
 					break;
 				case SeekOrigin.End:
-					Position = Length - offset;
+					Position = Length + offset;
 					break;
 			}
 			return Position;
