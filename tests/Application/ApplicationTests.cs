@@ -261,6 +261,25 @@ namespace Halfling.Tests.Application
 		}
 
 		[Fact]
+		public void DirectorCompletesThePopTaskOfAStatePoppedBeforeItsFirstFrame()
+		{
+			var log = new List<string>();
+			var director = NewDirector();
+			director.SetState(new RecordingState("A", log));
+			Task briefDone = director.PushState(new RecordingState("B", log), PopTaskMode.EndOfFrame);
+			director.PopState();
+
+			using (var run = director.GetRunIterator().GetEnumerator())
+			{
+				Assert.True(run.MoveNext());
+				director.Exit();
+				while (run.MoveNext()) { }
+			}
+
+			Assert.True(briefDone.IsCompleted);
+		}
+
+		[Fact]
 		public void DirectorRefusesToPopAStateThatIsNotOnTopOrToRunWithoutStates()
 		{
 			var log = new List<string>();

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Halfling.Collections;
+using Halfling.ObjectBits;
 using Halfling.Performance;
+using Halfling.Serialization.ObjectBits;
 using Xunit;
 
 namespace Halfling.Tests.Foundation
@@ -75,6 +77,36 @@ namespace Halfling.Tests.Foundation
 			Assert.Equal(3, list.FindIndex(2, 3, x => x == 9));
 			Assert.Equal(-1, list.FindIndex(2, 1, x => x == 9));
 			Assert.Throws<ArgumentOutOfRangeException>(() => list.FindIndex(3, 5, x => x == 9));
+		}
+
+		[Fact]
+		public void AFast2DArrayReadsBackTheContentItWrote()
+		{
+			var written = new Fast2DArray<int>(3, 2);
+			for (int y = 0; y < 2; y++)
+				for (int x = 0; x < 3; x++)
+					written[x, y] = 10 * y + x;
+			var s = new ObjectBitsSerializer();
+			var node = new OBNode();
+			s.Write(node, written);
+
+			var read = new Fast2DArray<int>(3, 2);
+			s.ReadContent(node, read);
+
+			Assert.Equal(new[] { 0, 1, 2, 10, 11, 12 }, read);
+		}
+
+		[Fact]
+		public void AFailingQueuedTaskCarriesTheActionsOwnException()
+		{
+			var queue = new ThreadedTaskQueue(1);
+			try
+			{
+				var task = queue.Run(q => { throw new InvalidOperationException("boom"); });
+				var e = Assert.Throws<AggregateException>(() => task.Wait(5000));
+				Assert.IsType<InvalidOperationException>(e.InnerException);
+			}
+			finally { queue.Dispose(false, true); }
 		}
 	}
 }

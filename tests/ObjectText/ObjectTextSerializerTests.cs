@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Halfling.Graphics;
 using Halfling.ObjectText;
 using Halfling.Serialization;
 using Halfling.Serialization.ObjectText;
@@ -157,6 +158,17 @@ namespace Halfling.Tests.ObjectText
 			var grid = s_ots.ReadFromPath<int[,]>(file, "Grid");
 
 			Assert.Empty(grid);
+		}
+
+		[Fact]
+		public void AStencilModeWrittenToTextReadsBackWithItsComparisonAndModification()
+		{
+			var mode = new StencilBufferMode(0xFF, 0x0F, 1, StencilComparison.Equal, StencilModification.Replace);
+			var file = new OTFile();
+
+			s_ots.WriteToPath(file, "Stencil", mode);
+
+			Assert.Equal(mode, s_ots.ReadFromPath<StencilBufferMode>(file, "Stencil"));
 		}
 	}
 }

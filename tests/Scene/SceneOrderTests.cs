@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using Halfling.Geometry;
+using Halfling.Graphics;
 using Halfling.Graphics.Null;
 using Halfling.Scene.Dim2;
 using Halfling.Windows;
 using Halfling.Windows.Null;
 using Xunit;
-using Halfling.Graphics;
 
 namespace Halfling.Tests.Scene
 {
