@@ -44,7 +44,7 @@ namespace Halfling.Particles.Updaters
                         float t = 1 - lerpInPtr[i];
                         t *= Colors.Length - 1;
                         int index = (int) t;
-                        int nextIndex = index + 1;
+                        int nextIndex = index + 1 < Colors.Length ? index + 1 : index;
                         t -= index;
                         colorOutPtr[i] = colors[index]*
                                          (1 - t) + colors[nextIndex]*t;
@@ -57,7 +57,7 @@ namespace Halfling.Particles.Updaters
                         float t = lerpInPtr[i];
                         t *= Colors.Length - 1;
                         int index = (int) t;
-                        int nextIndex = index + 1;
+                        int nextIndex = index + 1 < Colors.Length ? index + 1 : index;
                         t -= index;
                         colorOutPtr[i] = colors[index]*
                                          (1 - t) + colors[nextIndex]*t;
