@@ -762,6 +762,16 @@ namespace Halfling.Pathfinding
                 _heap[i].HeapIndex = i;
                 _heap[_heapCount] = null;
 
+                // Bubble up.
+                for (int pos = i; pos > 0 && pos < _heapCount;)
+                {
+                    int parentPos = (pos - 1) / 2;
+                    if (!OpenNode.CompareLessThan(_heap[pos], _heap[parentPos]))
+                        break;
+                    SwapNodes(ref _heap[pos], ref _heap[parentPos]);
+                    pos = parentPos;
+                }
+
                 // Bubble down.
                 while (true)
                 {
