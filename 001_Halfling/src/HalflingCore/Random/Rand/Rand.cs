@@ -429,7 +429,7 @@ namespace Halfling.Random
 			ulong rand = (ulong)this.Int64();
 
 			// Credit to http://stackoverflow.com/a/29122535
-			return rand / 18446744073709551616f;
+			return (rand >> 40) / 16777216f;
 		}
 		/// <summary>
 		/// Generates a random float within the specified range.
