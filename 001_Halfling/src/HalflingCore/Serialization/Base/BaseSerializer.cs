@@ -329,7 +329,7 @@ namespace Halfling.Serialization.Base
 				if (string.IsNullOrEmpty(_valueFieldName))
 					writer.Write(obj, obj.GetType(), valueFlags, progressTracker);
 				else
-					writer.WriteToPath(_valueFieldName, obj, valueFlags, progressTracker);
+					writer.WriteToPath(_valueFieldName, obj, obj.GetType(), valueFlags, progressTracker);
 
 				return true;
 			}
