@@ -412,7 +412,7 @@ namespace Halfling.Graphics
                 data.ApplyPostprocessParams(post);
             }
 
-            var tex = CreateTexture(data, true,
+            var tex = CreateTexture(data, false,
                 new Texture.CreationParameters(filepath != null ? new Halfling.IO.AbsolutePath(filepath) : null,
                 colorKey.Value, fixTransparentColors.Value, multiplyByAlpha.Value, compression.Value),
                 sampleMode.Value, uMode.Value, vMode.Value, perfMode.Value, sourceSize);
