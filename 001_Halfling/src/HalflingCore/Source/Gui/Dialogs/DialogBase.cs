@@ -17,16 +17,22 @@ namespace Halfling.Gui.Dialogs
       }
 
       /// <summary>
-      /// Adds a child to the dialog, under a full-screen box that is made the root widget when the dialog has none (as GuiRoot does).
+      /// Adds a child to the dialog, under a full-screen box that is made the root widget when the dialog has none (as GuiRoot does);
+      /// a root widget of another kind is kept, moved under that box.
       /// </summary>
       public void AddChild(Widget child)
       {
          var box = RootWidget as SimpleBox;
          if (box == null)
          {
+            var existing = RootWidget;
             box = new SimpleBox { AnchorRect = AnchorPresets.Fill, BlocksInput = false };
             box.NineSlice.ComponentActive = false;
             RootWidget = box;
+            if (existing != null)
+            {
+               box.AddChild(existing);
+            }
          }
          box.AddChild(child);
       }
