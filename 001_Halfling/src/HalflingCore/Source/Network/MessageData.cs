@@ -147,7 +147,11 @@ namespace Halfling.Network
       _stream.SetLength(blen);
       _stream.Position = 0;
 
-      source.Read(_stream.GetBuffer(), 0, blen);
+      int read = 0, n;
+      while (read < blen && (n = source.Read(_stream.GetBuffer(), read, blen - read)) > 0)
+        read += n;
+      if (read != blen)
+        throw new EndOfStreamException(string.Format("Expected to read {0} bytes but actually read {1} bytes.", blen, read));
     }
     void IBaseContentDeserializable<ObjectBitsSerializer, OBNode>.ReadContentFrom(ObjectBitsSerializer s, OBNode source, ProgressTracker progressTracker)
     {
