@@ -127,7 +127,7 @@ namespace Halfling.Network
           case SocketError.ConnectionReset:
             break;
           default:
-            throw new SocketException((int)e.SocketError);
+            break;
         }
       }
       finally
