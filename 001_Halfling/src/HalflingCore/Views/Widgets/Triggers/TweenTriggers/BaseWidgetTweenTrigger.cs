@@ -30,6 +30,7 @@ namespace Halfling.Gui.Triggers.TweenTriggers
                 if (_needReAddInfluencers)
                 {
                     _trigger._addInfluencers(_trigger.Widget, WeightFunc);
+                    _needReAddInfluencers = false;
                 }
 
                 if (_trigger.FullIn)
@@ -61,6 +62,7 @@ namespace Halfling.Gui.Triggers.TweenTriggers
                 if (_needReAddInfluencers)
                 {
                     _trigger._addInfluencers(_trigger.Widget, WeightFunc);
+                    _needReAddInfluencers = false;
                 }
 
                 Time t = _trigger.Clock.Time;
@@ -102,7 +104,7 @@ namespace Halfling.Gui.Triggers.TweenTriggers
                     }
                     else
                     {
-                        if (_trigger.DontAnimateAtFull)
+                        if (_trigger.DontAnimateAtFull && _stopTime == null)
                         {
                             _needReAddInfluencers = true;
                             return null;
