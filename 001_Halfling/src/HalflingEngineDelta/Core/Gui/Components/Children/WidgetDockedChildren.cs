@@ -45,6 +45,7 @@ namespace Halfling.Gui.Components.Children
                 {
                     p_remainderPadding = value;
                     RefreshRemainderRect();
+                    SetNeedsLayout();
                 }
             }
         }
