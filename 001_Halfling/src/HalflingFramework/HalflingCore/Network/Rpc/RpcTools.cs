@@ -40,7 +40,8 @@ namespace Halfling.Network.Rpc
 			{
 				return (accessibility & RpcAccessibility.Server) != 0 && senderID != manager.Messenger.UniqueID ||
 					(accessibility & RpcAccessibility.Clients) != 0 && (manager.OwnerID == null || (senderID != manager.Messenger.UniqueID && senderID != manager.OwnerID)) ||
-					(accessibility & RpcAccessibility.Owner) != 0 && (senderID != manager.Messenger.UniqueID && (manager.OwnerID == null || senderID == manager.OwnerID));
+					(accessibility & RpcAccessibility.Owner) != 0 && (senderID != manager.Messenger.UniqueID && (manager.OwnerID == null || senderID == manager.OwnerID)) ||
+					(accessibility & RpcAccessibility.Slaves) != 0 && (senderID != manager.Messenger.UniqueID && senderID != manager.OwnerID);
 			}
 		}
 	}
