@@ -92,7 +92,7 @@ namespace Halfling.Input
                     case AxisCombineMode.Multiply:      curValue = curValue * nextValue; break;
                     case AxisCombineMode.Min:           curValue = Mathx.Min(curValue, nextValue); break;
                     case AxisCombineMode.Max:           curValue = Mathx.Max(curValue, nextValue); break;
-                    case AxisCombineMode.FirstNonZero:  if (!nextValue.Equals(0.0f)) { curValue = nextValue; stop = true; return; } break;
+                    case AxisCombineMode.FirstNonZero:  if (curValue.Equals(0.0f)) curValue = nextValue; stop = !curValue.Equals(0.0f); return;
                     default:                            throw new NotSupportedException(String.Format("Unknown AxisCombineMode '{0}'.", _mode));
             }
             stop = false;
