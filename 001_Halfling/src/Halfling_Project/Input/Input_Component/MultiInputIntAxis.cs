@@ -65,7 +65,7 @@ namespace Halfling.Input
 				case AxisCombineMode.Multiply: 		curValue = curValue * nextValue; break;
 				case AxisCombineMode.Min: 			curValue = Mathx.Min(curValue, nextValue); break;
 				case AxisCombineMode.Max: 			curValue = Mathx.Max(curValue, nextValue); break;
-				case AxisCombineMode.FirstNonZero:  if (nextValue != 0) { curValue = nextValue; stop = true; return; } break;
+				case AxisCombineMode.FirstNonZero:  if (curValue == 0) curValue = nextValue; if (curValue != 0) { stop = true; return; } break;
 				default:							throw new NotSupportedException(String.Format("Unknown AxisCombineMode '{0}'.", _mode));
 			}
 			stop = false;
