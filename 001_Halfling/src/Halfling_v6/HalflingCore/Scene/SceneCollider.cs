@@ -98,7 +98,7 @@ namespace Halfling.Scene.Dim2.Collision
 		{
 			if (this._transformedShape != null)
 			{
-				this.RootNode.Collidables.Add(this, this._transformedShape, 0);
+				this.RootNode.Collidables.Add(this, this._transformedShape, this.CollisionLayer);
 			}
 		}
 
@@ -148,7 +148,10 @@ namespace Halfling.Scene.Dim2.Collision
 				if (!value.Equals(p_shape))
 				{
 					p_shape = value;
-					this.OnTransformOrShapeChanged(null, null);
+					if (Node != null)
+					{
+						this.OnTransformOrShapeChanged(null, null);
+					}
 				}
 			}
 		}
