@@ -270,7 +270,7 @@ namespace Halfling.IO
             var localUri = new Uri(System.IO.Path.GetFullPath(_path) + System.IO.Path.DirectorySeparatorChar);
             var externalUri = new Uri(System.IO.Path.GetFullPath(path._path) + System.IO.Path.DirectorySeparatorChar);
 
-            return externalUri.IsBaseOf(localUri);
+            return externalUri.IsBaseOf(localUri) && !externalUri.Equals(localUri);
         }
 
         /// <summary>
