@@ -45,7 +45,7 @@ namespace Halfling.Windows
             if (useExisting)
             {
                 var existingCursor = this.FirstOrDefault(c => (string)(IOPath)c.CreateParams.FilePath == filepath &&
-                    c.CreateParams.HotSpot == hotSpot);
+                    c.CreateParams.HotSpot == hotSpot && c.CreateParams.Scale == scale);
                 if (existingCursor != null)
                     return existingCursor;
             }
