@@ -51,7 +51,7 @@ namespace Halfling.Windows
 
             if (useExisting)
             {
-                Cursor curs = this.FirstOrDefault(c => (string)c.CreateParams.FilePath == filepath && c.CreateParams.HotSpot == hotSpot);
+                Cursor curs = this.FirstOrDefault(c => (string)c.CreateParams.FilePath == filepath && c.CreateParams.HotSpot == hotSpot && c.CreateParams.Scale.Equals(scale));
                 if (curs != null)
                     return curs;
             }
@@ -124,7 +124,7 @@ namespace Halfling.Windows
                 throw new ArgumentNullException(nameof(obj));
 
             var curs = (Cursor)obj;
-            if (node is OTFieldNode && curs.CreateParams.FilePath != null && curs.CreateParams.HotSpot == IntVector2D.Zero)
+            if (node is OTFieldNode && curs.CreateParams.FilePath != null && curs.CreateParams.HotSpot == IntVector2D.Zero && curs.CreateParams.Scale.Equals(1.0f))
             {
                 s.Write(node, curs.CreateParams.FilePath);
                 return;
