@@ -118,7 +118,8 @@ namespace Halfling.ObjectText
 						fallbackId: -1,
 						transitions: new[]
 						{
-							new Transition(input => input == '/', 3)
+							new Transition(input => input == '/', 3),
+							new Transition(input => input == '*', 9)
 						}
 					),
 
