@@ -55,7 +55,7 @@ namespace Halfling.Particles.Dim2
                 float x = sizeBase.X * particleScale.X;
                 float y = sizeBase.Y * particleScale.Y;
 
-                float radius = Math.Max(x, y);
+                float radius = (float)Math.Sqrt(x * x + y * y);
 
                 Vector2D location = particle.Location;
                 left = Math.Min(location.X - radius, left);
