@@ -508,6 +508,18 @@ namespace Halfling.Particles.Updaters
 		}
 
 
+		[ThreadStatic]
+		private static System.Random roundingRandom;
+
+		private static int StochasticRound(float value)
+		{
+			if (roundingRandom == null)
+				roundingRandom = new System.Random();
+			float floor = (float) Math.Floor(value);
+			return (int) floor + (roundingRandom.NextDouble() < value - floor ? 1 : 0);
+		}
+
+
 		unsafe void DoInt(ParticleSystemState state, float dt, int startIndex, int count)
 		{
 			int* a = (int*) state.GetParticleData(AIn, ParticleDataType.Int) + startIndex;
@@ -522,7 +534,7 @@ namespace Halfling.Particles.Updaters
 
 				case Operator.AddDt:
 				{
-					int usedConstant = (int) (Value.IntValue * dt);
+					int usedConstant = StochasticRound(Value.IntValue * dt);
 					for (int q = 0; q < count; q++)
 						b[q] = a[q] + usedConstant;
 					break;
@@ -534,7 +546,7 @@ namespace Halfling.Particles.Updaters
 
 				case Operator.SubtractDt:
 				{
-					int usedConstant = (int) (Value.IntValue * dt);
+					int usedConstant = StochasticRound(Value.IntValue * dt);
 					for (int q = 0; q < count; q++)
 						b[q] = a[q] - usedConstant;
 					break;
