@@ -227,7 +227,8 @@ public static class GridTools
                         }
                     }
                 }
-                currRegion++;
+                if (ret[x - rect.Left, y - rect.Top] == currRegion)
+                    currRegion++;
             }
         }
 
@@ -322,7 +323,8 @@ public static class GridTools
                         }
                     }
                 }
-                currRegion++;
+                if (ret[x - rect.Left, y - rect.Top] == currRegion)
+                    currRegion++;
             }
         }
 
