@@ -83,9 +83,9 @@ namespace Halfling.Developer.Editing.CustomEditors
                     { gui = EditorHelpers.WrapGui(ec, enumerableObj, guiFormFactor, gui, i + ": " + enumerableObj.GetType().Name); }
                     box.Add(gui);
                     updaters.Add(onUpdate3);
-                    types.Add(enumerableObj.GetType());
+                    types.Add(enumerableObj == null ? null : enumerableObj.GetType());
                 }
-                else if (enumerableObj.GetType() != types[i]) // New type, overwrite GUI
+                else if ((enumerableObj == null ? null : enumerableObj.GetType()) != types[i]) // New type, overwrite GUI
                 {
                     GuiUpdater onUpdate3; 
                     GuiFormFactor guiFormFactor;
@@ -95,7 +95,7 @@ namespace Halfling.Developer.Editing.CustomEditors
                     { gui = EditorHelpers.WrapGui(ec, enumerableObj, guiFormFactor, gui, i + ": " + enumerableObj.GetType().Name); }
                     box[i + 1] = gui;
                     updaters[i] = onUpdate3;
-                    types[i] = enumerableObj.GetType();
+                    types[i] = enumerableObj == null ? null : enumerableObj.GetType();
                 }
                 else
                 { updaters[i].Invoke(enumerableObj); } // Same type, do a value update
