@@ -61,7 +61,16 @@ namespace Halfling.Serialization.DefaultSerializers
         public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker)
         {
             // Read string list.
-            string[] names = s.Read<string[]>(node);
+            string[] names;
+            try
+            {
+                names = s.Read<string[]>(node);
+            }
+            catch (Exception)
+            {
+                // A single name is stored as one string.
+                names = new string[] { s.Read<string>(node) };
+            }
 
             // Iterate string list.
             long value = 0;
