@@ -28,7 +28,7 @@ namespace Halfling.Serialization.DefaultSerializers
             Type keyValPairType = typeof(KeyValuePair<,>).MakeGenericType(genericArgs);
 
             // KeyValuePairs will be written out as an array.
-            int count = (int)type.GetProperty("Count").GetValue(obj, null);
+            int count = (int)typeof(ICollection<>).MakeGenericType(keyValPairType).GetProperty("Count").GetValue(obj, null);
             Array keyValPairArr = Array.CreateInstance(keyValPairType, count);
 
             // Enumerate KeyValuePairs
@@ -47,7 +47,10 @@ namespace Halfling.Serialization.DefaultSerializers
         public bool CanRead(Type type)
         {
             return type.IsGenericType && !type.ContainsGenericParameters && !type.IsGenericTypeDefinition &&
-                type.GetGenericTypeDefinition() == typeof(Dictionary<,>);
+                (
+                    type.GetGenericTypeDefinition() == typeof(Dictionary<,>) ||
+                    type.GetGenericTypeDefinition() == typeof(IDictionary<,>)
+                );
         }
 
         public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker)
