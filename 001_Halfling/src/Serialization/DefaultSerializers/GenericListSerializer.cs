@@ -26,6 +26,12 @@ namespace Halfling.Serialization.DefaultSerializers
         {
             // Write generic list as array.
 
+            // If type is an IList, Count and CopyTo are declared on ICollection.
+            if (type.GetGenericTypeDefinition() == typeof(IList<>))
+            {
+                type = typeof(ICollection<>).MakeGenericType(type.GetGenericArguments());
+            }
+
             // Create array.
             Array arr = Array.CreateInstance(type.GetGenericArguments()[0], (int)type.GetProperty("Count").GetValue(obj));
             // Copy elements into array.
