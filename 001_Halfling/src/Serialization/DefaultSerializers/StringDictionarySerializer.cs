@@ -54,7 +54,7 @@ namespace Halfling.Serialization.DefaultSerializers
 
                 IEnumerable lobj = (IEnumerable)obj;
 
-                int count = (int)type.GetProperty("Count").GetValue(obj, null);
+                int count = (int)(type.IsInterface ? typeof(ICollection<>).MakeGenericType(countType) : type).GetProperty("Count").GetValue(obj, null);
                 using (IDisposable suboperation = progressTracker?.BeginSubOperation(count))
                 {
                     foreach (object pair in lobj)
@@ -146,7 +146,7 @@ namespace Halfling.Serialization.DefaultSerializers
 
                 using (IDisposable suboperation = progressTracker?.BeginSubOperation(groupNode.Count))
                 {
-                    type.InvokeMember("Clear", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, obj, null);
+                    (type.IsInterface ? typeof(ICollection<>).MakeGenericType(typeof(KeyValuePair<,>).MakeGenericType(args)) : type).InvokeMember("Clear", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, obj, null);
                     foreach (IOTGroupedNode child in groupNode)
                     {
                         string childKey = child.Name;
