@@ -138,6 +138,7 @@ namespace Halfling.Gui.Components.ToolTips
 		{
 			widget.InputActivated += OnInputActivatedOrDeactivated;
 			widget.InputDeactivated += OnInputActivatedOrDeactivated;
+			RefreshProvidedText();
 		}
 		protected override void OnComponentDetached(Widget widget)
 		{
