@@ -745,7 +745,7 @@ namespace Halfling.ObjectBits
 						break;
 					case OBNodeType.Link:
 						var linkTarget = __linkedNode;
-						if (linkTarget == null)
+						if (linkTarget == null || (linkTarget._type == OBNodeType.Null && !nodeIds.ContainsKey(linkTarget)))
 							writer.Write((byte) OBNodeType.Null);
 						else
 							linkTarget.WriteTo(writer, nodeIds);
@@ -820,8 +820,7 @@ namespace Halfling.ObjectBits
 				if (refIndex >= nodesById.Count)
 					throw new OBReadException(string.Format("Invalid OBNode reference ID '{0}'.", refIndex));
 				return nodesById[(int) refIndex];
-			} else if (pretype==(byte)OBNodeType.Null) {
-				if (!allowNull) throw new OBReadException("Unexpected NULL-typed node.");
+			} else if (pretype==(byte)OBNodeType.Null && allowNull) {
 				return null;
 			} else {
 				var node = new OBNode();
