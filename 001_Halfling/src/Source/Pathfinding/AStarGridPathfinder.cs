@@ -188,6 +188,8 @@ namespace Halfling.Pathfinding
             int maxIterations)
         {
             this.DidReachMaxIterations = false;
+            IntVector2D? betterResult = null;
+            float betterCost = float.MaxValue;
 
             // Add initial nodes to open queue if not continuing from last iteration
             if (!this.EnableCaching || this._prevStart != start)
@@ -213,8 +215,6 @@ namespace Halfling.Pathfinding
             else
             {
                 // Try to find a node that's already been closed that's in the destination rectangle
-                IntVector2D? betterResult = null;
-                float betterCost = float.MaxValue;
 
                 for (int i = end.Left; i < end.Right; i++)
                 {
@@ -237,7 +237,7 @@ namespace Halfling.Pathfinding
                     }
                 }
 
-                if (betterResult != null)
+                if (betterResult != null && this._openQueue.Count == 0)
                 {
                     return new NodeDistancePair<IntVector2D>(betterResult.Value, betterCost);
                 }
@@ -260,6 +260,13 @@ namespace Halfling.Pathfinding
             {
                 float curCost;
                 var cur = this._openQueue.Dequeue(out curCost);
+
+                if (betterResult != null && curCost >= betterCost)
+                {
+                    this._openQueue.Enqueue(cur, curCost);
+                    return new NodeDistancePair<IntVector2D>(betterResult.Value, betterCost);
+                }
+
                 this._closed.Add(cur);
 
                 if (this._adjacency != null)
@@ -375,7 +382,8 @@ namespace Halfling.Pathfinding
             }
 
             this.DidReachMaxIterations = this._openQueue.Count > 0;
-            return null;
+            return betterResult == null ? (NodeDistancePair<IntVector2D>?)null
+                : new NodeDistancePair<IntVector2D>(betterResult.Value, betterCost);
         }
 
         protected virtual IEnumerable<NodeDistancePair<IntVector2D>> FindAllNodeDistancePairs(
@@ -783,6 +791,13 @@ namespace Halfling.Pathfinding
                 this._heap[this._heapCount] = null;
 
                 while (i > 0 && i < this._heapCount && OpenNode.CompareLessThan(this._heap[i], this._heap[(i - 1) / 2]))
+                {
+                    SwapNodes(ref this._heap[i], ref this._heap[(i - 1) / 2]);
+                    i = (i - 1) / 2;
+                }
+
+                while (i > 0 && i < this._heapCount &&
+                    OpenNode.CompareLessThan(this._heap[i], this._heap[(i - 1) / 2]))
                 {
                     SwapNodes(ref this._heap[i], ref this._heap[(i - 1) / 2]);
                     i = (i - 1) / 2;
