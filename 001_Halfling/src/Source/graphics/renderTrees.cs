@@ -208,9 +208,10 @@ namespace Halfling.Graphics.RenderTrees {
             if (nodes == null) {
                 throw new ArgumentNullException("nodes");
             }
-            _children.AddRange(nodes);
+            var newNodes = nodes.ToList();
+            _children.AddRange(newNodes);
             if (IsEnabled && e_batchingInvalidated != null && PerformanceMode != RenderPerformanceMode.Dynamic) {
-                foreach (IRenderTreeNode child in nodes) {
+                foreach (IRenderTreeNode child in newNodes) {
                     child.BatchingInvalidated += InvokeBatchingInvalidated;
                 }
                 InvokeBatchingInvalidated();
@@ -317,6 +318,11 @@ namespace Halfling.Graphics.RenderTrees {
         /// <returns>A new InternalNode instance that is a deep copy of this node.</returns>
         public InternalNode Clone() {
             var res = new InternalNode();
+            res.Transform = Transform;
+            res.Clipper = Clipper;
+            res.ColorScale = ColorScale;
+            res.IsEnabled = IsEnabled;
+            res.PerformanceMode = PerformanceMode;
             for (int i = 0; i < _children.Count; i++) {
                 res.Add(_children[i].Clone());
             }
