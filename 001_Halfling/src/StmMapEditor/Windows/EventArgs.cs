@@ -17,6 +17,7 @@ namespace Halfling.Windows {
 
         public ApplicationMainIterationResult(Time suggestedSleepTime = default(Time)) {
             SuggestedSleepTime = suggestedSleepTime;
+            DontPresent = false;
         }
 
         #endregion
