@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -175,6 +176,14 @@ namespace Halfling.Performance {
                         task.Item2?.SetCanceled();
                     else
                         task.Item2?.SetResult( result );
+                }
+                catch( TargetInvocationException e ) when( e.InnerException is TaskCanceledException ) {
+                    //The task itself was canceled; report it as a cancel.
+                    task.Item2?.SetCanceled();
+                }
+                catch( TargetInvocationException e ) when( e.InnerException != null ) {
+                    //Task faulted; pass on the original exception.
+                    task.Item2?.SetException( e.InnerException );
                 }
                 catch( TaskCanceledException ) {
                     //Do nothing, since someone could await us. But we don't need to respect a cancel.
