@@ -136,14 +136,14 @@ namespace Halfling.Collections {
                 throw new ArgumentNullException(nameof(match));
             }
 
-            var i = 0;
+            var i = this._list.Count - 1;
             var removed = 0;
-            while (i < this._list.Count) {
-                if (match(this._list[i])) {
+            while (i >= 0) {
+                if (i < this._list.Count && match(this._list[i])) {
                     this.RemoveAtIndex(i);
                     removed++;
                 } else {
-                    i++;
+                    i--;
                 }
             }
 
@@ -209,6 +209,12 @@ namespace Halfling.Collections {
         private void RemoveAtIndex(int i) {
             var p = this._list[i] = this._list[this._list.Count - 1];
             this._list.RemoveAt(this._list.Count - 1);
+            while (i > 0 && i < this._list.Count && this._comparer.Compare(p, this._list[(i - 1) / 2]) < 0) {
+                var j = (i - 1) / 2;
+                this._list[i] = this._list[j];
+                this._list[j] = p;
+                i = j;
+            }
             for (; ; ) {
                 var parent = i;
                 var leftChild = (i + 1) * 2 - 1;
