@@ -64,6 +64,11 @@ namespace Halfling.Input
 					curValue = Mathx.Max( curValue, nextValue );
 					break;
 				case AxisCombineMode.FirstNonZero:
+					if( !curValue.Equals( 0f ) )
+					{
+						stop = true;
+						return;
+					}
 					if( !nextValue.Equals( 0f ) )
 					{
 						curValue = nextValue;
