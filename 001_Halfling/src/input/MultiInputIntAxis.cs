@@ -64,9 +64,10 @@ namespace Halfling.Input
 					curValue = Mathx.Max( curValue, nextValue );
 					break;
 				case AxisCombineMode.FirstNonZero:
-					if( nextValue != 0 )
-					{
+					if( curValue == 0 )
 						curValue = nextValue;
+					if( curValue != 0 )
+					{
 						stop = true;
 						return;
 					}
