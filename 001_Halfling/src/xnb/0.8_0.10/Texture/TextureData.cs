@@ -1011,7 +1011,7 @@ namespace Halfling.Graphics
                                 (byte)resultR,
                                 (byte)resultG,
                                 (byte)resultB,
-                                0);
+                                (byte)(resAlpha / 4));
                         }
                     }
                 }
