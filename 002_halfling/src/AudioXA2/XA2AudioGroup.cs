@@ -71,6 +71,7 @@ namespace Halfling.Audio.XA2
 			if (parent != null)
 			{
 				SubmixVoice.SetOutputVoices(new VoiceSendDescriptor(((XA2AudioGroup)parent).SubmixVoice));
+				TotalSpeed = Speed * ((XA2AudioGroup)parent).TotalSpeed;
 			}
 			else
 			{
