@@ -172,6 +172,7 @@ namespace Halfling.Audio
 						bool wasPaused = IsPaused;
 
 						int pcmPos = (int)(float)(value * _desc.Format.AverageBytesPerSecond);
+						pcmPos -= pcmPos % _desc.Format.BlockAlign;
 
 						_buf.Stop();
 						_buf.CurrentPosition = 0;
