@@ -254,7 +254,9 @@ namespace Halfling.Audio.XA2
                     _sourceVoice.State.BuffersQueued < XAudio2.MaximumBufferCount)
                 {
                     var samplesPlayed = _sourceVoice.State.SamplesPlayed;
-                    var samplePosition = (int)(samplesPlayed - _subtractSamplesPlayed) % _sound.TotalSamples;
+                    var samplePosition = (int)((samplesPlayed - _subtractSamplesPlayed) % _sound.TotalSamples);
+                    if (samplePosition == 0 && !Loop && samplesPlayed != _subtractSamplesPlayed)
+                        samplePosition = _sound.TotalSamples; //Ended, don't wrap back to the start.
 
                     //Submit more data.
                     var speed = Mathx.Max(MIN_BUFFERED_SECONDS, _sourceVoice.FrequencyRatio);
