@@ -41,7 +41,7 @@ namespace Halfling.Audio.XA2
                         if (_sourceVoice != null)
                         {
                             _sourceVoice.Stop();
-                            int playStartPos = (int)(_sourceVoice.State.SamplesPlayed % _sound.TotalSamples);
+                            int playStartPos = GetSamplePosition();
                             var buffer = XA2AudioManager.AllocAudioBuffer(_sound.Data, value, playStartPos);
                             _sourceVoice.FlushSourceBuffers();
                             _sourceVoice.SubmitSourceBuffer(buffer, null);
