@@ -25,6 +25,9 @@ namespace Halfling.Windows
         [DllImport("user32.dll")]
         private static extern IntPtr CreateIconIndirect(ref IconInfo icon);
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         [StructLayout(LayoutKind.Sequential)]
         private struct IconInfo
         {
@@ -101,7 +104,11 @@ namespace Halfling.Windows
             info.yHotspot = hotSpot.Y;
             info.fIcon = false;
 
+            IntPtr iconHandle = handle;
             handle = CreateIconIndirect(ref info);
+            DestroyIcon(iconHandle);
+            DeleteObject(info.hbmMask);
+            DeleteObject(info.hbmColor);
 
             return new WinForms.Cursor(handle);
         }
