@@ -254,7 +254,7 @@ namespace Halfling.Graphics.D3D11
 					for (int i = 0; i < MipLevels; i++)
 					{
 						DataBox mip = _gfx._dc.MapSubresource(_tex2D, i, MapMode.WriteDiscard, MapFlags.None);
-						CopyRect(_mipLevels[i].DataPointer, _mipLevels[i].RowPitch, new IntRect(IntVector2D.Zero, ActualSize),
+						CopyRect(_mipLevels[i].DataPointer, _mipLevels[i].RowPitch, new IntRect(IntVector2D.Zero, GetMipLevelSize(i, ActualSize)),
 							mip.DataPointer, mip.RowPitch, IntVector2D.Zero);
 						_gfx._dc.UnmapSubresource(_tex2D, i);
 					}
