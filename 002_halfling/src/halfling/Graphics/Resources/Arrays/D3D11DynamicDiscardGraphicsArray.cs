@@ -137,7 +137,7 @@ internal class D3D11DynamicDiscardGraphicsArray<T> : D3D11BaseGraphicsArray<T> w
 			{
 				var copySizeInBytes = _size * sizeInBytes;
 
-				if (copySizeInBytes > 0)
+				if (copySizeInBytes > 0 && oldData != IntPtr.Zero)
 					Unsafe.CopyBlock((void*)_data, (void*)oldData, (uint)Mathx.Min(copySizeInBytes, newSizeInBytes));
 			}
 		}
