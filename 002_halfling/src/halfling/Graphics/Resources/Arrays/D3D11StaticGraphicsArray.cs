@@ -154,8 +154,8 @@ internal class D3D11StaticGraphicsArray<T> : D3D11BaseGraphicsArray<T> where T :
 			}
 			else
 			{
-				// If no initial data provided, mark as dirty to update GPU
-				_dirty = true;
+				// The buffer is created from the current data below, so nothing is pending
+				_dirty = false;
 			}
 
 			var usage = PerformanceMode switch
@@ -174,7 +174,7 @@ internal class D3D11StaticGraphicsArray<T> : D3D11BaseGraphicsArray<T> where T :
 				StructureByteStride = 0,
 				Usage = usage
 			};
-			_vertices = new Buffer(_gfx._dev, initData != null ? _data : IntPtr.Zero, desc);
+			_vertices = new Buffer(_gfx._dev, _data, desc);
 		}
 		else
 		{
