@@ -61,6 +61,7 @@ namespace Halfling.Input.Raw
 		private struct RAWMOUSE
 		{
 			public ushort Flags;
+			public ushort UnionAlignment; // the native button union is 4-byte aligned
 			public ushort ButtonFlags;
 			public ushort ButtonData;
 			public uint RawButtons;
