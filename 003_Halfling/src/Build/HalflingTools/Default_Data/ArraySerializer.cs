@@ -101,6 +101,7 @@ namespace Halfling.Serialization.DefaultSerializers
             // Find dimension sizes
             for (int i = 0; i < numRanks; i++) dimensions[i] = -1;
             GetArrayRankSizes(list, 0, numRanks, dimensions);
+            for (int i = 0; i < numRanks; i++) if (dimensions[i] == -1) dimensions[i] = 0;
 
             var a = Array.CreateInstance(type.GetElementType(), dimensions);
 
