@@ -149,7 +149,7 @@ namespace Halfling.Serialization.DefaultSerializers
 
         public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
         {
-            Field.Replace(node, ((decimal) obj).ToString(CultureInfo.CurrentCulture));
+            Field.Replace(node, ((decimal) obj).ToString(CultureInfo.InvariantCulture));
         }
 
         public bool CanRead(Type type) => type == typeof (decimal);
@@ -197,7 +197,7 @@ namespace Halfling.Serialization.DefaultSerializers
 
         public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
         {
-            Field.Replace(node, ((double) obj).ToString(CultureInfo.CurrentCulture));
+            Field.Replace(node, ((double) obj).ToString(CultureInfo.InvariantCulture));
         }
 
         public bool CanRead(Type type) => type == typeof (double);
