@@ -20,8 +20,9 @@ namespace Halfling.Serialization.DefaultSerializers
 
         public void Write(GenericSerialWriter writer, object obj, Type type, ProgressTracker progressTracker)
         {
-            Array list = Array.CreateInstance(type.GetGenericArguments()[0], (int)type.GetProperty("Count").GetValue(obj));
-            type.InvokeMember("CopyTo", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.Public, null, obj, new object[]
+            Type collectionType = typeof(ICollection<>).MakeGenericType(type.GetGenericArguments());
+            Array list = Array.CreateInstance(type.GetGenericArguments()[0], (int)collectionType.GetProperty("Count").GetValue(obj));
+            collectionType.InvokeMember("CopyTo", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.Public, null, obj, new object[]
             {
                 list, 
                 0
