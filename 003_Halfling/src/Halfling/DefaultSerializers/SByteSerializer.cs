@@ -23,7 +23,7 @@ namespace Halfling.Serialization.DefaultSerializers
 
         public void Write(ObjectTextSerializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
         {
-            Field.Replace(node, ((sbyte)obj).ToString(CultureInfo.CurrentCulture));
+            Field.Replace(node, ((sbyte)obj).ToString(CultureInfo.InvariantCulture));
         }
 
         public bool CanRead(Type type)
