@@ -15,7 +15,11 @@ namespace Halfling.Random {
         }
 
         public override Int64 Int64() {
-            return unchecked(((Int64)this.Int32() << 32) | (Int64)this.Int32());
+            var buffer = new byte[8];
+            lock(this._random) {
+                this._random.NextBytes(buffer);
+            }
+            return BitConverter.ToInt64(buffer, 0);
         }
 
         public override UInt64 UInt64() {
