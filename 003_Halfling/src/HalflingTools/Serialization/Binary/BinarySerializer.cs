@@ -579,6 +579,9 @@ namespace Halfling.Serialization.Binary
       foreach (IBinarySerializer s in customDeserializers)
       {
         temp.RegisterCustomSerializer(s);
+        IBinaryDeserializer d = s as IBinaryDeserializer;
+        if (d != null)
+          temp.RegisterCustomDeserializer(d);
       }
 
       return temp;
