@@ -723,7 +723,7 @@ namespace Halfling.Serialization.ObjectText
 
 				foreach (PropertyDeserializationInfo pdi in di.ReflectiveSerialProperties)
 				{
-					if (pdi.Property.CanWrite)
+					if (pdi.ForceReflective ? pdi.Property.CanRead : pdi.Property.CanWrite)
 					{
 						if (pdi.ForceReflective)
 						{
