@@ -79,6 +79,7 @@ namespace CosmoteerModUpgrader
 
 		private static void CopyModFolder(ref string modPath, out string modFile)
 		{
+			modPath = modPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 			string modName = Path.GetFileName(modPath);
 			string modParent = Path.GetDirectoryName(modPath);
 			string newModName = $"{modName}_upgraded";
