@@ -32,6 +32,8 @@ namespace ZennoVik.Ships.Generators.Stages
                 // Pick a random spot
                 BuildPoint buildPoint = buildPoints[rand.Int32(0, buildPoints.Count - 1)];
                 buildPoints.Remove(buildPoint);
+                if (!Modules.Any(m => m != null && m.AllowsFromDirection(buildPoint.Direction)))
+                    continue;
 
                 // Pick a random module piece
                 StructureModule module = GetRandomModule(modules, buildPoint.Direction, rand);
