@@ -52,11 +52,11 @@ namespace ZennoVik.Ships.Generators.Stages
             List<ScoredPart> availableParts = new List<ScoredPart>(Parts);
             int totalScore = rand.SafeRange(MinScore, MaxScore);
 
-            while(totalScore > 0 && availableParts.Any(p => p.Score <= totalScore))
+            while(totalScore > 0 && availableParts.Any(p => p.Score <= totalScore && p.Weight > 0))
             {
                 // Pick a part based on its weight, but ensuring that the score
                 // is readily obtained
-                ScoredPart sp = PickPart(totalScore, rand);
+                ScoredPart sp = PickPart(availableParts, totalScore, rand);
 
                 // Try to pick some possible rotations
                 int rot;
@@ -94,11 +94,11 @@ namespace ZennoVik.Ships.Generators.Stages
         {
         }
 
-        private ScoredPart PickPart(int remainingScore, Rand rand)
+        private ScoredPart PickPart(List<ScoredPart> availableParts, int remainingScore, Rand rand)
         {
             // Find all the ones we can fit first
             RouletteWheel<ScoredPart> wheel = new RouletteWheel<ScoredPart>();
-            foreach (ScoredPart part in Parts.Where(p => p.Score <= remainingScore))
+            foreach (ScoredPart part in availableParts.Where(p => p.Score <= remainingScore))
                 wheel.Add(part, part.Weight);
 
             return wheel.PickRandom(rand).Object;
