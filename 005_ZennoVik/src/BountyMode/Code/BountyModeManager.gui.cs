@@ -180,7 +180,11 @@ namespace ZennoVik.Game.BountyMode
 		{
 			// Skip if an animation is already running
 			if (_bountyCompletedLabel.WidgetActive || _bountyCompletedRewardLabel.WidgetActive)
+			{
+				if (onGiveRewards != null)
+					onGiveRewards();
 				return;
+			}
 
 			App.Audio.Play(Rules.BountyCompletedSound, AudioGroups.Interface);
 
