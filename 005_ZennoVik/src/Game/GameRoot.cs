@@ -528,7 +528,7 @@ namespace ZennoVik.Game {
 
         private void HandleAutoSave() {
             if (Settings.AutoSave) {
-                if (!Paused && App.Clock.Time > _lastSaveTime + Settings.AutoSaveInterval) {
+                if (!Paused && !IsGameSavingBlocked && App.Clock.Time > _lastSaveTime + Settings.AutoSaveInterval) {
                     AutoSave();
                 }
             } else {
