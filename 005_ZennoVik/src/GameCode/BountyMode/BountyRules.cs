@@ -86,7 +86,7 @@ namespace ZennoVik.Game.BountyMode
             //Add or overwrite all values
             foreach(var value in dict.Values)
             {
-                s.Write(node, value.ID, value);
+                s.Write(group, value.ID, value);
             }
         }
 
