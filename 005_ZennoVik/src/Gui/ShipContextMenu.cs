@@ -59,6 +59,8 @@ namespace ZennoVik.Game.Gui
                 Directory.CreateDirectory(Paths.ScreenshotsFolder);
 
                 string filename = !String.IsNullOrWhiteSpace(Ship.Metadata.ShipName) ? Ship.Metadata.ShipName : "ship";
+                foreach (char invalidChar in Path.GetInvalidFileNameChars())
+                    filename = filename.Replace(invalidChar, '_');
                 if (response == ThreeButtonDialog.DialogResponse.No)
                     filename += "_blueprints";
                 string path = new AbsolutePath(Paths.ScreenshotsFolder, String.Format("{0}.png", filename));
