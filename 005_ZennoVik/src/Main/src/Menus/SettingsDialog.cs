@@ -167,7 +167,9 @@ namespace ZennoVik.Menus
     private void OnOkayClicked(object sender, EventArgs e)
     {
       App.Window.Fullscreen = _fullscreenBtn.Selected;
-      App.Window.FullscreenMode = _fullscreenResolution.Target.SelectedChildren[0].Data;
+      var selectedModes = _fullscreenResolution.Target.SelectedChildren;
+      if (selectedModes.Any())
+        App.Window.FullscreenMode = selectedModes[0].Data;
 
       App.Controller.PopState(this);
     }
