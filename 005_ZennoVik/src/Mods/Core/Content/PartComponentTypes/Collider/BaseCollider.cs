@@ -49,6 +49,7 @@ namespace ZennoVik.Ships.Parts.Colliders
 
 		private void OnCreatedBody(object sender, System.EventArgs e)
 		{
+			Ship.Physics.PhysicsWrapper.CreatedBody -= OnCreatedBody;
 			AddCollider();
 			Ship.Physics.PhysicsWrapper.DestroyingBody += OnDestroyingBody;
 		}
