@@ -871,7 +871,7 @@ namespace ZennoVik.Game
             {
                 if (!this.Paused)
                 {
-                    if (App.Clock.Time > _lastSaveTime + Settings.AutoSaveInterval)
+                    if (!this.IsGameSavingBlocked && App.Clock.Time > _lastSaveTime + Settings.AutoSaveInterval)
                     {
                         this.AutoSave();
                     }
