@@ -89,21 +89,21 @@ namespace ZennoVik.Ships.Parts.Effects {
 
 		protected override Direction GetRotation() {
 			if(ChainedComponent != null || AdditionalInfluencesFrom.Count > 0) {
-				var v = Vector2D.FromAngle(ChainedComponent.Rotation) * ChainedComponent.EffectFactor;
+				var v = ChainedComponent != null ? Vector2D.FromAngle(ChainedComponent.Rotation) * ChainedComponent.EffectFactor : Vector2D.Zero;
 				foreach(var c in AdditionalInfluencesFrom) {
 					v += Vector2D.FromAngle(c.Rotation) * c.EffectFactor;
 				}
 				if(v != Vector2D.Zero) {
 					return (v.Direction + Rules.Rotation);
 				}
-				return ChainedComponent.Rotation + Rules.Rotation;
+				return ChainedComponent != null ? ChainedComponent.Rotation + Rules.Rotation : Part.TransformRotationFromRules(Rules.Rotation);
 			}
 			return Part.TransformRotationFromRules(Rules.Rotation);
 		}
 
 		protected override float GetEffectFactor() {
 			if(ChainedComponent != null || AdditionalInfluencesFrom.Count > 0) {
-				return Math.Abs(ChainedComponent.EffectFactor) + Math.Abs(AdditionalInfluencesFrom.Sum(c => c.EffectFactor));
+				return (ChainedComponent != null ? Math.Abs(ChainedComponent.EffectFactor) : 0) + Math.Abs(AdditionalInfluencesFrom.Sum(c => c.EffectFactor));
 			}
 			return 1;
 		}
