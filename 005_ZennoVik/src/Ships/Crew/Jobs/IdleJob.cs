@@ -134,7 +134,7 @@ namespace ZennoVik.Ships.Crew.Jobs
                 return false;
 
             // Try stations on the crewman's current part first
-            var station = crewman.CurrentPart.GetComponent<CrewIdler>();
+            var station = crewman.CurrentPart == null ? null : crewman.CurrentPart.GetComponent<CrewIdler>();
             if (station == null || station.AssignedCrew.Count >= station.Rules.MaxCrew)
                 station = _availableStations[Halfling.App.Rand.Int32(0, _availableStations.Count - 1)]; // Else, take any
 
