@@ -256,7 +256,7 @@ namespace ZennoVik.Ships.Parts.Graphics
                 }
             }
 
-            if (_toggleOnDoodad != null && ( _doodadToggle.IsToggleOn && (Rules.ShowToggledDoodadsWhenNotOperational || Part.IsOperational)))
+            if (_toggleOnDoodad != null && ( _doodadToggle?.IsToggleOn == true && (Rules.ShowToggledDoodadsWhenNotOperational || Part.IsOperational)))
             {
                 _toggleOnDoodad.SetSprite(
                     Rules.ToggleOnDoodad.GetAtlasSpriteForDamage(Part.DamageFraction),
@@ -266,7 +266,7 @@ namespace ZennoVik.Ships.Parts.Graphics
             {
                 _toggleOnDoodad.Sprite = null;
             }
-            if (_toggleOffDoodad != null && (_doodadToggle.IsToggleOn == false && (Rules.ShowToggledDoodadsWhenNotOperational || Part.IsOperational)))
+            if (_toggleOffDoodad != null && (_doodadToggle?.IsToggleOn == false && (Rules.ShowToggledDoodadsWhenNotOperational || Part.IsOperational)))
             {
                 _toggleOffDoodad.SetSprite(
                     Rules.ToggleOffDoodad.GetAtlasSpriteForDamage(Part.DamageFraction),
