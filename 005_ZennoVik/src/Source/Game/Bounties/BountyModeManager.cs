@@ -322,6 +322,7 @@ namespace ZennoVik.Game.Bounties
             if (_bountyCompletedLabel.WidgetActive ||
                 _bountyCompletedRewardLabel.WidgetActive)
             {
+                onGiveRewards?.Invoke();
                 return;
             }
 
