@@ -241,6 +241,9 @@ namespace ZennoVik.Ships.Rendering
             // AnimationStartTime
             if (FrameCount > 1 && AnimationStartTime != AnimStartTimeMode.WhenSpawned || node.ExistsAtPath("AnimationStartTime"))
                 s.Write(node, "AnimationStartTime", AnimationStartTime);
+            // ClampAnimation
+            if (ClampAnimation || node.ExistsAtPath("ClampAnimation"))
+                s.Write(node, "ClampAnimation", ClampAnimation);
         }
         #endregion
 
