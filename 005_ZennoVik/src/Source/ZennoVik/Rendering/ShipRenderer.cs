@@ -341,7 +341,7 @@ namespace ZennoVik.Ships.Rendering
             if (!srlr.DrawForLocalPlayerOnly || Ship.IsSelectableByLocalPlayer)
             {
                 // only draw if we're not an indicator or indicators are visible
-                if (!srlr.IsIndicators || (Settings.ShowOnShipIndicators && !Game.Overlays.ShowBlueprints && !Game.Overlays.ShowRedprints))
+                if (!srlr.IsIndicators || (Settings.ShowOnShipIndicators && (Game == null || (!Game.Overlays.ShowBlueprints && !Game.Overlays.ShowRedprints))))
                 {
                     PrimitiveManager<AtlasQuad> layerQuads;
                     if (_layersByRules.TryGetValue(srlr, out layerQuads))
