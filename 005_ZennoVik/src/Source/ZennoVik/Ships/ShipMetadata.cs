@@ -58,7 +58,7 @@ namespace ZennoVik.Ships
 		public async void ShowRenameDialog()
 		{
 			string s = await TwoButtonTextEntryDialog.Show("\"What should we christen her, captain?\"", ShipName);
-			if (s != null)
+			if (s != null && IsValidShipName(s))
 			{
 				ShipName = s;
 			}
