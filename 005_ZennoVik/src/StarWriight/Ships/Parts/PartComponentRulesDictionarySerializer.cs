@@ -40,7 +40,7 @@ namespace ZennoVik.Ships.Parts
 
             foreach (var def in dict.Values)
             {
-                s.Write(node, def.ID, def);
+                s.Write(group, def.ID, def);
             }
         }
 
