@@ -62,6 +62,7 @@ namespace ZennoVik.Game.Sandbox.Gui
                 if (Halfling.App.Keyboard.KeysWerePressed(k1, k2))
                 {
                     btn.IsSelected = true;
+                    _ship.Metadata.PlayerIndex = pi;
                 }
             }
         }
