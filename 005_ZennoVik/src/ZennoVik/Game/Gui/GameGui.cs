@@ -460,7 +460,9 @@ namespace ZennoVik.Game.Gui
 
 		void OnMenuButtonClicked(object sender, EventArgs e)
 		{
-			App.Director.PushState(new GameMenu(Game));
+			var menu = new GameMenu(Game);
+			ShowingMenu?.Invoke(menu);
+			App.Director.PushState(menu);
 		}
 
 		void OnSelectionStateSelected(object sender, WidgetEventArgs e)
