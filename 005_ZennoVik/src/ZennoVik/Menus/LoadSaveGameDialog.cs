@@ -150,7 +150,7 @@ namespace ZennoVik.Menus
             {
                 if (_savedGameList.SelectedChildren.Count > 0)
                 {
-                    okayBtn.Enabled = false;
+                    okayBtn.Enabled = true;
 
                     var filename = _savedGameList.SelectedChildren[0].Data;
                     _savedGameName.Text = GameState.GetNameFromFilename(filename);
