@@ -50,7 +50,7 @@ namespace ZennoVik.Ships.AI
 
 			foreach (var aiRule in shipAIRules.Values)
 			{
-				s.Write(node, aiRule.ID, aiRule);
+				s.Write(group, aiRule.ID, aiRule);
 			}
 		}
 
