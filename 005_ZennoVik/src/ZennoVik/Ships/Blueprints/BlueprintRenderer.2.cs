@@ -136,6 +136,9 @@ namespace ZennoVik.Ships.Blueprints
             if (filepath == null)
                 throw new ArgumentNullException("filepath");
 
+            if (Ship.BlueprintParts.Count == 0)
+                return;
+
             Rect bounds = (Rect)Ship.BlueprintParts.BoundingRect.Value;
             bounds = bounds.Inflate(BOUNDS_EXTEND, BOUNDS_EXTEND);
             IntVector2D size = (IntVector2D)bounds.Size * 64;
