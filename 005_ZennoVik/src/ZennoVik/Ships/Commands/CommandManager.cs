@@ -193,7 +193,7 @@ namespace ZennoVik.Ships.Commands
                     "command queue."));
             }
 
-            InsertCommand(index, command);
+            InsertCommand(index + 1, command);
         }
 
         public void RemoveCommand(Command command)
