@@ -44,6 +44,8 @@ namespace ZennoVik.Ships.Generators.Stages
 				openings.Remove(opening);
 
 				// select a module to build
+				if (!Modules.Any(m => m != null && m.AllowsFromDirection(opening.Direction)))
+					continue;
 				StructureModule module = GetRandomModule(selectedModules, opening.Direction, rand);
 
 				// output commands to insert the module
