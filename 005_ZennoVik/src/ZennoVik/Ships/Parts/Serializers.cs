@@ -186,7 +186,7 @@ namespace ZennoVik.Ships.Parts
 
             foreach (var part in dict.Values)
             {
-                s.Write(node, part.ID, part);
+                s.Write(group, part.ID, part);
             }
         }
 
