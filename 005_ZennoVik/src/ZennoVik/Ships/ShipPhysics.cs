@@ -233,7 +233,7 @@ namespace ZennoVik.Ships
 			if (contact == null)
 				throw new ArgumentNullException("contact");
 
-			var fInfo = contact.FixtureA.UserData as FixtureInfo ?? contact.FixtureB.UserData as FixtureInfo;
+			var fInfo = contact.FixtureA.Body == Body ? contact.FixtureA.UserData as FixtureInfo : contact.FixtureB.UserData as FixtureInfo;
 			if (fInfo == null) return null;
 			FixedArray2<FPMVector2> worldPoints;
 			FPMVector2 normal;
