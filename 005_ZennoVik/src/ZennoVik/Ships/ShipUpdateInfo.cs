@@ -562,7 +562,10 @@ namespace ZennoVik.Ships
 			{
 				if (!d.Rules.IsHole) cost += d.Rules.Cost;
 			}
-			foreach (Part p in _partsToRepair) cost += p.CostToRepair;
+			foreach (Part p in _partsToRepair)
+			{
+				if (!_partsToRemove.Contains(p)) cost += p.CostToRepair;
+			}
 			foreach (Part p in _partsToRemove)
 			{
 				cost += p.CostToRepair;
