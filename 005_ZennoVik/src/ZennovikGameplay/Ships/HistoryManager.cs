@@ -254,6 +254,10 @@ namespace ZennoVik.Ships
 
 			_destroyedParts.Clear();
 			_destroyedDoors.Clear();
+			_undoStack.Clear();
+			_redoStack.Clear();
+			_hasUndo.RequestChange(false);
+			_hasRedo.RequestChange(false);
 			_hasDestroyed.RequestChange(false); // set false after undoing
 			_updateValidityRpc.Invoke();
 		}
