@@ -77,15 +77,22 @@ namespace ZennoVik.Game.Effects
             }
             var volume = CalculateVolume(_intensity);
             _instance = Game.ConcurrentSounds.Play(Rules, volume, true);
-            _instance.Stopped += (a, b) =>
+            if (_instance is not null)
             {
-                _instance = null;
-                OnFinished();
-            };
+                _instance.Stopped += (a, b) =>
+                {
+                    _instance = null;
+                    OnFinished();
+                };
+            }
         }
         public override void EndContinuous()
         {
-            if (Rules.EndContinuousImmediately || Rules.MaxConcurrent > 0)
+            if (_instance is null)
+            {
+                OnFinished(); // Never started or already stopped: no Stopped event will finish it.
+            }
+            else if (Rules.EndContinuousImmediately || Rules.MaxConcurrent > 0)
             {
                 if (Rules.IntensityRampDownTime > 0f)
                 {
