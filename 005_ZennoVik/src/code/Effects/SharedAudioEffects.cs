@@ -84,6 +84,7 @@ namespace ZennoVik.Game.Effects
             {
                 if (float.IsNaN(volume))
                     throw new ArgumentOutOfRangeException(nameof(volume), "Is NaN.");
+                Stopped = null;
                 _sse = sse;
                 _volume = volume;
                 _sse._actualInstance.Stopped += OnActualInstanceStopped;
@@ -136,6 +137,8 @@ namespace ZennoVik.Game.Effects
 
             public override void Stop()
             {
+                if (_sse == null)
+                    return;
                 _sse._actualInstance.Stopped -= OnActualInstanceStopped;
                 _sse._virtualInstances.Remove(this);
 
