@@ -215,7 +215,7 @@ namespace Halfling.Geometry
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public bool Contains(Circle circle)
         {
-            return Center.DistanceSquaredTo(circle.Center) <= (Radius - circle.Radius) * (Radius - circle.Radius);
+            return Radius >= circle.Radius && Center.DistanceSquaredTo(circle.Center) <= (Radius - circle.Radius) * (Radius - circle.Radius);
         }
 
         /// <summary>
