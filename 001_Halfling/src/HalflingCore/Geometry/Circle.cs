@@ -768,7 +768,7 @@ namespace Halfling.Geometry
 			if (deter <= 0.0f) {
 				// Moving parallel to circle or skimming edge
 				t = -c / b;
-				return t.Equals(0.0f);
+				return deter.Equals(0.0f) && a > 0.0f;
 			} else {
 				float sqRoot = Mathx.Sqrt(deter);
 				float t1 = (-c - sqRoot) / b;
