@@ -421,7 +421,7 @@ namespace Halfling.Random
         public virtual float Single()
         {
             ulong r = (ulong)Int64();
-            return r / 18446744073709551616.0f;
+            return (r >> 40) / 16777216f;
         }
 
         /// <summary>
