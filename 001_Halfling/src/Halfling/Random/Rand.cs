@@ -715,7 +715,7 @@ namespace Halfling.Random
         public virtual float Single()
         {
             ulong value = (ulong)Int64();
-            return (float)value / 1.8446744E+19f;
+            return (value >> 40) / 16777216f;
         }
 
         #region Single (overloads)
