@@ -394,6 +394,17 @@ namespace Halfling.Particles.Updaters
             }
         }
 
+        [ThreadStatic]
+        private static System.Random roundingRandom;
+
+        private static int StochasticRound(float value)
+        {
+            if (roundingRandom == null)
+                roundingRandom = new System.Random();
+            float floor = (float)Math.Floor(value);
+            return (int)floor + (roundingRandom.NextDouble() < value - floor ? 1 : 0);
+        }
+
         private unsafe void DoInt(ParticleSystemState state, float dt, int startIndex, int count)
         {
             int* aIn = (int*)state.GetParticleData(AIn, ParticleDataType.Int) + startIndex;
@@ -406,7 +417,7 @@ namespace Halfling.Particles.Updaters
                         aOut[i] = aIn[i] + Value.IntValue;
                     break;
                 case Operator.AddDt:
-                    int adddt = (int)(Value.IntValue * dt);
+                    int adddt = StochasticRound(Value.IntValue * dt);
                     for (int i = 0; i < count; i++)
                         aOut[i] = aIn[i] + adddt;
                     break;
@@ -415,7 +426,7 @@ namespace Halfling.Particles.Updaters
                         aOut[i] = aIn[i] - Value.IntValue;
                     break;
                 case Operator.SubtractDt:
-                    int subtractdt = (int)(Value.IntValue * dt);
+                    int subtractdt = StochasticRound(Value.IntValue * dt);
                     for (int i = 0; i < count; i++)
                         aOut[i] = aIn[i] - subtractdt;
                     break;
