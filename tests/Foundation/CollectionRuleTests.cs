@@ -26,6 +26,19 @@ namespace Halfling.Tests.Foundation
 		}
 
 		[Fact]
+		public void MinQueueStillHandsOutTheSmallestFirstAfterRemovingAnInnerItem()
+		{
+			var queue = new MinQueue<int>(new[] { 1, 4, 2, 5, 6, 7, 3 });
+			Assert.True(queue.Remove(5));
+
+			var order = new List<int>();
+			while (queue.Count > 0)
+				order.Add(queue.Dequeue());
+
+			Assert.Equal(new[] { 1, 2, 3, 4, 6, 7 }, order);
+		}
+
+		[Fact]
 		public void BucketListKeepsItsBucketsInKeyOrder()
 		{
 			var buckets = new BucketList<string>();

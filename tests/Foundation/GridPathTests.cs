@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using Halfling.Geometry;
 using Halfling.Pathfinding;
+using Halfling.Performance;
 using Xunit;
 
 namespace Halfling.Tests.Foundation
@@ -34,6 +35,34 @@ namespace Halfling.Tests.Foundation
 
 			Assert.True(path.IsFinished);
 			Assert.Throws<InvalidOperationException>(() => path.GetNextNode());
+		}
+
+		[Fact]
+		public void ACachedSearchToANewAreaFindsItsNearestCell()
+		{
+			// Row 1 is open; row 0 only at x = 0 and x = 6.
+			var passable = new Fast2DArray<bool>(7, 2);
+			for (int x = 0; x < 7; x++)
+				passable[x, 1] = true;
+			passable[0, 0] = passable[6, 0] = true;
+			var pathfinder = new AStarGridPathfinder(GridTools.CreateAdjacencyGrid(passable, false), false);
+			var start = new IntRect(new IntVector2D(1, 1), IntVector2D.One);
+
+			Assert.Equal(6f, pathfinder.FindShortestDistance(start, new IntRect(new IntVector2D(6, 0), IntVector2D.One)).Value, 3);
+			Assert.Equal(2f, pathfinder.FindShortestDistance(start, new IntRect(0, 0, 7, 1)).Value, 3);
+		}
+
+		[Fact]
+		public void FloodGridsOfMoreThan65535CellsKeepSeparateRegionsApart()
+		{
+			var passable = new Fast2DArray<bool>(256, 257);
+			passable[0, 0] = passable[1, 0] = true;
+			passable[0, 256] = passable[1, 256] = true;
+
+			var flood = GridTools.CreateFloodGrid(GridTools.CreateAdjacencyGrid(passable, false), false);
+
+			Assert.NotEqual(0, flood[0, 256]);
+			Assert.NotEqual(flood[0, 0], flood[0, 256]);
 		}
 	}
 }
