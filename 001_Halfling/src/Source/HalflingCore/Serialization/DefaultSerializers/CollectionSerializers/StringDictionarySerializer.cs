@@ -169,7 +169,7 @@ namespace Halfling.Serialization.DefaultSerializers
 
             using (progressTracker?.BeginSubOperation(groupNode.Count))
             {
-                type.InvokeMember("Clear", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, obj, null);
+                (type.IsInterface ? typeof(ICollection<>).MakeGenericType(typeof(KeyValuePair<,>).MakeGenericType(arguments)) : type).InvokeMember("Clear", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, obj, null);
                 foreach (IOTGroupedNode child in groupNode)
                 {
                     string keyString = child.Name;
