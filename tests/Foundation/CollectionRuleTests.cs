@@ -110,6 +110,19 @@ namespace Halfling.Tests.Foundation
 		}
 
 		[Fact]
+		public void AListWithANullItemReadsBackFromItsBytes()
+		{
+			var s = new ObjectBitsSerializer();
+			var node = new OBNode();
+			s.Write(node, new List<string> { "a", null });
+			var stream = new System.IO.MemoryStream();
+			node.WriteTo(stream);
+			stream.Position = 0;
+
+			Assert.Equal(new List<string> { "a", null }, s.Read<List<string>>(new OBNode(stream)));
+		}
+
+		[Fact]
 		public void AFailingQueuedTaskCarriesTheActionsOwnException()
 		{
 			var queue = new ThreadedTaskQueue(1);

@@ -53,6 +53,14 @@ namespace Halfling.Tests.ObjectText
 		}
 
 		[Fact]
+		public void AFieldAfterACommentClosedWithTwoStarsIsRead()
+		{
+			var file = OTFile.FromText("A = 1 /* note **/\nB = 2\n");
+
+			Assert.Equal("2", ValueAt(file, "B"));
+		}
+
+		[Fact]
 		public void ReferencesResolveFromSiblingsAncestorsAndOtherFiles()
 		{
 			Write("sub/other.txt", "Thing { Value = 42 }");
