@@ -92,6 +92,8 @@ namespace Halfling.IO
 			SetByte(-2, (byte)((value & 0x0000FF00) >> 8));
 			SetByte(-3, (byte)((value & 0x00FF0000) >> 16));
 			SetByte(-4, (byte)((value & 0xFF000000) >> 24));
+			if (_position > value)
+				_position = value;
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
