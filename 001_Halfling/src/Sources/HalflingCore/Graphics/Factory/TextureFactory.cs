@@ -381,7 +381,7 @@ namespace Halfling.Graphics
 
             var ret = this.CreateTexture(
                 data,
-                true,
+                false,
                 new Texture.CreationParameters(
                     filepath != null ? new AbsolutePath(filepath) : null,
                     colorKey.Value,
