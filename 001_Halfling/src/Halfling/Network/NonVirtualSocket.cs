@@ -148,7 +148,7 @@ namespace Halfling.Network
 						break;
 
 					default:
-						throw new SocketException((int)e.SocketError);
+						break;
 				}
 			}
 			finally
