@@ -162,7 +162,7 @@ namespace Halfling.IO
 			var localUri = new Uri(global::System.IO.Path.GetFullPath(_path) + DirectorySeparatorChar);
 			var externalUri = new Uri(global::System.IO.Path.GetFullPath(path._path) + DirectorySeparatorChar);
 
-			return externalUri.IsBaseOf(localUri);
+			return externalUri.IsBaseOf(localUri) && !externalUri.Equals(localUri);
 		}
 
 		public static char[] GetInvalidFileNameChars()
