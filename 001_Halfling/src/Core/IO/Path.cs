@@ -194,7 +194,7 @@ namespace Halfling.IO
 			if (path == null) throw (new ArgumentNullException("path"));
 			Uri uri = new Uri(System.IO.Path.GetFullPath(_path) + System.IO.Path.DirectorySeparatorChar);
 			Uri uri2 = new Uri(System.IO.Path.GetFullPath(path._path) + System.IO.Path.DirectorySeparatorChar);
-			return uri2.IsBaseOf(uri);
+			return uri2.IsBaseOf(uri) && !uri2.Equals(uri);
 		}
 
 		public bool IsNewFileValid(string filename)
