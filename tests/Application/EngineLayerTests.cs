@@ -65,6 +65,31 @@ namespace Halfling.Tests.Application
 			}
 		}
 
+		[Fact]
+		public void TextureDataStreamShrunkBelowItsPositionReadsNothingAndAppendsAtTheEnd()
+		{
+			using (var stream = new TextureDataStream(new TextureData(32, 32), true))
+			{
+				stream.Write(new byte[] { 1, 2, 3, 4, 5, 6 }, 0, 6);
+				stream.SetLength(2);
+				Assert.Equal(2, stream.Position);
+				Assert.Equal(0, stream.Read(new byte[4], 0, 4));
+				stream.WriteByte(9);
+				Assert.Equal(3, stream.Length);
+			}
+		}
+
+		[Fact]
+		public void MipmapsMadeWithoutAlphaWeightingKeepTheAlpha()
+		{
+			var data = new TextureData(4, 4);
+			data.Clear(new IntColor(200, 100, 50, 255));
+			data.CreateMipmaps(0, false);
+			Assert.Equal(3, data.MipLevels);
+			Assert.Equal(255, data[0, 0, 1].A);
+			Assert.Equal(255, data[0, 0, 2].A);
+		}
+
 		#endregion
 
 		#region Repeater

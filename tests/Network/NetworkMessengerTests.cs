@@ -196,6 +196,30 @@ namespace Halfling.Tests.Network
 			Assert.False(b.IsConnectedTo(a.UniqueID));
 		}
 
+		/// <summary>A stream that hands out at most three bytes per read, as a network stream may.</summary>
+		class TrickleStream : System.IO.MemoryStream
+		{
+			public TrickleStream(byte[] bytes) : base(bytes) { }
+			public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 3));
+		}
+
+		[Fact]
+		public void AMessageReadFromAStreamThatDeliversInPiecesIsWhole()
+		{
+			byte[] bytes = new byte[20];
+			for (int i = 0; i < bytes.Length; i++)
+				bytes[i] = (byte)(i + 1);
+			var written = new System.IO.MemoryStream();
+			using (var sent = MessageData.Alloc(bytes))
+			using (var data = MessageData.Alloc())
+			{
+				sent.WriteTo(new System.IO.BinaryWriter(written), true);
+				((Halfling.Serialization.Base.IBaseContentDeserializable<BinarySerializer, System.IO.BinaryReader>)data)
+					.ReadContentFrom(null, new System.IO.BinaryReader(new TrickleStream(written.ToArray())), null);
+				Assert.Equal(bytes, data.ToBytes());
+			}
+		}
+
 		[Fact]
 		public void ChannelStreamsDoNotAcknowledgeAcknowledgements()
 		{
