@@ -43,6 +43,8 @@ namespace Halfling.Scene.Dim2.Collision
 				}
 				if (value != p_collisionLayer)
 				{
+					if (this.RootNode != null)
+						this.RemoveFromCollidables();
 					p_collisionLayer = value;
 					this.SetNeedsReAddCollidable();
 				}
