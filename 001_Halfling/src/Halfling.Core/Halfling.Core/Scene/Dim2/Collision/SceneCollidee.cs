@@ -115,7 +115,7 @@ namespace Halfling.Scene.Dim2.Collision
 		private void AddToCollidables()
 		{
 			if (_transformedShape != null)
-				RootNode.Collidables.Add(this, _transformedShape);
+				RootNode.Collidables.Add(this, _transformedShape, CollisionLayer);
 		}
 		
 		private void RemoveFromCollidables()
