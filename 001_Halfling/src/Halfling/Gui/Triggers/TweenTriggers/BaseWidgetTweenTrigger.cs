@@ -111,7 +111,7 @@ namespace Halfling.Gui.Triggers.TweenTriggers
 					// Else we are beyond the in phase
 					else
 					{
-						if (_trigger.DontAnimateAtFull)
+						if (_trigger.DontAnimateAtFull && _stopTime == null)
 						{
 							_needReAddInfluencers = true;
 							return null;
