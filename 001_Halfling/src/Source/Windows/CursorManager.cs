@@ -63,7 +63,8 @@ namespace Halfling.Windows
 			if (useExisting)
 			{
 				var existing = this.FirstOrDefault(c => (string) c.CreateParams.FilePath == filepath &&
-				                                        c.CreateParams.HotSpot == hotSpot);
+				                                        c.CreateParams.HotSpot == hotSpot &&
+				                                        c.CreateParams.Scale.Equals(scale * CursorScale));
 				if (existing != null)
 					return existing;
 			}
