@@ -178,5 +178,20 @@ namespace Halfling.Tests.Input
 			Assert.Throws<ArgumentOutOfRangeException>(() => InputScaling.SetScale(3, float.NaN));
 			Assert.Equal(1f, InputScaling.GetScale(3));
 		}
+
+		[Fact]
+		public void FirstNonZeroAxisKeepsTheFirstInputThatIsNotZero()
+		{
+			var im = new NullInputManager();
+			var axis = new MultiInputAxis(im, AxisCombineMode.FirstNonZero,
+				new SimpleInputAxis(im, 0.5f, 0f), new SimpleInputAxis(im, -1f, -1f), new SimpleInputAxis(im, 0.25f, 0.25f));
+			var intAxis = new MultiInputIntAxis(im, AxisCombineMode.FirstNonZero,
+				new SimpleInputIntAxis(im, 1, 0), new SimpleInputIntAxis(im, 2, 0), new SimpleInputIntAxis(im, 3, 3));
+
+			Assert.Equal(0.5f, axis.Value);
+			Assert.Equal(-1f, axis.PrevValue);
+			Assert.Equal(1, intAxis.Value);
+			Assert.Equal(3, intAxis.PrevValue);
+		}
 	}
 }
