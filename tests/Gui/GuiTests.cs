@@ -174,6 +174,24 @@ namespace Halfling.Tests.Gui
 		}
 
 		[Fact]
+		public void NewRemainderPaddingResizesAnAutoSizedDockBox()
+		{
+			var root = MakeRoot(new TestBox(), new SimpleRectProvider(new Rect(0, 0, 800, 600), null));
+			var box = new TestDockBox { LocalRect = new Rect(0, 0, 100, 10) };
+			root.RootWidget.Children.Add(box);
+			box.AutoSize.DesiredSizeProvider = box.Docked;
+			box.AutoSize.AutoHeightMode = AutoSizeMode.Enable;
+			box.Docked.Add(new Widget(null) { LocalRect = new Rect(0, 0, 50, 20), DockMode = DockMode.Top });
+			root.Input();
+			root.Input(); // settled: no layout pending
+			Assert.Equal(20, box.LocalRect.Height);
+
+			box.Docked.RemainderPadding = new Borders(0, 5, 0, 5);
+			root.Input();
+			Assert.Equal(30, box.LocalRect.Height);
+		}
+
+		[Fact]
 		public void AutoSizeFitsChildrenAroundItsAnchor()
 		{
 			var root = MakeRoot(new TestBox(), new SimpleRectProvider(new Rect(0, 0, 800, 600), null));
