@@ -95,7 +95,11 @@ namespace Halfling.Windows
             tmp.yHotspot = hotSpot.Y;
             tmp.fIcon = false;
             
+            var iconPtr = ptr;
             ptr = CreateIconIndirect(ref tmp);
+            DestroyIcon(iconPtr);
+            DeleteObject(tmp.hbmMask);
+            DeleteObject(tmp.hbmColor);
 
             return new ScaledCursorInfo(new System.Windows.Forms.Cursor(ptr), ptr);
         }
@@ -146,6 +150,9 @@ namespace Halfling.Windows
 
         [DllImport("user32.dll", EntryPoint = "CreateIconIndirect")]
         extern static IntPtr CreateIconIndirect(ref IconInfo icon);
+
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        private static extern bool DeleteObject(IntPtr hObject);
         #endregion
     }
 }
