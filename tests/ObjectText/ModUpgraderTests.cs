@@ -135,6 +135,17 @@ namespace Halfling.Tests.ObjectText
 		}
 
 		[Fact]
+		public void AModPathEndingInASeparatorIsUpgradedBesideTheMod()
+		{
+			Environment.CurrentDirectory = _game;
+
+			string output = RunUpgrader(_mod + Path.DirectorySeparatorChar);
+
+			Assert.True(output.Contains("Mod upgrade finished!"), output);
+			Assert.True(File.Exists(Path.Combine(_root, "mods", "MyMod_upgraded", "mod.txt")));
+		}
+
+		[Fact]
 		public void AFolderWithoutModTxtOrAMissingFolderGivesItsMessage()
 		{
 			Environment.CurrentDirectory = _game;
