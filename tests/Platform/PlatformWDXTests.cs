@@ -148,6 +148,16 @@ namespace Halfling.Tests.Platform
 			Assert.Equal(-1, RawInputManager.GetScanCodeIndex(0x2A, 0x02, 0xFF));
 		}
 
+		[Fact]
+		public void RawMouseButtonFlagsAreReadWhereWindowsWritesThem()
+		{
+			// Native RAWMOUSE: USHORT usFlags, then a 4-byte aligned union of usButtonFlags/usButtonData; 24 bytes in all.
+			var rawMouse = typeof(RawInputManager).GetNestedType("RAWMOUSE", System.Reflection.BindingFlags.NonPublic);
+			Assert.Equal(4, (int)Marshal.OffsetOf(rawMouse, "ButtonFlags"));
+			Assert.Equal(6, (int)Marshal.OffsetOf(rawMouse, "ButtonData"));
+			Assert.Equal(24, Marshal.SizeOf(rawMouse));
+		}
+
 		#endregion
 	}
 }
