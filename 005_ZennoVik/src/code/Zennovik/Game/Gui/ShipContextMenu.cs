@@ -319,6 +319,8 @@ namespace ZennoVik.Game.Gui
             {
                 System.IO.Directory.CreateDirectory(Paths.ScreenshotsFolder);
                 string file = !string.IsNullOrWhiteSpace(this.Ship.Metadata.ShipName.Value) ? this.Ship.Metadata.ShipName.Value : "ship";
+                foreach (char invalidChar in System.IO.Path.GetInvalidFileNameChars())
+                    file = file.Replace(invalidChar, '_');
                 if (result == ThreeOptionDialog.DialogResponse.Option2)
                     file += "_blueprints";
 
