@@ -203,6 +203,7 @@ namespace ZennoVik.Game.Gui
                 System.IO.Directory.CreateDirectory((string)Paths.ScreenshotsFolder);
 
                 string fileName = string.IsNullOrWhiteSpace(ship?.Metadata.ShipName) ? "ship" : ship.Metadata.ShipName;
+                foreach (char invalidChar in System.IO.Path.GetInvalidFileNameChars()) fileName = fileName.Replace(invalidChar, '_');
                 if (response == ThreeButtonDialog.DialogResponse.Option2) fileName += "_blueprints";
                 string screenshotPath = (string)new AbsolutePath((string)Paths.ScreenshotsFolder, fileName + ".png");
 
