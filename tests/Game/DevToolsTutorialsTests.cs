@@ -132,6 +132,32 @@ namespace ZennoVik.Tests
 		}
 
 		/// <summary>
+		/// Clicking a seen page's header closes it and clicking it again opens it once more: the page stays Seen and listed.
+		/// </summary>
+		[Fact]
+		public void ASeenTutorialPageOpensAgainFromItsHeader()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(DevToolsTutorialsTests), nameof(ReopenTutorialPage));
+
+			Assert.Equal(new[] { "reopened: welcome=Seen, open page welcome, gui pages: 1", "exited" }, result);
+		}
+
+		public static string[] ReopenTutorialPage(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			if (root == null)
+				return new[] { "no GameRoot" };
+			game.WaitFrames(3);
+			for (int i = 0; i < 3; i++)
+			{
+				game.OnGameThread(() => { Find<TutorialButton>(root.Gui.TutorialGui).First(b => b.Page.ID == "welcome").ClickController.InvokeClicked(); return 0; });
+				game.WaitFrames(3);
+			}
+			return new[] { game.OnGameThread(() => "reopened: " + PageStates(root, "welcome") + ", open page " + root.ScriptAccess.TutorialPageOpen
+				+ ", gui pages: " + Find<ToggledTutorialPage>(root.Gui.TutorialGui).Count()) };
+		}
+
+		/// <summary>
 		/// The rules of the pages (rules.txt Game/Tutorials), with the tip already off and "welcome" hidden in the
 		/// settings file: a hidden page stays hidden in a new game; "building" waits for its ShowCondition
 		/// (game.ElapsedSeconds > 5) and then shows; its X button hides it at once (no tip); Reset Tutorials
