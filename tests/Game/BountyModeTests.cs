@@ -209,6 +209,53 @@ namespace ZennoVik.Tests
 			result.Add(next != null ? "new bounty target" : "no new bounty");
 			return result.ToArray();
 		}
+
+		/// <summary>
+		/// The next bounty completed while the "target defeated" animation of the one before still plays: both rewards are paid.
+		/// </summary>
+		[Fact]
+		public void ABountyCompletedDuringTheLastOnesAnimationPaysItsReward()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(BountyModeTests), nameof(CompleteTwoBounties));
+
+			Assert.Equal(new[] { "completed: 2", "paid: both rewards", "exited" }, result);
+		}
+
+		public static string[] CompleteTwoBounties(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			if (root == null)
+				return new[] { "no GameRoot" };
+			var mode = (BountyModeManager)root.Mode;
+			BountyRules rules = ZennoVikApp.Rules.BountyMode.Bounties["pirate"];
+			var propulsion = new PartCategory("propulsion");
+			int expectedMoney = game.OnGameThread(() => root.PlayerState.Money);
+			Ship target = null;
+			for (int n = 0; n < 2; n++)
+			{
+				Ship next = null;
+				for (int i = 0; i < 200 && next == null; i++, Thread.Sleep(20))
+					next = game.OnGameThread(() => root.Ships.FirstOrDefault(s => s != target && s.Metadata.PlayerIndex == 1 && mode.IsShipSignificant(s)));
+				if (next == null)
+					return new[] { "no bounty target " + (n + 1) };
+				target = next;
+				expectedMoney += game.OnGameThread(() =>
+				{
+					int reward = rules.RewardMoney + (int)(target.TotalPhysicalValue * rules.RewardMoneyAsFractionOfShipValue);
+					foreach (Part part in target.Parts.Where(p => p.Rules.TypeCategories.Contains(propulsion)).ToList())
+						part.Health = 0;
+					return reward;
+				});
+			}
+
+			for (int i = 0; i < 100 && game.OnGameThread(() => root.PlayerState.Money) != expectedMoney; i++)
+				Thread.Sleep(50);
+			return game.OnGameThread(() => new[]
+			{
+				$"completed: {mode.NumBountiesCompleted}",
+				root.PlayerState.Money == expectedMoney ? "paid: both rewards" : $"paid: money {root.PlayerState.Money}, expected {expectedMoney}",
+			});
+		}
 	}
 }
 #endif
