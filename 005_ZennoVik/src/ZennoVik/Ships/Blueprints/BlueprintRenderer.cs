@@ -302,6 +302,8 @@ namespace ZennoVik.Ships.Blueprints
         {
             if (filepath == null)
                 throw new ArgumentNullException("filepath");
+            if (Ship.BlueprintParts.Count == 0)
+                return;
             Rect rect = ((Rect)Ship.BlueprintParts.BoundingRect.Value).Inflate(BOUNDS_EXTEND, BOUNDS_EXTEND);
             var renderSize = (IntVector2D)rect.Size*64;
             renderSize.X = Math.Min(renderSize.X, 4096);
