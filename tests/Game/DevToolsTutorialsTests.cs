@@ -20,6 +20,7 @@ using Halfling.Logging;
 using Xunit;
 using ZennoVik.Game;
 using ZennoVik.Game.Tutorials;
+using ZennoVik.Ships;
 
 namespace ZennoVik.Tests
 {
@@ -384,6 +385,43 @@ namespace ZennoVik.Tests
 					: App.Window.WindowMode == before ? "back" : App.Window.WindowMode.ToString()));
 			}
 			return seen.ToArray();
+		}
+
+		/// <summary>
+		/// The ship card's Screenshot of a ship's "Blueprints" (BlueprintRenderer.SaveFullSizeScreenShotAs) on a ship whose
+		/// blueprints are cleared writes nothing and throws nothing (the async menu handler would take the game down).
+		/// </summary>
+		[Fact]
+		public void BlueprintScreenshotOfAShipWithNoBlueprints()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameCreativeMode", typeof(DevToolsTutorialsTests), nameof(ShootNoBlueprints));
+
+			Assert.Equal(new[] { "no blueprints: no file", "exited" }, result);
+		}
+
+		public static string[] ShootNoBlueprints(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			return game.OnGameThread(() =>
+			{
+				Ship ship = Ship.Load(ShipRules.Player, (string)(Halfling.IO.Path)ZennoVikApp.Rules.Menus.LogoShip, 0, false, false, true);
+				root.Ships.Add(ship);
+				using (ShipUpdateInfo sui = ShipUpdateInfo.Alloc())
+				{
+					sui.ClearBlueprints(ship);
+					sui.Apply();
+				}
+				string file = Path.Combine(Path.GetTempPath(), "zennovik-no-blueprints-" + Guid.NewGuid().ToString("N") + ".png");
+				try
+				{
+					ship.BlueprintRenderer.SaveFullSizeScreenShotAs(file);
+				}
+				catch (Exception ex)
+				{
+					return new[] { "no blueprints: " + ex.GetType().Name };
+				}
+				return new[] { "no blueprints: " + (File.Exists(file) ? "file" : "no file") };
+			});
 		}
 
 		#endregion

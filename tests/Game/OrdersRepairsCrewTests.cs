@@ -303,6 +303,55 @@ namespace ZennoVik.Tests
 			return seen.ToArray();
 		}
 
+		/// <summary>
+		/// A damaged part whose blueprint is gone is sold when the ship is built to its blueprints with repairs: the
+		/// construction's cost counts its repair once (against its refund), not once more as a repair it never gets.
+		/// An order inserted after another (AttackCommand's split target) comes right after it.
+		/// </summary>
+		[Fact]
+		public void ConstructionCostAndInsertedOrder()
+		{
+			string[] result = GameRunner.Run("InitState = NewGameBountyMode", typeof(OrdersRepairsCrewTests), nameof(CheckConstructionAndOrder));
+
+			AssertSeen(new[] { "damage adds its repair once", "orders: 10 30 20", "exited" }, result);
+		}
+
+		public static string[] CheckConstructionAndOrder(GameDriver game)
+		{
+			GameRoot root = game.WaitForState<GameRoot>();
+			Ship ship = game.OnGameThread(() => root.Ships.LocalPlayerShips.First());
+			return game.OnGameThread(() =>
+			{
+				Part hull = ship.Parts.First(p => p.Rules.IDString == "player.hull");
+				using (ShipUpdateInfo sui = ShipUpdateInfo.Alloc())
+				{
+					sui.TryRemoveBlueprintPart(ship.BlueprintParts.GetExactPart(hull.Rules, hull.Location, hull.Rotation), false, true);
+					sui.Apply();
+				}
+				Func<int> cost = () =>
+				{
+					using (ShipUpdateInfo sui = ShipUpdateInfo.Alloc())
+					{
+						sui.Construct(ship, ConstructionFlags.RepairExisting | ConstructionFlags.MatchBlueprints);
+						return sui.GetTotalPhysicalCost();
+					}
+				};
+				hull.Health = hull.Rules.MaxHealth;
+				int whole = cost();
+				hull.Health = hull.Rules.MaxHealth / 2;
+				int added = cost() - whole;
+				string repair = added == hull.CostToRepair && added > 0 ? "damage adds its repair once" : $"damage adds {added} for a repair of {hull.CostToRepair}";
+
+				Func<float, MoveCommand> move = x => new MoveCommand(ship, ship.WorldCenter + new Vector2D(x, 0), null);
+				MoveCommand first = move(10);
+				ship.Commands.GiveCommand(first, false, false);
+				ship.Commands.GiveCommand(move(20), true, false);
+				ship.Commands.InsertCommandAfter(move(30), first);
+				string orders = "orders: " + string.Join(" ", ship.Commands.CommandsInOrder.Select(c => Math.Round(((MoveCommand)c).Location.X - ship.WorldCenter.X)));
+				return new[] { repair, orders };
+			});
+		}
+
 		#region Helpers
 
 		/// <summary>Assert.Equal, but a failure shows all that was seen: Assert.Equal cuts long items (a game's stack trace) short.</summary>
