@@ -48,7 +48,16 @@ namespace Halfling.Serialization.DefaultSerializers
 		}
 		public object Read(ObjectTextSerializer s, IOTNode node, Type type, ProgressTracker progressTracker)
 		{
-			var definedFlags = s.Read<string[]>(node);
+			string[] definedFlags;
+			try
+			{
+				definedFlags = s.Read<string[]>(node);
+			}
+			catch (Exception)
+			{
+				// A single name is stored as one string.
+				definedFlags = new string[] { s.Read<string>(node) };
+			}
 
 			long ret = 0;
 			for (int i = 0; i < definedFlags.Length; i++)
