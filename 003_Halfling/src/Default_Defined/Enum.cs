@@ -87,7 +87,16 @@ namespace Halfling.Serialization.DefaultSerializers
 
         public object Read(ObjectTextSerializer s, INode node, Type type, ProgressTracker progressTracker)
         {
-            string[] vals = s.Read<string[]>(node);
+            string[] vals;
+            try
+            {
+                vals = s.Read<string[]>(node);
+            }
+            catch (Exception)
+            {
+                // A single name is stored as one string.
+                vals = new string[] { s.Read<string>(node) };
+            }
             long flagsVal = 0;
             foreach (string valName in vals)
             {
