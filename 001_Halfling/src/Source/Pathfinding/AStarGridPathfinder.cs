@@ -796,13 +796,6 @@ namespace Halfling.Pathfinding
                     i = (i - 1) / 2;
                 }
 
-                while (i > 0 && i < this._heapCount &&
-                    OpenNode.CompareLessThan(this._heap[i], this._heap[(i - 1) / 2]))
-                {
-                    SwapNodes(ref this._heap[i], ref this._heap[(i - 1) / 2]);
-                    i = (i - 1) / 2;
-                }
-
                 int index;
 
                 while (true)
