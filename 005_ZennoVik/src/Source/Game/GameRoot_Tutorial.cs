@@ -45,8 +45,6 @@ namespace ZennoVik.Game.Tutorials
             {
                 if (page.State == TutorialPageState.NotSeen)
                     page.State = TutorialPageState.Seen;
-                else if (page.State == TutorialPageState.Seen)
-                    page.State = TutorialPageState.Seen;
             };
             headerBox.AddChild(headerButton);
 
