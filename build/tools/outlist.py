@@ -41,7 +41,9 @@ for f in sorted(built):
 		for t in types(f): where.setdefault(t.lower(),[]).append(f)
 extra=dict(l.rstrip('\n').split('\t',1) for f in glob.glob('build/tools/*_outreason.txt') for l in open(f) if '\t' in l)
 git=lambda *a: subprocess.run(['git']+list(a),cwd=ROOT,check=True,stdout=subprocess.PIPE,universal_newlines=True).stdout
-first=set(git('ls-tree','-r','--name-only',git('rev-list','--max-parents=0','HEAD').split()[-1]).splitlines())
+first_rev=git('rev-list','--max-parents=0','HEAD').split()[-1]
+first=set(git('ls-tree','-r','--name-only',first_rev).splitlines())
+first|={l.split('\t')[2] for l in git('-c','diff.renameLimit=100000','diff','--name-status','-M',first_rev).splitlines() if l.startswith('R')}
 rows=[]; missing=[]
 for d in ['001_Halfling','002_halfling','003_Halfling','004_CosmoteerModUpgrader','005_ZennoVik']:
 	for r,ds,fs in os.walk(d):
