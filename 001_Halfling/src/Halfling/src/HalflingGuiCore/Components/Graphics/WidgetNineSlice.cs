@@ -392,7 +392,7 @@ namespace Halfling.Gui.Components.Graphics
             if (!_needsRefresh)
             {
                 _needsRefresh = true;
-                AddOneTimePreGuiDrawCallback(OnRefresh,true,600);
+                AddOneTimePreGuiDrawCallback(OnRefresh,true,PreDrawPriority.UpdateWidgetRenderTree);
             }
         }
 
