@@ -1,6 +1,6 @@
-// Namespaces that GUI, graphics and scene files import with `using` but that no file of the first commit declares
-// (their types were renamed or moved between versions). Declaring them empty lets those `using` lines resolve; it adds
-// no types. Names that would hide another namespace or a type of the same name are left out.
+// Namespaces that GUI, graphics and scene files import with `using`, declared here so that those `using` lines resolve
+// even where no other file puts a type in them; it adds no types. Names that would hide another namespace or a type of
+// the same name are left out.
 
 namespace Halfling.Gui.Widgets { }
 namespace Halfling.Gui.Widgets.Progression { }

@@ -25,7 +25,7 @@ namespace Halfling.Gui
 		{
 		}
 
-		/// <summary>Same values as <see cref="Style"/>, the name other versions use.</summary>
+		/// <summary>Same values as <see cref="Style"/>, under another name.</summary>
 		public enum Mode
 		{
 			SingleLine = Style.SingleLine,

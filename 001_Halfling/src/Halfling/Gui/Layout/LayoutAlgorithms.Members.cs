@@ -32,7 +32,7 @@ namespace Halfling.Gui.Layout
 			BottomRightHorizontal,
 			BottomRightVertical,
 
-			/// <summary>Columns filled from the top down, starting at the top left (the name other versions use).</summary>
+			/// <summary>Same as <see cref="TopLeftVertical"/>: columns filled from the top down, starting at the top left.</summary>
 			TopToBottom = TopLeftVertical,
 			Vertical = TopLeftVertical,
 		}
