@@ -161,7 +161,7 @@ namespace Halfling.Gui.Quick
 
 			if (root.RootWidget is SimpleBox box)
 			{
-				if (Parent != null && Parent != (IWidgetParent)box.Children)
+				if (Parent != null && Parent != box.Children)
 					throw new InvalidOperationException("The context menu already has another parent.");
 				if (Parent == null)
 					box.Children.Add(this);
