@@ -105,9 +105,7 @@ namespace Halfling.Gui.Components.Text
 				throw new ArgumentNullException(nameof(text));
 
 			int min = SelectionMin;
-			string oldText = Text;
-			string newText = oldText.Remove(min, SelectionMax - min).Insert(min, text);
-			_textField.Text = newText;
+			_textField.Text = Text.Remove(min, SelectionMax - min).Insert(min, text);
 
 			// the field may have cut the text to its maximum length
 			int caret = Math.Min(min + text.Length, _textField.Text.Length);
