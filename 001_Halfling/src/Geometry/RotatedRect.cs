@@ -380,7 +380,7 @@ namespace Halfling.Geometry
         {
             return new RotRect(Location.RotateAround(point, radians), Size, Rotation + radians);
         }
-        // (I2DShape has no RotateAround in this version:) IShape I2DShape.RotateAround(Vector2D point, float radians) { return RotateAround(point, radians);}
+        // (I2DShape has no RotateAround:) IShape I2DShape.RotateAround(Vector2D point, float radians) { return RotateAround(point, radians);}
 
         /// <summary>
         /// Rotates this RotatedRect around its top left point by radians.
@@ -391,7 +391,7 @@ namespace Halfling.Geometry
         {
             return new RotRect(Location.RotateAroundOrigin(radians), Size, Rotation + radians);
         }
-        // (I2DShape has no RotateAroundOrigin in this version:) IShape I2DShape.RotateAroundOrigin(float radians) { return RotateAroundOrigin(radians); }
+        // (I2DShape has no RotateAroundOrigin:) IShape I2DShape.RotateAroundOrigin(float radians) { return RotateAroundOrigin(radians); }
 
         /// <summary>
         /// Rotates this RotatedRect around its center by radians.

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 namespace Halfling.Geometry
 {
 	/// <summary>
-	/// The corner and edge names that Matrix, GraphicsManager and DeveloperTools use (the other version of Rect has them).
+	/// The corner and edge names that Matrix, GraphicsManager and DeveloperTools use.
 	/// </summary>
 	public partial struct Rect
 	{

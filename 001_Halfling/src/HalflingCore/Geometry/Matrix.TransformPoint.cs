@@ -3,8 +3,7 @@ using System.Runtime.CompilerServices;
 namespace Halfling.Geometry
 {
 	/// <summary>
-	/// TransformPoint and TransformOffset, which render trees, scene nodes and sprites call; they are the other
-	/// version of Matrix's (Halfling/Halfling/Source/Geometry/Matrix.cs) point and offset transforms.
+	/// TransformPoint and TransformOffset, which render trees, scene nodes and sprites call.
 	/// </summary>
 	public partial struct Matrix
 	{
