@@ -17,7 +17,7 @@ namespace Halfling.Graphics
 		public ShaderConstantDictionary<Matrix> MatrixConstants { get; private set; }
 		public ShaderConstantDictionary<Texture> TextureConstants { get; private set; }
 
-		// Shader-language names of the vector dictionaries (the GraphicsManager generation uses them).
+		// Shader-language names of the vector dictionaries (GraphicsManager uses them).
 		public ShaderConstantDictionary<Vector2D> Float2Constants { get { return Vector2DConstants; } }
 		public ShaderConstantDictionary<Vector3D> Float3Constants { get { return Vector3DConstants; } }
 		public ShaderConstantDictionary<Vector4D> Float4Constants { get { return Vector4DConstants; } }
