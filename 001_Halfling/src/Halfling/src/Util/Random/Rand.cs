@@ -548,7 +548,7 @@ namespace Halfling.Random
         }
 
         /// <summary>
-        /// Generates a 2D point inside the circle (the name other versions of Rand give PointInCircle).
+        /// Generates a 2D point inside the circle (the same as PointInCircle).
         /// </summary>
         public Vector2D PointInside(Circle circle)
         {
