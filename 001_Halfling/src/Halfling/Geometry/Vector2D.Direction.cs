@@ -9,7 +9,7 @@ namespace Halfling.Geometry
 		/// </summary>
 		public Direction DirectionTo(Vector2D p)
 		{
-			return (Direction)(float)Math.Atan2(p.Y - Y, p.X - X);
+			return (float)Math.Atan2(p.Y - Y, p.X - X);
 		}
 
 		/// <summary>
@@ -17,7 +17,7 @@ namespace Halfling.Geometry
 		/// </summary>
 		public Direction Direction
 		{
-			get { return (Direction)(float)Math.Atan2(Y, X); }
+			get { return (float)Math.Atan2(Y, X); }
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace Halfling.Geometry
 		/// </summary>
 		public RotRect RotateAround(Vector2D point, float radians)
 		{
-			return new RotRect(Location.RotateAround(point, radians), Size, (Direction)radians);
+			return new RotRect(Location.RotateAround(point, radians), Size, radians);
 		}
 	}
 

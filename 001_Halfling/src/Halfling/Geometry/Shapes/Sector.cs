@@ -77,7 +77,7 @@ namespace Halfling.Geometry
 				float[] extremes = { 0f, (float)(Math.PI / 2), (float)Math.PI, (float)(-Math.PI / 2) };
 				foreach (float a in extremes)
 				{
-					if (Arc.Contains((Direction)a))
+					if (Arc.Contains(a))
 						points.Add(Circle.Center + Vector2D.FromAngle(a) * Circle.Radius);
 				}
 				return Rect.BoundPoints(points);
