@@ -92,7 +92,7 @@ namespace Halfling.Scene.Dim2
             get
             {
                 if (Body != null)
-                    return (Direction)Body.Rotation;
+                    return Body.Rotation;
                 return _storedRotation;
             }
             set
@@ -304,10 +304,10 @@ namespace Halfling.Scene.Dim2
             {
                 _updating = true;
                 Node.Location = Body.Position;
-                Node.Rotation = (Direction)Body.Rotation;
+                Node.Rotation = Body.Rotation;
                 _updating = false;
 
-                SetInterpolatingFrom(Body.Position, (Direction)Body.Rotation, root.Clock.Time, 0f);
+                SetInterpolatingFrom(Body.Position, Body.Rotation, root.Clock.Time, 0f);
             }
         }
 
@@ -344,7 +344,7 @@ namespace Halfling.Scene.Dim2
                     DestroyingBody(this, EventArgs.Empty);
 
                 _storedLocation = Body.Position;
-                _storedRotation = (Direction)Body.Rotation;
+                _storedRotation = Body.Rotation;
                 _storedLinearVelocity = Body.LinearVelocity;
                 _storedAngularVelocity = Body.AngularVelocity;
                 Body.Dispose();
