@@ -10,6 +10,6 @@ namespace Halfling.Geometry
 		/// <summary>
 		/// A half turn.
 		/// </summary>
-		public static readonly Angle OneEighty = new Angle(3.1415927f);
+		public static readonly Angle OneEighty = new Angle(Mathx.PIf);
 	}
 }

@@ -53,7 +53,7 @@ namespace Halfling.Geometry
         public float Area
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get { return 3.1415927f * Radius * Radius; }
+            get { return Mathx.PIf * Radius * Radius; }
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Halfling.Geometry
         public float Perimeter
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get { return 6.2831855f * Radius; }
+            get { return Mathx.TwoPi * Radius; }
         }
 
         /// <summary>
