@@ -70,7 +70,7 @@ namespace Halfling.Generation
 			float scale = Vector2D.One.Magnitude;
 			for (int i = 0; i < GRADIENTS.Length; ++i)
 				{
-				float t = 6.2831855f / GRADIENTS.Length * i;
+				float t = Mathx.TwoPi / GRADIENTS.Length * i;
 				GRADIENTS[i] = Vector2D.FromAngle(t) * scale;
 				}
 			}
