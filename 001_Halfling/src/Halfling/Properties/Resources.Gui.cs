@@ -6,8 +6,8 @@ using System.IO;
 
 namespace HalflingCore.Properties
 {
-	// The images of Halfling.Gui.DefaultResources (arrows, check and radio marks). The first commit holds no image
-	// files for them, so they are drawn here: 16x16 white marks on a transparent background, encoded as PNG.
+	// The images of Halfling.Gui.DefaultResources (arrows, check and radio marks), drawn here: 16x16 white marks
+	// on a transparent background, encoded as PNG.
 	internal static partial class Resources
 	{
 		#region Properties

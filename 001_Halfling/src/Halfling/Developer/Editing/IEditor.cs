@@ -4,8 +4,6 @@ using Halfling.Gui.Quick;
 
 namespace Halfling.Developer.Editing
 {
-	// The interface as Source/Halfling.Core/Developer/Editing/IEditor.cs declares it; that file is excluded because its
-	// EditorFormFactor has other values than the callers use and its EditorBase/attributes repeat the chosen copies.
 	/// <summary>
 	/// An object that can edit values of some types for the reflective editor.
 	/// </summary>
