@@ -54,7 +54,7 @@ namespace Halfling.ObjectText
 		public static List<OTBaseNode> ParseFragment(string text, bool listed, string fileName)
 		{
 			var p = new OTParser(text, fileName);
-			OTParentNode holder = listed ? (OTParentNode)new OTListNode(null) : new OTGroupedGroupNode(null);
+			OTParentNode holder = listed ? new OTListNode(null) : new OTGroupedGroupNode(null);
 			if (listed)
 				p.ParseItems(holder, '\0');
 			else
@@ -262,7 +262,7 @@ namespace Halfling.ObjectText
 			if (IsSymbol('{'))
 			{
 				_pos++;
-				OTGroupNode group = listed ? (OTGroupNode)new OTListedGroupNode() : new OTGroupedGroupNode(name);
+				OTGroupNode group = listed ? new OTListedGroupNode() : new OTGroupedGroupNode(name);
 				ParseMembers(group, '}');
 				Expect('}');
 				node = group;
@@ -310,7 +310,7 @@ namespace Halfling.ObjectText
 				string raw = ReadGlued(",;]}{[=");
 				if (raw.Length == 0)
 					throw Error($"unexpected '{Current.Text}'");
-				node = raw == OTVoidNode.Keyword ? (OTBaseNode)new OTVoidNode(name) : new OTFieldNode(name, raw);
+				node = raw == OTVoidNode.Keyword ? new OTVoidNode(name) : new OTFieldNode(name, raw);
 			}
 			_valueStarts[node] = start;
 			return node;

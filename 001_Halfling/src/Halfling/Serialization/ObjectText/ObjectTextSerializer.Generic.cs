@@ -34,8 +34,8 @@ namespace Halfling.Serialization.ObjectText
 
 			// Ahead of the default generic serializers of the same level (the specific ones still go first).
 			var bridge = new GenericSerializerBridge(genericSerializer);
-			RegisterCustomSerializer((IGenericSerializer)bridge, 1);
-			RegisterCustomDeserializer((IGenericDeserializer)bridge, 1);
+			RegisterCustomSerializer(bridge, 1);
+			RegisterCustomDeserializer(bridge, 1);
 		}
 
 		/// <summary>
