@@ -67,20 +67,4 @@ namespace Halfling.Network
 			readonly LinkedList<KeyValuePair<uint, TData>> _localLRU;
 		}
 	}
-
-	/// <summary>
-	/// The rest of ChannelMulticaster: the combiner over the messenger's connections.
-	/// </summary>
-	public partial class ChannelMulticaster
-	{
-		readonly ChannelCombiner _combiner;
-	}
-
-	/// <summary>
-	/// The rest of ChannelStreamIndexSplitter: the next channel ID to try.
-	/// </summary>
-	public partial class ChannelStreamIndexSplitter
-	{
-		byte _nextChannelID;
-	}
 }
