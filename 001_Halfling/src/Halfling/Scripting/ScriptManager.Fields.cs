@@ -25,12 +25,4 @@ namespace Halfling.Scripting
 
 		#endregion
 	}
-
-	/// <summary>
-	/// The script languages the script manager runs.
-	/// </summary>
-	public enum ScriptLanguage
-	{
-		Python,
-	}
 }

@@ -1,0 +1,10 @@
+namespace Halfling.Scripting
+{
+	/// <summary>
+	/// The script languages the script manager runs.
+	/// </summary>
+	public enum ScriptLanguage
+	{
+		Python,
+	}
+}
