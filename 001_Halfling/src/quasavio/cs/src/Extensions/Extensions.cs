@@ -10,7 +10,7 @@ using Halfling.Geometry.Containers;
 
 public static class Extensions
 {
-    public static IEnumerable<TObj> Open<TObj, TPos>(this IEnumerable<Geo<TObj, TPos>> geos) where TPos : IShape
+    public static IEnumerable<TObj> GetObjects<TObj, TPos>(this IEnumerable<Geo<TObj, TPos>> geos) where TPos : IShape
     {
         foreach (Geo<TObj, TPos> geo in geos)
         {
@@ -18,7 +18,7 @@ public static class Extensions
         }
     }
 
-    public static IEnumerable<TPos> Node<TObj, TPos>(this IEnumerable<Geo<TObj, TPos>> geos) where TPos : IShape
+    public static IEnumerable<TPos> GetPositions<TObj, TPos>(this IEnumerable<Geo<TObj, TPos>> geos) where TPos : IShape
     {
         foreach (Geo<TObj, TPos> geo in geos)
         {
