@@ -13,10 +13,6 @@ namespace Halfling.Serialization
 		public int Order { get; set; }
 
 		/// <summary>
-		/// Gets one instance of every type marked [DefaultSerializer] that implements <typeparamref name="TInterface"/>,
-		/// with its order.
-		/// </summary>
-		/// <summary>
 		/// The types of the assembly that can be loaded (an assembly whose references are not all there, as on a
 		/// platform without one of its libraries, still gives the rest).
 		/// </summary>
@@ -32,6 +28,10 @@ namespace Halfling.Serialization
 			}
 		}
 
+		/// <summary>
+		/// Gets one instance of every type marked [DefaultSerializer] that implements <typeparamref name="TInterface"/>,
+		/// with its order.
+		/// </summary>
 		public static IEnumerable<(TInterface Value, int Order)> GetDefaultSerializers<TInterface>()
 		{
 			foreach (KeyValuePair<int, TInterface> pair in GetDefaultSerializerInterfaceInstances<TInterface>())
