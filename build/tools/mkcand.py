@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """mkcand.py core|wdx|game|upgrader > list : candidate files for a project (all files of its parts, minus copies marked 'out'
-in shared/copies.txt and never CHOSEN, minus lines in /work/tools/<proj>_exclude.txt, plus /work/tools/<proj>_include.txt)."""
+in shared/copies.txt and never CHOSEN, minus lines in build/tools/<proj>_exclude.txt, plus build/tools/<proj>_include.txt)."""
 import re, os, sys
 ROOT=os.path.abspath(os.path.join(os.path.dirname(__file__),'..','..')); os.chdir(ROOT)
 proj=sys.argv[1]
