@@ -153,7 +153,7 @@ namespace ZennoVik.Ships.Rendering
                 }
             }
 
-            DeveloperTools devTools = ZennoVikApp.Instance.DeveloperTools as DeveloperTools;
+            DeveloperTools devTools = ZennoVikApp.Instance.DeveloperTools;
             if (devTools != null)
                 devTools.ViewTexture(newTexture);
         }
@@ -205,7 +205,7 @@ namespace ZennoVik.Ships.Rendering
                 textures[i] = App.Graphics.Textures.Create(modImage, TextureSampleMode.Linear, mipLevels: 0);
             }
 
-            DeveloperTools devTools = ZennoVikApp.Instance.DeveloperTools as DeveloperTools;
+            DeveloperTools devTools = ZennoVikApp.Instance.DeveloperTools;
             if (devTools != null)
                 devTools.Edit(textures);
         }
