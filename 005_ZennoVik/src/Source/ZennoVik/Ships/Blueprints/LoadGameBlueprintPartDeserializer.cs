@@ -17,13 +17,13 @@ namespace ZennoVik.Ships.Blueprints
 
     public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker)
     {
-      int num = (int)reader.Read<int>("UniqueID");
+      int num = reader.Read<int>("UniqueID");
       if (num == int.MaxValue)
-        return (object) null;
+        return null;
       BlueprintPart blueprintPart;
       if (!this._partsById.TryGetValue(num, out blueprintPart))
-        blueprintPart = new BlueprintPart(reader, num, (IDictionary<int, BlueprintPart>) this._partsById);
-      return (object) blueprintPart;
+        blueprintPart = new BlueprintPart(reader, num, this._partsById);
+      return blueprintPart;
     }
   }
 }

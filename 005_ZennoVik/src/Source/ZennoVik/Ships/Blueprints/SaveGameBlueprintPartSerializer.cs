@@ -26,18 +26,18 @@ namespace ZennoVik.Ships.Blueprints
         int num;
         if (this._idsByPart.TryGetValue(key, out num))
         {
-          writer.Write("UniqueID", (object) num);
+          writer.Write("UniqueID", num);
         }
         else
         {
-          int count = (int) int.MinValue + this._idsByPart.Count;
+          int count = int.MinValue + this._idsByPart.Count;
           this._idsByPart.Add(key, count);
-          writer.Write("UniqueID", (object) count);
-          writer.Write((object) key, WriteFlags.NoGenericMetadata, progressTracker);
+          writer.Write("UniqueID", count);
+          writer.Write(key, WriteFlags.NoGenericMetadata, progressTracker);
         }
       }
       else
-        writer.Write("UniqueID", (object) int.MaxValue);
+        writer.Write("UniqueID", int.MaxValue);
     }
   }
 }
