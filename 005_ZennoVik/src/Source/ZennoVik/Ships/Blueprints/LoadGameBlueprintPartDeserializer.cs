@@ -17,12 +17,12 @@ namespace ZennoVik.Ships.Blueprints
 
     public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker)
     {
-      int num = reader.Read<int>("UniqueID");
-      if (num == int.MaxValue)
+      int id = reader.Read<int>("UniqueID");
+      if (id == int.MaxValue)
         return null;
       BlueprintPart blueprintPart;
-      if (!this._partsById.TryGetValue(num, out blueprintPart))
-        blueprintPart = new BlueprintPart(reader, num, this._partsById);
+      if (!this._partsById.TryGetValue(id, out blueprintPart))
+        blueprintPart = new BlueprintPart(reader, id, this._partsById);
       return blueprintPart;
     }
   }

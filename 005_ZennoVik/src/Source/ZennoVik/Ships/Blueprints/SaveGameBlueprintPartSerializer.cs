@@ -20,20 +20,20 @@ namespace ZennoVik.Ships.Blueprints
       Type type,
       ProgressTracker progressTracker)
     {
-      BlueprintPart key = (BlueprintPart) obj;
-      if (key != null)
+      BlueprintPart part = (BlueprintPart) obj;
+      if (part != null)
       {
-        int num;
-        if (this._idsByPart.TryGetValue(key, out num))
+        int id;
+        if (this._idsByPart.TryGetValue(part, out id))
         {
-          writer.Write("UniqueID", num);
+          writer.Write("UniqueID", id);
         }
         else
         {
-          int count = int.MinValue + this._idsByPart.Count;
-          this._idsByPart.Add(key, count);
-          writer.Write("UniqueID", count);
-          writer.Write(key, WriteFlags.NoGenericMetadata, progressTracker);
+          int newId = int.MinValue + this._idsByPart.Count;
+          this._idsByPart.Add(part, newId);
+          writer.Write("UniqueID", newId);
+          writer.Write(part, WriteFlags.NoGenericMetadata, progressTracker);
         }
       }
       else
