@@ -16,7 +16,7 @@ namespace ZennoVik.Game.Cameras
 		{
 			// Set up our buckets to be early for input and late for updates.
 			InputBucket = -1;
-			UpdateBucket = 31;
+			UpdateBucket = UpdateBuckets.ScreenShakeController;
 		}
 
 		public void AddScreenShaker(IScreenShaker screenShaker)

@@ -68,7 +68,7 @@ namespace ZennoVik.Doodads
 					body.AngularDamping = Rules.AngularDamping;
 					return body;
 				}) {
-					FixedUpdateBucket = 0,
+					FixedUpdateBucket = FixedUpdateBuckets.Physics,
 					Interpolate = true,
 					LinearVelocity = velocity + Vector2D.FromAngle(App.Rand.Direction())
 						* App.Rand.Single(Rules.MinInitVelocity, Rules.MaxInitVelocity),

@@ -24,7 +24,7 @@ namespace ZennoVik.Game.Effects
 				throw new ArgumentNullException(nameof(rules));
 			Rules = rules;
 			RenderBucket = rules.Bucket.ToRenderBucket();
-			UpdateBucket = 19;
+			UpdateBucket = UpdateBuckets.Effects;
 			RenderingEnabled = false;
 		}
 

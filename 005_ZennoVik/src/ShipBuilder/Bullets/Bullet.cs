@@ -74,7 +74,7 @@ namespace ZennoVik.Bullets
                 return body;
             })
             {
-                FixedUpdateBucket = 0,
+                FixedUpdateBucket = FixedUpdateBuckets.Physics,
                 Interpolate = true,
                 LinearVelocity = Vector2D.FromAngle(worldDirection) * rules.Speed + inheritVelocity,
                 AngularVelocity = Rules.SpinSpeed,

@@ -10,7 +10,7 @@ namespace ZennoVik.Ships.Parts
 		public BlueprintContiguityManager(Ship ship)
 			: base(ship.BlueprintParts)
 		{
-			UpdateBucket = -5;
+			UpdateBucket = UpdateBuckets.BlueprintContiguity;
 		}
 
 		protected override ContiguousPartsSet<BlueprintPart> CreateSet(int contiguityNum, BlueprintPart firstPart)

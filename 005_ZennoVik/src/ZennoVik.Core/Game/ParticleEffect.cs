@@ -24,20 +24,20 @@ namespace ZennoVik.Game
         {
             if (updater != null)
             {
-                Updater = new ParticleUpdater(updater) { UpdateBucket = 20 };
+                Updater = new ParticleUpdater(updater) { UpdateBucket = UpdateBuckets.ParticleUpdate };
                 Updater.AfterUpdate += OnAfterUpdateParticles;
                 Components.Add(Updater);
             }
 
             if (spawner != null)
             {
-                Spawner = new ParticleSpawner(spawner, App.Rand, Updater) { UpdateBucket = 21 };
+                Spawner = new ParticleSpawner(spawner, App.Rand, Updater) { UpdateBucket = UpdateBuckets.ParticleSpawn };
                 Components.Add(Spawner);
             }
 
             if (renderer != null)
             {
-                Renderer = new ParticleRenderer(renderer, Updater) { UpdateBucket = 22, RenderBucket = bucket.ToRenderBucket() };
+                Renderer = new ParticleRenderer(renderer, Updater) { UpdateBucket = UpdateBuckets.ParticleRender, RenderBucket = bucket.ToRenderBucket() };
                 Components.Add(Renderer);
             }
 

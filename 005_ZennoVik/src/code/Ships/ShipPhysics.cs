@@ -90,7 +90,7 @@ namespace ZennoVik.Ships
                                                      })
                                   {
                                       Interpolate = true,
-                                      FixedUpdateBucket = 0,
+                                      FixedUpdateBucket = FixedUpdateBuckets.Physics,
                                       MaxAbsLinearVelocity = ship.Rules.MaxAbsLinearVelocity,
                                       MaxAbsAngularVelocity = ship.Rules.MaxAbsAngularVelocity
                                   };

@@ -314,7 +314,7 @@ namespace ZennoVik.Game
             public CrewQuadUploader(GameShipsManager ships)
             {
                 _ships = ships;
-                UpdateBucket = 11;
+                UpdateBucket = UpdateBuckets.UploadCrewQuads;
             }
 
             protected override void Update(SceneRoot root)

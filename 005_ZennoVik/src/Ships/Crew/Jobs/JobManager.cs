@@ -29,7 +29,7 @@ namespace ZennoVik.Ships.Crew.Jobs
 
         public JobManager()
         {
-            UpdateBucket = 9;
+            UpdateBucket = UpdateBuckets.Jobs;
         }
 
         /// <summary>

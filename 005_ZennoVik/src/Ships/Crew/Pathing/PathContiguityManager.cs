@@ -26,7 +26,7 @@ namespace ZennoVik.Ships.Crew.Pathing {
 		}
 
 		public PathContiguityManager(Ship ship) {
-			UpdateBucket = 8;
+			UpdateBucket = UpdateBuckets.PathContiguity;
 			ship.Parts.PartAdded += OnPartAdded;
 			ship.Parts.PartRemoving += OnPartRemoving;
 			ship.Doors.DoorAdded += OnDoorModified;

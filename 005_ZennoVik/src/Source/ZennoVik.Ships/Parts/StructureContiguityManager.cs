@@ -18,7 +18,7 @@ namespace ZennoVik.Ships.Parts {
 		#region Construction
 
 		public StructureContiguityManager(Ship ship) : base(ship.Parts) {
-			UpdateBucket = -6;
+			UpdateBucket = UpdateBuckets.SplitShips;
 		}
 
 		#endregion // Construction

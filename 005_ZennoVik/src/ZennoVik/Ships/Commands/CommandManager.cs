@@ -106,7 +106,7 @@ namespace ZennoVik.Ships.Commands
 
         public CommandManager(Ship ship)
         {
-            FixedUpdateBucket = -3;
+            FixedUpdateBucket = FixedUpdateBuckets.Commands;
             _nullCommand = new NullCommand(ship);
 
             ship.Parts.PartsChanging +=

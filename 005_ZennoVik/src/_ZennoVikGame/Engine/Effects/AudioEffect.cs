@@ -33,7 +33,7 @@ namespace ZennoVik.Game.Effects
             : base(rules, parameters)
         {
             Rules = rules ?? throw new ArgumentNullException(nameof(rules));
-            UpdateBucket = 19;
+            UpdateBucket = UpdateBuckets.Effects;
         }
 
         public override bool PlayOneShot(bool suppressDelay = false)

@@ -21,7 +21,7 @@ namespace ZennoVik.Game.Effects
         {
             Rules = rules ?? throw new ArgumentNullException(nameof(rules));
             RenderBucket = rules.Bucket.ToRenderBucket();
-            UpdateBucket = 19;
+            UpdateBucket = UpdateBuckets.Effects;
             RenderingEnabled = false;
         }
 

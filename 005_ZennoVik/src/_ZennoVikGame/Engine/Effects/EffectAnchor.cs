@@ -18,7 +18,7 @@ namespace ZennoVik.Game.Effects
         )
         {
             _partComponent = partComponent;
-            UpdateBucket = 18;
+            UpdateBucket = UpdateBuckets.EffectPositionUpdate;
         }
 
         protected override void OnComponentAttached(Node node)

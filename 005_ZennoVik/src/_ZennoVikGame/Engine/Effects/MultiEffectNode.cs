@@ -16,7 +16,7 @@ namespace ZennoVik.Game.Effects
             public SimpleEffectVelocity(Vector2D velocity)
             {
                 Velocity = velocity;
-                UpdateBucket = 18;
+                UpdateBucket = UpdateBuckets.EffectPositionUpdate;
             }
 
             protected override void Update(SceneRoot root)

@@ -16,8 +16,8 @@ namespace ZennoVik.Ships.Parts.Weapons
 
         public WeaponManager()
         {
-            this.UpdateBucket = -2;
-            this.FixedUpdateBucket = -1;
+            this.UpdateBucket = UpdateBuckets.Weapons;
+            this.FixedUpdateBucket = FixedUpdateBuckets.Weapons;
             this.OperationalWeapons = this._operationalWeapons.AsReadOnly();
         }
 

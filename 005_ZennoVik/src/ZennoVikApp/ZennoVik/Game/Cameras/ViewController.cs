@@ -42,7 +42,7 @@ namespace ZennoVik.Game.Cameras
                 throw new ArgumentNullException("game");
 
             InputBucket = 1;
-            UpdateBucket = 30;
+            UpdateBucket = UpdateBuckets.ViewController;
             _game = game;
 
             _focusedObjects.DataRangeAdded += OnFocusedShipsAdded;

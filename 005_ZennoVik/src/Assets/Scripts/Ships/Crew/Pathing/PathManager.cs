@@ -34,7 +34,7 @@ namespace ZennoVik.Ships.Crew.Pathing
 		#region constructor
 		public PathManager(Ship ship)
 		{
-			this.UpdateBucket = 7;
+			this.UpdateBucket = UpdateBuckets.ResetPathfinding;
 
 			// Event subscription
 			ship.Parts.PartAdded += this.OnPartAdded;

@@ -200,7 +200,7 @@ namespace ZennoVik.Ships.Crew {
 		#region Crewman Add / Remove / Get
 		/// <summary>Creates a new <see cref="CrewManager"/> instance.</summary>
 		public CrewManager() {
-			this.UpdateBucket = 10;
+			this.UpdateBucket = UpdateBuckets.Crew;
 		}
 
 		/// <summary>Adds an existing crewman to this ship.</summary>
