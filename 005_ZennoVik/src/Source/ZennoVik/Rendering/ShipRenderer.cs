@@ -17,7 +17,7 @@ namespace ZennoVik.Ships.Rendering
         public ShipRenderer()
         {
             RenderBucket = 0;
-            RenderLayer = 1;
+            RenderLayer = RenderLayers.Ships;
         }
 
         #region Rules
