@@ -75,8 +75,8 @@ namespace ZennoVik.Ships
 
         public ShipPhysics(Ship ship)
         {
-            this.UpdateBucket = (int) UpdateBuckets.Physics;
-            this.FixedUpdateBucket = (int) UpdateBuckets.Physics;
+            this.UpdateBucket = UpdateBuckets.Physics;
+            this.FixedUpdateBucket = UpdateBuckets.Physics;
 
             this.PhysicsWrapper = new PhysicsWrapper(() =>
                                                      {
