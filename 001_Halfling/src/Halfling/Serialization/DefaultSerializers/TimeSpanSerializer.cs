@@ -14,26 +14,26 @@ namespace Halfling.Serialization.DefaultSerializers
         public bool CanWrite(Type type) => type == typeof(TimeSpan);
         public void Write(GenericSerialWriter writer, object obj, Type type, ProgressTracker progressTracker)
         {
-            var obj2 = (TimeSpan) obj;
-            writer.Write(obj2.Ticks);
+            var timeSpan = (TimeSpan) obj;
+            writer.Write(timeSpan.Ticks);
         }
         public void Write(ObjectTextSerializer s, IOTNode dest, object obj, Type type, ProgressTracker progressTracker)
         {
-            var obj2 = (TimeSpan) obj;
-            var str = obj2.ToString("c", CultureInfo.InvariantCulture);
-            s.Write(dest, str);
+            var timeSpan = (TimeSpan) obj;
+            var text = timeSpan.ToString("c", CultureInfo.InvariantCulture);
+            s.Write(dest, text);
         }
 
         public bool CanRead(Type type) => type == typeof(TimeSpan);
         public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker)
         {
-            var res = reader.Read<long>();
-            return new TimeSpan(res);
+            var ticks = reader.Read<long>();
+            return new TimeSpan(ticks);
         }
         public object Read(ObjectTextSerializer s, IOTNode source, Type type, ProgressTracker progressTracker)
         {
-            var str = s.Read<string>(source);
-            return TimeSpan.Parse(str, CultureInfo.InvariantCulture);
+            var text = s.Read<string>(source);
+            return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
         }
     }
 }
