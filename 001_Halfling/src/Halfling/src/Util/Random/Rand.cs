@@ -613,10 +613,10 @@ namespace Halfling.Random
 
             for (int i = index; i < index + count; i++)
             {
-                int index2 = Int32(i, index + count - 1);
+                int swapIndex = Int32(i, index + count - 1);
 
                 // Swap elements.
-                Util.Swap(ref array[i], ref array[index2]);
+                Util.Swap(ref array[i], ref array[swapIndex]);
             }
         }
 
@@ -646,12 +646,12 @@ namespace Halfling.Random
 
             for (int i = index; i < index + count; i++)
             {
-                int index2 = Int32(i, index + count - 1);
+                int swapIndex = Int32(i, index + count - 1);
 
                 // 移动元素
                 T element = list[i];
-                list[i] = list[index2];
-                list[index2] = element;
+                list[i] = list[swapIndex];
+                list[swapIndex] = element;
             }
         }
 
