@@ -168,10 +168,10 @@ namespace Halfling.Particles {
 				Debug.Assert(totalParticles > 0);
 				Debug.Assert(startIndex + numToDelete <= totalParticles);
 
-				int num = totalParticles - startIndex - numToDelete;
-				if(num > 0) {
+				int numToMove = totalParticles - startIndex - numToDelete;
+				if(numToMove > 0) {
 					int typeSize = Type.SizeInBytes();
-					int size = num * typeSize;
+					int size = numToMove * typeSize;
 					byte* dest = Pointer + startIndex * typeSize;
 					byte* src = Pointer + (startIndex + numToDelete) * typeSize;
 					Unsafe.CopyBlock(dest, src, (uint)size);
@@ -184,12 +184,12 @@ namespace Halfling.Particles {
 				Debug.Assert(totalParticles > 0);
 				Debug.Assert(startIndex + numToDelete <= totalParticles);
 
-				int num = Mathx.Min(totalParticles - startIndex - numToDelete, numToDelete);
-				if(num > 0) {
+				int numToMove = Mathx.Min(totalParticles - startIndex - numToDelete, numToDelete);
+				if(numToMove > 0) {
 					int typesize = Type.SizeInBytes();
-					int size = num * typesize;
+					int size = numToMove * typesize;
 					byte* dest = Pointer + startIndex * typesize;
-					byte* src = Pointer + (totalParticles - num) * typesize;
+					byte* src = Pointer + (totalParticles - numToMove) * typesize;
 					Unsafe.CopyBlock(dest, src, (uint)size);
 				}
 			}
