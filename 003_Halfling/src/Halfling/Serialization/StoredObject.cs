@@ -73,12 +73,12 @@ namespace Halfling.Serialization
 					found = false;
 					foreach(StoredObject sobj in list)
 					{
-						object obj2 = sobj._source.Target;
-						if(obj2 == null)
+						object entrySource = sobj._source.Target;
+						if(entrySource == null)
 						{
 							deadList.Add(sobj);
 						}
-						else if(obj2.Equals(source))
+						else if(entrySource.Equals(source))
 						{
 							if(sobj._obj != null)
 							{
