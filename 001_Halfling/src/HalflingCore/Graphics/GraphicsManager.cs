@@ -1093,8 +1093,8 @@ namespace Halfling.Graphics
 
 		protected unsafe void RefreshShaderConstants()
 		{
-			int num = _nonNullShader.Constants.Count;
-			for( int i = 0; i < num; i++ )
+			int count = _nonNullShader.Constants.Count;
+			for( int i = 0; i < count; i++ )
 			{
 				ShaderConstant c = _nonNullShader.Constants[ i ];
 

@@ -277,8 +277,8 @@ namespace Halfling.Graphics.D3D11
 
         internal void UpdateDirtyBuffers(DeviceContext dc)
         {
-            var num = _bufferStates.Count;
-            for (var i = 0; i < num; i++)
+            var count = _bufferStates.Count;
+            for (var i = 0; i < count; i++)
             {
                 _bufferStates[i].UpdateDirtyState(dc);
             }
@@ -315,8 +315,8 @@ namespace Halfling.Graphics.D3D11
 
         internal void MarkTexturesUnbound()
         {
-            var num = _textureConstants.Count;
-            for (var i = 0; i < num; ++i)
+            var count = _textureConstants.Count;
+            for (var i = 0; i < count; ++i)
             {
                 _textureConstants[i].MarkUnbound();
             }
@@ -324,8 +324,8 @@ namespace Halfling.Graphics.D3D11
 
         internal void UpdateDirtyTextureData()
         {
-            var num = _textureConstants.Count;
-            for (var i = 0; i < num; ++i)
+            var count = _textureConstants.Count;
+            for (var i = 0; i < count; ++i)
             {
                 _textureConstants[i].UpdateBoundDirtyData();
             }
@@ -333,8 +333,8 @@ namespace Halfling.Graphics.D3D11
 
         internal void UpdateSamplerStates(DeviceContext dc)
         {
-            var num = _textureConstants.Count;
-            for (var i = 0; i < num; ++i)
+            var count = _textureConstants.Count;
+            for (var i = 0; i < count; ++i)
             {
                 _textureConstants[i].UpdateSamplerState(dc);
             }
