@@ -547,11 +547,11 @@ namespace ZennoVik.Ships.Crew.Pathing
 				trafficDelta = 0f;
 			}
 
-			for (int index0 = 0; index0 < path.Path.Count - 1; index0++)
+			for (int cellIndex = 0; cellIndex < path.Path.Count - 1; cellIndex++)
 			{
-				int index1 = index0 + 1;
-				IntVector2D c0 = path.Path[index0];
-				IntVector2D c1 = path.Path[index1];
+				int nextCellIndex = cellIndex + 1;
+				IntVector2D c0 = path.Path[cellIndex];
+				IntVector2D c1 = path.Path[nextCellIndex];
 				TravelDirection dir = Crewman.DirectionFromVector(c1 - c0);
 
 				this.UpdateCellTraffic(c0, dir, trafficDelta);
