@@ -372,7 +372,7 @@ namespace ZennoVik.Ships.Parts
 
 			void AddAdjacentSet(ContiguousPartsSet<TPart> set);
 			void RemoveAdjacentSet(ContiguousPartsSet<TPart> set);
-			void SetContiguityNumber(int num);
+			void SetContiguityNumber(int contiguityNum);
 		}
 	}
 }

@@ -77,8 +77,8 @@ namespace ZennoVik.Ships.Parts {
 		}
 
 		void CommonBaseContiguityManager<TPart, ContiguousPartsSet<TPart>>.IHiddenContiguousPartsSetMethods.
-			SetContiguityNumber(int num) {
-			ContiguityNumber = num;
+			SetContiguityNumber(int contiguityNum) {
+			ContiguityNumber = contiguityNum;
 		}
 		#endregion // Methods
 	}

@@ -100,8 +100,8 @@ namespace ZennoVik.Ships.Crew.Pathing {
 			_adjacent.Remove(set);
 		}
 
-		void PathContiguityManager.IHiddenContiguousPathSetMethods.SetContiguityNumber(int num) {
-			ContiguityNumber = num;
+		void PathContiguityManager.IHiddenContiguousPathSetMethods.SetContiguityNumber(int contiguityNum) {
+			ContiguityNumber = contiguityNum;
 		}
 
 		void OnCrewmanEntered(Crewman c) {

@@ -322,7 +322,7 @@ namespace ZennoVik.Ships.Crew.Pathing {
 			void ClearParts();
 			void AddAdjacentSet(ContiguousPathSet set);
 			void RemoveAdjacentSet(ContiguousPathSet set);
-			void SetContiguityNumber(int num);
+			void SetContiguityNumber(int contiguityNum);
 		}
 	}
 }
