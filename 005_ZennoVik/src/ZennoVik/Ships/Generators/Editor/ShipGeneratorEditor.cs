@@ -198,11 +198,11 @@ namespace ZennoVik.Ships.Generators.Editor
             }
             else if (moveIndex != null)
             {
-                int index1 = moveIndex.Value.First,
-                    index2 = moveIndex.Value.Second;
-                var temp = _generator.Stages[index1];
-                _generator.Stages[index1] = _generator.Stages[index2];
-                _generator.Stages[index2] = temp;
+                int fromIndex = moveIndex.Value.First,
+                    toIndex = moveIndex.Value.Second;
+                var temp = _generator.Stages[fromIndex];
+                _generator.Stages[fromIndex] = _generator.Stages[toIndex];
+                _generator.Stages[toIndex] = temp;
             }
         }
 
