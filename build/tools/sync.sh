@@ -27,7 +27,7 @@ print(len(fs), sys.argv[2])
 P
 }
 python3 $t/mkcand.py core > "$tmp/core"; python3 $t/greedy.py "$tmp/core" "$tmp/core.ok" --refs "$tmp/refs" --outdll "$tmp/HalflingCore.dll" | tail -1
-props "$tmp/core.ok" build/HalflingCore/HalflingCore.files.props "The files of HalflingCore that compile: 001_Halfling, 003_Halfling and 002_halfling/src/halfling/CoreMemory.cs, one copy of each class."
+props "$tmp/core.ok" build/HalflingCore/HalflingCore.files.props "The files of HalflingCore that compile: 001_Halfling, 003_Halfling and 002_halfling/src/halfling/MemoryTools.cs, one copy of each class."
 python3 $t/mkcand.py wdx > "$tmp/wdx"; python3 $t/greedy.py "$tmp/wdx" "$tmp/wdx.ok" --refs "$tmp/refs" --extra "$tmp/HalflingCore.dll" | tail -1
 props "$tmp/wdx.ok" build/HalflingPlatformWDX/HalflingPlatformWDX.files.props "The files of HalflingPlatformWDX that compile: the Platform generation of 002_halfling."
 python3 $t/mkcand.py game > "$tmp/game"; python3 $t/greedy.py "$tmp/game" "$tmp/game.ok" --refs "$tmp/refs" --extra "$tmp/HalflingCore.dll" --name ZennoVik.dll | tail -1
