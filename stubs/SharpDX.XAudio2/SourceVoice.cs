@@ -127,7 +127,7 @@ namespace SharpDX.XAudio2
 				while (_queued.Count > 0 && _queued.Peek().LoopCount != AudioBuffer.LoopInfinite)
 				{
 					var buf = _queued.Dequeue();
-					int blockAlign = Math.Max(1, (int)_format.BlockAlign);
+					int blockAlign = Math.Max(1, _format.BlockAlign);
 					_samplesPlayed += Math.Max(0, buf.AudioBytes / blockAlign - buf.PlayBegin);
 					ended.Add(buf.Context);
 				}

@@ -290,7 +290,7 @@ namespace ZennoVik.Tests
 			game.WaitFrames(3);
 			var seen = new List<string>();
 			seen.Add(game.OnGameThread(() => App.Dev != null && App.Dev.IsShowing ? "console shown" : "console hidden"));
-			seen.Add(game.OnGameThread(() => "debug menus: " + string.Join(", ", Find<MenuCategory>((Widget)App.Dev.RootWidget).Select(m => m.Text).OrderBy(t => t))));
+			seen.Add(game.OnGameThread(() => "debug menus: " + string.Join(", ", Find<MenuCategory>(App.Dev.RootWidget).Select(m => m.Text).OrderBy(t => t))));
 			int start = game.OnGameThread(() => Logger.History.Count);
 			game.OnGameThread(() =>
 			{
@@ -303,7 +303,7 @@ namespace ZennoVik.Tests
 			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
 
 			// A line typed in the console's field and run with Enter empties the field; Up, Up, Down walk its history.
-			TextEditField line = game.OnGameThread(() => Find<TextEditField>((Widget)App.Dev.RootWidget).First());
+			TextEditField line = game.OnGameThread(() => Find<TextEditField>(App.Dev.RootWidget).First());
 			game.OnGameThread(() => { ((Halfling.Input.Null.NullInputManager)App.Input).TypeChars("2+2"); return 0; });
 			game.WaitFrames(3);
 			var lines = new List<string>();

@@ -33,7 +33,7 @@ namespace Halfling.Graphics
                     previewWindow.Location = guiRoot.UIMouseLocation;
                     AbsolutePath filePath = CreateParams.FilePath;
                     previewWindow.TitleText = filePath != null ? (string)(Path)filePath : "Texture";
-                    Halfling.Gui.Image image = new Halfling.Gui.Image((ISprite)this);
+                    Halfling.Gui.Image image = new Halfling.Gui.Image(this);
                     image.AnchorRect = AnchorPresets.Fill;
                     image.Sprite.ScaleMode = SpriteScaleMode.FitMaintainAspect;
                     previewWindow.AddChild(image);

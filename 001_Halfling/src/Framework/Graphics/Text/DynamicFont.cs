@@ -547,7 +547,7 @@ namespace Halfling.Graphics.Text
 			var key = (pixelSize, style);
 			if (!_sysFonts.TryGetValue(key, out FontInfo info))
 			{
-				info = new FontInfo(new Font(_family, pixelSize, (System.Drawing.FontStyle)style, GraphicsUnit.Pixel));
+				info = new FontInfo(new Font(_family, pixelSize, style, GraphicsUnit.Pixel));
 				_sysFonts.Add(key, info);
 			}
 

@@ -218,7 +218,7 @@ namespace Halfling.Scene.Dim2
         public T TransformShapeToWorld<T>(T shape)
             where T : IShape
         {
-            return (T)(Halfling.Geometry.Matrix.Translation(Location) * Halfling.Geometry.Matrix.RotationZ(Rotation)).Transform(shape);
+            return (Halfling.Geometry.Matrix.Translation(Location) * Halfling.Geometry.Matrix.RotationZ(Rotation)).Transform(shape);
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace Halfling.Scene.Dim2
         public T TransformShapeFromWorld<T>(T shape)
             where T : IShape
         {
-            return (T)(Halfling.Geometry.Matrix.RotationZ(-Rotation) * Halfling.Geometry.Matrix.Translation(-Location)).Transform(shape);
+            return (Halfling.Geometry.Matrix.RotationZ(-Rotation) * Halfling.Geometry.Matrix.Translation(-Location)).Transform(shape);
         }
 
         /// <summary>
