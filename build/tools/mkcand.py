@@ -21,7 +21,7 @@ for line in open('../shared/copies.txt'):
 def rd(n):
     p='build/tools/%s_%s.txt'%(proj,n)
     return [l.strip() for l in open(p) if l.strip() and not l.startswith('#')] if os.path.exists(p) else []
-excl=set(map(mv,rd('exclude'))); incl=[mv(p) for p in rd('include')]
+excl=set(rd('exclude')); incl=rd('include')
 fs=[]
 for d in dirs:
     for r,ds,f in os.walk(d):
