@@ -84,9 +84,9 @@ namespace ZennoVik.Game.Cameras
 		{
 			var pan = Vector2D.Zero;
 
-			if(App.Keyboard.KeyIsDown(false, Key.D))
-				pan.X -= (float)(Rules.KeyboardPanSpeed * App.Clock.DeltaTime);
 			if(App.Keyboard.KeyIsDown(false, Key.A))
+				pan.X -= (float)(Rules.KeyboardPanSpeed * App.Clock.DeltaTime);
+			if(App.Keyboard.KeyIsDown(false, Key.D))
 				pan.X += (float)(Rules.KeyboardPanSpeed * App.Clock.DeltaTime);
 			if(App.Keyboard.KeyIsDown(false, Key.W))
 				pan.Y -= (float)(Rules.KeyboardPanSpeed * App.Clock.DeltaTime);
