@@ -68,6 +68,10 @@ class BottomToolBar : Box
         Add(ButtonsBox);
 
         _blueprintsToolbox = new BlueprintsToolbox(game);
+
+        _blueprintsButton = new ListButton { Size = new IntVector2D(100, 50), Text = "Blueprints" };
+        _blueprintsButton.SelectedChanged += OnBlueprintsButtonSelectedChanged;
+        ButtonsBox.Add(_blueprintsButton);
     }
 
     #endregion
