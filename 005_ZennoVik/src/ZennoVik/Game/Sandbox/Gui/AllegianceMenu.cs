@@ -71,6 +71,13 @@ namespace ZennoVik.Game.Sandbox.Gui
         }
         private void OnHandlingHotkeys(object sender, EventArgs e)
         {
+            // The context menu removes this menu from the gui when it closes.
+            if (Parent == null)
+            {
+                _editor.GameState.HandlingHotkeys -= OnHandlingHotkeys;
+                _editor.GameState.UpdatingUIState -= OnUpdatingUIState;
+                return;
+            }
             for (int i = 0; i < _playerButtons.Length; i++)
             {
                 CheckButton b = _playerButtons[i];
