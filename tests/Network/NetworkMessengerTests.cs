@@ -196,6 +196,23 @@ namespace Halfling.Tests.Network
 			Assert.False(b.IsConnectedTo(a.UniqueID));
 		}
 
+		[Fact]
+		public void ADelegateChannelTellsWhenItQueuesAReceivedMessage()
+		{
+			var channel = new DelegateChannel(null, null);
+			int enqueued = 0;
+			channel.MessageEnqueued += (s, e) => enqueued++;
+
+			var data = MessageData.Alloc();
+			var message = Message.Alloc(data, null, null, channel, TransmitMode.Reliable, 0);
+			channel.ReceiveMessage(message);
+			message.Release();
+			data.Release();
+
+			Assert.Equal(1, channel.QueuedMessageCount);
+			Assert.Equal(1, enqueued);
+		}
+
 		/// <summary>A stream that hands out at most three bytes per read, as a network stream may.</summary>
 		class TrickleStream : System.IO.MemoryStream
 		{

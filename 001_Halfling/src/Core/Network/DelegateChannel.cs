@@ -96,6 +96,7 @@ namespace Halfling.Network
             {
                 message.Retain();
                 _receivedMessages.Enqueue(message);
+                InvokeMessageEnqueued();
             }
         }
 

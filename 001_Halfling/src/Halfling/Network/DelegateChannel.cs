@@ -89,6 +89,7 @@ namespace Halfling.Network
 			{
 				message.Retain();
 				_receivedMessages.Enqueue(message);
+				InvokeMessageEnqueued();
 			}
 		}
 
