@@ -197,6 +197,27 @@ namespace Halfling.Tests.Network
 		}
 
 		[Fact]
+		public void AMessengerThatClosesAndReconnectsBeforeTheOtherPollsIsConnectedAfresh()
+		{
+			var a = new Messenger();
+			var b = new Messenger();
+			a.ConnectTo(b);
+			b.SendReceiveMessages();
+			Connection old = b[a.UniqueID];
+
+			a.CloseConnection(b.UniqueID);
+			a.ConnectTo(b);
+			b.SendReceiveMessages();
+			a.SendReceiveMessages();
+			b.SendReceiveMessages();
+
+			Assert.False(old.IsOpen);
+			Assert.True(a.IsConnectedTo(b.UniqueID));
+			Assert.True(b.IsConnectedTo(a.UniqueID));
+			Assert.NotSame(old, b[a.UniqueID]);
+		}
+
+		[Fact]
 		public void ADelegateChannelTellsWhenItQueuesAReceivedMessage()
 		{
 			var channel = new DelegateChannel(null, null);

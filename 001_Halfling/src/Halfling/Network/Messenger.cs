@@ -234,6 +234,9 @@ namespace Halfling.Network
             while (_pendingConnections.Count > 0)
             {
                 InternalLocalConnection con = _pendingConnections.Dequeue();
+                // the other side closed and reconnected before this messenger polled: its old connection ends here
+                if (IsConnectedTo(con.TargetID))
+                    CloseConnection(con.TargetID);
                 _connections.Add(con.TargetID, con);
                 InvokeConnectionOpened(con);
                 LocalConnections.InvokeConnectionOpened(con);
@@ -245,7 +248,8 @@ namespace Halfling.Network
             while (_pendingDisconnections.Count > 0)
             {
                 MessengerID id = _pendingDisconnections.Dequeue();
-                if (IsConnectedTo(id))
+                // the other side may have connected again since it closed; that new connection stays
+                if (IsConnectedTo(id) && !_connections[id].TargetMessenger.IsConnectedTo(UniqueID))
                     CloseConnection(id);
             }
         }

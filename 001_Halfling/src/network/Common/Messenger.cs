@@ -356,6 +356,9 @@ namespace Halfling.Network
 			while (_pendingConnections.Count > 0)
 			{
 				InternalLocalConnection conn = _pendingConnections.Dequeue();
+				// the other side closed and reconnected before this messenger polled: its old connection ends here
+				if (IsConnectedTo(conn.TargetID))
+					CloseConnection(conn.TargetID);
 				_connections.Add(conn.TargetID, conn);
 				InvokeConnectionOpened(conn);
 				LocalConnections.InvokeConnectionOpened(conn);
@@ -367,7 +370,8 @@ namespace Halfling.Network
 			while (_pendingDisconnections.Count > 0)
 			{
 				MessengerID messengerID = _pendingDisconnections.Dequeue();
-				if (IsConnectedTo(messengerID))
+				// the other side may have connected again since it closed; that new connection stays
+				if (IsConnectedTo(messengerID) && !_connections[messengerID].TargetMessenger.IsConnectedTo(UniqueID))
 					CloseConnection(messengerID);
 			}
 		}
