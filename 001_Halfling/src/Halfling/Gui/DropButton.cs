@@ -422,8 +422,8 @@ namespace Halfling.Gui {
 						this.Target.Position = newPos;
 					} else {
 						IntRect newPos = this.Target.Position;
-						newPos.Location = new IntVector2D(pos.Left - newPos.Width, pos.Top);
 						newPos.Size = new IntVector2D(Math.Max(pos.Left, this.MinTargetSize.X), Math.Max(pos.Height, this.MinTargetSize.Y));
+						newPos.Location = new IntVector2D(pos.Left - newPos.Width, pos.Top);
 						this.Target.Position = newPos;
 					}
 					if (this.Target is IAutoSizeable) {
@@ -443,8 +443,8 @@ namespace Halfling.Gui {
 						this.Target.Position = newPos;
 					} else {
 						IntRect newPos = this.Target.Position;
-						newPos.Location = new IntVector2D(pos.Left, pos.Top - newPos.Height);
 						newPos.Size = new IntVector2D(Math.Max(pos.Width, this.MinTargetSize.X), Math.Max(pos.Top, this.MinTargetSize.Y));
+						newPos.Location = new IntVector2D(pos.Left, pos.Top - newPos.Height);
 						this.Target.Position = newPos;
 					}
 					if (this.Target is IAutoSizeable) {
