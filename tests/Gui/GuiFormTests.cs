@@ -259,6 +259,21 @@ namespace Halfling.Tests.Gui
 			Assert.Equal(new Rect(371, 183.5f, 50, 25), images[2].Sprite.RenderedRect);
 		}
 
+		/// <summary>
+		/// The rect DrawText returns runs from where the string starts to the right edge of its last glyph.
+		/// </summary>
+		[Fact]
+		public void DrawnTextBoundsEndAtTheLastGlyph()
+		{
+			_font.GetCharacterInfo(0, 'i', out _, out IntVector2D i, out _, out _);
+			_font.GetCharacterInfo(0, 'W', out _, out IntVector2D w, out _, out _);
+			int kerning = _font.GetKerningValue(0, 'i', 'W');
+
+			Rect bounds = _font.DrawText(_graphics, "iW", new Vector2D(10, 20), Halfling.Graphics.Color.White);
+
+			Assert.Equal(new Rect(10, 20, i.X + kerning + w.X, _font.GetLineHeight()), bounds);
+		}
+
 		public enum Cargo { Ore, Ice, Fuel }
 
 		public class Crate

@@ -294,9 +294,9 @@ namespace Halfling.Graphics.Text
 							GetCharacterInfo(pass, c, out Rect uvRect, out IntVector2D baseSize, out GlyphPadding padding, out IntVector2D offset, pixelSize, style);
 							int kerning = GetKerningValue(pass, prevChar, c, pixelSize, style);
 							rect.X = rect.Right + kerning;
+							rect.Width = baseSize.X;
 							if (rect.Right > passRect.Right)
 								passRect.Right = rect.Right;
-							rect.Width = baseSize.X;
 							rect.Height = baseSize.Y;
 							Rect vertRect = padding.ExtendRect(new Rect(rect.Location + (Vector2D)offset, rect.Size));
 							var quad = new Quad(vertRect, color, uvRect);

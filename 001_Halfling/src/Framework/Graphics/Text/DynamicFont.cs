@@ -294,11 +294,11 @@ namespace Halfling.Graphics.Text
 						GetCharacterInfo(pass, charInBack, out Rect uvRect, out IntVector2D baseSize, out GlyphPadding effectPadding, out IntVector2D offset, pixelSize, style);
 						int kerning = GetKerningValue(pass, charInFront, charInBack, pixelSize, style);
 						charDivision.X = charDivision.Right + kerning;
+						charDivision.Width = baseSize.X;
 
 						if (charDivision.Right > bounds.Right)
 							bounds.Right = charDivision.Right;
 
-						charDivision.Width = baseSize.X;
 						charDivision.Height = baseSize.Y;
 						Rect charRect = effectPadding.ExtendRect(new Rect(charDivision.Location + offset, charDivision.Size));
 

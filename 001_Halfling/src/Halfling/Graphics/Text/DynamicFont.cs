@@ -307,10 +307,10 @@ namespace Halfling.Graphics.Text
                     int extraKerningValue = GetKerningValue(p, prevGlyph, glyph, pixelSize, style);
 
                     pos.X = pos.Right + extraKerningValue;
+                    pos.Width = baseSize.X;
 
                     if (pos.Right > lineRect.Right) lineRect.Right = pos.Right;
 
-                    pos.Width = baseSize.X;
                     pos.Height = baseSize.Y;
 
                     var quadRect = effectPadding.ExtendRect(new Rect(pos.Location + offset, pos.Size));
