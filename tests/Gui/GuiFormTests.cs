@@ -274,6 +274,23 @@ namespace Halfling.Tests.Gui
 			Assert.Equal(new Rect(10, 20, i.X + kerning + w.X, _font.GetLineHeight()), bounds);
 		}
 
+		/// <summary>
+		/// A menu category opens and closes its menu when its focused widget manager gives it the focus and takes it away.
+		/// </summary>
+		[Fact]
+		public void MenuCategoryOpensThroughItsFocusedWidgetManager()
+		{
+			var category = new MenuCategory { LocalRect = new Rect(320, 10, 60, 24), Text = "File" };
+			category.AddItem("Open");
+			_form.AddChild(category);
+			Frame(0, 0, false);
+
+			category.FocusedWidgetManager.RequestFocus(category);
+			Assert.True(category.FocusController.IsFocused);
+			category.FocusedWidgetManager.RelinquishFocus();
+			Assert.False(category.FocusController.IsFocused);
+		}
+
 		public enum Cargo { Ore, Ice, Fuel }
 
 		public class Crate

@@ -41,7 +41,7 @@ namespace Halfling.Gui
 		/// <summary>Gets the sounds played when the category opens and closes.</summary>
 		public WidgetFocusStateAudio FocusStateAudio { get; private set; }
 
-		/// <summary>Gets the manager of which item of the open menu has the focus.</summary>
+		/// <summary>Gets the manager of the category's focus, which the focus controller uses: the menu is open while the category has it.</summary>
 		public FocusedWidgetManager FocusedWidgetManager { get; private set; }
 
 		#endregion

@@ -118,7 +118,8 @@ namespace Halfling.Gui
             MenuBoxRectController = new WidgetRelativeRectController(this);
             MenuBox.Components.Add(MenuBoxRectController);
 
-            FocusController = new WidgetMenuFocusController(new FocusedWidgetManager(), MenuBox.Children);
+            FocusedWidgetManager = new FocusedWidgetManager();
+            FocusController = new WidgetMenuFocusController(FocusedWidgetManager, MenuBox.Children);
             FocusController.ToggleTrigger = this;
             Components.Add(FocusController);
 
@@ -128,8 +129,6 @@ namespace Halfling.Gui
             DropTargetController = new WidgetDropTargetController(FocusController);
             DropTargetController.DropTarget = MenuBox;
             Components.Add(DropTargetController);
-
-            FocusedWidgetManager = new FocusedWidgetManager();
 
             if (copySettingsFrom != null)
             {

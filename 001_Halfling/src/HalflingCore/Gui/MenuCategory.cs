@@ -107,7 +107,8 @@ namespace Halfling.Gui
 			MenuBox.Components.Add(MenuBoxRectController);
 			
 			//Focus controller.
-			FocusController=new WidgetMenuFocusController(new FocusedWidgetManager(),MenuBox.Children);
+			FocusedWidgetManager=new FocusedWidgetManager();
+			FocusController=new WidgetMenuFocusController(FocusedWidgetManager,MenuBox.Children);
 			FocusController.ToggleTrigger=this;
 			Components.Add(FocusController);
 			
@@ -119,8 +120,6 @@ namespace Halfling.Gui
 			DropTargetController=new WidgetDropTargetController(FocusController);
 			DropTargetController.DropTarget=MenuBox;
 			Components.Add(DropTargetController);
-			
-			FocusedWidgetManager=new FocusedWidgetManager();
 			
 			if(copySettingsFrom!=null)
 				CopySettingsFrom(copySettingsFrom);
