@@ -86,6 +86,21 @@ namespace Halfling.Tests.Scene
 		}
 
 		[Fact]
+		public void AHandlerOfLocalTransformChangedReadsTheNewWorldTransform()
+		{
+			var parent = new Node("ship") { Location = new Vector2D(100, 0) };
+			var child = new Node("turret") { Location = new Vector2D(5, 0) };
+			parent.Children.Add(child);
+			Assert.Equal(new Vector2D(105, 0), child.TransformPointToWorld(Vector2D.Zero));
+			Vector2D seen = Vector2D.Zero;
+			child.LocalTransformChanged += (s, e) => seen = child.TransformPointToWorld(Vector2D.Zero);
+
+			child.Location = new Vector2D(7, 0);
+
+			Assert.Equal(new Vector2D(107, 0), seen);
+		}
+
+		[Fact]
 		public void ANodeWithAnAnimatorThatHasNoTargetYetCanBeCloned()
 		{
 			var node = new Node("explosion");

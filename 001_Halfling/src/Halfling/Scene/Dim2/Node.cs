@@ -1550,8 +1550,8 @@ namespace Halfling.Scene.Dim2
                 this._hasCachedLocalTransform = false;
                 this._hasCachedInverseLocalTransform = false;
             }
-            this.LocalTransformChanged?.Invoke(this, EventArgs.Empty);
             this.DoWorldTransformChanged();
+            this.LocalTransformChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

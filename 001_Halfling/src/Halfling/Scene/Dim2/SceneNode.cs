@@ -1316,8 +1316,8 @@ namespace Halfling.Scene.Dim2
 		{
 			_hasCachedLocalTransform = false;
 			_hasCachedInverseLocalTransform = false;
-			LocalTransformChanged?.Invoke(this, EventArgs.Empty);
 			DoWorldTransformChanged();
+			LocalTransformChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		/// <summary>Invalidates the world transform values, and then

@@ -1331,8 +1331,8 @@ namespace Halfling.Scene.Dim2
 		{
 			_hasCachedLocalTransform = false;
 			_hasCachedInverseLocalTransform = false;
-			LocalTransformChanged?.Invoke(this, EventArgs.Empty);
 			DoWorldTransformChanged();
+			LocalTransformChanged?.Invoke(this, EventArgs.Empty);
 		}
 		private void DoWorldTransformChanged()
 		{
