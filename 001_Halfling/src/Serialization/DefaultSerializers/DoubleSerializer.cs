@@ -12,7 +12,7 @@ using System.Linq;
 namespace Halfling.Serialization.DefaultSerializers
 {
     [DefaultSerializer]
-    public class DoubleSerializer : IBinarySerializer
+    public class DoubleSerializer : IBinarySerializer, IBinaryDeserializer
     {
         public bool CanWrite(Type type)
         {
