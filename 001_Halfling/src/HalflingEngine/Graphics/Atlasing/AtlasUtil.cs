@@ -26,7 +26,7 @@ namespace Halfling.Graphics.Atlasing
         public static bool ComputeAtlasRects<TKey>(IEnumerable<KeyValuePair<TKey, IntVector2D>> sizes, IntVector2D maxSize, bool powerOf2, int padding, ICollection<KeyValuePair<TKey, IntRect>> resultRects, out IntVector2D resultSize)
         {
             var availableRects = new LinkedList<IntRect>();
-            availableRects.AddLast(new IntRect(new IntVector2D(padding, padding), maxSize));
+            availableRects.AddLast(new IntRect(new IntVector2D(padding, padding), new IntVector2D(maxSize.X - padding, maxSize.Y - padding)));
             return AddAtlasRects(sizes, powerOf2, padding, availableRects, resultRects, out resultSize);
         }
 
