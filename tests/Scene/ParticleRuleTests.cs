@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Halfling.Geometry;
 using Halfling.Graphics;
 using Halfling.Particles.Dim2;
+using Halfling.Random;
 using Xunit;
 
 namespace Halfling.Tests.Scene
@@ -38,6 +39,19 @@ namespace Halfling.Tests.Scene
 
 			Assert.Equal(0.75f, particle.Color.R, 3);
 			Assert.Equal(0.25f, particle.Color.B, 3);
+		}
+
+		[Fact]
+		public void OneShotSpawnsASingleParticleWhateverTheSpawnInterval()
+		{
+			foreach (float interval in new[] { 0.25f, 2f })
+			{
+				var system = new ParticleSystem(new ParticleSpawner { SpawnInterval = interval }, new ParticleUpdater(), new ParticleRenderer(), new FastRand(3));
+
+				system.SpawnOneShot();
+
+				Assert.Single(system);
+			}
 		}
 	}
 }

@@ -93,10 +93,10 @@ namespace Halfling.Particles.Dim2
         /// </summary>
         public void SpawnOneShot()
         {
-            // Create an accumulatedTime value of 1 since we are only spawning one particle.
-            var oneSecond = new Wrapper<Timing.Time>(1.0f);
+            // Create an accumulatedTime value of one spawn interval since we are only spawning one particle.
+            var oneInterval = new Wrapper<Timing.Time>(_spawner is ParticleSpawner spawner ? spawner.SpawnInterval : (Timing.Time)1.0f);
 
-            _spawner.SpawnParticles(this, oneSecond, _rand);
+            _spawner.SpawnParticles(this, oneInterval, _rand);
         }
 
         /// <summary>
