@@ -11,6 +11,7 @@ using System.Linq;
 using Halfling;
 using Halfling.Application;
 using Halfling.Developer;
+using Halfling.Developer.Profiling;
 using Halfling.Geometry;
 using Halfling.Gui;
 using Halfling.Gui.Components.Hierarchy;
@@ -326,6 +327,34 @@ namespace ZennoVik.Tests
 			}
 			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
 			seen.Add("Data/player_crew_atlas.png " + (File.GetLastWriteTimeUtc("Data/player_crew_atlas.png") > written ? "written" : "not written"));
+			return seen.ToArray();
+		}
+
+		/// <summary>
+		/// The App menu's Profiler opens the profiler window over the console; with the profiler not compiled in, every
+		/// frame it reads lasts no time, and the window keeps updating frame after frame.
+		/// </summary>
+		[Fact]
+		public void TheProfilerWindowKeepsUpdatingWhenFramesLastNoTime()
+		{
+			string[] result = GameRunner.Run("", typeof(DevToolsTutorialsTests), nameof(OpenProfiler));
+
+			Assert.Equal(new[] { "console shown", "profiler windows: 1", "frames run: 30", "exited" }, result);
+		}
+
+		public static string[] OpenProfiler(GameDriver game)
+		{
+			if (game.WaitForState<ZennoVik.Menus.MainMenu>() == null)
+				return new[] { "no main menu" };
+			FrameInput input = game.OnGameThread(() => FrameInput.Install());
+			game.OnGameThread(() => { input.Press(Key.ViControl, Key.ViTildeBacktick); return 0; });
+			game.WaitFrames(3);
+			var seen = new List<string>();
+			seen.Add(game.OnGameThread(() => App.Dev != null && App.Dev.IsShowing ? "console shown" : "console hidden"));
+			int start = game.OnGameThread(() => { App.Dev.ShowProfilerWindow(); return App.Director.FrameCount; });
+			seen.Add(game.OnGameThread(() => "profiler windows: " + Find<ProfilerWindow>(App.Dev.RootWidget).Count()));
+			game.WaitFrames(30);
+			seen.Add("frames run: " + Math.Min(30, game.OnGameThread(() => App.Director.FrameCount) - start));
 			return seen.ToArray();
 		}
 

@@ -313,7 +313,7 @@ namespace Halfling.Developer.Profiling
 				// or duration.
 				TimeSpan startTime = sample != null
 					? sample.StartTime
-					: _queuedSamples.Count > 0
+					: _queuedSamples.Count > 0 && _totalFrameDuration != TimeSpan.Zero
 						? new TimeSpan((long)(_totalStartTime.TotalSeconds / _totalFrameDuration.TotalSeconds * frameDuration.Ticks))
 						: TimeSpan.Zero;
 				TimeSpan duration = sample != null ? sample.EndTime - sample.StartTime : TimeSpan.Zero;

@@ -274,7 +274,7 @@ namespace Halfling.Developer.Profiling
 				_markNum = markNum;
 
 				TimeSpan thisStartTime = (sample != null) ? sample.StartTime
-					: (_queuedSamples.Count == 0) ? TimeSpan.Zero
+					: (_queuedSamples.Count == 0 || _totalFrameDuration == TimeSpan.Zero) ? TimeSpan.Zero
 					: new TimeSpan((long)((_totalStartTime.TotalSeconds / _totalFrameDuration.TotalSeconds) * frameDuration.Ticks));
 				TimeSpan thisDuration = (sample != null) ? (sample.EndTime - sample.StartTime) : TimeSpan.Zero;
 

@@ -316,7 +316,7 @@ namespace Halfling.Developer.Profiling
 				_markNum = markNum;
 				var startTime = sample != null
 					? sample.StartTime
-					: _queuedSamples.Count > 0
+					: _queuedSamples.Count > 0 && _totalFrameDuration != TimeSpan.Zero
 						? new TimeSpan((long)(((_totalStartTime.TotalSeconds / _totalFrameDuration.TotalSeconds) * frameDuration.Ticks)))
 						: TimeSpan.Zero;
 				var duration = sample != null
