@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Halfling.Generation;
 using Halfling.Random;
 using Xunit;
 
@@ -62,6 +64,18 @@ namespace Halfling.Tests.Foundation
 			wheel.Add("b", 0.2f);
 
 			Assert.Equal("b", wheel.PickRandom(new TopRand()).Object);
+		}
+
+		[Fact]
+		public void AMarkovChainOfWordsLearnsASentenceAndItsEnd()
+		{
+			var chain = new MarkovChain<string>(1);
+			chain.Learn((IReadOnlyList<string>)new[] { "ships", "fly" });
+
+			var rand = new FastRand(5);
+			Assert.Equal("ships", chain.GetNextValue((IReadOnlyList<string>)new string[0], rand));
+			Assert.Equal("fly", chain.GetNextValue((IReadOnlyList<string>)new[] { "ships" }, rand));
+			Assert.Null(chain.GetNextValue((IReadOnlyList<string>)new[] { "ships", "fly" }, rand));
 		}
 	}
 }

@@ -11,8 +11,8 @@ namespace Halfling.Generation
 		/// <summary>The number of values before the next one that choose it.</summary>
 		public int Order { get; }
 
-		/// <summary>For each run of Order values, how often each next value followed it.</summary>
-		private readonly Dictionary<SubChain, Dictionary<T, int>> _frequencies;
+		/// <summary>For each run of Order values, how often each next value followed it (wrapped, so that the end, default(T), is a key even where it is null).</summary>
+		private readonly Dictionary<SubChain, Dictionary<System.ValueTuple<T>, int>> _frequencies;
 
 		#endregion
 

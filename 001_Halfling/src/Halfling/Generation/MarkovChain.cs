@@ -77,14 +77,14 @@ namespace Halfling.Generation
 			if (order <= 0)
 				throw new ArgumentOutOfRangeException("order");
 			Order = order;
-			_frequencies = new Dictionary<SubChain, Dictionary<T, int>>();
+			_frequencies = new Dictionary<SubChain, Dictionary<ValueTuple<T>, int>>();
 		}
 
 		[GenericConstructor]
 		private MarkovChain(GenericSerialReader reader)
 		{
 			Order = reader.ReadFromPath<int>("Order");
-			_frequencies = reader.ReadFromPath<Dictionary<SubChain, Dictionary<T, int>>>("Frequencies");
+			_frequencies = reader.ReadFromPath<Dictionary<SubChain, Dictionary<ValueTuple<T>, int>>>("Frequencies");
 		}
 
 		public void Learn(IReadOnlyList<T> word)
@@ -121,7 +121,7 @@ namespace Halfling.Generation
 			{
 				int rng = rand.Int32(0, total - 1);
 				if (rng < freq)
-					return value;
+					return value.Item1;
 				total -= freq;
 			}
 			throw new Exception("Internal error.");
@@ -142,13 +142,13 @@ namespace Halfling.Generation
 		{
 			if (!_frequencies.TryGetValue(prev, out var sub))
 			{
-				_frequencies.Add(prev, sub = new Dictionary<T, int>());
+				_frequencies.Add(prev, sub = new Dictionary<ValueTuple<T>, int>());
 			}
 
-			if (sub.TryGetValue(next, out int freq))
-				sub[next] = freq + 1;
+			if (sub.TryGetValue(new ValueTuple<T>(next), out int freq))
+				sub[new ValueTuple<T>(next)] = freq + 1;
 			else
-				sub[next] = 1;
+				sub[new ValueTuple<T>(next)] = 1;
 		}
 	}
 }

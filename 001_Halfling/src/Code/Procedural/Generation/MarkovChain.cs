@@ -32,14 +32,14 @@ namespace Halfling.Generation
 			
 			this.Order = order;
 			
-			this._frequencies = new Dictionary<SubChain, Dictionary<T, int>> ();
+			this._frequencies = new Dictionary<SubChain, Dictionary<ValueTuple<T>, int>> ();
 		}
 		
 		[GenericConstructor]
 		private MarkovChain (GenericSerialReader reader)
 		{
 			this.Order = reader.Read<int> ("Order");
-			this._frequencies = reader.Read<Dictionary<SubChain, Dictionary<T, int>>> ("Frequencies");
+			this._frequencies = reader.Read<Dictionary<SubChain, Dictionary<ValueTuple<T>, int>>> ("Frequencies");
 		}
 		
 		/// <summary>
@@ -96,15 +96,15 @@ namespace Halfling.Generation
 			SubChain previous = new SubChain (wordSoFar, wordSoFar.Count - Order, Order);
 			
 			// Lookup is expected to pass successfully - this also validates the input
-			Dictionary<T,int> nexts = this._frequencies[previous];
+			Dictionary<ValueTuple<T>,int> nexts = this._frequencies[previous];
 			
 			// Total number of alternative values possible
 			int innertotal = nexts.Values.Sum ();
 			
-			foreach (KeyValuePair<T,int> kv in nexts) {
+			foreach (KeyValuePair<ValueTuple<T>,int> kv in nexts) {
 				int selection = rand.Int32 (0, innertotal - 1);
 				if (selection < kv.Value) {
-					return kv.Key;
+					return kv.Key.Item1;
 				}
 				
 				innertotal -= kv.Value;
@@ -126,16 +126,16 @@ namespace Halfling.Generation
 		
 		private void AddOneCount (SubChain prev, T next)
 		{
-			Dictionary<T,int> nexts;
+			Dictionary<ValueTuple<T>,int> nexts;
 			if (!this._frequencies.TryGetValue (prev, out nexts)) {
-				this._frequencies.Add (prev, nexts = new Dictionary<T, int> ());
+				this._frequencies.Add (prev, nexts = new Dictionary<ValueTuple<T>, int> ());
 			}
 			
 			int count;
-			if (nexts.TryGetValue (next, out count)) {
-				nexts[next] = count + 1;
+			if (nexts.TryGetValue (new ValueTuple<T> (next), out count)) {
+				nexts[new ValueTuple<T> (next)] = count + 1;
 			} else {
-				nexts[next] = 1;
+				nexts[new ValueTuple<T> (next)] = 1;
 			}
 		}
 		
