@@ -351,7 +351,11 @@ namespace ZennoVik.Tests
 			game.WaitFrames(3);
 			var seen = new List<string>();
 			seen.Add(game.OnGameThread(() => App.Dev != null && App.Dev.IsShowing ? "console shown" : "console hidden"));
-			int start = game.OnGameThread(() => { App.Dev.ShowProfilerWindow(); return App.Director.FrameCount; });
+			game.OnGameThread(() => { Find<MenuCategory>(App.Dev.RootWidget).First(m => m.Text == "App").ClickController.InvokeClicked(); return 0; });
+			game.WaitFrames(2);
+			game.OnGameThread(() => { GameWidgets.Find<MenuItem>(App.Dev.RootWidget).First(m => m.Text == "Profiler").ClickController.InvokeClicked(); return 0; });
+			game.WaitFrames(2);
+			int start = game.OnGameThread(() => App.Director.FrameCount);
 			seen.Add(game.OnGameThread(() => "profiler windows: " + Find<ProfilerWindow>(App.Dev.RootWidget).Count()));
 			game.WaitFrames(30);
 			seen.Add("frames run: " + Math.Min(30, game.OnGameThread(() => App.Director.FrameCount) - start));
