@@ -99,6 +99,10 @@ namespace ZennoVik.Tests
 			});
 			step(() => input.Click(Pixel(Find<ImageListItem>(root.Gui.RootWidget).First(w => w.ToolTips.Text.StartsWith("<b>Build</b>"))), InputButtonID.MouseLeft));
 			step(() => input.Press(Key.ViTab));
+			// the camera eases onto the selected ship as the clock runs: the clicks on the ship wait until it stands still
+			Vector2D still = default(Vector2D);
+			for (int i = 0; i < 300 && (still - (still = game.OnGameThread(() => at(0, 0)))).Magnitude > 0.1f; i++)
+				game.WaitFrames(2);
 			var seen = new System.Collections.Generic.List<string>();
 			seen.Add(game.OnGameThread(() => "Build: toolbox " + (root.Gui.ShipGui.BuildToolbox.IsActive ? "open" : "closed") + (root.Gui.ShipGui.BuildToolbox.IsEditingBlueprints ? ", blueprints" : "")
 				+ ", stat bars " + string.Join(" ", Find<ZennoVik.Game.Gui.ShipStatBar>(root.Gui.RootWidget).Select(FillLayout).Distinct())));
