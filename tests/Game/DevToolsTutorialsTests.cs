@@ -258,7 +258,7 @@ namespace ZennoVik.Tests
 		/// variables: `rules` is the loaded Rules, `assets` the Assets state and the atlas commands are there; a failed
 		/// line shows its error in the console's log. A line typed and run with Enter empties the field, the arrows walk
 		/// its history; print shows its output there, and build_crew_atlas() writes the crew atlas to the file the rules'
-		/// CrewAtlasMaterial reads.
+		/// CrewAtlasMaterial reads. The App menu's Profiler opens the profiler window, which keeps updating.
 		/// </summary>
 		[Fact]
 		public void DeveloperShellRunsPythonAgainstTheGamesVariables()
@@ -278,6 +278,8 @@ namespace ZennoVik.Tests
 				"3",
 				"> build_crew_atlas()",
 				"Data/player_crew_atlas.png written",
+				"profiler windows: 1",
+				"frames run: 30",
 				"exited",
 			}, result);
 		}
@@ -327,38 +329,16 @@ namespace ZennoVik.Tests
 			}
 			seen.AddRange(game.OnGameThread(() => Logger.History.Skip(start).Select(e => e.Text.Substring(e.Text.IndexOf("|  ") + 3).Trim()).ToArray()));
 			seen.Add("Data/player_crew_atlas.png " + (File.GetLastWriteTimeUtc("Data/player_crew_atlas.png") > written ? "written" : "not written"));
-			return seen.ToArray();
-		}
 
-		/// <summary>
-		/// The App menu's Profiler opens the profiler window over the console; with the profiler not compiled in, every
-		/// frame it reads lasts no time, and the window keeps updating frame after frame.
-		/// </summary>
-		[Fact]
-		public void TheProfilerWindowKeepsUpdatingWhenFramesLastNoTime()
-		{
-			string[] result = GameRunner.Run("", typeof(DevToolsTutorialsTests), nameof(OpenProfiler));
-
-			Assert.Equal(new[] { "console shown", "profiler windows: 1", "frames run: 30", "exited" }, result);
-		}
-
-		public static string[] OpenProfiler(GameDriver game)
-		{
-			if (game.WaitForState<ZennoVik.Menus.MainMenu>() == null)
-				return new[] { "no main menu" };
-			FrameInput input = game.OnGameThread(() => FrameInput.Install());
-			game.OnGameThread(() => { input.Press(Key.ViControl, Key.ViTildeBacktick); return 0; });
-			game.WaitFrames(3);
-			var seen = new List<string>();
-			seen.Add(game.OnGameThread(() => App.Dev != null && App.Dev.IsShowing ? "console shown" : "console hidden"));
+			// The App menu's Profiler: its window keeps updating although every frame it reads lasts no time.
 			game.OnGameThread(() => { Find<MenuCategory>(App.Dev.RootWidget).First(m => m.Text == "App").ClickController.InvokeClicked(); return 0; });
 			game.WaitFrames(2);
 			game.OnGameThread(() => { GameWidgets.Find<MenuItem>(App.Dev.RootWidget).First(m => m.Text == "Profiler").ClickController.InvokeClicked(); return 0; });
 			game.WaitFrames(2);
-			int start = game.OnGameThread(() => App.Director.FrameCount);
+			int frame = game.OnGameThread(() => App.Director.FrameCount);
 			seen.Add(game.OnGameThread(() => "profiler windows: " + Find<ProfilerWindow>(App.Dev.RootWidget).Count()));
 			game.WaitFrames(30);
-			seen.Add("frames run: " + Math.Min(30, game.OnGameThread(() => App.Director.FrameCount) - start));
+			seen.Add("frames run: " + Math.Min(30, game.OnGameThread(() => App.Director.FrameCount) - frame));
 			return seen.ToArray();
 		}
 
