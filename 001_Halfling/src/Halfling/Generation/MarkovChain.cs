@@ -145,10 +145,11 @@ namespace Halfling.Generation
 				_frequencies.Add(prev, sub = new Dictionary<ValueTuple<T>, int>());
 			}
 
-			if (sub.TryGetValue(new ValueTuple<T>(next), out int freq))
-				sub[new ValueTuple<T>(next)] = freq + 1;
+			var key = new ValueTuple<T>(next);
+			if (sub.TryGetValue(key, out int freq))
+				sub[key] = freq + 1;
 			else
-				sub[new ValueTuple<T>(next)] = 1;
+				sub[key] = 1;
 		}
 	}
 }

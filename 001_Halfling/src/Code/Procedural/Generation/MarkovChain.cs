@@ -131,11 +131,12 @@ namespace Halfling.Generation
 				this._frequencies.Add (prev, nexts = new Dictionary<ValueTuple<T>, int> ());
 			}
 			
+			var key = new ValueTuple<T> (next);
 			int count;
-			if (nexts.TryGetValue (new ValueTuple<T> (next), out count)) {
-				nexts[new ValueTuple<T> (next)] = count + 1;
+			if (nexts.TryGetValue (key, out count)) {
+				nexts[key] = count + 1;
 			} else {
-				nexts[new ValueTuple<T> (next)] = 1;
+				nexts[key] = 1;
 			}
 		}
 		
