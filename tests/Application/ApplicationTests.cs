@@ -8,6 +8,8 @@ using System.IO;
 using System.Threading.Tasks;
 using Halfling.Application;
 using Halfling.Application.Bases;
+using Halfling.Audio;
+using Halfling.Audio.Null;
 using Halfling.Geometry;
 using Halfling.Graphics.Null;
 using Halfling.Logging;
@@ -354,6 +356,31 @@ namespace Halfling.Tests.Application
 				Assert.Equal(0.001, (double)clock.DeltaTime, 6);
 				Assert.True((double)clock.RealDeltaTime >= 0.015);
 			}
+		}
+
+		#endregion
+
+		#region Headless audio
+
+		[Fact]
+		public void HeadlessAudioListsAReusedInstanceOnceAndFiresItsCallbacksAcrossALoop()
+		{
+			var audio = new NullAudioManager();
+			Sound sound = audio.Sounds.Load(Path.Combine(Path.GetDirectoryName(typeof(HeadlessTestApp).Assembly.Location), "..", "..", "..", "build", "ZennoVik", "Data", "silence.wav")); // 0.1 s long
+
+			// A sound stopped and another played in the same frame share one pooled instance.
+			audio.Play(sound, null).Stop();
+			SoundInstance looped = audio.Play(sound, null, loop: true);
+			var listed = new List<SoundInstance>();
+			audio.GetAllSoundInstances(listed);
+			Assert.Single(listed);
+
+			bool fired = false;
+			looped.Position = (Time)0.05f;
+			looped.AddPositionCallback((Time)0.08f, (s, e) => fired = true);
+			System.Threading.Thread.Sleep(100);
+			audio.HandleEvents();
+			Assert.True(fired);
 		}
 
 		#endregion

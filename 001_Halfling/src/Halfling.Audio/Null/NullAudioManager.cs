@@ -75,7 +75,8 @@ namespace Halfling.Audio.Null
 			var inst = snd.Play(this, volume, speed, loop, (NullAudioGroup)(audioGroup ?? DefaultAudioGroup));
 			lock (_instancesThreaded)
 			{
-				_instancesThreaded.Add(inst);
+				if (!_instancesThreaded.Contains(inst)) // a pooled instance stopped this frame is still listed
+					_instancesThreaded.Add(inst);
 			}
 			return inst;
 		}

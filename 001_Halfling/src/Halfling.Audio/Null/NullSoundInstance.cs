@@ -131,7 +131,7 @@ namespace Halfling.Audio.Null
 				{
 					if (Loop)
 					{
-						Position = 0;
+						p_position = 0;
 					}
 					else
 					{

@@ -36,7 +36,7 @@ namespace Halfling.Audio
 					Position = (Position + offset);
 					break;
 				case SeekOrigin.End:
-					Position = (Length - offset);
+					Position = (Length + offset);
 					break;
 				default:
 					throw new NotSupportedException($"Unknown {nameof(SeekOrigin)} '{origin}'.");

@@ -72,7 +72,8 @@ namespace Halfling.Audio.Null
 			var inst = nullSound.Play(this, volume, speed, loop, (NullAudioGroup)(audioGroup ?? DefaultAudioGroup), filter);
 
 			lock(_instancesThreaded)
-				_instancesThreaded.Add(inst);
+				if(!_instancesThreaded.Contains(inst)) // a pooled instance stopped this frame is still listed
+					_instancesThreaded.Add(inst);
 
 			return inst;
 		}
@@ -220,16 +221,16 @@ namespace Halfling.Audio.Null
 				{
 					if(Paused || IsStopped) { return; }
 
-					Position += Speed * _audioGroup.TotalSpeed * (float)dt;
+					p_position += Speed * _audioGroup.TotalSpeed * (float)dt;
 					if(Position > Sound.Duration)
 					{
 						if(Loop)
 						{
-							Position = 0;
+							p_position = 0;
 						}
 						else
 						{
-							Position = Sound.Duration;
+							p_position = Sound.Duration;
 							InvokePositionCallbacks(_prevPosition, Time.MaxValue);
 							Stop();
 						}

@@ -58,7 +58,8 @@ namespace Halfling.Audio.Null
 			NullSoundInstance inst = nullSound.Play(this, volume, speed, loop, (NullAudioGroup)(audioGroup ?? DefaultAudioGroup), filter);
 
 			lock(_instancesThreaded)
-				_instancesThreaded.Add(inst);
+				if(!_instancesThreaded.Contains(inst)) // a pooled instance stopped this frame is still listed
+					_instancesThreaded.Add(inst);
 
 			return inst;
 		}
@@ -234,16 +235,16 @@ namespace Halfling.Audio.Null
 					if(Paused || IsStopped)
 						return;
 
-					Position += (Time)(Speed * _audioGroup.TotalSpeed * dt);
+					p_position += (Time)(Speed * _audioGroup.TotalSpeed * dt);
 					if(Position > Sound.Duration)
 					{
 						if(Loop)
 						{
-							Position = 0; // This will set _prevPosition to 0
+							p_position = 0; // _prevPosition stays, so the callbacks up to the end still fire
 						}
 						else
 						{
-							Position = Sound.Duration;
+							p_position = Sound.Duration;
 							InvokePositionCallbacks(_prevPosition, Time.MaxValue);
 							Stop();
 						}

@@ -121,7 +121,7 @@ namespace Halfling.Audio.Null
 					{
 						if (Loop)
 						{
-							Position = (Time)0.0f;
+							p_position = (Time)0.0f;
 						}
 						else
 						{
@@ -272,7 +272,8 @@ namespace Halfling.Audio.Null
 			var inst = nullSound.Play(this, volume, speed, loop, (NullAudioGroup)audioGroup ?? (NullAudioGroup)DefaultAudioGroup, filter);
 
 			lock (_instancesThreaded)
-				_instancesThreaded.Add(inst);
+				if (!_instancesThreaded.Contains(inst)) // a pooled instance stopped this frame is still listed
+					_instancesThreaded.Add(inst);
 
 			return inst;
 		}

@@ -248,6 +248,7 @@ namespace Halfling.Gui.Components.Selection
                             return false;
                         }
                     case MaxSelectedMode.DeselectPrevious:
+                    case MaxSelectedMode.DeselectOldest:
                         {
                             switch (SelectionChangeOrder)
                             {

@@ -168,6 +168,7 @@ namespace Halfling.Gui.Components.Selection
 						case MaxSelectedMode.DontSelect:
 							return false;
 						case MaxSelectedMode.DeselectPrevious:
+						case MaxSelectedMode.DeselectOldest:
 							switch (SelectionChangeOrder)
 							{
 								case SelectionChangeOrder.DeselectThenSelect:

@@ -175,6 +175,7 @@ namespace Halfling.Gui.Components.Selection
 						case MaxSelectedMode.DontSelect:
 							return false;
 						case MaxSelectedMode.DeselectPrevious:
+						case MaxSelectedMode.DeselectOldest:
 							switch(this.SelectionChangeOrder)
 							{
 							case SelectionChangeOrder.DeselectThenSelect:
