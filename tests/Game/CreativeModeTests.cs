@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Halfling;
+using Halfling.Audio;
 using Halfling.Input;
 using ZennoVik.Game.CreativeMode.SelectionStates;
 using Halfling.Geometry;
@@ -25,7 +26,8 @@ namespace ZennoVik.Tests
 		/// <summary>
 		/// The design rules, in live building (the toolbox's default), on a ship made with the menu bar's "New Ship" button
 		/// and parts placed with left clicks: a part builds at once; a part may not go over a part it doesn't cover, into a
-		/// part's prohibited zone (below a thruster) or outside the ship's borders; Ctrl+Z takes a part back down with its
+		/// part's prohibited zone (below a thruster) or outside the ship's borders, and the error sound of each refusal (and every
+		/// sound that does not loop) ends; Ctrl+Z takes a part back down with its
 		/// refund and Ctrl+Y builds it again; a corridor gets no automatic door to a hull that has one, but the door tool
 		/// puts one on the wall between them; erasing a part takes its doors too.
 		/// </summary>
@@ -41,6 +43,7 @@ namespace ZennoVik.Tests
 				"hull on thruster: refused",
 				"hull below thruster: refused",
 				"hull outside borders: refused",
+				"sounds: all ended",
 				"Ctrl+Z: blueprint hull(0,0 1x1) hull(1,0 1x1) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) doors 1 | refund 100",
 				"Ctrl+Y: blueprint hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1 | built hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1 | cost 100",
 				"corridor: blueprint corridor(0,1 1x1) hull(0,0 1x1) hull(1,0 1x1) thruster(2,0 1x2) doors 1",
@@ -81,6 +84,11 @@ namespace ZennoVik.Tests
 			seen.Add(place("hull on thruster", 2.5f, 1.5f, false));
 			seen.Add(place("hull below thruster", 2.5f, 2.5f, false));
 			seen.Add(place("hull outside borders", 50.5f, 0.5f, false));
+			var sounds = new List<SoundInstance>();
+			Func<bool> playing = () => game.OnGameThread(() => { sounds.Clear(); App.Audio.GetAllSoundInstances(sounds); return sounds.Any(s => !s.Loop); });
+			for (int i = 0; i < 50 && playing(); i++)
+				game.WaitFrames(4);
+			seen.Add(playing() ? "sounds: one that doesn't loop never ends" : "sounds: all ended");
 
 			Func<string, Key, string> key = (name, k) =>
 			{

@@ -19,13 +19,13 @@ namespace Halfling.Audio
 		/// <p/>Default is {1.0, 1.0}.
 		/// </summary>
 		[Serial(Optional = true, AlternateAliases = new string[] { "Volume" })]
-		public Range<float> VolumeRange { get; set; }
+		public Range<float> VolumeRange { get; set; } = 1f;
 		/// <summary>
 		/// The speed range. A range of 1.0 plays the sound normally, 2.0 plays it twice as fast. Speeds of 0.0 or less may throw an ArgumentOutOfRange exception on certain platforms.
 		/// <p/>Default is {1.0, 1.0}.
 		/// </summary>
 		[Serial(Optional = true, AlternateAliases = new string[] { "Speed" })]
-		public Range<float> SpeedRange { get; set; }
+		public Range<float> SpeedRange { get; set; } = 1f;
 
 		public FilterParams? Filter { get; set; }
 
