@@ -26,10 +26,10 @@ namespace ZennoVik.Tests
 		/// <summary>
 		/// The design rules, in live building (the toolbox's default), on a ship made with the menu bar's "New Ship" button
 		/// and parts placed with left clicks: a part builds at once; a part may not go over a part it doesn't cover, into a
-		/// part's prohibited zone (below a thruster) or outside the ship's borders, and the error sound of each refusal (and every
-		/// sound that does not loop) ends; Ctrl+Z takes a part back down with its
-		/// refund and Ctrl+Y builds it again; a corridor gets no automatic door to a hull that has one, but the door tool
-		/// puts one on the wall between them; erasing a part takes its doors too.
+		/// part's prohibited zone (below a thruster) or outside the ship's borders, and the error sound of each refusal (as
+		/// every sound that does not loop) ends; Ctrl+Z takes a part back down with its refund and Ctrl+Y builds it again; a
+		/// corridor gets no automatic door to a hull that has one, but the door tool puts one on the wall between them;
+		/// erasing a part takes its doors too.
 		/// </summary>
 		[Fact]
 		public void DesignRulesOfTheBuildToolbox()
