@@ -72,17 +72,23 @@ namespace Halfling.Tests.Scene
 			var log = new List<string>();
 			var b = new Recorder("b", log, updateBucket: 3, renderBucket: 0);
 			var c = new Recorder("c", log, updateBucket: 3, renderBucket: 0);
-			var root = NewSceneWith(log, new Recorder("a", log, updateBucket: 1, renderBucket: 0), b, c);
+			var root = NewSceneWith(log, new Recorder("a", log, updateBucket: 1, renderBucket: 0), b, c, new Recorder("d", log, updateBucket: 5, renderBucket: 0));
 			root.SetCustomUpdateBucketHandler(3, (objects, start, count) => log.Add("handler " + count));
 
 			root.Update();
-			Assert.Equal(new[] { "update a", "handler 2" }, log);
+			Assert.Equal(new[] { "update a", "handler 2", "update d" }, log);
 
 			log.Clear();
 			root.SetCustomUpdateBucketHandler(3, null);
 			c.ComponentActive = false;
 			root.Update();
-			Assert.Equal(new[] { "update a", "update b" }, log);
+			Assert.Equal(new[] { "update a", "update b", "update d" }, log);
+
+			// An update that empties the next bucket: that bucket is skipped, and the one after it still updates.
+			log.Clear();
+			root.SetCustomUpdateBucketHandler(1, (objects, start, count) => b.ComponentActive = false);
+			root.Update();
+			Assert.Equal(new[] { "update d" }, log);
 		}
 
 		[Fact]

@@ -162,9 +162,12 @@ namespace Halfling.Collections
 			var b = _firstBucket;
 			while (b != null)
 			{
-				var temp = b;
-				b = b.Next;
-				yield return temp.Key;
+				int key = b.Key;
+				yield return key;
+				// The caller may have added or removed buckets meanwhile, so go on from the key's place in the sorted keys.
+				int index = _sortedBucketKeys.BinarySearch(key);
+				index = index >= 0 ? index + 1 : ~index;
+				b = index < _sortedBucketKeys.Count ? _bucketsByKey[_sortedBucketKeys[index]] : null;
 			}
 		}
 
