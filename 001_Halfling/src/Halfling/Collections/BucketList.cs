@@ -159,15 +159,13 @@ namespace Halfling.Collections
 
 		protected override IEnumerator<int> EnumerateKeys()
 		{
-			var b = _firstBucket;
-			while (b != null)
+			for (int i = 0; i < _sortedBucketKeys.Count; )
 			{
-				int key = b.Key;
+				int key = _sortedBucketKeys[i];
 				yield return key;
 				// The caller may have added or removed buckets meanwhile, so go on from the key's place in the sorted keys.
 				int index = _sortedBucketKeys.BinarySearch(key);
-				index = index >= 0 ? index + 1 : ~index;
-				b = index < _sortedBucketKeys.Count ? _bucketsByKey[_sortedBucketKeys[index]] : null;
+				i = index >= 0 ? index + 1 : ~index;
 			}
 		}
 
